@@ -1,0 +1,8 @@
+namespace IXMETRA.IO
+{
+
+/// <summary>
+/// Handler for one parsed block.
+/// </summary>
+public delegate void ParserBlockHandler(ParserBlock block);
+}

@@ -1,0 +1,283 @@
+namespace IXMETRA
+{
+    using System;
+    using System.Configuration;
+    using System.IO;
+    using System.Reflection;
+
+    /// <summary>
+    /// Maps each public instance property to an appSettings key named by RemoveCamelCase with '_'.
+    /// Only string, int, double, bool and enum properties are read.
+    /// </summary>
+    public class SettingsBase
+    {
+        /// <summary>
+        /// This is static and shared by every settings instance. Whichever constructor runs first
+        /// fixes the configuration file for the whole process.
+        /// </summary>
+        private static Configuration SysConfig;
+        private static string TheInstallDir;
+
+        public SettingsBase()
+        {
+            if (SysConfig == null)
+            {
+                // GetCallingAssembly is the assembly of the method that called this constructor.
+                Module manifestModule = Assembly.GetCallingAssembly().ManifestModule;
+                string fileName = manifestModule.FullyQualifiedName;
+                SysConfig = Configuration.Create(fileName);
+            }
+            // Initialise runs first so that stored values override its defaults.
+            this.Initialise();
+            // If any property is missing or fails to parse, the current values, including the
+            // defaults, are written back.
+            if (!this.LoadAll())
+            {
+                this.Save();
+            }
+        }
+
+        public SettingsBase(string filename)
+        {
+            if (SysConfig == null)
+            {
+                string actual = Assembly.GetCallingAssembly().ManifestModule.FullyQualifiedName;
+                int index = actual.LastIndexOf('\\');
+                if (index < 0)
+                {
+                    actual = "\\";
+                }
+                else
+                {
+                    actual = actual.Substring(0, index + 1);
+                }
+                // The file sits in the calling module's directory, named after filename with
+                // ".exe" appended.
+                string fileName = Path.Combine(actual, filename + ".exe");
+                SysConfig = Configuration.Create(fileName);
+            }
+            this.Initialise();
+            if (!this.LoadAll())
+            {
+                this.Save();
+            }
+        }
+
+        public virtual void Initialise()
+        {
+        }
+
+        public bool LoadAll()
+        {
+            Type type = base.GetType();
+            PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
+            int num = 0;
+            foreach (PropertyInfo info in properties)
+            {
+                string str = Utility.RemoveCamelCase(info.Name, '_');
+                if (SysConfig.AppSettings.Settings[str] != null)
+                {
+                    string actual = SysConfig.AppSettings.Settings[str];
+                    int result = 0;
+                    double num3 = 0.0;
+                    bool flag = false;
+                    object obj2 = null;
+                    if (info.PropertyType == typeof(string))
+                    {
+                        info.SetValue(this, actual, null);
+                        num++;
+                    }
+                    else if (info.PropertyType == typeof(int))
+                    {
+                        try
+                        {
+                            result = int.Parse(actual);
+                            info.SetValue(this, result, null);
+                            num++;
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
+                    else if (info.PropertyType == typeof(double))
+                    {
+                        try
+                        {
+                            num3 = double.Parse(actual);
+                            info.SetValue(this, num3, null);
+                            num++;
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
+                    else if (info.PropertyType == typeof(bool))
+                    {
+                        try
+                        {
+                            flag = bool.Parse(actual);
+                            info.SetValue(this, flag, null);
+                            num++;
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
+                    else if (info.PropertyType.BaseType == typeof(Enum))
+                    {
+                        try
+                        {
+                            obj2 = Enum.Parse(info.PropertyType, actual, true);
+                            info.SetValue(this, obj2, null);
+                            num++;
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
+                }
+            }
+            // The count must match every public property, so a property of an unsupported type
+            // makes this always return false, and every construction then saves.
+            return (num == properties.Length);
+        }
+
+        public void Save()
+        {
+            // Any exception, including one from a null property value, silently ends the save at
+            // that point.
+            try
+            {
+                Type type = base.GetType();
+                PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
+                foreach (PropertyInfo info in properties)
+                {
+                    string name = Utility.RemoveCamelCase(info.Name, '_');
+                    object obj2 = info.GetValue(this, null);
+                    string str2 = obj2.ToString();
+                    if (SysConfig.AppSettings.Settings[name] == null)
+                    {
+                        SysConfig.AppSettings.Settings.Add(name, str2);
+                    }
+                    else
+                    {
+                        SysConfig.AppSettings.Settings[name] = str2;
+                    }
+                }
+                SysConfig.Save();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public static string InstallPlus(string actual, string defValue)
+        {
+            if (string.IsNullOrEmpty(actual))
+            {
+                // Used only when actual is null or empty. defValue is appended to InstallDir, with
+                // a backslash inserted when it does not already start with one.
+                if ((defValue.Length > 0) && (defValue[0] == '\\'))
+                {
+                    return (InstallDir + defValue);
+                }
+                return (InstallDir + @"\" + defValue);
+            }
+            return actual;
+        }
+
+        /// <summary>
+        /// For example, "\a\b.txt" with "c.txt" gives "\a\c.txt". A path without a backslash yields
+        /// just file, and a null or empty path is returned as given.
+        /// </summary>
+        public static string SwitchFile(string path, string file)
+        {
+            if (!string.IsNullOrEmpty(path))
+            {
+                int index = path.LastIndexOf('\\');
+                if (index < 0)
+                {
+                    return file;
+                }
+                return (path.Substring(0, index + 1) + file);
+            }
+            return path;
+        }
+
+        public static string InstallDir
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(TheInstallDir))
+                {
+                    TheInstallDir = @"\";
+                }
+                return TheInstallDir;
+            }
+        }
+
+        public static int GetIntParam(string _params, int index)
+        {
+            // Split always yields at least one element. An index past the end is clamped to the
+            // last item, so "5,x,7" with index 9 gives 7. Non-numeric items and negative indexes
+            // give -1.
+            string[] strArray = _params.Split(new char[] { ',' });
+            int num = -1;
+            int length = strArray.Length;
+            if (length > 0)
+            {
+                if (index >= length)
+                {
+                    index = length - 1;
+                }
+                try
+                {
+                    num = int.Parse(strArray[index]);
+                }
+                catch (Exception)
+                {
+                    return -1;
+                }
+            }
+            return num;
+        }
+
+        public static string GetStringParam(string _params, int index)
+        {
+            string[] strArray = _params.Split(new char[] { ',' });
+            int length = strArray.Length;
+            if (length > 0)
+            {
+                if (index >= length)
+                {
+                    index = length - 1;
+                }
+            }
+            else
+            {
+                return string.Empty;
+            }
+            return strArray[index];
+        }
+
+        public static bool GetBoolParam(string _params, int index)
+        {
+            string[] strArray = _params.Split(new char[] { ',' });
+            int length = strArray.Length;
+            if (length > 0)
+            {
+                if (index >= length)
+                {
+                    index = length - 1;
+                }
+            }
+            else
+            {
+                return false;
+            }
+            string str = strArray[index];
+            // The match ignores case, but surrounding spaces are not trimmed, so " true" is false.
+            return (str.ToUpper() == "TRUE");
+        }
+    }
+}

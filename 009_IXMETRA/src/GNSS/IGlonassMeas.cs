@@ -1,0 +1,28 @@
+using System;
+namespace IXMETRA.GNSS
+{
+    /// <summary>
+    /// One GLONASS observation on one frequency, keyed by slot rather than PRN; read each value
+    /// only when its Has flag is set.
+    /// </summary>
+    public interface IGlonassMeas : IFlattenable, IRegularClass<IGlonassMeas>, ICloneable
+    {
+        Slot Slot { get; }
+        GlonassFrequency Freqy { get; }
+        bool IsNull { get; }
+        bool HasSNR { get; }
+        double SNR { get; }
+        bool HasRange { get; }
+        QValue Range { get; }
+        bool HasPhase { get; }
+        QValue Phase { get; }
+        bool HasCycleSlip { get; }
+        CycleSlip CycleSlip { get; }
+        bool HasDoppler { get; }
+        QValue Doppler { get; }
+        bool HasSmoothRange { get; }
+        QValue SmoothRange { get; }
+        bool HasLockTime { get; }
+        double LockTime { get; }
+    }
+}

@@ -1,0 +1,17 @@
+namespace Lorlerix.API.CorrectionDevice
+{
+    /// <summary>
+    /// Frequency band of a correction channel.
+    /// </summary>
+    public enum ChannelBandType
+    {
+
+        Unknown,
+        HF,
+        MF,
+        LBand,
+        UHF
+
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace Lorlerix.API.CorrectionDevice
+{
+    /// <summary>
+    /// Geo-gating mode reported by the demodulator.
+    /// </summary>
+    public enum GeoGatingMode
+    {
+        Unknown,
+        Onshore,
+        Offshore
+    }
+}

@@ -1,0 +1,15 @@
+namespace Lorlerix.API.CorrectionDevice
+{
+    /// <summary>
+    /// Geo-gating check state; PositionTooOld means the position given was too old to check.
+    /// </summary>
+    public enum GeoGatingStatus
+    {
+        Disabled,
+        OnshoreBoundaryCheck,
+        OnshoreIsOnshore,
+        OffshoreBoundaryCheck,
+        OffshoreIsOffshore,
+        PositionTooOld
+    }
+}

@@ -1,0 +1,14 @@
+namespace Lorlerix.API.GNSSDevice
+{
+    /// <summary>
+    /// High and Low precision options.
+    /// </summary>
+    public enum Precision
+    {
+
+        High,
+        Low
+
+    }
+
+}

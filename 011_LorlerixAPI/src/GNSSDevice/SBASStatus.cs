@@ -1,0 +1,14 @@
+namespace Lorlerix.API.GNSSDevice
+{
+    /// <summary>
+    /// Enable is the default value.
+    /// </summary>
+    public enum SBASStatus
+    {
+
+        Enable,
+        Disable
+
+    }
+
+}

@@ -1,0 +1,120 @@
+using System.IO;
+using IXMETRA;
+using IXMETRA.GNSS;
+using IXMETRA.IO;
+
+namespace Lorlerix.API.ReceiverServer
+{
+    /// <summary>
+    /// This message transmits raw measurements
+    /// This message does not need a response
+    /// </summary>
+    public class BeidouMeasMessage
+    {
+        /// <summary>
+        /// raw measurement message ID
+        /// </summary>
+        public const int Ident = 31;
+
+        /// <summary>
+        /// Owned by this message; always a private instance, filled by copying, so later changes to
+        /// the caller's set do not reach it.
+        /// </summary>
+        private IBeidouMeasSet meas;
+
+        public BeidouMeasMessage()
+        {
+            meas = new BeidouMeasSet();
+        }
+
+        public BeidouMeasMessage(IBeidouMeasSet iMeas)
+        {
+            meas = new BeidouMeasSet();
+            // Copies the caller's set into the fresh instance, so the message never aliases the
+            // caller's object.
+            SetFrom(iMeas);
+        }
+
+        /// <summary>
+        /// Deep copy
+        /// </summary>
+        public BeidouMeasMessage Clone()
+        {
+            // Clone copies through the constructor, so the copy gets its own set.
+            return new BeidouMeasMessage(meas);
+        }
+
+        public void Reset()
+        {
+        }
+
+        public void SetFrom(IBeidouMeasSet iMeas)
+        {
+            meas.Copy(iMeas);
+        }
+
+        /// <summary>
+        /// Test if a telegram contains a BeidouMeas message
+        /// </summary>
+        public static bool CanDecode(Telegram tele)
+        {
+            int rxID;
+            return CanDecode(tele, out rxID);
+        }
+
+        /// <summary>
+        /// If the message is compatible with BeidouMeas, return true and include the unit ID
+        /// </summary>
+        public static bool CanDecode(Telegram tele, out int rxID)
+        {
+            // The unit ID stays -1 whenever the header does not match, so callers must check the
+            // return value before using it.
+            rxID = -1;
+            // Header field one must be the fixed vendor code 99, and field three must be this
+            // message number; field two carries the unit ID.
+            if (tele.Head.one != 99) return false;
+            if (tele.Head.three != Ident) return false;
+            rxID = tele.Head.two;
+            return true;
+        }
+
+        /// <summary>
+        /// Decode a received telegram
+        /// </summary>
+        public static BeidouMeasSet Decode(Telegram tele)
+        {
+            // read data
+            BinaryReader reader = tele.Reader;
+            BeidouMeasSet ms = new BeidouMeasSet();
+            ms.ReadFrom(reader);
+            // Runs only after the whole body is read, so the check sees the complete lists.
+            ms.AssertMeasLists();
+
+            return ms;
+        }
+
+        /// <summary>
+        /// Create a new outgoing telegram
+        /// </summary>
+        /// <param name="rxID">Receiver unit ID</param>
+        public Telegram Encode(int rxID)
+        {
+            // setup binary stream
+            Telegram tele = new Telegram(99, rxID, Ident);
+
+            // write data
+            tele.SetBody(meas);
+
+            return tele;
+        }
+
+        /// <summary>
+        /// Returns the internal set itself, not a copy; changes through it affect what Encode
+        /// sends.
+        /// </summary>
+        public IBeidouMeasSet BeidouMeasSet
+        {
+            get { return meas; }
+        }
+    }
+}
