@@ -1,0 +1,10 @@
+using Xunit;
+
+namespace Lorlerix.Tests
+{
+    public class HardwareVariantTests
+    {
+        [Fact]
+        public void Placeholder() { Assert.True(true); }
+    }
+}
