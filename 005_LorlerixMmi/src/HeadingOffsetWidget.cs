@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using IXMETRA;
 using Lorlerix.Mmi.BaseClasses;
-using Lorlerix.ResourceUtility;
 using Lorlerix.Mmi.Gnss.Config;
 
 namespace Lorlerix.Mmi

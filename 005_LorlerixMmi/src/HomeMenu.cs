@@ -80,8 +80,8 @@ namespace Lorlerix.Mmi
       HideTaskBar.Instance.Hide();
       Cursor.Hide();
 
-      Style.Instance.Day = Settings.Instance.DayStyle;
-      Backlight.Backlight.Instance.DimmerDelay = Settings.Instance.DimmerDelay;
+      Style.Instance.Day = Configuration.Settings.Instance.DayStyle;
+      Backlight.Backlight.Instance.DimmerDelay = Configuration.Settings.Instance.DimmerDelay;
 
       MmiMenu.HomeMenu = this;
       SetName("Home");
@@ -1209,7 +1209,7 @@ namespace Lorlerix.Mmi
       gnssWatchDogMonitor.WatchStatusChanged -= HandleGnssWatchDogStatusChanged;
 
       NMEACommissioningScript script = new NMEACommissioningScript();
-	  string cfgLocation = System.IO.Path.Combine(Settings.Instance.ConfigFileLocation, "OEM6");
+	  string cfgLocation = System.IO.Path.Combine(Configuration.Settings.Instance.ConfigFileLocation, "OEM6");
 	  string oem6CommScriptFile = System.IO.Path.Combine(cfgLocation, "Oem6CommissionerScript.xml");
 	  CommandScript startScript = script.LoadFromXML(oem6CommScriptFile);
 
@@ -1272,7 +1272,7 @@ namespace Lorlerix.Mmi
       CommandScript script = new CommandScript();
 
       NMEACommissioningScript commissionScript = new NMEACommissioningScript();
-      string cfgLocation = System.IO.Path.Combine(Settings.Instance.ConfigFileLocation, "OEM6");
+      string cfgLocation = System.IO.Path.Combine(Configuration.Settings.Instance.ConfigFileLocation, "OEM6");
       string mmiCommScriptFile = System.IO.Path.Combine(cfgLocation, "MmiCommissionerScript.xml");
       CommandScript startScript = commissionScript.LoadFromXML(mmiCommScriptFile);
 
@@ -1361,7 +1361,7 @@ namespace Lorlerix.Mmi
       mfCommissioner.ScriptProgress += new CommissioningProgressHandler(OnCommissioningProgress);
       mfCommissioner.CommissioningComplete += new EventHandler(OnIalaCommissioningComplete);
       NMEACommissioningScript commissionScript = new NMEACommissioningScript();
-      string cfgLocation = System.IO.Path.Combine(Settings.Instance.ConfigFileLocation, @"SBX4\IALACommissionerScript.xml");
+      string cfgLocation = System.IO.Path.Combine(Configuration.Settings.Instance.ConfigFileLocation, @"SBX4\IALACommissionerScript.xml");
       mfCommissioner.StartScript(commissionScript.LoadFromXML(cfgLocation));
       buttonMf.RegularBitmap = yellowButton;
       buttonMf.SelectedBitmap = yellowButton;
@@ -1391,7 +1391,7 @@ namespace Lorlerix.Mmi
       lbandCommissioner.CommissioningComplete += OnLBandCommissioningComplete;
 
       NMEACommissioningScript commissionScript = new NMEACommissioningScript();
-      string cfgLocation = System.IO.Path.Combine(Settings.Instance.ConfigFileLocation, @"LBR1\LBandCommissionerScript.xml");
+      string cfgLocation = System.IO.Path.Combine(Configuration.Settings.Instance.ConfigFileLocation, @"LBR1\LBandCommissionerScript.xml");
       lbandCommissioner.StartScript(commissionScript.LoadFromXML(cfgLocation));
 
       buttonLband.RegularBitmap = yellowButton;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using Lorlerix.Mmi.BaseClasses;
-using LD5_CommonTypes;
 using System.Windows.Forms.VisualStyles;
 
 namespace Lorlerix.Mmi

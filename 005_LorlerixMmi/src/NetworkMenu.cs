@@ -4,10 +4,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Resources;
 using System.Reflection;
-using IXMETRA.Timer;
-using IXMETRA.Menu;
+using static IXMETRA.Timer;
 using Lorlerix.Mmi.Network;
-using IXMETRA.Specialized.Xml;
 using Lorlerix.Mmi.BaseClasses;
 
 namespace Lorlerix.Mmi

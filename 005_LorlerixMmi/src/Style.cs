@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 using Lorlerix.Mmi.BaseClasses;
 
-using Resource = Lorlerix.ResourceUtility;
 
 namespace Lorlerix.Mmi
 {

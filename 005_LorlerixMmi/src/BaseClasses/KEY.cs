@@ -7,6 +7,7 @@ namespace Lorlerix.Mmi.BaseClasses
     public enum KEY : byte
     {
         OK = 13,
+        ENTER = OK,
         UP = 38,
         DOWN = 40,
         LEFT = 37,

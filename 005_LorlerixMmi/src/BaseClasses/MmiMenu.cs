@@ -3,9 +3,6 @@ using System.Drawing;
 using System.Resources;
 using System.Globalization;
 using System.Windows.Forms;
-
-using IXMETRA.Compact.Common;
-
 namespace Lorlerix.Mmi.BaseClasses
 {
   /// <summary>

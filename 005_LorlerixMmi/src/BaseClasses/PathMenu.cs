@@ -7,16 +7,8 @@ using System.Reflection;
 using Lorlerix.API;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.Mmi.Proxies;
-using Lorlerix.Logger;
 using Lorlerix.LD5.Common;
-using Lorlerix.LD5.Configuration;
-
-using IXMETRA.Timer;
-using IXMETRA.Data.Coord;
-using IXMETRA.TidsVop;
-
-
-
+using static IXMETRA.Timer;
 namespace Lorlerix.Mmi.BaseClasses
 {
 	/// <summary>
@@ -777,7 +769,7 @@ namespace Lorlerix.Mmi.BaseClasses
 		/// </summary>
 		internal void SendKeyPress(KEY keyPress)
 		{
-			this.MenuKeyDown(this,new KeyEventArgs(keyPress));
+			this.MenuKeyDown(this,new KeyEventArgs((Keys)keyPress));
 		}
 		#endregion
 

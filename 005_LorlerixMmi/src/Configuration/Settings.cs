@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Lorlerix.API.LD5EmbeddedServices;
 using Lorlerix.API.Tools;
 using Lorlerix.Mmi.Configuration.Iala;
 using Lorlerix.Mmi.GPIO;

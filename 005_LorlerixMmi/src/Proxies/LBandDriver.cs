@@ -5,14 +5,9 @@ using Lorlerix.API.Device;
 using Lorlerix.API;
 using Lorlerix.API.CorrectionDevice;
 using IXMETRA.IO;
-using Lorlerix.API.ROC;
-using Lorlerix.API.Logger;
 using Lorlerix.Device.SeptentrioLBR1;
-using Lorlerix.API.Equipment;
 using Lorlerix.Mmi.Configuration.LBand;
-using Lorlerix.Mmi.Configuration.General;
 using Lorlerix.Mmi.BaseClasses;
-using Lorlerix.API.Header;
 using Lorlerix.Mmi.Configuration;
 
 namespace Lorlerix.Mmi.Proxies

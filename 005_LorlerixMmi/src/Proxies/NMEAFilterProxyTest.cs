@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using IXMETRA.Compact;
-
 namespace Lorlerix.Mmi.Proxies
 {
     /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lorlerix.API.Device;
 using Lorlerix.API.GNSSDevice;
-using Lorlerix.Mmi.Options;
-
 namespace Lorlerix.Mmi.Proxies
 {
     /// <summary>

@@ -9,6 +9,7 @@ namespace Lorlerix.Mmi.Proxies
     using IXMETRA.GNSS;
     using IXMETRA.IO;
     using IXMETRA.IO.RTCM;
+    using RTCM = IXMETRA.IO.RTCM;
 
     /// <summary>
     /// RtcmStreamMergeDriver

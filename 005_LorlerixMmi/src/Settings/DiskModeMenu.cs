@@ -4,8 +4,6 @@ using System.Resources;
 using System.Windows.Forms;
 using Lorlerix.Mmi.BaseClasses;
 using Microsoft.Win32;
-using IXMETRA.Compact;
-
 namespace Lorlerix.Mmi.Settings
 {
     public class DiskModeMenu : PathMenu

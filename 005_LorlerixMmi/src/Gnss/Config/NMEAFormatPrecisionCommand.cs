@@ -1,8 +1,6 @@
 using System;
 using Lorlerix.Mmi.BaseClasses;
 using Lorlerix.Mmi.Proxies;
-using IXMETRA.Compact;
-
 namespace Lorlerix.Mmi.Gnss.Config
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Lorlerix.Mmi.BaseClasses;
-using IXMETRA.Compact;
 using Lorlerix.Mmi.Proxies;
 using System.Collections.Generic;
 

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using Lorlerix.Mmi.Proxies;
 using Lorlerix.Mmi.BaseClasses;
 using IXMETRA;
-using Lorlerix.Mmi.Support;
-using Lorlerix.Mmi.Base;
-
 namespace Lorlerix.Mmi.Iala.Config
 {
     /// <summary>

@@ -1,14 +1,12 @@
 using System.Windows.Forms;
 using System.Resources;
 using System.Reflection;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API;
-using Lorlerix.API.GNSS.Constants;
 using Lorlerix.Mmi.BaseClasses;
 using Lorlerix.Mmi.Proxies;
 using System;
 using Lorlerix.API.Device;
-using Lorlerix.Mmi.Status;
 using Lorlerix.API.CorrectionDevice;
 
 namespace Lorlerix.Mmi.Iala.Status

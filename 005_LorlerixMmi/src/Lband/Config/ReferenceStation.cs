@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Resources;
 using System.Reflection;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.Mmi.BaseClasses;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.Mmi.Proxies;

@@ -7,8 +7,6 @@ using System.Reflection;
 using Lorlerix.Mmi.BaseClasses;
 using Lorlerix.Mmi.Proxies;
 using Lorlerix.Mmi.Settings;
-using Lorlerix.Utility;
-
 namespace Lorlerix.Mmi.Settings.AdminMode
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lorlerix.API.Logging;
 using Lorlerix.API.GNSSDevice;
-using Lorlerix.Compact.APISupport;
 using IXMETRA;
 using Lorlerix.Mmi.BaseClasses;
 using Lorlerix.Mmi.Proxies;

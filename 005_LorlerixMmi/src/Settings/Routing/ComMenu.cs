@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Lorlerix.API;
 using Lorlerix.Mmi.BaseClasses;
-using Lorlerix.Mmi.BaseMenus;
 using Lorlerix.Mmi.Configuration;
 using Lorlerix.Mmi.Configuration.GNSS;
 using Lorlerix.Mmi.Configuration.Iala;
@@ -12,9 +11,6 @@ using Lorlerix.Mmi.Proxies;
 using Lorlerix.Mmi.Settings.Routing;
 using Lorlerix.API.Logging;
 using Lorlerix.LD5.Common;
-using Lorlerix.API.NetConfigControl;
-using Lorlerix.Mmi.Common.Common;
-
 namespace Lorlerix.Mmi.Settings.Routing
 {
 	/// <summary>

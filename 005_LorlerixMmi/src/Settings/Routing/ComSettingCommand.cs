@@ -1,6 +1,5 @@
 using System;
 using Lorlerix.API.Logging;
-using Lorlerix.API.NetConfigControl;
 using IXMETRA;
 using Lorlerix.LD5.Common;
 using Lorlerix.Mmi.BaseClasses;

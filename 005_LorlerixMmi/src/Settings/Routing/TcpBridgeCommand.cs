@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lorlerix.API.IO;
-using Lorlerix.API.NetConfigControl;
 using IXMETRA;
 using Lorlerix.Mmi.BaseClasses;
 using Lorlerix.Mmi.Proxies;
