@@ -4,6 +4,8 @@ using System.IO;
 using System.Reflection;
 using System.Diagnostics;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Lorlerix.Tests")]
+
 namespace Install {
     static class Program {
 		[MTAThread]

@@ -178,10 +178,10 @@ namespace Install
                     foreach (string dir in GetDirectoriesRecursively(CurrentDirectory, "*"))
                     {
                         // Relative path by text replacement. For example "C:\src\a\b" with source
-                        // "C:\src" gives "\a\b", trimmed to "a\b". This relies on the walked paths
+                        // "C:\src" gives "\a\b", trimmed to "a\b" (either separator). This relies on the walked paths
                         // starting with the source text exactly.
                         string relative = dir.Replace(CurrentDirectory, "");
-                        relative = relative.TrimStart('\\');
+                        relative = relative.TrimStart('\\', '/');
                         string absolute = Path.Combine(destFullPath, relative);
                         // Directories are created before files are copied, so every file's parent
                         // already exists.
@@ -191,7 +191,7 @@ namespace Install
                     foreach (string file in GetFilesRecursively(CurrentDirectory, "*"))
                     {
                         string relative = file.Replace(CurrentDirectory, "");
-                        relative = relative.TrimStart('\\');
+                        relative = relative.TrimStart('\\', '/');
                         string absolute = Path.Combine(destFullPath, relative);
                         File.Copy(file, absolute, true);
                     }
