@@ -62,7 +62,9 @@ namespace Updater
 
                 //execute the path of the application launcher
                 ProcessStartInfo procStartInfoLauncher = new ProcessStartInfo();
-                procStartInfoLauncher.FileName = args[2];
+                // Mono does not map a device path such as \Application\Lorlerix\Launcher.exe to a
+                // file without the shell, so the path is given this system's separators.
+                procStartInfoLauncher.FileName = args[2].Replace('\\', Path.DirectorySeparatorChar);
                 procStartInfoLauncher.Arguments = string.Empty;
                 procStartInfoLauncher.UseShellExecute = false;
                 try
@@ -103,7 +105,7 @@ namespace Updater
                 ProcessStartInfo procStartInfoLauncher = new ProcessStartInfo();
                 // The launcher path is fixed here, unlike the new updater, which takes it from
                 // args[2].
-                procStartInfoLauncher.FileName = "\\Application\\Launcher.exe";
+                procStartInfoLauncher.FileName = "\\Application\\Launcher.exe".Replace('\\', Path.DirectorySeparatorChar);
                 procStartInfoLauncher.Arguments = string.Empty;
                 procStartInfoLauncher.UseShellExecute = false;
                 try

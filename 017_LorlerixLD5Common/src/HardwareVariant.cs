@@ -14,7 +14,24 @@ namespace Lorlerix.LD5.Common
         MFBeacon,
         Enhanced_Mod1,
         MFBeacon_Mod1,
-        MFBeacon_Mod2
+        MFBeacon_Mod2,
+        Beacon,
+        MF,
+        MFE,
+        LD3,
+        LD3REF,
+        LD520D,
+        LD524E,
+        LD524HR,
+        Lband,
+        Lbr1Only,
+        Receiver,
+        SingleSeptentrio,
+        StandardGNSSBasic,
+        StandardGNSSStatus,
+        StandardIALABasic,
+        StandardIALAStatus,
+        StandardLBandStatus
     }
 
     //enum that represents gnss cards
