@@ -30,7 +30,7 @@ namespace IXMETRA
 	    T Create(Config config);
 	}
 
-	public delegate T Creator<T>();
+	// Creator<T> stands in Factory.cs.
 	
 	/// <summary>
 	/// Clone returns T here; ICloneable.Clone still returns object.

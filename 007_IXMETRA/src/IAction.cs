@@ -3,15 +3,7 @@ using System;
 namespace IXMETRA
 {
 
-    /// <summary>
-    /// Delegates for actions with zero, one or two arguments.
-    /// </summary>
-    public delegate void ActionDelegate();
-    /// <summary>
-    /// Forms with one and with two arguments.
-    /// </summary>
-    public delegate void ActionDelegate1<T>(T t);
-    public delegate void ActionDelegate2<T, U>(T t, U u);
+    // ActionDelegate, ActionDelegate1<T> and ActionDelegate2<T, U> stand in Action.cs.
 
     /// <summary>
     /// An action that can be performed or invoked.

@@ -9,5 +9,12 @@ public interface IArray<T> : System.Collections.Generic.IEnumerable<T>
     T this[int index] { get; }
 }
 
+/// <summary>
+/// An array whose elements can also be set.
+/// </summary>
+public interface IObservableArray<T> : IArray<T>
+{
+    new T this[int index] { get; set; }
+}
 
 }

@@ -33,6 +33,13 @@ public interface IFlattenable
 // Interface to generic flatteners
 //
 
+/// <summary>
+/// Untyped base of IFlattener&lt;Item&gt;, so flatteners of all types can be kept in one table.
+/// </summary>
+public interface IFlattenerBase
+{
+}
+
 public interface IFlattener<Item> : IFlattenerBase
 {
     int    ItemSize  (Item item);

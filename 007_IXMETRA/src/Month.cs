@@ -9,6 +9,7 @@ namespace IXMETRA
         /// Numbered from 1, so a value cast to int matches DateTime.Month.
         /// </summary>
         January = 1,
+        Jan     = January,
         February= 2,
         March   = 3,
         April   = 4,

@@ -162,6 +162,14 @@ namespace IXMETRA {
 		}
 
 		/// <summary>
+		/// This constructor sets up this timer with its thread at the given priority.
+		/// </summary>
+		public TimerThread(string name, TimerPriority priority, double cyclesPerSec) {
+			Init(name, 0, cyclesPerSec, false);
+			thread.Priority = (System.Threading.ThreadPriority)priority;
+		}
+
+		/// <summary>
 		/// This special constructor is used to create threads which
 		/// need the timer in their thread.  The integrated version simply
 		/// calls the run method when the Start method is called.

@@ -11,7 +11,14 @@ public enum NodeMode
     /// <summary>
     /// InOut marks a node used in both directions.
     /// </summary>
-    InOut
+    InOut,
+    /// <summary>
+    /// An input whose data is handed to the receive action as it arrives, not in Cycle.
+    /// </summary>
+    BufferPassive,
+    BothFlow = InOut,
+    OutputOnly = Output,
+    Receive = Input
 }
 
 }

@@ -188,8 +188,8 @@ namespace IXMETRA.IO
 							// to the next header.
 							BytesReader byteReader = new BytesReader(message.Data);
 							OrderedBinaryReader reader = new OrderedBinaryReader(byteReader, ByteOrder.PC);
-							ALFHeader.ControlType code = (ALFHeader.ControlType)reader.ReadInt16();
-							if (code == ALFHeader.ControlType.LiveID)
+							ALFMessage.ControlSubID code = (ALFMessage.ControlSubID)reader.ReadInt16();
+							if (code == ALFMessage.ControlSubID.LiveID)
 							{
 								return true;
 							}

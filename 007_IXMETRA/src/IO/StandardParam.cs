@@ -23,7 +23,9 @@ namespace IXMETRA.IO
 			FileReader,
 			FileWriter,
 			ALFReader,
-			External
+			External,
+			Tcp = ClientSocket,
+			TCPClient = ClientSocket
 		}
 
 		public enum BaudRates
