@@ -95,7 +95,7 @@ namespace Router
         /// <param name="text">Text to send</param>
         public void SendString(string text)
         {
-            Bytes msg = new Bytes("SendString");
+            Bytes msg = new Bytes();
             msg.Add(text);
 
             SendBytes(msg);

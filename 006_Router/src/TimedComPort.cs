@@ -80,7 +80,8 @@ namespace Router
                     int nLength = port.Read(aBytesRead, 0, nBytesRead);
                     if( nLength > 0 )
                     {
-                        recvBuffer.Length = nLength;
+                        // SetLength without zeroing: the Length setter zeroes the bytes just read.
+                        recvBuffer.SetLength(nLength, false);
                     }
                 }
             }

@@ -223,6 +223,7 @@ namespace Router.Control
 				dataBits = dataBitsArg;
 				stopBits = stopBitsArg;
 				parity = parityArg;
+				portRole = DataStreamPortRole.EXTCOM;
 				return true;
 			}
 
