@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Collections.Generic;
 
-namespace FirmwareMgr
+namespace brinetro.Modules.ApplicationList
 {	
 	internal class KeyValueList
 	{

@@ -313,8 +313,9 @@ namespace brinetro.Modules.StateMachine
       public static Boolean RunWinCEApplication(string appName, string args)
       {
           ProcessStartInfo startInfo = new ProcessStartInfo();
-          startInfo.FileName = appName;
-          startInfo.Arguments = args;
+          // device paths in the name and the arguments take this system's separator (Mono reads "\" in arguments as an escape)
+          startInfo.FileName = appName.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+          startInfo.Arguments = args.Replace('\\', System.IO.Path.DirectorySeparatorChar);
           startInfo.UseShellExecute = false;
           try
           {
@@ -434,7 +435,7 @@ namespace brinetro.Modules.StateMachine
           {
               foreach (ApplicationInfo info in applicationsInfo)
               {
-                  if(info.ApplicationProcess.HasExited)
+                  if(info.ApplicationProcess == null || info.ApplicationProcess.HasExited)
                   {
                       info.ApplicationStatus = ApplicationInfo.Status.STOPPED;
                       result = false;
@@ -458,7 +459,8 @@ namespace brinetro.Modules.StateMachine
       {
           bool result = false;
 
-          if (info.ApplicationProcess.Responding)
+          // Mono has no Responding (always false): there a process that has not exited is taken as responding
+          if (info.ApplicationProcess != null && (Type.GetType("Mono.Runtime") == null ? info.ApplicationProcess.Responding : !info.ApplicationProcess.HasExited))
           {
               result = true;
           }
