@@ -1,6 +1,5 @@
 using System.Linq;
 
-using IXMETRA.Compact;
 
 namespace IXMETRA.Coord
 {

@@ -95,11 +95,11 @@ namespace IXMETRA.Coord
         {
             // Both points are built at radius 1, so their Delta vectors are unit length and the
             // dot product is the cosine of the angle between them.
-            IXMETRA.Grid.Polar po1 = new IXMETRA.Grid.Polar(Phi, Lambda, 1);
-            IXMETRA.Grid.Polar po2 = new IXMETRA.Grid.Polar(geog.Phi, geog.Lambda, 1);
+            IXMETRA.Coord.Grid.Polar po1 = new IXMETRA.Coord.Grid.Polar(Phi, Lambda, 1);
+            IXMETRA.Coord.Grid.Polar po2 = new IXMETRA.Coord.Grid.Polar(geog.Phi, geog.Lambda, 1);
             // center of xy space
-            IXMETRA.Grid.Delta d1 = new IXMETRA.Grid.Delta(po1);
-            IXMETRA.Grid.Delta d2 = new IXMETRA.Grid.Delta(po2);
+            IXMETRA.Coord.Grid.Delta d1 = new IXMETRA.Coord.Grid.Delta(po1);
+            IXMETRA.Coord.Grid.Delta d2 = new IXMETRA.Coord.Grid.Delta(po2);
             Double dot = d1.Dot(d2);
             if (dot > 1) { dot = 1; }
             if (dot < -1) { dot = -1; }

@@ -1,4 +1,3 @@
-using IXMETRA.Compact;
 
 namespace IXMETRA.Coord
 {

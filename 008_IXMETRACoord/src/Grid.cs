@@ -971,14 +971,14 @@ namespace IXMETRA.Coord
 
 			public void GetENEllipse(Ellipse ellipse)
 			{
-				GetENEllipse(ellipse, Ellipse.Percent.NormRel);
+				GetENEllipse(ellipse, Ellipse.Percent.P1SD);
 			}
 
 
 			// String conversion - show as SD:
 			public override String ToString()
 			{
-				// The values are shown at NormPercent.One, the percentage SD.SetFrom(covar) uses.
+				// The values are shown at NormPercent.N95, the percentage SD.SetFrom(covar) uses.
 				// An invalid covariance prints zeros.
 				Grid.SD sd = new Grid.SD(this);
 				return sd.ToString();
@@ -1062,7 +1062,7 @@ namespace IXMETRA.Coord
 			// Methods:
 			public void Reset()
 			{
-				percent = Number.NormPercent.Zero;
+				percent = Number.NormPercent.N1SD;
 				east = 1.0;
 				north = 1.0;
 				height = 1.0;
@@ -1082,7 +1082,7 @@ namespace IXMETRA.Coord
 				}
 
 				// Default percentage:
-				percent = Number.NormPercent.Zero;
+				percent = Number.NormPercent.N1SD;
 
 				// Root of variances gives position sd
 				east = Number.Root(covar.eastVar);
@@ -1096,9 +1096,9 @@ namespace IXMETRA.Coord
 				eastHeightCorrel = covar.eastHeightCovar/(east*height);
 				northHeightCorrel = covar.northHeightCovar/(north*height);
 
-				// The roots above are taken as belonging to NormPercent.Zero, which is why percent
+				// The roots above are taken as belonging to NormPercent.N1SD, which is why percent
 				// is set first. SetPercent rescales them to the requested percentage and does
-				// nothing when Zero is requested.
+				// nothing when N1SD is requested.
 				SetPercent(_percent);
 				return true;
 			}
@@ -1106,7 +1106,7 @@ namespace IXMETRA.Coord
 			// Get the default percentage:
 			public bool SetFrom(Grid.Covar covar)
 			{
-				return SetFrom(covar, Number.NormPercent.One);
+				return SetFrom(covar, Number.NormPercent.N95);
 			}
 
 			// Set the SD percentage, adjusting the sds accordingly:
@@ -1146,7 +1146,7 @@ namespace IXMETRA.Coord
 
 			public void GetENEllipse(Ellipse ellipse)
 			{
-				GetENEllipse(ellipse, Ellipse.Percent.NormRel);
+				GetENEllipse(ellipse, Ellipse.Percent.P1SD);
 			}
 
 			// Encoding:

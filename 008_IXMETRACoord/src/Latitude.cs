@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using IXMETRA.Compact;
 using IXMETRA.IO;
 
 namespace IXMETRA.Coord

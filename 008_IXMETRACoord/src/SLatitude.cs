@@ -69,7 +69,6 @@ namespace IXMETRA.Coord
       if(!(obj is SLatitude)) { return false; }
 
       SLatitude other = (SLatitude)obj;
-      if((Object) null == other) { return false; }
       
       return Compare(this, other) == 0;
     }public override Int32 GetHashCode()

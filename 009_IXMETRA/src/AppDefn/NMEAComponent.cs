@@ -1,5 +1,6 @@
 using IXMETRA.IO;
 using IXMETRA.IO.NMEA;
+using Telegram = IXMETRA.IO.NMEA.Telegram;
 
 namespace IXMETRA.AppDefn {
 	namespace IO {

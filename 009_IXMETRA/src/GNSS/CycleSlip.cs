@@ -20,6 +20,14 @@ public enum CycleSlip
   /// SV lock is lost, not possible to detect whether any cycle slip might have occurred.
   /// </summary>
   PossibleSlip,
+
+  /// <summary>
+  /// Names the receiver decoders use: lock just (re)started, or lock continuous.
+  /// </summary>
+  Start = PossibleSlip,
+  UNKNOWN = PossibleSlip,
+  Continue = NoSlip,
+  KNOWN = NoSlip,
 }
 //\[end] <<<<<<<<<
 }

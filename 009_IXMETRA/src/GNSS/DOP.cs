@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using IXMETRA.IO;
-using IXMETRA.Coord.Grid;
+using static IXMETRA.Coord.Grid;
 using IXMETRA.LinearAlgebra;
 
 namespace IXMETRA.GNSS

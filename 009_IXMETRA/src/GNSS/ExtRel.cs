@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 
-using IXMETRA.Math;
-using IXMETRA.Math.Numeric;
-using IXMETRA.Math.Statistics;
 
 using IXMETRA.IO;
 using IXMETRA.IO.RTCM;

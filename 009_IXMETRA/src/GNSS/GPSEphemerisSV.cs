@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using IXMETRA.Structure;
 using IXMETRA.IO;
 
 namespace IXMETRA.GNSS

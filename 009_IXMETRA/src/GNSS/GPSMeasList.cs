@@ -1,5 +1,4 @@
 using System;
-using BRAVERO.Coordinates;
 
 namespace IXMETRA.GNSS
 {

@@ -1,5 +1,4 @@
 using System;
-using BRAVERO.Coordinates;
 using IXMETRA.IO;
 
 namespace IXMETRA.GNSS

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using IXMETRA.IO;
-using IXMETRA.Compact;
 
 namespace IXMETRA.GNSS
 {

@@ -170,6 +170,8 @@ namespace IXMETRA.GNSS
 
 		public IGPSMeasSV GetSV(int i) { return sv[i]; }
 
+		public int Find(PRN prn) { return sv.Find(prn); }
+
 		public ISVInfo<PRN> this[int i] { get { return sv[i]; } }
 
 		public GPSTime Time { get { return when; } }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using IXMETRA.Mathematics;
 using IXMETRA.IO;
 
 namespace IXMETRA.GNSS
@@ -141,6 +140,7 @@ public class GlonassMeasSet : IGlonassMeasSet
     
     public int NmrSV {get{return sv.NmrSV;}}
     public IGlonassMeasSV GetSV(int i) {return sv[i];}
+    public int Find(Slot slot) {return sv.Find(slot);}
     public ISVInfo<Slot> this[int i] {get {return sv[i];}}
 
     public GPSTime Time {get {return when;}}

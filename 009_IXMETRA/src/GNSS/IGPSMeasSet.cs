@@ -16,5 +16,9 @@ namespace IXMETRA.GNSS
         GPSTime GPSTime { get; }
         IGPSMeasList All { get; }
         IGPSMeasSVList SV { get; }
+        /// <summary>
+        /// Returns the index of the PRN in SV, or -1 if it is absent.
+        /// </summary>
+        int Find(PRN prn);
     }
 }

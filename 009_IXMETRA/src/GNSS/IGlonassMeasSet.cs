@@ -19,5 +19,9 @@ namespace IXMETRA.GNSS
         GPSTime GPSTime { get; }
         IGlonassMeasList All { get; }
         IGlonassMeasSVList SV { get; }
+        /// <summary>
+        /// Returns the index of the slot in SV, or -1 if it is absent.
+        /// </summary>
+        int Find(Slot slot);
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using IXMETRA.Coord.Grid;
 using IXMETRA.Coord;
 namespace IXMETRA.GNSS
 {

@@ -11,7 +11,6 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Resources;
-using Regular;
 using IXMETRA.IO;
 
 namespace IXMETRA.GNSS

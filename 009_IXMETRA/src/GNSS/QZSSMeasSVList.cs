@@ -11,7 +11,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Resources;
 using IXMETRA;
-using Regular;
 using IXMETRA.IO;
 
 namespace IXMETRA.GNSS

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Resources;
 using System.Text;
 using IXMETRA;
-using Regular;
 using IXMETRA.IO;
 
 namespace IXMETRA.GNSS

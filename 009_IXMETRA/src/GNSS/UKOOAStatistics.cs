@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
-using IXMETRA.Compact;
-using IXMETRA.Math;
-using IXMETRA.Math.Numeric;
-using IXMETRA.Math.Statistics;
 
 using IXMETRA.Coord;
 
@@ -339,7 +335,7 @@ namespace IXMETRA.GNSS
 		/// Description of the redidual accompanied by additional statistical
 		/// information
 		/// </summary>
-		public class Resid : IRegularClass<Resid>
+		public class Resid : IRegularClass<Resid>, IFlattenable
 		{
 			// info...
 			public Desc desc;
@@ -532,7 +528,7 @@ namespace IXMETRA.GNSS
 			}
 		}
 		
-		public class Desc : IRegularClass<Desc>
+		public class Desc : IRegularClass<Desc>, IFlattenable
 		{
 			/// <summary>
 			/// Station ID encodes the kind of observation: positive = corrected, 0 = uncorrected,
