@@ -5,9 +5,6 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Runtime.InteropServices;
 
-using CalriVan;
-using CalriVan.Devices;
-using CalriVan.UpdateInstaller;
 
 namespace Lorlerix.FirmwareMgr
 {

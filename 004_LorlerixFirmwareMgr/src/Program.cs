@@ -3,13 +3,8 @@ using System.Windows.Forms;
 using System.Diagnostics;
 
 
-using IXMETRA.Slave;
 using IXMETRA;
 
-using Lorlerix.Compact;
-using Lorlerix.Compact.API;
-using Lorlerix.Compact.Device;
-using Lorlerix.Compact.CommMgr;
 
 namespace Lorlerix.FirmwareMgr
 {
@@ -23,8 +18,8 @@ namespace Lorlerix.FirmwareMgr
 			DefaultTraceListener dtl = new DefaultTraceListener();
 			Trace.Listeners.Add(dtl);
 			string configFile = @"\Application\Lorlerix\config\FirmwareDetails.XML";
-			string manifestXmlFile = "\\Application\\Lorlerix\\firmware\\Manifest.XML";
-			string firmwareFolder = "\\Application\\Lorlerix\\firmware\\";
+			string manifestXmlFile = "\\Application\\Lorlerix\\Firmware\\Manifest.xml";
+			string firmwareFolder = "\\Application\\Lorlerix\\Firmware\\";
 			try
 			{
 				// The UI timer must run before the form is built, because device proxies register

@@ -8,9 +8,6 @@ using System.Collections.Generic;
 using IXMETRA.IO;
 using Lorlerix.FirmwareMgr.Proxies;
 using Lorlerix.API.Device;
-using Lorlerix.API.Ngp;
-using Lorlerix.Compact.Common;
-using Lorlerix.SATX.Common;
 
 namespace Lorlerix.FirmwareMgr
 {
@@ -160,6 +157,11 @@ namespace Lorlerix.FirmwareMgr
                     }
                     transmissionSucceeded = false;
                 }
+            }
+            // A transfer that could not start is over: it completes as failed, so the run moves on.
+            if (!transmissionSucceeded && UpgradeCompleted != null)
+            {
+                UpgradeCompleted(this, new UpgradeCompleteEventArgs(false));
             }
 
             return transmissionSucceeded;

@@ -1,6 +1,5 @@
 using System;
 
-using CalriVan.UpdateInstaller;
 
 namespace Lorlerix.FirmwareMgr
 {

@@ -367,7 +367,7 @@ namespace Lorlerix.FirmwareMgr
         {
             // A message is written only when its level is not above the current verbosity; None
             // turns off all output.
-            if (logVerbosity == LogVerbosity.None || (int)level > (int)logVerbosity)
+            if (logVerbosity == LogVerbosity.Silent || (int)level > (int)logVerbosity)
             {
                 return;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Threading;
 using System.Drawing;
 using System.Resources;
 using System.Reflection;
@@ -8,7 +7,6 @@ using System.Reflection;
 using Lorlerix.Mmi.BaseClasses;
 using Lorlerix.Mmi;
 using Microsoft.Win32;
-using IXMETRA;
 
 namespace Lorlerix.UsbModeMMI
 {
@@ -63,7 +61,7 @@ namespace Lorlerix.UsbModeMMI
             // This is the only button, so it is always drawn selected; Enter is handled by
             // MenuKeyDown regardless of focus.
             rebootButton.Selected = true;
-            rebootButton.TextAlign = MmiButton.Align.MiddleCenter;
+            rebootButton.TextAlign = MmiButton.Align.Centre;
             rebootButton.DrawUnselectedBorder = true;
             rebootButton.SelectedBorderWidth = 5;
             rebootButton.UnselectedBorderWidth = 2;

@@ -148,9 +148,13 @@ namespace Lorlerix.API
         /// </summary>
         public void SetStatus(UInt16 statusIn)   // Status
         {
-            // The receive time is stamped before any handler runs, so StatusUpdated handlers and
-            // the monitor see a fresh TimeSinceUpdate.
+            // The receive time and the status are stored before any handler runs, so StatusUpdated
+            // handlers (the remote stub sends Status) and the monitor see the new values.
             statusReceivedAt = Timer.Now;
+            // Status starts at -1, so the first report always counts as a change and HasStatus
+            // becomes true.
+            bool changed = status != statusIn;
+            status = statusIn;
             ValueArgs<int> args = null;
             // StatusUpdated fires on every report, even one that repeats the current value.
             // StatusChanged below fires only when the value differs, and both share a single args
@@ -160,10 +164,7 @@ namespace Lorlerix.API
                 args = new ValueArgs<int>(statusIn);
                 StatusUpdated(this, args);
             }
-            // Status starts at -1, so the first report always counts as a change and HasStatus
-            // becomes true.
-            if (status == statusIn) return;
-            status = statusIn;
+            if (!changed) return;
             if (StatusChanged != null)
             {
                 if (args == null) args = new ValueArgs<int>(statusIn);
@@ -1289,7 +1290,15 @@ namespace Lorlerix.API
             Searching,  // Looking for the start of a message
             Reading,    // In a sync point and reading a message
             Fail,       // Couldn't decode a valid message
-            NewMessage  // This was a good message
+            NewMessage, // This was a good message
+            // Names the 014 decoder returns and its parser reads; the same states as above.
+            Collecting = Searching,
+            Failed = Fail,
+            Error = Fail,
+            MessageComplete = NewMessage,
+            Complete = NewMessage,
+            NoStatus,
+            Empty = NoStatus
         }
     #endregion
     #region Construction/Destruction etc.

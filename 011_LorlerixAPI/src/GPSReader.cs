@@ -15,7 +15,8 @@ namespace Lorlerix.API
         NotSet,
         IGS,
         User,
-        Unknown
+        Unknown,
+        BesselUnknown
     };
 
     /// Represents a specific packet type encountered in a GPS stream.

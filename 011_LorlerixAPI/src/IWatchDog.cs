@@ -33,7 +33,8 @@ namespace Lorlerix.API
 
         Direct,
         NotConnected,
-        Connected
+        Connected,
+        Disconnected = NotConnected
 
     }
 

@@ -10,7 +10,12 @@ namespace Lorlerix.API
         GPSOnly,
         GPSGlonass,
         GlonassOnly,
-        MultiConst
+        MultiConst,
+        // Names used by 014.
+        GPS_BEIDOU,
+        GPS_GLONASS_BEIDOU,
+        GPS = GPSOnly,
+        GPS_GLONASS = GPSGlonass
 
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using IXMETRA;
 using IXMETRA.IO;
 using System.Xml.Serialization;
 

@@ -31,6 +31,12 @@ namespace Lorlerix.API
         /// The device is in an error condition.
         /// </summary>
 		[SuppressMessage("Microsoft.Naming", "CA1720:IdentifiersShouldNotContainTypeNames", MessageId = "error")]
-		Error
+		Error,
+
+        // Names used by 005: the same levels.
+        Nominal = Good,
+        Low = Warning,
+        High = Error,
+        Off = Disabled
 	}
 }

@@ -5,7 +5,6 @@ using IXMETRA;
 using IXMETRA.IO;
 using IXMETRA.GNSS;
 using IXMETRA.Coord;
-using IXMETRA.Geo;
 using Lorlerix.API;
 
 namespace Lorlerix.API

@@ -5,8 +5,6 @@ using IXMETRA.GNSS;
 using IXMETRA.IO;
 using Lorlerix.API;
 using Degree = IXMETRA.Degree;
-using Meter = IXMETRA.Meter;
-using MeterPerSec = IXMETRA.MeterPerSec;
 
 namespace Lorlerix.Device.VeltaVel
 {

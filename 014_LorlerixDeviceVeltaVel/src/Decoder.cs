@@ -634,7 +634,10 @@ namespace Lorlerix.Device.VeltaVel
                     // Throws when fewer than ten bytes are buffered, which is treated as "not
                     // complete yet".
                     string sub = Encoding.ASCII.GetString(buffer.Data, buffer.Length - 10, 10);
-				    return FindPrompt(sub).Success;
+                    // The prompt names the port the receiver answers on: that is the control port.
+                    Match prompt = FindPrompt(sub);
+                    if (prompt.Success) Message.ControlPort = prompt.Value.TrimEnd(']');
+				    return prompt.Success;
                 }
                 catch(Exception)
                 {

@@ -9,7 +9,7 @@ namespace Lorlerix.Device.VeltaVel
     /// Integer_NarrowLane_fix and doppler_velocity share the value 8, so a cast of 8 compares equal
     /// to both names.
     /// </summary>
-    public enum PosType
+    public enum GGAPosType
     {
         none                        = 0,         // No solution
         fixedpos                    = 1,         // Position has been fixed by the FIX POSITION command or by position averaging
@@ -51,12 +51,12 @@ namespace Lorlerix.Device.VeltaVel
         }
 
         private UInt32 entries;
-        PosType posType;
+        GGAPosType posType;
         UInt32 pppDQI;
 
         public void Zero()
         {
-            posType = PosType.none;
+            posType = GGAPosType.none;
             pppDQI = 0;
         }
 
@@ -81,13 +81,13 @@ namespace Lorlerix.Device.VeltaVel
                 entries = reader.ReadULong();
                 for (int i=0; i< entries; i++)
                 {
-                    posType = (PosType)reader.ReadULong();
+                    posType = (GGAPosType)reader.ReadULong();
                     // Any entry with no solution makes the whole message bad, but reading
                     // continues so the rest of the payload is still consumed.
-                    if (posType == PosType.none)
+                    if (posType == GGAPosType.none)
                         isGood = false;
                         
-                    if (posType == PosType.ppp)
+                    if (posType == GGAPosType.ppp)
                         pppDQI = reader.ReadULong();
                     else
                         reader.ReadULong();
@@ -102,7 +102,7 @@ namespace Lorlerix.Device.VeltaVel
             return isGood;
         }
 
-        public PosType PosType { get { return posType; } }
+        public GGAPosType PosType { get { return posType; } }
         public UInt32 DQI { get { return pppDQI; }  }
     }
 }

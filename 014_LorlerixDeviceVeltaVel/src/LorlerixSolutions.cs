@@ -296,7 +296,7 @@ namespace Lorlerix.Device.VeltaVel
 			bool beidou = false;
 			bool qzss = false;
 
-			if (solStat != API.LorlerixSolStatus.BAD)
+			if (solStat != LorlerixSolStatus.BAD)
 			{
 				Geog gDeg = new Geog();
 				gDeg.Latitude = new Latitude(Angle.FromDegrees((double)latitude));

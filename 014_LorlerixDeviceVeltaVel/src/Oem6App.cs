@@ -467,7 +467,7 @@ namespace Lorlerix.Device.VeltaVel
                     }
                     // Raised only after a successful read, so listeners never see a partially
                     // loaded almanac.
-                    controller.Observation.OnAlmanacChanged();
+                    ((Observation)controller.Observation).OnAlmanacChanged();
                 }
                 catch (Exception ex)
                 {

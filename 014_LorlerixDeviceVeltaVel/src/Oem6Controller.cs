@@ -10,7 +10,6 @@ using IXMETRA.GNSS;
 
 using Lorlerix.API;
 using Lorlerix.API.Device;
-using Lorlerix.API.DeviceController;
 using Lorlerix.API.GNSSDevice;
 using Lorlerix.API.Logging;
 using System.Net.Sockets;
@@ -60,8 +59,8 @@ namespace Lorlerix.Device.VeltaVel
         public double mypdop;
         public double myvdop;
 
-        public Heading _hdg;
-        public Heading _hdgOffset;
+        public IXMETRA.Heading _hdg;
+        public IXMETRA.Heading _hdgOffset;
         public bool _hdgValid;
 
         static private TcpClient client = null;
@@ -736,7 +735,7 @@ namespace Lorlerix.Device.VeltaVel
 
             if (nf != null)
             {
-                if (nf.Field == NMEAFORMAT.eField.GGALAT)
+                if (nf.Field == eGeoField.lat)
                 {
                     controller.UpdatePrecision((int)nf.PrecisionLat, false);
                 }

@@ -46,7 +46,7 @@ namespace Lorlerix.Device.VeltaVel {
 			{
 				// messagecount (int)
 				n+=4;
-				foreach (IMessageSupportConfig m in p)
+				foreach (IMessageSupportConfig m in (IEnumerable<IMessageSupportConfig>)p)
 				{
 					n+=m.BytesRequired;
 				}
@@ -105,7 +105,7 @@ namespace Lorlerix.Device.VeltaVel {
 			foreach (IPortConfig p in ports)
 			{
 				writer.Write (p.Count);
-				foreach (IMessageSupportConfig m in p)
+				foreach (IMessageSupportConfig m in (IEnumerable<IMessageSupportConfig>)p)
 				{
 					m.WriteTo (writer);
 				}

@@ -5,7 +5,6 @@ using IXMETRA.GNSS;
 using IXMETRA.IO;
 
 using Lorlerix.API;
-using Lorlerix.Coord;
 
 namespace Lorlerix.Device.VeltaVel {
 	/// <summary>

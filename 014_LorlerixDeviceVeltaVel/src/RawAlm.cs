@@ -6,7 +6,6 @@ using IXMETRA.GNSS;
 using IXMETRA.IO;
 
 using Lorlerix.API;
-using Lorlerix.Coord;
 
 namespace Lorlerix.Device.VeltaVel {
 	/// <summary>

@@ -3,7 +3,6 @@ using System;
 using IXMETRA.GNSS;
 
 using Lorlerix.API;
-using Lorlerix.Coord;
 
 namespace Lorlerix.Device.VeltaVel {
 	/// <summary>

@@ -29,6 +29,7 @@ namespace Lorlerix.Device.VeltaVel
         GPSL5 = 0x67,
         //
         GLOL1CA = 0x881,
+        GLOL1P = 0x882,
         GLOL2CA = 0x8A3,
         GLOL2P = 0x8A4,
         //
@@ -54,5 +55,14 @@ namespace Lorlerix.Device.VeltaVel
         /// signals apart.
         /// </summary>
         UNKNOWN = 0x29A,
+    }
+
+    /// <summary>
+    /// Single-bit masks of a status word, bit 0 to bit 5.
+    /// </summary>
+    [System.Flags]
+    public enum Bits
+    {
+        bit0 = 1, bit1 = 2, bit2 = 4, bit3 = 8, bit4 = 16, bit5 = 32
     }
 }

@@ -233,7 +233,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 		/// <returns>A 32-bit signed integer that is equivalent to the param at index 'i' param.</returns>
 		public int GetIntParam(int i)
 		{
-			int value;
+			int value = 0;
 			string param = this.param[i];
 
 			// Rate fields may come as "baud1200"; the prefix is dropped before parsing.
@@ -242,7 +242,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 			
 			// If the parse fails, all digits are pulled out, so "x12y3" gives 123; with no digits
 			// the result is -1 when StringTo.Int leaves the value unchanged.
-			if (!StringTo.Int(param, out value))
+			if (!StringTo.Int(param, ref value))
 				return GetEmbeddedInt(param);
 			
 			return value;
@@ -255,10 +255,10 @@ namespace Lorlerix.Device.SeptentrioLBR1
 		/// <returns>A 32-bit signed integer that is equivalent to the hex param at index 'i' param.</returns>
 		public int GetHexParam(int i)
 		{
-			int value;
+			int value = 0;
 			// Returns -1 when the text is not hex, so a real value of -1 cannot be told apart from
 			// a failure.
-			if (!StringTo.Int(this.param[i], System.Globalization.NumberStyles.HexNumber, null, out value))
+			if (!StringTo.Int(this.param[i], System.Globalization.NumberStyles.HexNumber, null, ref value))
 				return -1;
 
 			return value;
@@ -266,8 +266,8 @@ namespace Lorlerix.Device.SeptentrioLBR1
 
 		public double GetDoubleParam(int i)
 		{
-			double value;
-			if (!StringTo.Double(this.param[i], out value))
+			double value = 0;
+			if (!StringTo.Double(this.param[i], ref value))
 				return -1.0;
 
 			return value;
@@ -537,7 +537,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 					sb.Append(c);
 			}
 			int param = -1;
-			StringTo.Int(sb.ToString(), out param);
+			StringTo.Int(sb.ToString(), ref param);
 			return param;
 		}
 

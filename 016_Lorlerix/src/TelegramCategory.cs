@@ -1,5 +1,3 @@
-using Thrift;
-
 namespace Lorlerix
 {
 	/// <summary>

@@ -511,7 +511,7 @@ namespace Lorlerix.Mmi.BaseClasses
         private IChannel GetUserSettings()
         {
             // populate a the user setting.
-            IChannel channelUpdate = new StdChannel(config.ChannelCollection.GetChannel(config.UpdateChannelIndex));
+            StdChannel channelUpdate = new StdChannel(config.ChannelCollection.GetChannel(config.UpdateChannelIndex));
             channelUpdate.TransmissionRate = System.Convert.ToInt32(baudOptions.SelectedOption);
             channelUpdate.Frequency = (double.Parse(DigitsWidget.Value) / config.DeviceToDisplayScale);
 

@@ -7,6 +7,18 @@ namespace Lorlerix.Mmi.BaseClasses
     /// </summary>
     public class CommandManager
     {
+        /// <summary>
+        /// IDs of the commands that are looked up by a name rather than by their own Ident: the
+        /// precision and PPP DQI commands are made under 8 and 33.
+        /// </summary>
+        public static class Id
+        {
+            public const int NMEAPrecision = 8;
+            public const int NMEAPPPDQI = 33;
+            public const int NMEARateA = 103;
+            public const int NMEARateB = 104;
+        }
+
         private static CommandManager instance;
 
         private IXMETRA.ArrayList<Command> commands;

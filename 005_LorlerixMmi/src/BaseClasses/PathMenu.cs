@@ -835,6 +835,5 @@ namespace Lorlerix.Mmi.BaseClasses
 		#endregion
 
 		public delegate string GetStringDelegate();
-        public delegate Color GetColorDelegate();
     }
 }

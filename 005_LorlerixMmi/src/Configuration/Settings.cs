@@ -10,7 +10,7 @@ namespace Lorlerix.Mmi.Configuration
     /// Holds the unit's stored defaults. Each setter calls PropertyUpdated so a changed value
     /// reaches the live settings store.
     /// </summary>
-    public class Settings : LiveSettings
+    public partial class Settings : LiveSettings
     {
         private const string cBasePath = "";
 
@@ -53,10 +53,10 @@ namespace Lorlerix.Mmi.Configuration
         private bool oemSixMCModel;
 
         /// <summary>
-        /// Built once through LiveSettings.Construct for the Mmi location. Instance returns this
-        /// shared object.
+        /// Built once, on first use of Instance, through LiveSettings.Construct for the Mmi location.
+        /// Instance returns this shared object.
         /// </summary>
-        private static Settings liveSettings = LiveSettings.Construct<Settings>(SettingsLocation.Mmi);  
+        private static Settings liveSettings;
 
         /// <summary>
         /// The constructor supplies defaults. Any value held in the live settings store is applied
@@ -296,9 +296,23 @@ namespace Lorlerix.Mmi.Configuration
         }
 
         /// <summary>
-        /// Always the same object, created in the static initializer.
+        /// Always the same object, built on first use.
         /// </summary>
-        public static Settings Instance { get { return liveSettings; } }
+        public static Settings Instance
+        {
+            get
+            {
+                // SettingsLocation's static fields read Instance, so SettingsLocation is set up
+                // first; if that already built the settings, they are not built twice.
+                if (liveSettings == null)
+                {
+                    SettingsLocation location = SettingsLocation.Mmi;
+                    if (liveSettings == null)
+                        liveSettings = LiveSettings.Construct<Settings>(location);
+                }
+                return liveSettings;
+            }
+        }
 
         #region Reg Key getters and setters
         /// <summary>

@@ -39,6 +39,7 @@ namespace Lorlerix.Mmi.Proxies
     {
         Mode1 = 2,
         Nominal = 5,
+        Mode2 = 5,
     }
 
     internal enum StatusCode

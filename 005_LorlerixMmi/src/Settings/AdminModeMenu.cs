@@ -75,7 +75,7 @@ namespace Lorlerix.Mmi.Settings
 
         private void SetButtons()
         {
-            OperatingMode opMode = Configuration.Settings.Instance.OperatingMode;
+            Configuration.Settings.LD5Mode opMode = Configuration.Settings.Instance.OperatingMode;
 
             // Five buttons are used, so the sixth and seventh stay hidden and navigation wraps
             // after button 4.

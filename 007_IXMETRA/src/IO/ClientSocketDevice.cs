@@ -317,11 +317,9 @@ namespace IXMETRA.IO
                 try
                 {
                     //Check to see if bytes are available.			If non-zero, read them.
-                    byte[] bytesAvailable = new byte[4];
-                    // FIONREAD asks how many bytes can be read without blocking, so the Receive
-                    // below never waits.
-                    socket.IOControl((int)IOControlCode.DataToRead, null, bytesAvailable);  // For Windows
-                    int bytesInPort = BitConverter.ToInt32(bytesAvailable, 0);
+                    // Available (FIONREAD) tells how many bytes can be read without blocking, so the
+                    // Receive below never waits.
+                    int bytesInPort = socket.Available;
 
                     if (bytesInPort > 0)
                     {
@@ -347,9 +345,6 @@ namespace IXMETRA.IO
                     {
                         Cycle = false;
                     }
-                    // Counts every pass, including failed ones, so repeated exceptions also end
-                    // the loop after 26 tries.
-                    if (++ExceptCount > Attempts) Cycle = false;   // Out of the circular loop if we have checked enough times.
                 }
                 catch (SocketException e)
                 {
@@ -361,6 +356,9 @@ namespace IXMETRA.IO
                     System.Diagnostics.Debug.WriteLine("Server socket receive error 2: " + e.Message);
                     BytesReceivied = 0;
                 }
+                // Counts every pass, including failed ones, so repeated exceptions also end
+                // the loop after 26 tries.
+                if (++ExceptCount > Attempts) Cycle = false;   // Out of the circular loop if we have checked enough times.
             } // while (Cycle)
 
             return BytesWereReceived;

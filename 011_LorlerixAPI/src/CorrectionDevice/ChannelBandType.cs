@@ -10,7 +10,8 @@ namespace Lorlerix.API.CorrectionDevice
         HF,
         MF,
         LBand,
-        UHF
+        UHF,
+        MediumFrequency = MF
 
     }
 

@@ -7,6 +7,10 @@ namespace Lorlerix.API.CorrectionDevice
     {
         Unknown,
         Onshore,
-        Offshore
+        Offshore,
+        // Names used by 015.
+        Disabled,
+        Censor,
+        Authorisation
     }
 }

@@ -10,6 +10,14 @@ namespace Lorlerix.API.CorrectionDevice
         OnshoreIsOnshore,
         OffshoreBoundaryCheck,
         OffshoreIsOffshore,
-        PositionTooOld
+        PositionTooOld,
+        // Names used by 012 and 015.
+        None,
+        Fail,
+        Good,
+        BadCensor,
+        BadAuthorisation,
+        BadAuthorisationNoSignal,
+        ReceiverError
     }
 }

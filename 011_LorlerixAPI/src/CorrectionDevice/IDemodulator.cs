@@ -56,4 +56,9 @@ namespace Lorlerix.API.CorrectionDevice
 
     }
 
+    /// <summary>
+    /// A demodulator that can also be configured as a correction device.
+    /// </summary>
+    public interface IDemodulatorConfig : IDemodulator, ICorrectionDeviceConfig { }
+
 }

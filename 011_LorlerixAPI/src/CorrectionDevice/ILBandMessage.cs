@@ -7,4 +7,9 @@ namespace Lorlerix.API.CorrectionDevice
     /// </summary>
     public delegate void LBandMessageHandler( object sender, ILBandMessage message );
 
+    /// <summary>
+    /// A message from the L-band demodulator; the ILBand* messages extend it.
+    /// </summary>
+    public interface ILBandMessage : Lorlerix.API.Device.IMessage { }
+
 }

@@ -7,7 +7,14 @@ namespace Lorlerix.API.GNSSDevice
     {
 
         RisingEdge, 
-        FallingEdge
+        FallingEdge,
+        // Names used by 005, 012 and 014.
+        Rising = RisingEdge,
+        Low2High = RisingEdge,
+        POSITIVE = RisingEdge,
+        High2Low = FallingEdge,
+        NEGATIVE = FallingEdge,
+        Negative = FallingEdge
 
     }
 

@@ -9,7 +9,18 @@ namespace Lorlerix.API.GNSSDevice
         Unknown,
         None,
         Apex,
-        Ultra
+        Ultra,
+        // Names used by 005 and 014.
+        PPP_UNDEFINED = Unknown,
+        PPP_NONE = None,
+        PPP_FAST = Apex,
+        PPP_ULTRA = Ultra,
+        LEVELG,
+        LEVELX,
+        UltraTight,
+        Xp2,
+        Xp9,
+        eVARIPOS
 
     }
 

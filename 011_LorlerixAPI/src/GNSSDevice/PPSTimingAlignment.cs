@@ -9,7 +9,8 @@ namespace Lorlerix.API.GNSSDevice
         TimeSys,
         UTC,
         RxClock,
-        GLONASS
+        GLONASS,
+        Adjust
 
     }
 

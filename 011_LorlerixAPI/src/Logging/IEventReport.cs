@@ -17,7 +17,21 @@ namespace Lorlerix.API.Logging
         ConfigChange,
         Update,
         Information,
-        Exception
+        Exception,
+        // Names used by 005, 012, 013 and 014.
+        Error,
+        Fatal,
+        Status,
+        Run,
+        Success,
+        Minor,
+        Major,
+        Default,
+        Cleared,
+        NotSet,
+        Unknown,
+        SentDeviceMessage,
+        Info = Information
 
     }
 

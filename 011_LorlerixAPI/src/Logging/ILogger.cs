@@ -20,4 +20,9 @@ namespace Lorlerix.API.Logging
 
     }
 
+    /// <summary>
+    /// The loggers of one device, by index.
+    /// </summary>
+    public interface ILoggerSet : IXMETRA.IArray<ILogger> { }
+
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using Lorlerix.API.CorrectionDevice;
-using Lorlerix.API.CorrectionDevice.Device;
 
 using IXMETRA;
 using IXMETRA.IO; 

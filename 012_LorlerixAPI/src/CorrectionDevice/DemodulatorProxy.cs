@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 using System.Timers;
 
-using IXMETRA.Coord.Projection;
 using IXMETRA.GNSS;
 
 namespace Lorlerix.API.CorrectionDevice

@@ -32,7 +32,7 @@ namespace Lorlerix.API.CorrectionDevice
         private WatchDogStub watchDog = null;
 
         private TelegramDevice teleDevice = null;
-        private TelegramFilter filter = null; // Use filter to accept more than one type of telegram.
+        private TelegramFilter filter; // Use filter to accept more than one type of telegram.
 
         public DemodulatorStub()
         {
@@ -51,7 +51,7 @@ namespace Lorlerix.API.CorrectionDevice
 
         public void Cycle()
         {
-            double now = Timer.AgeMS;
+            double now = IXMETRA.Timer.AgeMS;
             // A negative difference means the millisecond age went backwards, for example after a
             // wrap. Sending immediately in that case stops status updates from stalling.
             if (now - lastStatusTelegramSentTime > TelegramInterval || now - lastStatusTelegramSentTime < 0)
@@ -353,7 +353,7 @@ namespace Lorlerix.API.CorrectionDevice
             // Monitoring channel 0 is started so the client gets channel data after init. It is
             // stopped automatically after 10 seconds by StopChannelMonitor.
             this.demodulator.StartChannelMonitor(0); //Make sure the active channel data are sent to client.
-            Timer.Current.SetToFireAfter(new EventHandler(StopChannelMonitor), TimeSpan.FromSeconds(10));
+            IXMETRA.Timer.Current.SetToFireAfter(new EventHandler(StopChannelMonitor), TimeSpan.FromSeconds(10));
         }
 
         private void StopChannelMonitor(object sender, EventArgs args)
@@ -383,7 +383,7 @@ namespace Lorlerix.API.CorrectionDevice
             teleDevice.SendTelegram(teleStatus);
             // The timestamp is updated only when a telegram was actually sent. Until init has
             // happened, Cycle keeps calling this method on every pass.
-            lastStatusTelegramSentTime = Timer.AgeMS;
+            lastStatusTelegramSentTime = IXMETRA.Timer.AgeMS;
         }
 
         private void SendChannelDeletedTelegram(string channelID)

@@ -31,6 +31,12 @@ namespace Lorlerix.API.CorrectionDevice
 		StationUpdate = 11,
 		StationUpdateWithStream = 12,
 		ChannelUpdate =13,
-		OperationModeUpdate = 14
+		OperationModeUpdate = 14,
+
+        // The names the proxy sends under; each is the message the stub reads.
+        SinglePointStationUpdate = StationUpdate,
+        SinglePointStationUpdateForStream = StationUpdateWithStream,
+        OperatingModeUpdate = OperationModeUpdate,
+        SetActiveChannel = ActiveChannelChanged
     }
 }

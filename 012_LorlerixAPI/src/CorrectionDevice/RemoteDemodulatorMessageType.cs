@@ -24,5 +24,15 @@ namespace Lorlerix.API.CorrectionDevice{
 		StartChannelMonitorWithIndex = 14,
 		StartChannelMonitorWithChannel = 15,
 		StopChannelMonitors = 16,
+
+        // The names the stub and the proxy send under; each is the message the other end reads.
+        InitResponse = InitData,
+        StatusUpdate = StatusValueChanged,
+        LBandMessage = LBandMessageReceived,
+        StartChannelMonitor = StartChannelMonitorWithIndex,
+        SendStationUpdate = StationUpdate,
+        SendStationUpdateWithStream = StationUpdateWithStream,
+        SendActiveChannel = ActiveChannelChanged,
+        SendChannelUpdate = ChannelUpdated,
     }
 }

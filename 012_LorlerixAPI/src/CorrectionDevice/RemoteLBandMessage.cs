@@ -531,7 +531,7 @@ namespace Lorlerix.API.CorrectionDevice
     /// <summary>
     /// Clone construction.
     /// </summary>
-    public RemoteStationList(System.Collections.Generic.ICollection<Lorlerix.API.IStation> _stations)
+    public RemoteStationList(System.Collections.Generic.ICollection<Lorlerix.API.CorrectionDevice.IStation> _stations)
     {
       stations = new System.Collections.Generic.List<StationInfo>();
 
@@ -646,7 +646,7 @@ namespace Lorlerix.API.CorrectionDevice
     /// <summary>
     /// Clone construction.
     /// </summary>
-    public RemoteStationAccess(System.Collections.Generic.ICollection<Lorlerix.API.IStation> _stations)
+    public RemoteStationAccess(System.Collections.Generic.ICollection<Lorlerix.API.CorrectionDevice.IStation> _stations)
     {
       // Without a stream ID the message is marked "unknown", the same as the default constructor.
       streamID = "unknown";
@@ -663,7 +663,7 @@ namespace Lorlerix.API.CorrectionDevice
     /// <summary>
     /// Clone construction.
     /// </summary>
-    public RemoteStationAccess(System.Collections.Generic.ICollection<Lorlerix.API.IStation> _stations, string _streamID)
+    public RemoteStationAccess(System.Collections.Generic.ICollection<Lorlerix.API.CorrectionDevice.IStation> _stations, string _streamID)
     {
       streamID = _streamID;
       stations = new System.Collections.Generic.List<StationInfo>();

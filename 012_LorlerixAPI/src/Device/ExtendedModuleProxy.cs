@@ -151,6 +151,9 @@ namespace Lorlerix.API.Device {
 				String newFirmwareVersion = reader.ReadString();
 				String newSerialNumber = reader.ReadString();
 				String newModel = reader.ReadString();
+				int validModelCount = reader.ReadInt32();
+				System.Collections.Generic.List<string> newValidModels = new System.Collections.Generic.List<string>();
+				for (int i = 0; i < validModelCount; i++) newValidModels.Add(reader.ReadString());
 
 				if (BootloaderVersion != newBootloaderVersion) BootloaderVersion = newBootloaderVersion;
 				if (DecoderVersion != newDecoderVersion) DecoderVersion = newDecoderVersion;
@@ -158,6 +161,7 @@ namespace Lorlerix.API.Device {
 				if (FirmwareVersion != newFirmwareVersion) FirmwareVersion = newFirmwareVersion;
 				if (SerialNumber != newSerialNumber) SerialNumber = newSerialNumber;
 				if (Model != newModel) Model = newModel;
+				ValidModels = newValidModels;
 
 				// Set only after every field was read, so a partial read is retried on a later
 				// stay alive.

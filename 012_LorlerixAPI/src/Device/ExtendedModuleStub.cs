@@ -71,6 +71,7 @@ namespace Lorlerix.API.Device {
 				module.FirmwareVersionChanged -= new DataUpdateHandler(this.HandleModuleInfoChanged);
 				module.SerialNumberChanged -= new DataUpdateHandler(this.HandleModuleInfoChanged);
 				module.ModelChanged -= new DataUpdateHandler(this.HandleModuleInfoChanged);
+				module.ValidModelsChanged -= new DataUpdateHandler(this.HandleModuleInfoChanged);
 			}
 
 			module = _module;
@@ -82,6 +83,7 @@ namespace Lorlerix.API.Device {
 			module.FirmwareVersionChanged += new DataUpdateHandler(this.HandleModuleInfoChanged);
 			module.SerialNumberChanged += new DataUpdateHandler(this.HandleModuleInfoChanged);
 			module.ModelChanged += new DataUpdateHandler(this.HandleModuleInfoChanged);
+			module.ValidModelsChanged += new DataUpdateHandler(this.HandleModuleInfoChanged);
 		}
 
 		private void HandleModuleInfoChanged(object sender, EventArgs e) {
@@ -147,8 +149,8 @@ namespace Lorlerix.API.Device {
 			data.Capacity = 1024;
 			BytesWriter writer = new BytesWriter(data);
 			OrderedBinaryWriter b = new OrderedBinaryWriter(writer, Telegram.Order);
-			// Same layout as ModuleStub with Model appended last. A reader expecting the shorter
-			// layout sees one extra field.
+			// Same layout as ModuleStub with Model and the valid models appended. A reader expecting the shorter
+			// layout sees extra fields.
 			b.Write(counter);
 			b.Write(module.BootloaderVersion);
 			b.Write(module.DecoderVersion);
@@ -156,6 +158,10 @@ namespace Lorlerix.API.Device {
 			b.Write(module.FirmwareVersion);
 			b.Write(module.SerialNumber);
 			b.Write(module.Model);
+			// Then the valid models: their count and each name.
+			b.Write(module.ValidModels == null ? 0 : module.ValidModels.Count);
+			if (module.ValidModels != null)
+				foreach (string validModel in module.ValidModels) b.Write(validModel);
 			b.Close();
 			telegram.Add(data);
 

@@ -327,6 +327,8 @@ namespace Lorlerix.API.Device
         private DataUpdateHandler firmwareVersionChanged = null;
         private DataUpdateHandler bootloaderVersionChanged = null;
         private DataUpdateHandler decoderVersionChanged = null;
+        private System.Collections.Generic.List<string> validModels = new System.Collections.Generic.List<string>();
+        private DataUpdateHandler validModelsChanged = null;
         private DataUpdateHandler modelChanged = null;
         #endregion
 
@@ -656,6 +658,55 @@ namespace Lorlerix.API.Device
                 {
                     handler();
                 }
+            }
+        }
+
+        /// <summary>
+        /// <para>Gets or sets the models the receiver may be switched to.</para>
+        /// </summary>
+        public System.Collections.Generic.List<string> ValidModels
+        {
+            get
+            {
+                return validModels;
+            }
+            set
+            {
+                OnValidModels(value);
+            }
+        }
+
+        /// <summary>
+        /// <para>Occurs when the ValidModels list is changed.</para>
+        /// </summary>
+        public event DataUpdateHandler ValidModelsChanged
+        {
+            add
+            {
+                this.validModelsChanged += value;
+            }
+            remove
+            {
+                this.validModelsChanged -= value;
+            }
+        }
+
+
+        protected virtual void OnValidModels(System.Collections.Generic.List<string> value)
+        {
+            // Stored and raised only when the list holds other names.
+            if (value == this.validModels || (value != null && this.validModels != null
+                && System.Linq.Enumerable.SequenceEqual(value, this.validModels)))
+            {
+                return;
+            }
+
+            this.validModels = value;
+
+            DataUpdateHandler handler = this.validModelsChanged;
+            if (handler != null)
+            {
+                handler();
             }
         }
         #endregion

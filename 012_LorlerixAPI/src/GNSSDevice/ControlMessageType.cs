@@ -24,5 +24,7 @@ namespace Lorlerix.API.GNSSDevice{
         SBASModeChange = 14,		// To change SBAS Mode
         NMEAMsgChange = 15,			// To change NMEA Message
         HeadingOffsetChange = 16,	// To change Heading Offset
+        ConstellationChannelChange = 17,	// To change the constellation channel
+        InitResponse = InitData,	// The name the stub sends InitData under
 	}
 }

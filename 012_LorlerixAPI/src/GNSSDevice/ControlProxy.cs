@@ -3,7 +3,6 @@ using IXMETRA;
 
 using Lorlerix.API;
 using Lorlerix.API.Device;
-using Lorlerix.API.Serial;
 using IXMETRA.IO;
 
 namespace Lorlerix.API.GNSSDevice
@@ -51,6 +50,7 @@ namespace Lorlerix.API.GNSSDevice
 		
 		DataItem<string> nmeaMsg;
 		DataItem<Degree> headingOffset;
+		DataItem<uint>   constellationChannel;
 		
 		/// <summary>
 		/// True only while device data is being applied, so that local change handlers do not send
@@ -124,6 +124,7 @@ namespace Lorlerix.API.GNSSDevice
 			
 			this.nmeaMsg       = new DataItem<string>();
 			this.headingOffset = new DataItem<Degree>();
+			this.constellationChannel = new DataItem<uint>();
 			
 			this.device           = new DeviceDirectProxy();
 			this.port             = new PortsProxy();
@@ -153,6 +154,7 @@ namespace Lorlerix.API.GNSSDevice
 			this.sbasMode.ValueChanged         += this.HandleSBASModeValueChanged;
 			
 			this.pppType.ValueChanged          += this.HandlePPPTypeValueChanged;
+			this.constellationChannel.ValueChanged += this.HandleConstellationChannelValueChanged;
 		}
 		
 		public bool IsInit
@@ -399,6 +401,26 @@ namespace Lorlerix.API.GNSSDevice
 		}
 		
 		/// <summary>
+		/// Same pattern, with type 17.
+		/// </summary>
+		void HandleConstellationChannelValueChanged(object sender, EventArgs e)
+		{
+			if(this.suppressEvent) return;
+			
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.ConstellationChannelChange);
+			
+			Bytes        bytes = new Bytes();
+			BytesWriter  bwriter = new BytesWriter(bytes);
+			OrderedBinaryWriter writer = new OrderedBinaryWriter(bwriter, Telegram.Order);
+			this.constellationChannel.WriteTo(writer);
+			writer.Close();
+			
+			telegram.Add(bytes);
+			
+			this.teleDevice.SendTelegram(telegram);
+		}
+		
+		/// <summary>
 		/// Sends with type 13. This writer is built without an explicit byte order.
 		/// </summary>
 		void HandlePVTModeValueChanged(object sender, EventArgs e)
@@ -615,6 +637,11 @@ namespace Lorlerix.API.GNSSDevice
 			get {return this.headingOffset;}
 		}
 		
+		public IDataItem<uint> ConstellationChannel
+		{
+			get {return this.constellationChannel;}
+		}
+		
 		IDataItem<string> IControlViewer.NmeaMsg
 		{
 			get {return this.nmeaMsg;}
@@ -711,6 +738,11 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			get {return this.sbasMode;}
 		}
+		
+		IDataItemConfig<uint>         IControl.ConstellationChannel
+		{
+			get {return this.constellationChannel;}
+		}
 
 		public TelegramDevice TelegramDevice
 		{
@@ -777,6 +809,7 @@ namespace Lorlerix.API.GNSSDevice
 				case ControlMessageType.SBASModeChange      : this.HandleSBASModeData(telegram.Body);        break;
 				case ControlMessageType.NMEAMsgChange       : this.HandleNMEAData(telegram.Body);            break;
 				case ControlMessageType.HeadingOffsetChange : this.HandleHeadingOffsetData(telegram.Body);  break;
+				case ControlMessageType.ConstellationChannelChange: this.UpdateDataItem(this.constellationChannel, new OrderedBinaryReader(new BytesReader(telegram.Body), Telegram.Order)); break;
 				// StayAlive carries no settings; it only has to be accepted without falling into
 				// another case.
 				case ControlMessageType.StayAlive           : break;
@@ -927,6 +960,8 @@ namespace Lorlerix.API.GNSSDevice
 			okay = this.UpdateDataItem(this.trackingElevMask, reader)  && okay;
 			okay = this.UpdateDataItem(this.psrElevMask, reader)       && okay;
 			okay = this.UpdateDataItem(this.pppElevMask, reader)       && okay;
+			okay = this.UpdateDataItem(this.headingOffset, reader)     && okay;
+			okay = this.UpdateDataItem(this.constellationChannel, reader) && okay;
 			
 			// If any item fails, isInit stays false, so Cycle keeps asking for the init data and a
 			// later message can complete it.

@@ -1,7 +1,6 @@
 using System;
 using IXMETRA;
 using IXMETRA.IO;
-using IXMETRA.Log;
 using Lorlerix.API;
 using Lorlerix.API.Device;
 
@@ -99,6 +98,7 @@ namespace Lorlerix.API.GNSSDevice {
 				control.ParserOutput -= new ParserBlockHandler( HandleControlParserOutput );
 				control.NmeaMsg.ValueChanged -= new EventHandler( HandleControlNMEAMsgValueChanged );
 				control.HeadOffset.ValueChanged -= new EventHandler( HandleControlHeadingOffsetChanged );
+				control.ConstellationChannel.ValueChanged -= new EventHandler( HandleControlConstellationChannelChanged );
 
 				RemoveControlPorts();
 			}
@@ -130,6 +130,7 @@ namespace Lorlerix.API.GNSSDevice {
 			control.ParserOutput += new ParserBlockHandler( HandleControlParserOutput );
 			control.NmeaMsg.ValueChanged += new EventHandler( HandleControlNMEAMsgValueChanged );
 			control.HeadOffset.ValueChanged += new EventHandler( HandleControlHeadingOffsetChanged );
+			control.ConstellationChannel.ValueChanged += new EventHandler( HandleControlConstellationChannelChanged );
 
 			device.Device = control.Device;
 
@@ -152,7 +153,7 @@ namespace Lorlerix.API.GNSSDevice {
 		/// to detach HandlePortChanged.
 		/// </summary>
 		private void RemoveControlPorts() {
-			foreach ( IPort port in control.Port ) {
+			foreach ( IPort port in (System.Collections.Generic.IEnumerable<IPort>)control.Port ) {
 				port.Changed -= new EventHandler( HandlePortChanged );
 			}
 		}
@@ -163,7 +164,7 @@ namespace Lorlerix.API.GNSSDevice {
 		/// </summary>
 		private void AddControlPorts( IPorts _ports ) {
 			ports.Ports = _ports as IPortsConfig;
-			foreach ( IPort port in ports.Ports ) {
+			foreach ( IPort port in (System.Collections.Generic.IEnumerable<IPort>)ports.Ports ) {
 				port.Changed += new EventHandler( HandlePortChanged );
 			}
 		}
@@ -467,6 +468,26 @@ namespace Lorlerix.API.GNSSDevice {
 			teleDevice.SendTelegram( telegram );
 		}
 
+		private void HandleControlConstellationChannelChanged( object sender, EventArgs e ) {
+			if ( suppressEvent ) {
+				return;
+			}
+
+			Telegram telegram = filter.Create( (int)ControlMessageType.ConstellationChannelChange );
+
+			Bytes data = new Bytes();
+			BytesWriter sink = new BytesWriter( data );
+			OrderedBinaryWriter writer = new OrderedBinaryWriter( sink, Telegram.Order );
+
+			control.ConstellationChannel.WriteTo( writer );
+
+			writer.Close();
+
+			telegram.Add( data );
+
+			teleDevice.SendTelegram( telegram );
+		}
+
 		private void HandleControlDeviceMessageSent( IMessage message ) {
 		}
 
@@ -478,7 +499,7 @@ namespace Lorlerix.API.GNSSDevice {
 
 		/// <summary>
 		/// The init response carries PPPType, SBASMode, Precision, DQI, TrackingElevMask,
-		/// PSRElevMask, PPPElevMask and HeadOffset, in that order, in one payload. The receiving
+		/// PSRElevMask, PPPElevMask, HeadOffset and ConstellationChannel, in that order, in one payload. The receiving
 		/// side must read them back in exactly this sequence, so reordering or inserting a field
 		/// changes the wire format.
 		/// </summary>
@@ -503,6 +524,7 @@ namespace Lorlerix.API.GNSSDevice {
             control.PSRElevMask.WriteTo(writer);
 			control.PPPElevMask.WriteTo( writer );
 			control.HeadOffset.WriteTo( writer );
+			control.ConstellationChannel.WriteTo( writer );
 
 			writer.Close();
 
@@ -614,6 +636,9 @@ namespace Lorlerix.API.GNSSDevice {
 						break;
 					case ControlMessageType.HeadingOffsetChange:
 						HandleHeadingOffsetData( telegram );
+						break;
+					case ControlMessageType.ConstellationChannelChange:
+						HandleConstellationChannelData( telegram );
 						break;
 				}
 			}
@@ -772,6 +797,15 @@ namespace Lorlerix.API.GNSSDevice {
 				return;
 			}
 			control.HeadOffset.Value = data.Value;
+		}
+
+		private void HandleConstellationChannelData( Telegram telegram ) {
+			OrderedBinaryReader reader = telegram.Reader;
+			DataItem<uint> data = new DataItem<uint>();
+			if ( !data.ReadFrom( reader ) ) {
+				return;
+			}
+			control.ConstellationChannel.Value = data.Value;
 		}
 
 		#endregion

@@ -14,7 +14,7 @@ namespace Lorlerix.API.GNSSDevice
 	public class ObsControlProxy : IObsControl
 	{
 		private TelegramDevice teleDevice = null;
-		private TelegramFilter filter = null;
+		private TelegramFilter filter;
 
 		public ObsControlProxy()
 		{
@@ -29,21 +29,21 @@ namespace Lorlerix.API.GNSSDevice
 		public void RequestAlmanac()
 		{
 			if(teleDevice == null) return;
-			Telegram teleSV = filter.Create((int)RemoteObsControlMessageType.RequestGPSAlmanac);
+			Telegram teleSV = filter.Create((int)ObsControlMessageType.RequestAlm);
 			teleDevice.SendTelegram(teleSV);
 		}
 
 		public void RequestEphemerides()
 		{
 			if (teleDevice == null) return;
-			Telegram teleSV = filter.Create((int)RemoteObsControlMessageType.RequestGPSEphemerides);
+			Telegram teleSV = filter.Create((int)ObsControlMessageType.RequestEphemerides);
 			teleDevice.SendTelegram(teleSV);
 		}
 
 		public void RequestGPSEphemeris(PRN prn)
 		{
 			if (teleDevice == null) return;
-			Telegram teleSV = filter.Create((int)RemoteObsControlMessageType.RequestGPSEphemeris);
+			Telegram teleSV = filter.Create((int)ObsControlMessageType.RequestGPSEphem);
 			Bytes bytes = new Bytes();
 			// The PRN is serialized into a separate buffer, and that buffer is appended to the
 			// telegram only after the writer is closed, so the payload is complete when it is
@@ -59,7 +59,7 @@ namespace Lorlerix.API.GNSSDevice
 		public void RequestGlonassEphemeris(Slot slot)
 		{
 			if (teleDevice == null) return;
-			Telegram teleSV = filter.Create((int)RemoteObsControlMessageType.RequestGlonassEphemeris);
+			Telegram teleSV = filter.Create((int)ObsControlMessageType.RequestGlonassEphem);
 			Bytes bytes = new Bytes();
 			BytesWriter stream = new BytesWriter(bytes);
 			OrderedBinaryWriter writer = new OrderedBinaryWriter(stream);

@@ -6,7 +6,7 @@ namespace Lorlerix.API.GNSSDevice
     /// <summary>
     /// A concrete PPS pulse implementation
     /// </summary>
-    public class PPSParameters : IPPSParametersConfig
+    public class PPSParameters : IPPSParametersConfig, ICloneable
     {
         /// <summary>
         /// Defaults: one pulse per second, rising edge, zero delay, adjusting alignment.

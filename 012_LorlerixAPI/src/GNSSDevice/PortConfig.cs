@@ -314,9 +314,8 @@ public class PortConfig: IPortConfig
     {
         get
         {
-            // The cast to MessageSupport fails if the list holds a MessageNotSupported
-            // placeholder, unless that type derives from MessageSupport.
-            foreach (MessageSupport ms in messages)
+            // Placeholders for unsupported messages are listed too.
+            foreach (IMessageSupportConfig ms in messages)
                 yield return ms;
         }
     }

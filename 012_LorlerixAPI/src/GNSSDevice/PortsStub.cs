@@ -153,13 +153,13 @@ namespace Lorlerix.API.GNSSDevice
     private void AddPortHandles()
     {
       if (ports == null) return;
-      foreach (IPortConfig port in ports) port.Changed += new EventHandler(HandlePortChanged);
+      foreach (IPortConfig port in (System.Collections.Generic.IEnumerable<IPortConfig>)ports) port.Changed += new EventHandler(HandlePortChanged);
     }
 
     private void RemovePortHandles()
     {
       if (ports == null) return;
-      foreach (IPortConfig port in ports) port.Changed -= new EventHandler(HandlePortChanged);
+      foreach (IPortConfig port in (System.Collections.Generic.IEnumerable<IPortConfig>)ports) port.Changed -= new EventHandler(HandlePortChanged);
     }
 
     // called by ports when any port changes, this sends the changed port configuration to the proxy

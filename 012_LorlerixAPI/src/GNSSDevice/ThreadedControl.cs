@@ -36,6 +36,7 @@ namespace Lorlerix.API.GNSSDevice
         private ThreadedDataItemConfig<string> com2BaudRate;
         private ThreadedDataItemConfig<string> nmeaMsg;
         private ThreadedDataItemConfig<Degree> headingOffset;
+        private ThreadedDataItemConfig<uint> constellationChannel;
         private ThreadedPPSParametersConfig pps;
         private ThreadedPortsConfig ports;
         private ThreadedObsControl obsControl;
@@ -91,6 +92,7 @@ namespace Lorlerix.API.GNSSDevice
             com2BaudRate = new ThreadedDataItemConfig<string>(((IControlViewer)control).COM2BaudRate, deviceTimer, localTimer);
             nmeaMsg = new ThreadedDataItemConfig<string>(control.NmeaMsg, deviceTimer, localTimer);
             headingOffset = new ThreadedDataItemConfig<Degree>(control.HeadOffset, deviceTimer, localTimer);
+            constellationChannel = new ThreadedDataItemConfig<uint>(control.ConstellationChannel, deviceTimer, localTimer);
 
         }
 
@@ -226,6 +228,10 @@ namespace Lorlerix.API.GNSSDevice
         {
             get { return headingOffset; }
         }
+        public IDataItemConfig<uint> ConstellationChannel
+        {
+            get { return constellationChannel; }
+        }
 
         /// <summary>
         /// The explicit IControlViewer members return the same proxies, seen through the read-only
@@ -343,6 +349,13 @@ namespace Lorlerix.API.GNSSDevice
             get
             {
                 return headingOffset;
+            }
+        }
+        IDataItem<uint> IControlViewer.ConstellationChannel
+        {
+            get
+            {
+                return constellationChannel;
             }
         }
     }

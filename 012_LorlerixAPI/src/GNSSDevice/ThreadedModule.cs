@@ -22,6 +22,7 @@ namespace Lorlerix.API.GNSSDevice
             firmwareVersion = module.FirmwareVersion;
             bootLoaderVersion = module.BootloaderVersion;
             model = module.Model;
+            validModels = module.ValidModels;
             
             // event handlers
             module.DisplayNameChanged       += new DataUpdateHandler(HandleModuleDisplayNameChanged);
@@ -29,6 +30,7 @@ namespace Lorlerix.API.GNSSDevice
             module.FirmwareVersionChanged   += new DataUpdateHandler(HandleModuleFirmwareVersionChanged);
             module.BootloaderVersionChanged += new DataUpdateHandler(HandleModuleBootloaderVersionChanged);
             module.ModelChanged             += new DataUpdateHandler(HandleModuleModelChanged);
+            module.ValidModelsChanged       += new DataUpdateHandler(HandleModuleValidModelsChanged);
         }
 
         private void HandleModuleDisplayNameChanged()
@@ -56,6 +58,11 @@ namespace Lorlerix.API.GNSSDevice
         private void HandleModuleModelChanged()
         {
             localThread.Call<string>(OnModelChanged, module.Model);
+        }
+
+        private void HandleModuleValidModelsChanged()
+        {
+            localThread.Call<System.Collections.Generic.List<string>>(OnValidModelsChanged, module.ValidModels);
         }
         
         /// <summary>
@@ -187,6 +194,24 @@ namespace Lorlerix.API.GNSSDevice
                 modelChanged();
         }
 
+        public System.Collections.Generic.List<string> ValidModels
+        {
+            get { return validModels; }
+        }
+
+        public event DataUpdateHandler ValidModelsChanged
+        {
+            add { validModelsChanged += value; }
+            remove { validModelsChanged -= value; }
+        }
+
+        private void OnValidModelsChanged(System.Collections.Generic.List<string> update)
+        {
+            validModels = update;
+            if (validModelsChanged != null)
+                validModelsChanged();
+        }
+
         private IOemSixModuleInformation module;
         private Timer localThread;
 
@@ -203,5 +228,7 @@ namespace Lorlerix.API.GNSSDevice
         private DataUpdateHandler bootloaderVersionChanged;
         private DataUpdateHandler decoderVersionChanged;
         private DataUpdateHandler modelChanged;
+        private System.Collections.Generic.List<string> validModels;
+        private DataUpdateHandler validModelsChanged;
     }
 }

@@ -1,7 +1,6 @@
 using System;
 
 using IXMETRA.IO;
-using IXMETRA.IO.ALFStream;
 using Type = IXMETRA.IO.ALFStream.Type;
 
 namespace Lorlerix.API.Logging
@@ -206,7 +205,7 @@ namespace Lorlerix.API.Logging
         public event TelegramHandler TelegramOut;
 
         private TelegramDevice teleDevice = null;
-        private TelegramFilter filter = null;
+        private TelegramFilter filter;
 
         private bool isStandAlone = true;
 

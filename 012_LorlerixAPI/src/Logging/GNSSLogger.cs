@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Lorlerix.API.GNSSDevice;
 using IXMETRA.IO;
-using IXMETRA.IO.Events;
 
 namespace Lorlerix.API.Logging
 {

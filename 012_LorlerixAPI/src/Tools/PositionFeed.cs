@@ -7,7 +7,6 @@ using IXMETRA.AppDefn.IO;
 using IXMETRA.Coord;
 using IXMETRA.IO;
 using IXMETRA.IO.NMEA;
-using IXMETRA.Logging;
 
 using Lorlerix.API.Logging;
 

@@ -49,7 +49,7 @@ namespace Lorlerix.API.Tools
                 {
                     // Reset per entry so a failed parse never adds a stale value.
                     stationId = -1;
-                    if (StringTo.Int(sta, out stationId))
+                    if (StringTo.Int(sta, ref stationId))
                     {
                         acceptedStations.Add(stationId);
                     }

@@ -1,3 +1,4 @@
+using IXMETRA;
 using Lorlerix.SocketComms;
 
 namespace Lorlerix.PE {

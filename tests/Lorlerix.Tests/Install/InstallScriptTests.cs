@@ -61,8 +61,8 @@ namespace Lorlerix.Tests
         {
             List<Transaction> transactions = new Loader().LoadScript(script);
             Assert.NotEmpty(transactions);
-            Utils.LogVerbosity = LogVerbosity.Detailed;
-            Utils.PrepareLog(dir, Path.GetFileNameWithoutExtension(script), script);
+            global::Install.Utils.LogVerbosity = LogVerbosity.Detailed;
+            global::Install.Utils.PrepareLog(dir, Path.GetFileNameWithoutExtension(script), script);
 
             Installer installer = new Installer();
             Installer.Result? completed = null;

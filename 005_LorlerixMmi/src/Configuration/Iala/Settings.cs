@@ -24,7 +24,7 @@ namespace Lorlerix.Mmi.Configuration.Iala
         private RunMode mode;
         private bool hasUI;
 
-        private string stationsDBPath = @"\Application\Lorlerix\Config\COMMON\stations.dat";
+        private string stationsDBPath = @"\Application\Lorlerix\config\COMMON\stations.dat";
         /// <summary>
         /// Manual MF frequency, 283.5 by default; the units are not given here.
         /// </summary>

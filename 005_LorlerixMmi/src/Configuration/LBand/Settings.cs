@@ -65,7 +65,7 @@ namespace Lorlerix.Mmi.Configuration.LBand
             // 300 seconds means a write every 5 minutes.
             writeEverySeconds = 300;
             lbr1Port = "ser1";
-            stationsDBPath = @"\Application\Lorlerix\Config\COMMON\stations.dat";
+            stationsDBPath = @"\Application\Lorlerix\config\COMMON\stations.dat";
             demoMode = false;
             // Reports the defaults as a single update once all fields are set.
             PropertyUpdated();

@@ -51,7 +51,7 @@ namespace Lorlerix.Mmi.Gnss.Config
 
             // HDT is offered only on this module with a valid licence, so the field count is 10 or
             // 11.
-            if (Proxies.GnssDriver.Instance.GNSSDevice.Module.Information.DisplayName.Contains("OEM617D") && License.Instance.isValid)
+            if (Proxies.GnssDriver.Instance.GNSSDevice.Module.DisplayName.Contains("OEM617D") && License.Instance.isValid)
             {
                 DataWidget.SetFieldNames(new string[]{"GGA", "GLL", "VTG", "ZDA", "GST", "GSA", "GSV", "GRS", "RMC", "UKOOA", "HDT"});
             }

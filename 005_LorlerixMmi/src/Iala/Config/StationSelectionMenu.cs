@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
+using Lorlerix.API;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.API.GNSSDevice;
 using Lorlerix.API.Tools;

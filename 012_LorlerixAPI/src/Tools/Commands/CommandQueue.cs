@@ -5,10 +5,8 @@ using System.Runtime.CompilerServices;
 using IXMETRA.IO;
 using Lorlerix.API.Device;
 using Lorlerix.API.GNSSDevice;
-using Lorlerix.API.Types;
 
 using IXMETRA.GNSS;
-using IXMETRA.GNSS.GPS;
 using IXMETRA.Coord;
 using Lorlerix.API.Logging;
 

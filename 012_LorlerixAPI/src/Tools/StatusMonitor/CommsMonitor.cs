@@ -10,7 +10,7 @@ namespace Lorlerix.API.Tools.StatusMonitor {
     /// The benefit of this is that it remains unaffected by errors in either
     /// the incoming data, or our processing.
 	/// </summary>
-	public class CommsMonitor: IStatusMonitorManagement { 
+	public class CommsMonitor: IStatusMonitorManagement, IDisposable { 
 
         /// <summary> Communications channel to monitor. </summary>
 		private Device device;
