@@ -1,0 +1,62 @@
+using System.Threading;
+using Lorlerix.API;
+using Lorlerix.API.CorrectionDevice;
+using Lorlerix.Device.SeptentrioLBR1;
+using Xunit;
+
+namespace Lorlerix.Tests.Devices
+{
+    // IXMETRA.Timer keeps its per-thread timers in one static table: tests that register one run one at a time.
+    [Collection("IXMETRA.Timer")]
+    public class LBandTests
+    {
+        class LBandSettings : ILBandSettings, ILoggingSettings
+        {
+            public int ControlNmr { get { return 1; } }
+            public string ControlHost { get { return "127.0.0.1"; } }
+            public string ControlPort { get; set; }
+            public string ControlLogging { get { return "false"; } }
+            public string ControlType { get { return "SEPTENTRIO"; } }
+            public double LBandErrorAge { get { return 90; } }
+            public double LBandWarningAge { get { return 60; } }
+            public string LBR1Port { get { return "ser1"; } }
+            public string LoggingPath { get { return System.IO.Path.GetTempPath(); } }
+            public double ReserveDiskSpaceGB { get { return 0; } }
+            public int WriteEverySeconds { get { return 10; } }
+        }
+
+        [Fact]
+        public void DriverReadsIdentificationBeamsAndStatusAndSelectsBeam()
+        {
+            var timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            try
+            {
+                using (var demod = new StandIn("lband/lband.py", "--serial", "3099", "--heard", "98W,IOR"))
+                {
+                    // As the menu program's L-band driver sets it up.
+                    StdLBandController.Industry.Add(new Factory());
+                    var settings = new LBandSettings { ControlPort = demod.Port.ToString() };
+                    var lbr1 = new SeptentrioLBR1(102, settings, settings, 0);
+                    lbr1.InitStandalone();
+                    timer.AddCycle((s, e) => lbr1.Cycle());
+
+                    Assert.True(StandIn.Pump(timer, () => lbr1.SerialNumber == "3099" && lbr1.ChannelCount >= 4
+                                                          && lbr1.ActiveChannel != null && lbr1.FrameSync && lbr1.SignalLock));
+                    Assert.Equal("1.3.0", lbr1.FirmwareVersion);
+                    Assert.Equal("98W", lbr1.ActiveChannel.ChannelID);
+
+                    int ior = -1;
+                    for (int i = 0; i < lbr1.ChannelCount; i++)
+                        if (lbr1.GetChannel(i).ChannelID == "IOR") ior = i;
+                    lbr1.ActiveChannel = lbr1.GetChannel(ior);
+                    Assert.True(StandIn.Pump(timer, () => lbr1.ActiveChannel != null && lbr1.ActiveChannel.ChannelID == "IOR"));
+                }
+            }
+            finally
+            {
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
+        }
+    }
+}
