@@ -77,7 +77,7 @@ namespace Lorlerix.Mmi
         /// </summary>
         public string Value
         {
-            get { return field; }
+            get { return this.field; }
         }
 
         /// <summary>

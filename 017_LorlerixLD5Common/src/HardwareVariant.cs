@@ -121,12 +121,15 @@ namespace Lorlerix.LD5.Common
                     mfPresent = true;
                     gnssPresent = true;
                     break;
+                // The menu program's variants are stored under their own names: the Standard GNSS
+                // ones have a GNSS card, the Standard IALA ones a GNSS card and a beacon receiver.
                 // Missing key, missing value or an unknown name all fall back to Basic, with
                 // neither GNSS nor beacon hardware.
                 default:
-                    configuration = HardwareConfiguration.Basic;
-                    mfPresent = false;
-                    gnssPresent = false;
+                    if (!Enum.TryParse(registryEntry, true, out configuration)) configuration = HardwareConfiguration.Basic;
+                    string name = configuration.ToString();
+                    mfPresent = name.StartsWith("StandardIALA");
+                    gnssPresent = name.StartsWith("StandardGNSS") || mfPresent;
                     break;
             }
 

@@ -23,17 +23,21 @@ namespace Lorlerix.Tests
             }
         }
 
-        [Fact]
-        public void LoadReadsStoredConfiguration()
+        [Theory]
+        [InlineData("MFBeacon_Mod1", HardwareConfiguration.MFBeacon_Mod1, true, true)]
+        [InlineData("StandardIALAStatus", HardwareConfiguration.StandardIALAStatus, true, true)]
+        [InlineData("StandardLBandStatus", HardwareConfiguration.StandardLBandStatus, false, false)]
+        [InlineData("nonsense", HardwareConfiguration.Basic, false, false)]
+        public void LoadReadsStoredConfiguration(string stored, HardwareConfiguration expected, bool mf, bool gnss)
         {
-            object before = Store("MFBeacon_Mod1");
+            object before = Store(stored);
             try
             {
                 HardwareVariant.Load();
 
-                Assert.Equal(HardwareConfiguration.MFBeacon_Mod1, HardwareVariant.Configuration);
-                Assert.True(HardwareVariant.MFPresent);
-                Assert.True(HardwareVariant.GnssPresent);
+                Assert.Equal(expected, HardwareVariant.Configuration);
+                Assert.Equal(mf, HardwareVariant.MFPresent);
+                Assert.Equal(gnss, HardwareVariant.GnssPresent);
             }
             finally
             {

@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.Threading;
+using IXMETRA.IO;
+using IChannel = Lorlerix.API.CorrectionDevice.IChannel;
+using Lorlerix.API;
+using Lorlerix.API.CorrectionDevice;
+using Lorlerix.API.Device;
+using Xunit;
+
+namespace Lorlerix.Tests.ApiTests
+{
+    [Collection("IXMETRA.Timer")]
+    public class DemodulatorLinkTests
+    {
+        // An L-band demodulator as the menu program's L-band driver hands it to its stub, with no
+        // channels.
+        class Demod : ModuleInformation, IDemodulatorConfig
+        {
+            public bool SignalLock { get; set; }
+            public bool FrameSync { get; set; }
+            public int StatusRequests;
+            public bool AccessEnabled { get { return true; } }
+            public string NewFormatCode { get { return "NF"; } }
+            public string ServiceCode { get { return "SC"; } }
+            public List<int> RTCMMessageTypes { get; } = new List<int> { 1, 3 };
+            public GeoGatingMode GeoGatingMode { get { return GeoGatingMode.Disabled; } }
+            public GeoGatingStatus GeoGatingStatus { get { return GeoGatingStatus.Good; } }
+            public ICollection<string> UserConfigurableBeams { get; } = new List<string>();
+            public ICollection<string> StreamIDs { get; } = new List<string> { "Primary" };
+            public int ChannelCount { get { return 0; } }
+            public int ActiveChannelIndex { get; set; } = -1;
+            public IChannel ActiveChannel { get; set; }
+            public string OperatingMode { get; set; } = "Normal";
+            public IWatchDog WatchDog { get; } = new WatchDogBase(true);
+            public void RequestStatusInfo() { StatusRequests++; }
+            public void RequestDemodInfo() { }
+            public void RequestAccessInfo() { }
+            public void StartStatusMonitor() { }
+            public void StopStatusMonitor() { }
+            public IChannel GetChannel(int channelIndex) { return null; }
+            public void StartChannelMonitor(int channelIndex) { }
+            public void StartChannelMonitor(IChannel channel) { }
+            public void StopChannelMonitors() { }
+            public void UpdateChannel(IChannel channel) { }
+            public IStation GetStation(string uid) { return null; }
+            public void UpdateStation(IStation station) { }
+            public void UpdateStationForStream(string streamID, IStation station) { }
+            public void SendMessage(IMessage message) { }
+            public event DataUpdateHandler SignalLockChanged, FrameSyncChanged, AccessEnabledChanged, NewFormatCodeChanged,
+                RTCMMessageTypesChanged, ServiceCodeChanged, GeoGatingModeChanged, GeoGatingStatusChanged, HardwareInfoChanged,
+                ActiveChannelChanged, OperatingModeChanged;
+            public event LBandMessageHandler LBandMessageReceived;
+            public event IndexedDataUpdateHandler ChannelChanged;
+            public event ChannelDeletedHandler ChannelDeleted;
+            public event KeyedDataUpdateHandler<string> StationChanged;
+            public event MessageHandler MessageReceived, MessageSent;
+        }
+
+        [Fact]
+        public void StatusAndRequestsCrossTheLink()
+        {
+            var timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            var ends = Link.Pair(timer);
+            int interval = DemodulatorStub.TelegramInterval;
+            DemodulatorStub.TelegramInterval = 50;
+            try
+            {
+                var demod = new Demod { SignalLock = true };
+                var stub = new DemodulatorStub { TelegramDevice = new TelegramDevice { Device = ends[0] }, Demodulator = demod };
+                timer.AddCycle((s, e) => stub.Cycle());
+                var proxy = new DemodulatorProxy { TelegramDevice = new TelegramDevice { Device = ends[1] } };
+                timer.AddCycle(proxy.Cycle);
+
+                Assert.True(Link.Pump(timer, () => proxy.IsInitialised));
+                Assert.True(proxy.SignalLock);
+                Assert.False(proxy.FrameSync);
+                Assert.Equal("SC", proxy.ServiceCode);
+                Assert.Equal(new[] { 1, 3 }, proxy.RTCMMessageTypes);
+
+                // Demodulator to client: the periodic status; client to demodulator: a request.
+                demod.FrameSync = true;
+                proxy.RequestStatusInfo();
+                Assert.True(Link.Pump(timer, () => proxy.FrameSync && demod.StatusRequests == 1));
+            }
+            finally
+            {
+                DemodulatorStub.TelegramInterval = interval;
+                foreach (var end in ends) end.Close();
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
+        }
+    }
+}
