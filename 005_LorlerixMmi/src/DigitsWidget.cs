@@ -77,7 +77,7 @@ namespace Lorlerix.Mmi
         /// </summary>
         public string Value
         {
-            get { return this.field; }
+            get { return field; }
         }
 
         /// <summary>
