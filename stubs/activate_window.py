@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Stand-in for the window manager's part in activating a window (Xvfb runs none): waits for the
-top-level window of the given title, makes it the active window (_NET_ACTIVE_WINDOW on the root
+shown top-level window of the given title, makes it the active window (_NET_ACTIVE_WINDOW on the root
 window, which Mono's Windows Forms watches and answers with Form.Activated) and prints its id.
 Needs xdotool (to find the window) and libX11.
 Use: python3 stubs/activate_window.py "Lorlerix Firmware Manager"
@@ -8,7 +8,7 @@ Use: python3 stubs/activate_window.py "Lorlerix Firmware Manager"
 import ctypes, subprocess, sys
 
 title = sys.argv[1]
-found = subprocess.run(["xdotool", "search", "--sync", "--name", "^%s$" % title],
+found = subprocess.run(["xdotool", "search", "--sync", "--onlyvisible", "--name", "^%s$" % title],
                        check=True, stdout=subprocess.PIPE, universal_newlines=True)
 window = int(found.stdout.split()[0])
 

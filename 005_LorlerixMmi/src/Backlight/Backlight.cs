@@ -49,14 +49,6 @@ namespace Lorlerix.Mmi.Backlight
             }
         }
 
-        /// <summary>
-        /// The level in use: the lowest while dimmed.
-        /// </summary>
-        public int Level
-        {
-            get { return dimmed ? MinLevel : level; }
-        }
-
         public void Increase()
         {
             level = Math.Min(MaxLevel, level + 1);

@@ -17,11 +17,6 @@ namespace Lorlerix.NBFLogger
             inputs.Add(input);
         }
 
-        public int Count
-        {
-            get { return inputs.Count; }
-        }
-
         public IEnumerator<InputConfig> GetEnumerator()
         {
             return inputs.GetEnumerator();

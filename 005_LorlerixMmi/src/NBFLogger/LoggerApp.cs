@@ -11,13 +11,7 @@ namespace Lorlerix.NBFLogger
     /// </summary>
     public class LoggerApp
     {
-        private class Input
-        {
-            public InputConfig Config;
-            public CheckedClientSocketDevice Socket;
-        }
-
-        private readonly List<Input> inputs = new List<Input>();
+        private readonly List<CheckedClientSocketDevice> inputs = new List<CheckedClientSocketDevice>();
         private readonly NBFWriter writer;
         private readonly Settings settings;
         private readonly Timer timer;
@@ -41,10 +35,8 @@ namespace Lorlerix.NBFLogger
             {
                 foreach (InputConfig inputConfig in config)
                 {
-                    Input input = new Input();
-                    input.Config = inputConfig;
-                    input.Socket = new CheckedClientSocketDevice(settings.HostName, inputConfig.Port);
-                    input.Socket.OnBytes += writer.AddStream();
+                    CheckedClientSocketDevice input = new CheckedClientSocketDevice(settings.HostName, inputConfig.Port);
+                    input.OnBytes += writer.AddStream();
                     inputs.Add(input);
                 }
             }
@@ -60,28 +52,6 @@ namespace Lorlerix.NBFLogger
         }
 
         /// <summary>
-        /// True while log files are written.
-        /// </summary>
-        public bool IsLogging
-        {
-            get { return writer.IsLogging; }
-        }
-
-        /// <summary>
-        /// Inputs being logged.
-        /// </summary>
-        public IEnumerable<InputConfig> Inputs
-        {
-            get
-            {
-                foreach (Input input in inputs)
-                {
-                    yield return input.Config;
-                }
-            }
-        }
-
-        /// <summary>
         /// Opens a log file in the log folder; false when the folder cannot be written.
         /// </summary>
         public bool StartLogging()
@@ -93,19 +63,14 @@ namespace Lorlerix.NBFLogger
             return writer.TryStartLogging();
         }
 
-        public void StopLogging()
-        {
-            writer.StopLogging();
-        }
-
         /// <summary>
         /// Reads the inputs; their data goes to the log.
         /// </summary>
         public void OnTick()
         {
-            foreach (Input input in inputs)
+            foreach (CheckedClientSocketDevice input in inputs)
             {
-                input.Socket.Cycle();
+                input.Cycle();
             }
         }
 

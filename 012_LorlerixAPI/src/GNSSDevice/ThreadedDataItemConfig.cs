@@ -12,14 +12,14 @@ namespace Lorlerix.API.GNSSDevice
     {
         /// <summary>
         /// Only this constructor subscribes to local changes, so the read-only overload never
-        /// pushes values back to the device.
+        /// pushes values back to the device. Only values set from outside (Value) go to the device.
         /// </summary>
         public ThreadedDataItemConfig(IDataItemConfig<T> _dataItem, Timer deviceTimer, Timer localTimer)
             : this((IDataItem<T>)_dataItem, deviceTimer, localTimer)
         {
             dataItemConfig  = _dataItem;  
 
-            ValueChanged += new EventHandler(HandleLocalValueChanged);
+            ChangedFromOutside += new EventHandler(HandleLocalValueChanged);
         }
 
         public ThreadedDataItemConfig(IDataItem<T> _dataItem, Timer deviceTimer, Timer localTimer)
@@ -54,12 +54,11 @@ namespace Lorlerix.API.GNSSDevice
         }
 
         /// <summary>
-        /// Goes through the public setter, which raises ValueChanged and thus queues the same value
-        /// back to the device; equal values are dropped by OnSetValue.
+        /// Raises ValueChanged only, so a value that came from the device is not sent back to it.
         /// </summary>
         private void UpdateLocalValue(T update)
         {
-            Value = update;
+            InternalSetValue(update);
         }
 
         private IDataItem<T>       dataItem;

@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using Lorlerix.API;
 using Lorlerix.API.CorrectionDevice;
@@ -25,8 +26,17 @@ namespace Lorlerix.Tests.Devices
             public int WriteEverySeconds { get { return 10; } }
         }
 
+        // In a domain of its own: the L-band industry is one per process and calls back every
+        // controller made in it, as the menu program's tests make one too.
         [Fact]
         public void DriverReadsIdentificationBeamsAndStatusAndSelectsBeam()
+        {
+            AppDomain domain = AppDomain.CreateDomain("LBand", null, AppDomain.CurrentDomain.SetupInformation);
+            try { domain.DoCallBack(ReadIdentificationBeamsAndStatusAndSelectBeam); }
+            finally { AppDomain.Unload(domain); }
+        }
+
+        static void ReadIdentificationBeamsAndStatusAndSelectBeam()
         {
             var timer = new IXMETRA.Timer();
             IXMETRA.Timer.Register(Thread.CurrentThread, timer);

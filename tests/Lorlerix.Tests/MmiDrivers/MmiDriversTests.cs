@@ -1,0 +1,542 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Lorlerix.API;
+using Lorlerix.Mmi;
+using Lorlerix.Mmi.BaseClasses;
+using Lorlerix.Tests.MmiScreens;
+using Xunit;
+
+namespace Lorlerix.Tests.MmiDrivers
+{
+    /// <summary>
+    /// The menu program with its receiver stand-ins (MmiUnit), in an application domain of its own:
+    /// its drivers (LBandDriver, GnssDriver, IalaDriver, RouterProxy) are singletons, one set a
+    /// domain, so other tests of this process may run a Home screen of their own.
+    /// </summary>
+    public sealed class DriversDomain : MarshalByRefObject
+    {
+        MmiUnit unit;
+
+        /// <summary>Runs in the new domain.</summary>
+        public void Start()
+        {
+            unit = SharedMmiUnit.Instance;
+        }
+
+        /// <summary>Runs one check of DriverChecks in the new domain; its failure as text, or null.</summary>
+        public string Run(string check)
+        {
+            try
+            {
+                typeof(DriverChecks).GetMethod(check).Invoke(new DriverChecks(unit), null);
+                return null;
+            }
+            catch (TargetInvocationException ex)
+            {
+                return ex.InnerException.ToString();
+            }
+            catch (Exception ex)
+            {
+                return ex.ToString();
+            }
+        }
+
+        public void Stop()
+        {
+            if (unit != null)
+                unit.Dispose();
+            unit = null;
+        }
+
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+    }
+
+    /// <summary>Starts the program's domain for the test class and ends its program and stand-ins.</summary>
+    public sealed class DriversFixture : IDisposable
+    {
+        public readonly DriversDomain Session;
+
+        public DriversFixture()
+        {
+            AppDomain domain = AppDomain.CreateDomain("Lorlerix.Mmi.Drivers", null, AppDomain.CurrentDomain.SetupInformation);
+            Session = (DriversDomain)domain.CreateInstanceAndUnwrap(typeof(DriversDomain).Assembly.FullName, typeof(DriversDomain).FullName);
+            Session.Start();
+        }
+
+        public void Dispose()
+        {
+            Session.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The menu program's drivers against the receiver stand-ins and the Router: through the Home
+    /// screen and the screens that use them.
+    /// </summary>
+    [Collection("Registry")]
+    public class MmiDriversTests : IClassFixture<DriversFixture>
+    {
+        readonly DriversFixture fixture;
+
+        public MmiDriversTests(DriversFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        void Check(string check)
+        {
+            string failure = fixture.Session.Run(check);
+            Assert.True(failure == null, failure);
+        }
+
+        [Fact]
+        public void PositionOfTheCardReachesHome() { Check(nameof(DriverChecks.PositionOfTheCardReachesHome)); }
+
+        [Fact]
+        public void SbasSetInItsScreenReachesTheCard() { Check(nameof(DriverChecks.SbasSetInItsScreenReachesTheCard)); }
+
+        [Fact]
+        public void ComSettingMadeInRoutingReachesTheRouter() { Check(nameof(DriverChecks.ComSettingMadeInRoutingReachesTheRouter)); }
+
+        [Fact]
+        public void AdministrationOpensOnlyWithTheUnitsPassword() { Check(nameof(DriverChecks.AdministrationOpensOnlyWithTheUnitsPassword)); }
+
+        [Fact]
+        public void NoPasswordSetOpensNothing() { Check(nameof(DriverChecks.NoPasswordSetOpensNothing)); }
+
+        [Fact]
+        public void LicenceNotMatchingTheLbandSerialIsRefused() { Check(nameof(DriverChecks.LicenceNotMatchingTheLbandSerialIsRefused)); }
+
+        [Fact]
+        public void DataLoggerStartedAtTheFirstPositionLogsItsInputs() { Check(nameof(DriverChecks.DataLoggerStartedAtTheFirstPositionLogsItsInputs)); }
+    }
+
+    /// <summary>The checks, run inside the program's domain.</summary>
+    public class DriverChecks
+    {
+        readonly MmiUnit unit;
+
+        public DriverChecks(MmiUnit unit)
+        {
+            this.unit = unit;
+            // Every check starts on the Home screen.
+            if (Top() != unit.Home)
+                Press(KEY.HOME);
+            Assert.True(unit.WaitFor(() => Top() == unit.Home), "not on Home: " + Top());
+        }
+
+        public void PositionOfTheCardReachesHome()
+        {
+            // The card holds SBAS on: Home shows corrected positions only. The GNSS stand-in
+            // reports 52° N 4.5° E by default.
+            MmiUnit.Ask(unit.GnssPort, "SBASCONTROL ENABLE", "[COM");
+            Assert.True(unit.WaitFor(() => Value(0).StartsWith("52° 00'") && Value(1).StartsWith("004° 30'"), 60),
+                "Home shows " + Value(0) + " / " + Value(1));
+        }
+
+        public void SbasSetInItsScreenReachesTheCard()
+        {
+            OpenFromHome("buttonGnss");
+            Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
+            Press(KEY.RIGHT, KEY.OK);
+            Shows<Lorlerix.Mmi.Gnss.ConfigMenu>();
+            Press(KEY.RIGHT, KEY.OK);
+            Shows<Lorlerix.Mmi.Gnss.Config.SBASConfigMenu>();
+
+            bool wasOn = Value(0) == "On";
+            Press(KEY.OK, KEY.DOWN, KEY.OK);
+            Assert.Equal(wasOn ? "Off" : "On", Value(0));
+            Press(KEY.DOWN, KEY.OK);
+
+            // SBASCONTROL log body: the first 32-bit word is 1 while SBAS is enabled.
+            DateTime end = DateTime.UtcNow.AddSeconds(20);
+            uint enabled = wasOn ? 1u : 0u;
+            while (DateTime.UtcNow < end && enabled == (wasOn ? 1u : 0u))
+            {
+                enabled = FirstBodyWord(AskBinary(unit.GnssPort, "LOG SBASCONTROLB ONCE"));
+                Thread.Sleep(200);
+            }
+            Assert.Equal(wasOn ? 0u : 1u, enabled);
+        }
+
+        public void ComSettingMadeInRoutingReachesTheRouter()
+        {
+            using (var router = new RouterHarness())
+            {
+                router.Start();
+                int stream = router.Config.LBand.Data1.Port;
+                string routingFile = Path.Combine(router.Dir, "routing.cfg");
+                var routing = new RoutingConfig();
+                var device = new DataSourceDeviceConfig();
+                device.SourceName = "LBand";
+                var source = new DataSourceIOConfig();
+                source.SocketID = stream;
+                source.DisplayName = "RTCM A";
+                source.ValidBaudRates.AddRange(new[] { 4800, 9600, 19200, 38400 });
+                device.IoSources.Add(source);
+                routing.DataSources.Add(device);
+                IXMETRA.Utility.WriteToXML(routingFile, routing);
+
+                var settings = Lorlerix.Mmi.Configuration.Settings.Instance;
+                var lband = Lorlerix.Mmi.Configuration.LBand.Settings.App;
+                string oldRouting = settings.RoutingFilePath;
+                int oldControlPort = settings.RouterControlPort, oldRtcm1 = lband.RTCM1Port;
+                try
+                {
+                    unit.OnUi(() =>
+                    {
+                        settings.RoutingFilePath = routingFile;
+                        settings.RouterControlPort = router.ControlPort;
+                        lband.RTCM1Port = stream;
+                    });
+
+                    OpenFromHome("buttonSetup");
+                    Shows<SettingsMenu>();
+                    Press(KEY.OK);
+                    Shows<Lorlerix.Mmi.Settings.RoutingMenu>();
+                    Press(KEY.OK);
+                    Shows<Lorlerix.Mmi.Settings.Routing.ComMenu>();
+                    Assert.Equal("RTCM A", Value(0));
+
+                    // Stream page: Next; line page: baud 9600 -> 19200, then Apply.
+                    Press(KEY.DOWN, KEY.OK);
+                    Assert.True(unit.WaitFor(() => Value(1) == "9600"), "baud " + Value(1));
+                    Press(KEY.DOWN, KEY.OK, KEY.DOWN, KEY.OK);
+                    Assert.Equal("19200", Value(1));
+                    Press(KEY.UP, KEY.UP, KEY.OK);
+
+                    var ttp = new RouterHarness.TtpClient(router.ControlPort);
+                    string reply = null;
+                    DateTime end = DateTime.UtcNow.AddSeconds(20);
+                    while (DateTime.UtcNow < end && (reply == null || !reply.Contains("baud19200")))
+                    {
+                        reply = ttp.Request("GetOutputStreamInfo,COM3");
+                        Thread.Sleep(200);
+                    }
+                    Assert.Contains("SerialExt, COM3, baud19200, bits8, stop1, none", reply);
+                    Assert.Contains("Bridge, " + stream + ", " + router.Config.ExtCom.ExternalComs[0].Port, reply);
+                    ttp.Dispose();
+                    Assert.True(unit.WaitFor(() => Lorlerix.Mmi.BaseClasses.CommandManager.Instance.Find(
+                        Lorlerix.Mmi.Settings.Routing.ComSettingCommand.ExternalIdent) == null), "command still waiting");
+                }
+                finally
+                {
+                    unit.OnUi(() =>
+                    {
+                        settings.RoutingFilePath = oldRouting;
+                        settings.RouterControlPort = oldControlPort;
+                        lband.RTCM1Port = oldRtcm1;
+                    });
+                }
+            }
+        }
+
+        public void AdministrationOpensOnlyWithTheUnitsPassword()
+        {
+            var settings = Lorlerix.Mmi.Configuration.Settings.Instance;
+            string old = settings.AdminPassword;
+            unit.OnUi(() => settings.AdminPassword = "ab");
+            try
+            {
+                OpenFromHome("buttonSetup");
+                Shows<SettingsMenu>();
+                Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
+                Shows<PasswordMenu>();
+
+                // "aa": refused.
+                EnterLetter(0);
+                Press(KEY.RIGHT);
+                EnterLetter(0);
+                Press(KEY.DOWN, KEY.OK);
+                Thread.Sleep(300);
+                Shows<PasswordMenu>();
+
+                // "ab": Administration.
+                Press(KEY.UP);
+                EnterLetter(1);
+                Press(KEY.DOWN, KEY.OK);
+                Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
+            }
+            finally
+            {
+                unit.OnUi(() => settings.AdminPassword = old);
+            }
+        }
+
+        public void NoPasswordSetOpensNothing()
+        {
+            var settings = Lorlerix.Mmi.Configuration.Settings.Instance;
+            string old = settings.AdminPassword;
+            unit.OnUi(() => settings.AdminPassword = null);
+            try
+            {
+                OpenFromHome("buttonSetup");
+                Shows<SettingsMenu>();
+                Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
+                Shows<PasswordMenu>();
+                Assert.False(unit.OnUi(() => Password.Instance.Passed()));
+                Press(KEY.DOWN, KEY.OK);
+                Thread.Sleep(300);
+                Shows<PasswordMenu>();
+            }
+            finally
+            {
+                unit.OnUi(() => settings.AdminPassword = old);
+            }
+        }
+
+        public void LicenceNotMatchingTheLbandSerialIsRefused()
+        {
+            var settings = Lorlerix.Mmi.Configuration.Settings.Instance;
+            string old = settings.AdminPassword;
+            unit.OnUi(() => settings.AdminPassword = "a");
+            try
+            {
+                OpenFromHome("buttonSetup");
+                Shows<SettingsMenu>();
+                Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
+                Shows<PasswordMenu>();
+                EnterLetter(0);
+                Press(KEY.DOWN, KEY.OK);
+                Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
+                Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
+                Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
+
+                // Six digits picked from the grid's first entry, then Apply.
+                for (int i = 0; i < License.NumberOfDigits; i++)
+                {
+                    Press(KEY.OK);
+                    Shows<LicenseDigitMenu>();
+                    Press(KEY.OK);
+                    Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
+                    Press(KEY.RIGHT);
+                }
+                Press(KEY.DOWN, KEY.OK);
+                Thread.Sleep(300);
+                Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
+                Assert.False(License.Instance.isValid);
+                Assert.Null(CommandManager.Instance.Find(Lorlerix.Mmi.Settings.AdminMode.LicenseCommand.Ident));
+            }
+            finally
+            {
+                unit.OnUi(() => settings.AdminPassword = old);
+            }
+        }
+
+        public void DataLoggerStartedAtTheFirstPositionLogsItsInputs()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mmi-logger-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            bool feeding = true;
+            var feeder = new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    {
+                        byte[] data = Encoding.ASCII.GetBytes("logged-input-data\r\n");
+                        while (feeding)
+                        {
+                            client.GetStream().Write(data, 0, data.Length);
+                            Thread.Sleep(100);
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            });
+            feeder.IsBackground = true;
+            feeder.Start();
+
+            // The logger's settings and its input list, as the unit keeps them.
+            var config = new Lorlerix.NBFLogger.Config();
+            config.Add(new Lorlerix.NBFLogger.InputConfig { Port = port, Mode = Lorlerix.NBFLogger.InputMode.Binary });
+            string configPath = Path.Combine(dir, "LoggerConfig.xml");
+            IXMETRA.Utility.WriteToXML(configPath, config);
+            var settings = Lorlerix.API.Tools.LiveSettings.Construct<Lorlerix.NBFLogger.Settings>(Lorlerix.Mmi.Configuration.SettingsLocation.Logger);
+            string oldConfig = settings.ConfigPath, oldLog = settings.LogPath, oldHost = settings.HostName;
+            settings.ConfigPath = configPath;
+            settings.LogPath = Path.Combine(dir, "logs");
+            settings.HostName = "127.0.0.1";
+
+            // A unit with the data logger (GNSS, status): the next position starts it.
+            SetVariant("StandardGNSSStatus");
+            try
+            {
+                string logged = null;
+                DateTime end = DateTime.UtcNow.AddSeconds(30);
+                while (DateTime.UtcNow < end && logged == null)
+                {
+                    Thread.Sleep(500);
+                    if (!Directory.Exists(settings.LogPath))
+                        continue;
+                    foreach (string file in Directory.GetFiles(settings.LogPath, "*", SearchOption.AllDirectories))
+                    {
+                        using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        using (var reader = new StreamReader(stream, Encoding.ASCII))
+                        {
+                            if (reader.ReadToEnd().Contains("logged-input-data"))
+                                logged = file;
+                        }
+                    }
+                }
+                Assert.True(logged != null, "nothing logged in " + settings.LogPath);
+            }
+            finally
+            {
+                unit.OnUi(() => Lorlerix.Mmi.Logger.App.Stop());
+                SetVariant("MFBeacon_Mod1");
+                settings.ConfigPath = oldConfig;
+                settings.LogPath = oldLog;
+                settings.HostName = oldHost;
+                feeding = false;
+                listener.Stop();
+                try { Directory.Delete(dir, true); } catch (Exception) { }
+            }
+        }
+
+        /// <summary>The hardware variant in the registry, read by the program as at its start.</summary>
+        void SetVariant(string variant)
+        {
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Lorlerix.LD5.Common.HardwareVariant.LORLERIX_REGISTRY_KEY))
+            {
+                key.SetValue("hardware_configuration", variant);
+                key.Flush();
+            }
+            unit.OnUi(() => Lorlerix.LD5.Common.HardwareVariant.Load());
+        }
+
+        /// <summary>Opens the letter grid on the selected letter and picks the letter at index.</summary>
+        void EnterLetter(int index)
+        {
+            Press(KEY.OK);
+            Shows<PasswordDigitMenu>();
+            for (int i = 0; i < index; i++)
+                Press(KEY.RIGHT);
+            Press(KEY.OK);
+            Shows<PasswordMenu>();
+        }
+
+        /// <summary>Sends a command to the card stand-in and returns its reply bytes (acknowledgement and log).</summary>
+        static byte[] AskBinary(int port, string command)
+        {
+            using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", port))
+            {
+                var stream = client.GetStream();
+                byte[] request = Encoding.ASCII.GetBytes(command + "\r\n");
+                stream.Write(request, 0, request.Length);
+                stream.ReadTimeout = 5000;
+                var answer = new MemoryStream();
+                var buffer = new byte[4096];
+                // The acknowledgement, then one frame: header length at byte 3, body length at bytes 8-9, CRC.
+                while (true)
+                {
+                    int n = stream.Read(buffer, 0, buffer.Length);
+                    if (n <= 0) break;
+                    answer.Write(buffer, 0, n);
+                    byte[] all = answer.ToArray();
+                    int frame = IndexOfSync(all);
+                    if (frame >= 0 && frame + 10 <= all.Length &&
+                        all.Length >= frame + all[frame + 3] + BitConverter.ToUInt16(all, frame + 8) + 4)
+                        break;
+                }
+                return answer.ToArray();
+            }
+        }
+
+        static int IndexOfSync(byte[] bytes)
+        {
+            for (int i = 0; i + 3 < bytes.Length; i++)
+                if (bytes[i] == 0xAA && bytes[i + 1] == 0x44 && bytes[i + 2] == 0x12)
+                    return i;
+            return -1;
+        }
+
+        /// <summary>The first 32-bit word of the body of the first binary frame in the reply.</summary>
+        static uint FirstBodyWord(byte[] bytes)
+        {
+            for (int i = 0; i + 3 < bytes.Length; i++)
+            {
+                if (bytes[i] == 0xAA && bytes[i + 1] == 0x44 && bytes[i + 2] == 0x12)
+                {
+                    int body = i + bytes[i + 3];
+                    return body + 4 <= bytes.Length ? BitConverter.ToUInt32(bytes, body) : uint.MaxValue;
+                }
+            }
+            return uint.MaxValue;
+        }
+
+        /// <summary>Moves the Home selection onto the named button once it is enabled, then OK.</summary>
+        void OpenFromHome(string button)
+        {
+            FieldInfo field = typeof(HomeMenu).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic);
+            Func<MmiButton> get = () => (MmiButton)field.GetValue(unit.Home);
+            Assert.True(unit.WaitFor(() => get().Enabled, 60), button + " not enabled");
+            for (int i = 0; i < 6 && !unit.OnUi(() => get().Selected); i++)
+                Press(KEY.RIGHT);
+            Assert.True(unit.OnUi(() => get().Selected));
+            Press(KEY.OK);
+        }
+
+        /// <summary>The screen the user sees: the one menu shown; the others are hidden.</summary>
+        MmiMenu Top()
+        {
+            return unit.OnUi(() =>
+            {
+                MmiMenu top = null;
+                foreach (Form form in Application.OpenForms)
+                    if (form is MmiMenu && form.Visible && !form.IsDisposed)
+                        top = (MmiMenu)form;
+                return top;
+            });
+        }
+
+        static readonly MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        /// <summary>Presses keys on the screen the user sees, as Form.KeyDown delivers them.</summary>
+        void Press(params KEY[] keys)
+        {
+            foreach (KEY key in keys)
+            {
+                MmiMenu top = Top();
+                unit.OnUi(() =>
+                {
+                    onKeyDown.Invoke(top, new object[] { new KeyEventArgs((Keys)key) });
+                    MmiMenu shown = null;
+                    foreach (Form form in Application.OpenForms)
+                        if (form is MmiMenu && form.Visible && !form.IsDisposed)
+                            shown = (MmiMenu)form;
+                    if (shown != null)
+                        shown.Refresh();
+                });
+            }
+        }
+
+        T Shows<T>() where T : MmiMenu
+        {
+            Assert.True(unit.WaitFor(() => Top() is T), "expected " + typeof(T).Name + ", on " + Top());
+            return (T)Top();
+        }
+
+        string Value(int index)
+        {
+            return unit.OnUi(() =>
+            {
+                DataMenu menu = (DataMenu)Top();
+                menu.Refresh();
+                return menu.DataWidget.GetFieldValue(index);
+            });
+        }
+    }
+}
