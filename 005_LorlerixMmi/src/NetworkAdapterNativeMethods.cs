@@ -19,62 +19,20 @@ namespace Lorlerix.Mmi
         public const int ErrorBufferOverflow = 111;
         public const int ErrorNoData = 232;
 
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-        private struct IP_ADDRESS_STRING
-        {
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
-            public Byte[] Address;
-        }
-
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-        private struct IP_ADDR_STRING
-        {
-            public IntPtr Next;
-            public IP_ADDRESS_STRING IpAddress;
-            public IP_ADDRESS_STRING Mask;
-            public int Context;
-        }
-
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-        private struct IP_ADAPTER_INFO
-        {
-            public IntPtr Next;
-            public int ComboIndex;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 260)]
-            public byte[] AdapterName;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 132)]
-            public byte[] AdapterDescription;
-            public uint AddressLength;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-            public byte[] Address;
-            public int Index;
-            public uint Type;
-            public uint DhcpEnabled;
-            public IntPtr CurrentIpAddress;
-            public IP_ADDR_STRING IpAddressList;
-            public IP_ADDR_STRING GatewayList;
-            public IP_ADDR_STRING DhcpServer;
-            public bool HaveWins;
-            public IP_ADDR_STRING PrimaryWinsServer;
-            public IP_ADDR_STRING SecondaryWinsServer;
-            public int LeaseObtained;
-            public int LeaseExpires;
-        }
-
         /// <summary>
         /// Writes the adapters to pAdapterInfo. When the buffer is too small, the size needed is
         /// written to pOutBufLen and ErrorBufferOverflow is returned.
         /// </summary>
         public static int GetAdaptersInfo(IntPtr pAdapterInfo, ref long pOutBufLen)
         {
-            List<IP_ADAPTER_INFO> infos = new List<IP_ADAPTER_INFO>();
+            List<NetworkAdapters.IP_ADAPTER_INFO> infos = new List<NetworkAdapters.IP_ADAPTER_INFO>();
             foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
             {
                 if (nic.NetworkInterfaceType == NetworkInterfaceType.Loopback)
                 {
                     continue;
                 }
-                IP_ADAPTER_INFO info;
+                NetworkAdapters.IP_ADAPTER_INFO info;
                 if (ReadAdapter(nic, infos.Count + 1, out info))
                 {
                     infos.Add(info);
@@ -86,7 +44,7 @@ namespace Lorlerix.Mmi
                 return ErrorNoData;
             }
 
-            int size = Marshal.SizeOf(typeof(IP_ADAPTER_INFO));
+            int size = Marshal.SizeOf(typeof(NetworkAdapters.IP_ADAPTER_INFO));
             long needed = (long)size * infos.Count;
             if (pAdapterInfo == IntPtr.Zero || pOutBufLen < needed)
             {
@@ -96,7 +54,7 @@ namespace Lorlerix.Mmi
 
             for (int i = 0; i < infos.Count; i++)
             {
-                IP_ADAPTER_INFO info = infos[i];
+                NetworkAdapters.IP_ADAPTER_INFO info = infos[i];
                 IntPtr entry = new IntPtr(pAdapterInfo.ToInt64() + (long)size * i);
                 info.Next = (i + 1 < infos.Count) ? new IntPtr(entry.ToInt64() + size) : IntPtr.Zero;
                 Marshal.StructureToPtr(info, entry, false);
@@ -104,9 +62,9 @@ namespace Lorlerix.Mmi
             return ErrorSuccess;
         }
 
-        private static bool ReadAdapter(NetworkInterface nic, int index, out IP_ADAPTER_INFO info)
+        private static bool ReadAdapter(NetworkInterface nic, int index, out NetworkAdapters.IP_ADAPTER_INFO info)
         {
-            info = new IP_ADAPTER_INFO();
+            info = new NetworkAdapters.IP_ADAPTER_INFO();
             IPInterfaceProperties properties;
             try
             {
@@ -183,9 +141,9 @@ namespace Lorlerix.Mmi
             return string.Empty;
         }
 
-        private static IP_ADDR_STRING AddrString(string address, string mask)
+        private static NetworkAdapters.IP_ADDR_STRING AddrString(string address, string mask)
         {
-            IP_ADDR_STRING s = new IP_ADDR_STRING();
+            NetworkAdapters.IP_ADDR_STRING s = new NetworkAdapters.IP_ADDR_STRING();
             s.IpAddress.Address = Text(address, 16);
             s.Mask.Address = Text(mask, 16);
             return s;

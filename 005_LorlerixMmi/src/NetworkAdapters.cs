@@ -18,7 +18,7 @@ namespace Lorlerix.Mmi
         /// marshalled size depends on their order and array lengths.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-        private struct IP_ADDRESS_STRING
+        internal struct IP_ADDRESS_STRING
         {
             /// <summary>
             /// Holds a dotted IPv4 string with its terminating NUL, at most 15 characters plus one.
@@ -27,7 +27,7 @@ namespace Lorlerix.Mmi
             public Byte[] Address;
         }
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-        private struct IP_ADDR_STRING
+        internal struct IP_ADDR_STRING
         {
             /// <summary>
             /// Links further addresses of the same adapter; only the first entry of each list is
@@ -40,7 +40,7 @@ namespace Lorlerix.Mmi
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-        private struct IP_ADAPTER_INFO
+        internal struct IP_ADAPTER_INFO
         {
             public IntPtr Next;
             public int ComboIndex;

@@ -121,7 +121,17 @@ namespace Lorlerix.FirmwareMgr.Proxies
 
         public void Cycle(object sender, EventArgs e)
         {
-            _DirectConnection.Cycle();
+            // Both the UI timer and the transmitter's own timer pump this device; the socket device
+            // reads into one shared buffer, so a cycle that finds another one running is skipped.
+            if (!System.Threading.Monitor.TryEnter(_DirectConnection)) return;
+            try
+            {
+                _DirectConnection.Cycle();
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(_DirectConnection);
+            }
         }
 
         #endregion // Timer
