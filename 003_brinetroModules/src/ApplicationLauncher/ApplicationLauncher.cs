@@ -22,7 +22,8 @@ namespace brinetro.Modules.ApplicationLauncher
             if (exists)
             {
                 ProcessStartInfo si = new ProcessStartInfo();
-                si.FileName = appInfo.Path;
+                // A device path (\Application\...) is opened here with the system's separator.
+                si.FileName = appInfo.Path.Replace('\\', Path.DirectorySeparatorChar);
 
                 Process newProcess = new Process();
                 newProcess.StartInfo = si;

@@ -169,11 +169,12 @@ namespace Lorlerix.Tests
             return path;
         }
 
-        // Keys count down, so the list's order is the reverse of the launch order.
+        // Keys count down, so the list's order is the reverse of the launch order. Paths are written
+        // as the unit's lists name them (\Application\...).
         static string List(params string[] paths)
         {
             return "<applications>" + string.Concat(paths.Select((p, i) =>
-                "<application key=\"" + (paths.Length - i) + "\">" + p + "</application>")) + "</applications>";
+                "<application key=\"" + (paths.Length - i) + "\">" + p.Replace('/', '\\') + "</application>")) + "</applications>";
         }
 
         string[] Launched()
