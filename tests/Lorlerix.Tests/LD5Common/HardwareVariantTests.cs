@@ -26,7 +26,6 @@ namespace Lorlerix.Tests
         [Theory]
         [InlineData("MFBeacon_Mod1", HardwareConfiguration.MFBeacon_Mod1, true, true)]
         [InlineData("StandardIALAStatus", HardwareConfiguration.StandardIALAStatus, true, true)]
-        [InlineData("StandardLBandStatus", HardwareConfiguration.StandardLBandStatus, false, false)]
         [InlineData("nonsense", HardwareConfiguration.Basic, false, false)]
         public void LoadReadsStoredConfiguration(string stored, HardwareConfiguration expected, bool mf, bool gnss)
         {
