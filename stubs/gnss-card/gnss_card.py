@@ -20,7 +20,9 @@ of an S5 record are checked; at the end record the status (LOG SOFTLOADSTATUSA O
 COMPLETE, the card restarts with the new version (printing its "[COM3]" prompt), or BAD_IMAGE_CRC.
 RESET restarts the card the same way.
 """
-import argparse, os, pty, select, socket, struct, time, tty
+import argparse, os, struct, sys, time
+sys.path.insert(0, os.path.dirname(os.path.dirname(os.path.abspath(__file__))))
+from serve import serve  # noqa: E402  (stubs/serve.py)
 
 GPS_EPOCH = 315964800          # 1980-01-06 in Unix seconds
 LEAP_SECONDS = 18
@@ -404,48 +406,7 @@ def main():
     a = p.parse_args()
     card = Card(a)
 
-    listeners, links = [], {}
-    for port in a.port or ([] if a.pty else [9013]):
-        s = socket.socket()
-        s.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-        s.bind((a.host, port))
-        s.listen(4)
-        listeners.append(s)
-    if a.pty:
-        master, slave = pty.openpty()
-        tty.setraw(slave)
-        if os.path.lexists(a.pty):
-            os.remove(a.pty)
-        os.symlink(os.ttyname(slave), a.pty)
-        links[master] = Link(card, master)
-    print("gnss-card ready", flush=True)
-
-    while True:
-        ready, _, _ = select.select(listeners + list(links), [], [], 0.2)
-        for r in ready:
-            if r in listeners:
-                conn, _ = r.accept()
-                conn.setsockopt(socket.IPPROTO_TCP, socket.TCP_NODELAY, 1)
-                links[conn.fileno()] = Link(card, conn.fileno(), conn)
-                continue
-            link = links[r]
-            try:
-                data = link.sock.recv(4096) if link.sock else os.read(r, 4096)
-            except OSError:
-                data = b""
-            if not data:
-                if link.sock:
-                    link.sock.close()
-                    del links[r]
-                    Link.all.remove(link)
-                continue
-            link.feed(data)
-        now = time.time()
-        for event in [e for e in card.events if e[0] <= now]:
-            card.events.remove(event)
-            event[1]()
-        for link in list(links.values()):
-            link.tick(now)
+    serve("gnss-card", card, lambda fd, sock: Link(card, fd, sock), a.port or ([] if a.pty else [9013]), a.host, a.pty, Link.all.remove)
 
 
 if __name__ == "__main__":

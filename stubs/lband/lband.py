@@ -20,7 +20,9 @@ may be given more than once) or, with --pty NAME, on a pseudo-terminal linked at
 exeResetReceiver restarts it through its boot loader, which also takes a firmware image
 (see BootLoader below); lstInternalFile,Identification answers like lif,Identification.
 """
-import argparse, copy, os, pty, select, socket, struct, time, tty, zlib
+import argparse, copy, os, struct, sys, time, zlib
+sys.path.insert(0, os.path.dirname(os.path.dirname(os.path.abspath(__file__))))
+from serve import serve  # noqa: E402  (stubs/serve.py)
 
 GPS_EPOCH = 315964800
 LEAP_SECONDS = 18
@@ -342,43 +344,7 @@ def main():
     a = p.parse_args()
     demod = Demodulator(a)
 
-    listeners, links = [], {}
-    for port in a.port or ([] if a.pty else [9003]):
-        s = socket.socket()
-        s.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-        s.bind((a.host, port))
-        s.listen(4)
-        listeners.append(s)
-    if a.pty:
-        master, slave = pty.openpty()
-        tty.setraw(slave)
-        if os.path.lexists(a.pty):
-            os.remove(a.pty)
-        os.symlink(os.ttyname(slave), a.pty)
-        links[master] = Link(demod, master)
-    print("lband ready", flush=True)
-
-    while True:
-        ready, _, _ = select.select(listeners + list(links), [], [], 0.1)
-        for r in ready:
-            if r in listeners:
-                conn, _ = r.accept()
-                links[conn.fileno()] = Link(demod, conn.fileno(), conn)
-                continue
-            link = links[r]
-            try:
-                data = link.sock.recv(4096) if link.sock else os.read(r, 4096)
-            except OSError:
-                data = b""
-            if not data:
-                if link.sock:
-                    link.sock.close()
-                    del links[r]
-                continue
-            link.feed(data)
-        for event in [e for e in demod.events if e[0] <= time.time()]:
-            demod.events.remove(event)
-            event[1]()
+    serve("lband", demod, lambda fd, sock: Link(demod, fd, sock), a.port or ([] if a.pty else [9003]), a.host, a.pty)
 
 
 if __name__ == "__main__":

@@ -13,7 +13,9 @@ It listens on TCP (default 9033, the beacon's control port behind the Router; --
 given more than once) or, with --pty NAME, on a pseudo-terminal linked at NAME (e.g.
 COM14) so that it can sit behind the Router's serial side.
 """
-import argparse, os, pty, select, socket, time, tty
+import argparse, os, sys
+sys.path.insert(0, os.path.dirname(os.path.dirname(os.path.abspath(__file__))))
+from serve import serve  # noqa: E402  (stubs/serve.py)
 
 
 def sentence(body):
@@ -107,40 +109,7 @@ def main():
     a = p.parse_args()
     beacon = Beacon(a)
 
-    listeners, links = [], {}
-    for port in a.port or ([] if a.pty else [9033]):
-        s = socket.socket()
-        s.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-        s.bind((a.host, port))
-        s.listen(4)
-        listeners.append(s)
-    if a.pty:
-        master, slave = pty.openpty()
-        tty.setraw(slave)
-        if os.path.lexists(a.pty):
-            os.remove(a.pty)
-        os.symlink(os.ttyname(slave), a.pty)
-        links[master] = Link(beacon, master)
-    print("mf-beacon ready", flush=True)
-
-    while True:
-        ready, _, _ = select.select(listeners + list(links), [], [])
-        for r in ready:
-            if r in listeners:
-                conn, _ = r.accept()
-                links[conn.fileno()] = Link(beacon, conn.fileno(), conn)
-                continue
-            link = links[r]
-            try:
-                data = link.sock.recv(4096) if link.sock else os.read(r, 4096)
-            except OSError:
-                data = b""
-            if not data:
-                if link.sock:
-                    link.sock.close()
-                    del links[r]
-                continue
-            link.feed(data)
+    serve("mf-beacon", beacon, lambda fd, sock: Link(beacon, fd, sock), a.port or ([] if a.pty else [9033]), a.host, a.pty)
 
 
 if __name__ == "__main__":
