@@ -220,28 +220,22 @@ namespace Lorlerix.Mmi.Proxies
         /// </summary>
         public bool SetTcpBridge(ComPort com, bool outputOnly)
         {
-            if (string.IsNullOrEmpty(com.ModuleSocket) || com.ModuleSocket == NoSocket)
-            {
-                return true;
-            }
-            string socket = com.Socket;
-            if (string.IsNullOrEmpty(socket))
-            {
-                ComPort current = new ComPort { Number = com.Number };
-                if (!GetModuleSocket(current))
-                {
-                    return false;
-                }
-                socket = current.Socket;
-            }
-            Reply reply = Request(string.Format("AddRoute,{0},{1},{2}", com.ModuleSocket, socket, outputOnly));
-            return reply != null && reply.Success;
+            return Route(com, socket => string.Format("AddRoute,{0},{1},{2}", com.ModuleSocket, socket, outputOnly));
         }
 
         /// <summary>
         /// Removes the route of the port's stream (ModuleSocket) to the port's socket.
         /// </summary>
         public bool ClearTcpBridge(ComPort com)
+        {
+            return Route(com, socket => string.Format("RemoveRoute,{0},{1}", com.ModuleSocket, socket));
+        }
+
+        /// <summary>
+        /// Sends the route command made for the port's socket, asking the Router for the socket when
+        /// the port does not hold it. A port without a stream needs no route.
+        /// </summary>
+        private bool Route(ComPort com, Func<string, string> command)
         {
             if (string.IsNullOrEmpty(com.ModuleSocket) || com.ModuleSocket == NoSocket)
             {
@@ -257,7 +251,7 @@ namespace Lorlerix.Mmi.Proxies
                 }
                 socket = current.Socket;
             }
-            Reply reply = Request(string.Format("RemoveRoute,{0},{1}", com.ModuleSocket, socket));
+            Reply reply = Request(command(socket));
             return reply != null && reply.Success;
         }
 

@@ -127,9 +127,9 @@ namespace Lorlerix.Tests.MmiDrivers
         {
             this.unit = unit;
             // Every check starts on the Home screen.
-            if (Top() != unit.Home)
-                Press(KEY.HOME);
-            Assert.True(unit.WaitFor(() => Top() == unit.Home), "not on Home: " + Top());
+            if (unit.Current != unit.Home)
+                unit.Press(KEY.HOME);
+            Assert.True(unit.WaitFor(() => unit.Current == unit.Home), "not on Home: " + unit.Current);
         }
 
         public void PositionOfTheCardReachesHome()
@@ -145,15 +145,15 @@ namespace Lorlerix.Tests.MmiDrivers
         {
             OpenFromHome("buttonGnss");
             Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
-            Press(KEY.RIGHT, KEY.OK);
+            unit.Press(KEY.RIGHT, KEY.OK);
             Shows<Lorlerix.Mmi.Gnss.ConfigMenu>();
-            Press(KEY.RIGHT, KEY.OK);
+            unit.Press(KEY.RIGHT, KEY.OK);
             Shows<Lorlerix.Mmi.Gnss.Config.SBASConfigMenu>();
 
             bool wasOn = Value(0) == "On";
-            Press(KEY.OK, KEY.DOWN, KEY.OK);
+            unit.Press(KEY.OK, KEY.DOWN, KEY.OK);
             Assert.Equal(wasOn ? "Off" : "On", Value(0));
-            Press(KEY.DOWN, KEY.OK);
+            unit.Press(KEY.DOWN, KEY.OK);
 
             // SBASCONTROL log body: the first 32-bit word is 1 while SBAS is enabled.
             DateTime end = DateTime.UtcNow.AddSeconds(20);
@@ -199,18 +199,18 @@ namespace Lorlerix.Tests.MmiDrivers
 
                     OpenFromHome("buttonSetup");
                     Shows<SettingsMenu>();
-                    Press(KEY.OK);
+                    unit.Press(KEY.OK);
                     Shows<Lorlerix.Mmi.Settings.RoutingMenu>();
-                    Press(KEY.OK);
+                    unit.Press(KEY.OK);
                     Shows<Lorlerix.Mmi.Settings.Routing.ComMenu>();
                     Assert.Equal("RTCM A", Value(0));
 
                     // Stream page: Next; line page: baud 9600 -> 19200, then Apply.
-                    Press(KEY.DOWN, KEY.OK);
+                    unit.Press(KEY.DOWN, KEY.OK);
                     Assert.True(unit.WaitFor(() => Value(1) == "9600"), "baud " + Value(1));
-                    Press(KEY.DOWN, KEY.OK, KEY.DOWN, KEY.OK);
+                    unit.Press(KEY.DOWN, KEY.OK, KEY.DOWN, KEY.OK);
                     Assert.Equal("19200", Value(1));
-                    Press(KEY.UP, KEY.UP, KEY.OK);
+                    unit.Press(KEY.UP, KEY.UP, KEY.OK);
 
                     var ttp = new RouterHarness.TtpClient(router.ControlPort);
                     string reply = null;
@@ -247,21 +247,21 @@ namespace Lorlerix.Tests.MmiDrivers
             {
                 OpenFromHome("buttonSetup");
                 Shows<SettingsMenu>();
-                Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
+                unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
                 Shows<PasswordMenu>();
 
                 // "aa": refused.
                 EnterLetter(0);
-                Press(KEY.RIGHT);
+                unit.Press(KEY.RIGHT);
                 EnterLetter(0);
-                Press(KEY.DOWN, KEY.OK);
+                unit.Press(KEY.DOWN, KEY.OK);
                 Thread.Sleep(300);
                 Shows<PasswordMenu>();
 
                 // "ab": Administration.
-                Press(KEY.UP);
+                unit.Press(KEY.UP);
                 EnterLetter(1);
-                Press(KEY.DOWN, KEY.OK);
+                unit.Press(KEY.DOWN, KEY.OK);
                 Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
             }
             finally
@@ -279,10 +279,10 @@ namespace Lorlerix.Tests.MmiDrivers
             {
                 OpenFromHome("buttonSetup");
                 Shows<SettingsMenu>();
-                Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
+                unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
                 Shows<PasswordMenu>();
                 Assert.False(unit.OnUi(() => Password.Instance.Passed()));
-                Press(KEY.DOWN, KEY.OK);
+                unit.Press(KEY.DOWN, KEY.OK);
                 Thread.Sleep(300);
                 Shows<PasswordMenu>();
             }
@@ -301,24 +301,24 @@ namespace Lorlerix.Tests.MmiDrivers
             {
                 OpenFromHome("buttonSetup");
                 Shows<SettingsMenu>();
-                Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
+                unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
                 Shows<PasswordMenu>();
                 EnterLetter(0);
-                Press(KEY.DOWN, KEY.OK);
+                unit.Press(KEY.DOWN, KEY.OK);
                 Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
-                Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
+                unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
                 Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
 
                 // Six digits picked from the grid's first entry, then Apply.
                 for (int i = 0; i < License.NumberOfDigits; i++)
                 {
-                    Press(KEY.OK);
+                    unit.Press(KEY.OK);
                     Shows<LicenseDigitMenu>();
-                    Press(KEY.OK);
+                    unit.Press(KEY.OK);
                     Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
-                    Press(KEY.RIGHT);
+                    unit.Press(KEY.RIGHT);
                 }
-                Press(KEY.DOWN, KEY.OK);
+                unit.Press(KEY.DOWN, KEY.OK);
                 Thread.Sleep(300);
                 Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
                 Assert.False(License.Instance.isValid);
@@ -420,11 +420,11 @@ namespace Lorlerix.Tests.MmiDrivers
         /// <summary>Opens the letter grid on the selected letter and picks the letter at index.</summary>
         void EnterLetter(int index)
         {
-            Press(KEY.OK);
+            unit.Press(KEY.OK);
             Shows<PasswordDigitMenu>();
             for (int i = 0; i < index; i++)
-                Press(KEY.RIGHT);
-            Press(KEY.OK);
+                unit.Press(KEY.RIGHT);
+            unit.Press(KEY.OK);
             Shows<PasswordMenu>();
         }
 
@@ -484,56 +484,22 @@ namespace Lorlerix.Tests.MmiDrivers
             Func<MmiButton> get = () => (MmiButton)field.GetValue(unit.Home);
             Assert.True(unit.WaitFor(() => get().Enabled, 60), button + " not enabled");
             for (int i = 0; i < 6 && !unit.OnUi(() => get().Selected); i++)
-                Press(KEY.RIGHT);
+                unit.Press(KEY.RIGHT);
             Assert.True(unit.OnUi(() => get().Selected));
-            Press(KEY.OK);
-        }
-
-        /// <summary>The screen the user sees: the one menu shown; the others are hidden.</summary>
-        MmiMenu Top()
-        {
-            return unit.OnUi(() =>
-            {
-                MmiMenu top = null;
-                foreach (Form form in Application.OpenForms)
-                    if (form is MmiMenu && form.Visible && !form.IsDisposed)
-                        top = (MmiMenu)form;
-                return top;
-            });
-        }
-
-        static readonly MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
-
-        /// <summary>Presses keys on the screen the user sees, as Form.KeyDown delivers them.</summary>
-        void Press(params KEY[] keys)
-        {
-            foreach (KEY key in keys)
-            {
-                MmiMenu top = Top();
-                unit.OnUi(() =>
-                {
-                    onKeyDown.Invoke(top, new object[] { new KeyEventArgs((Keys)key) });
-                    MmiMenu shown = null;
-                    foreach (Form form in Application.OpenForms)
-                        if (form is MmiMenu && form.Visible && !form.IsDisposed)
-                            shown = (MmiMenu)form;
-                    if (shown != null)
-                        shown.Refresh();
-                });
-            }
+            unit.Press(KEY.OK);
         }
 
         T Shows<T>() where T : MmiMenu
         {
-            Assert.True(unit.WaitFor(() => Top() is T), "expected " + typeof(T).Name + ", on " + Top());
-            return (T)Top();
+            Assert.True(unit.WaitFor(() => unit.Current is T), "expected " + typeof(T).Name + ", on " + unit.Current);
+            return (T)unit.Current;
         }
 
         string Value(int index)
         {
             return unit.OnUi(() =>
             {
-                DataMenu menu = (DataMenu)Top();
+                DataMenu menu = (DataMenu)unit.Current;
                 menu.Refresh();
                 return menu.DataWidget.GetFieldValue(index);
             });
