@@ -65,7 +65,8 @@ namespace Lorlerix.Tests.Devices
 
         public void Dispose()
         {
-            try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
+            // waited for, so that a fixed port it held is free for the next one
+            try { if (!process.HasExited) { process.Kill(); process.WaitForExit(5000); } } catch (InvalidOperationException) { }
             process.Dispose();
         }
     }

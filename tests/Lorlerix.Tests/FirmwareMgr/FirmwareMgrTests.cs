@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Xunit;
@@ -30,6 +28,7 @@ namespace Lorlerix.Tests.FirmwareMgr
         readonly string dir = Path.Combine(Path.GetTempPath(), "fwmgr-" + Guid.NewGuid().ToString("N"));
         readonly List<Action> undo = new List<Action>();
         readonly List<Process> started = new List<Process>();
+        readonly List<Devices.StandIn> cards = new List<Devices.StandIn>();
 
         public FirmwareMgrTests()
         {
@@ -164,16 +163,9 @@ namespace Lorlerix.Tests.FirmwareMgr
         // Starts a boot loader stand-in on a free port and returns the port.
         int Card(string script, string args = "")
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            Process p = Start(new ProcessStartInfo("python3", "\"" + Path.Combine(Stubs(), script) + "\" --port " + port + " " + args)
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true
-            });
-            p.StandardOutput.ReadLine();
-            return port;
+            var card = new Devices.StandIn(script, args);
+            cards.Add(card);
+            return card.Port;
         }
 
         Process Start(ProcessStartInfo info)
@@ -219,6 +211,7 @@ namespace Lorlerix.Tests.FirmwareMgr
                 try { if (!p.HasExited) { p.Kill(); p.WaitForExit(5000); } } catch (InvalidOperationException) { }
                 p.Dispose();
             }
+            foreach (Devices.StandIn card in cards) card.Dispose();
             for (int i = undo.Count - 1; i >= 0; i--) undo[i]();
             Directory.Delete(dir, true);
         }
