@@ -39,7 +39,7 @@ namespace Updater
 
                 }
 
-                var installerFilePath = args[1];
+                var installerFilePath = args[1].Replace('\\', Path.DirectorySeparatorChar);
 
                 //run the installer
                 RunInstaller(installerFilePath);
