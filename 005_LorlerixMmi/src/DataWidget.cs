@@ -220,6 +220,8 @@ namespace Lorlerix.Mmi
 				w.Dispose();
 			}
 			fieldList.Clear();
+			// The new fields' buttons never drew the old texts, so they cannot erase them.
+			OffScreen.Instance.RedrawAll = true;
 
 			UpdateWidgetLayout();
 		}
@@ -235,6 +237,7 @@ namespace Lorlerix.Mmi
 				w.Dispose();
 			}
 			fieldList.Clear();
+			OffScreen.Instance.RedrawAll = true;
 
 			selectedField = InvalidSelection;
 

@@ -1010,7 +1010,7 @@ namespace Lorlerix.Mmi
 
       ResourceManager rmp = new ResourceManager("Lorlerix.Mmi.HomeMenu.Strings", Assembly.GetExecutingAssembly());
       buttonLband.Text = rmp.GetString("LBand", CultureInfo.CurrentCulture);
-      UpdateButton(ErrorLevelMode.High, buttonLband);
+      UpdateButton(lbandStatusMonitor.FrameSyncMonitor.ErrorLevel, buttonLband);
 
       this.CurrentlyCommissioning--;
 

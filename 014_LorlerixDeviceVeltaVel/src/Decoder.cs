@@ -259,6 +259,8 @@ namespace Lorlerix.Device.VeltaVel
                 received = new RawAlm();
             if(msgName == SBASControl.Type)
                 received = new SBASControl();
+            if(msgName == SERIALCFG.Type)
+                received = new SERIALCFG();
             if(msgName == "Raw")
                 received = new TrackStat();
             if(msgName == Unknown.Type)

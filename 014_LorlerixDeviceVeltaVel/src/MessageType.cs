@@ -66,6 +66,7 @@ namespace Lorlerix.Device.VeltaVel
 			type.Add(new MessageType(RxVersion.Ident, RxVersion.Type));
 			type.Add(new MessageType(RxTime.Ident, RxTime.Type));
 			type.Add(new MessageType(SBASControl.Ident, SBASControl.Type));
+			type.Add(new MessageType(SERIALCFG.Ident, SERIALCFG.Type));
 			type.Add(new MessageType(TrackStat.Ident, "Raw"));
 			type.Add(new MessageType(ValidModel.Ident, ValidModel.Type));
 			type.Add(new MessageType(LorlerixBestSolution.Ident, LorlerixBestSolution.Type));

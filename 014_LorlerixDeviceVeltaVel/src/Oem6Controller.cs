@@ -507,8 +507,9 @@ namespace Lorlerix.Device.VeltaVel
             else if (cmd.Contains("SERIALCONFIG COM"))
             {
                 // Serial port settings are saved to the receiver as soon as their acknowledgement
-                // arrives.
+                // arrives; the card's settings log then reports the rate it took.
                 Persist();
+                oem6.RequestPort(this, EventArgs.Empty);
             }
 
         }
@@ -881,6 +882,16 @@ namespace Lorlerix.Device.VeltaVel
             {
                 GPSTime t = rxTime.GPS;
                 observation.TimeSynchUpdate(new TimeSynchInfo(t));
+            }
+
+            SERIALCFG serialCfg = info as SERIALCFG;
+
+            if (serialCfg != null)
+            {
+                foreach (KeyValuePair<string, uint> port in serialCfg.BaudRates)
+                {
+                    controller.UpdateCOMBaudRate(SERIALCFG.Type + "," + port.Key + "," + port.Value, false);
+                }
             }
 
             SBASControl sbasControl = info as SBASControl;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using IXMETRA;
 using IXMETRA.IO;
 using Lorlerix.API;
@@ -16,6 +17,11 @@ namespace Lorlerix.Device.VeltaVel
         /// Static, not const, unlike the identifiers in BaseVectorCart.
         /// </summary>
         public static int Ident = 1246;
+
+        /// <summary>
+        /// Baud rate of each port reported, by port name (COM1, COM2, ...).
+        /// </summary>
+        public Dictionary<string, uint> BaudRates = new Dictionary<string, uint>();
 
         /// <summary>
         /// Constructor.
@@ -49,6 +55,16 @@ namespace Lorlerix.Device.VeltaVel
                 OrderedBinaryReader reader = new OrderedBinaryReader(stream, ByteOrder.PC);
 
                 When = message.When;
+
+                // A count, then per port: port, baud rate, parity, data bits, stop bits,
+                // handshake and echo (32 bits each).
+                uint count = reader.ReadULong();
+                for (int i = 0; i < count; i++)
+                {
+                    string port = ((LogList.ePort)reader.ReadULong()).ToString();
+                    BaudRates[port] = reader.ReadULong();
+                    reader.ReadBytes(20);
+                }
             }
             catch (Exception)
             {

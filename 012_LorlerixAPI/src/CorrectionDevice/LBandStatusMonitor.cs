@@ -25,14 +25,17 @@ namespace Lorlerix.API.CorrectionDevice {
 			AddMonitor(SecondaryDataMonitor);
 
 			FrameSyncMonitor = new BooleanStatusMonitor();
+			FrameSyncMonitor.ErrorValue = true;
 			FrameSyncMonitor.StatusName = "Frame sync";
 			AddMonitor(FrameSyncMonitor);
 
 			SignalLockMonitor = new BooleanStatusMonitor();
+			SignalLockMonitor.ErrorValue = true;
 			SignalLockMonitor.StatusName = "Signal lock";
 			AddMonitor(SignalLockMonitor);
 
 			AccessEnabledMonitor = new BooleanStatusMonitor();
+			AccessEnabledMonitor.ErrorValue = true;
 			AccessEnabledMonitor.StatusName = "Access enabled";
 			AddMonitor(AccessEnabledMonitor);
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using Lorlerix.API;
 using Lorlerix.API.CorrectionDevice;
+using Lorlerix.API.Device;
 using Lorlerix.Device.SeptentrioLBR1;
 using Xunit;
 
@@ -61,6 +62,50 @@ namespace Lorlerix.Tests.Devices
                         if (lbr1.GetChannel(i).ChannelID == "IOR") ior = i;
                     lbr1.ActiveChannel = lbr1.GetChannel(ior);
                     Assert.True(StandIn.Pump(timer, () => lbr1.ActiveChannel != null && lbr1.ActiveChannel.ChannelID == "IOR"));
+                }
+            }
+            finally
+            {
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
+        }
+
+        [Fact]
+        public void StatusMonitorReadsLockGoodAndLostLockError()
+        {
+            AppDomain domain = AppDomain.CreateDomain("LBand", null, AppDomain.CurrentDomain.SetupInformation);
+            try { domain.DoCallBack(MonitorLockOfTheChosenBeam); }
+            finally { AppDomain.Unload(domain); }
+        }
+
+        static void MonitorLockOfTheChosenBeam()
+        {
+            var timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            try
+            {
+                using (var demod = new StandIn("lband/lband.py", "--heard", "98W"))
+                {
+                    StdLBandController.Industry.Add(new Factory());
+                    var settings = new LBandSettings { ControlPort = demod.Port.ToString() };
+                    var lbr1 = new SeptentrioLBR1(102, settings, settings, 0);
+                    lbr1.InitStandalone();
+                    timer.AddCycle((s, e) => lbr1.Cycle());
+
+                    // As Home starts it on the L-band's first message.
+                    var monitor = new LBandStatusMonitor();
+                    monitor.StartAll(lbr1, new StdConnectivity("127.0.0.1", demod.Port, StandIn.FreePort(), StandIn.FreePort()));
+                    Assert.True(StandIn.Pump(timer, () => lbr1.ChannelCount >= 4 && lbr1.FrameSync && lbr1.SignalLock));
+                    Assert.Equal(ErrorLevelMode.Good, monitor.FrameSyncMonitor.ErrorLevel);
+                    Assert.Equal(ErrorLevelMode.Good, monitor.SignalLockMonitor.ErrorLevel);
+
+                    // A beam the demodulator does not hear: lock lost.
+                    for (int i = 0; i < lbr1.ChannelCount; i++)
+                        if (lbr1.GetChannel(i).ChannelID == "AORE") lbr1.ActiveChannel = lbr1.GetChannel(i);
+                    Assert.True(StandIn.Pump(timer, () => !lbr1.FrameSync));
+                    Assert.Equal(ErrorLevelMode.Error, monitor.FrameSyncMonitor.ErrorLevel);
+                    Assert.Equal(ErrorLevelMode.Error, monitor.SignalLockMonitor.ErrorLevel);
+                    monitor.Stop();
                 }
             }
             finally

@@ -103,6 +103,9 @@ namespace Lorlerix.Tests.MmiDrivers
         public void SbasSetInItsScreenReachesTheCard() { Check(nameof(DriverChecks.SbasSetInItsScreenReachesTheCard)); }
 
         [Fact]
+        public void GnssBaudRateCompletesWhenTheCardReportsIt() { Check(nameof(DriverChecks.GnssBaudRateCompletesWhenTheCardReportsIt)); }
+
+        [Fact]
         public void ComSettingMadeInRoutingReachesTheRouter() { Check(nameof(DriverChecks.ComSettingMadeInRoutingReachesTheRouter)); }
 
         [Fact]
@@ -164,6 +167,20 @@ namespace Lorlerix.Tests.MmiDrivers
                 Thread.Sleep(200);
             }
             Assert.Equal(wasOn ? 0u : 1u, enabled);
+        }
+
+        public void GnssBaudRateCompletesWhenTheCardReportsIt()
+        {
+            // As Setup -> Routing queues it for the card's COM1 (Data1 stream).
+            var command = unit.OnUi(() =>
+            {
+                var baud = new Lorlerix.Mmi.Settings.Routing.BaudRateSettingCommand(IXMETRA.Timer.UI,
+                    Lorlerix.Mmi.Proxies.Oem6OptionsMessageControl.ControlInstance, true, "baud38400");
+                baud.Start();
+                return baud;
+            });
+            // The card takes the rate and reports it in its SERIALCONFIGB log, well before the time-out.
+            Assert.True(unit.WaitFor(() => command.State == Command.CommandState.Success, 10), command.State.ToString());
         }
 
         public void ComSettingMadeInRoutingReachesTheRouter()

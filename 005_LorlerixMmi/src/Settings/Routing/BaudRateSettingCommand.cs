@@ -79,12 +79,13 @@ namespace Lorlerix.Mmi.Settings.Routing
 			if ( this.baudrate1 != null )
 			{
 				// A port whose rate was not requested is never read, so its null value compares
-				// equal to the null target.
-				b1 = ( ( Lorlerix.API.GNSSDevice.IControlViewer ) ( ( Lorlerix.API.GNSSDevice.IGNSSDeviceController ) Lorlerix.Mmi.Proxies.GnssDriver.Instance.GNSSDevice ).Control ).COM1BaudRate.Value;
+				// equal to the null target. The driver holds the bare number (115200), the request
+				// its name (baud115200).
+				b1 = "baud" + ( ( Lorlerix.API.GNSSDevice.IControlViewer ) ( ( Lorlerix.API.GNSSDevice.IGNSSDeviceController ) Lorlerix.Mmi.Proxies.GnssDriver.Instance.GNSSDevice ).Control ).COM1BaudRate.Value;
 			}
 			if ( this.baudrate2 != null )
 			{
-				b2 = ( ( Lorlerix.API.GNSSDevice.IControlViewer ) ( ( Lorlerix.API.GNSSDevice.IGNSSDeviceController ) Lorlerix.Mmi.Proxies.GnssDriver.Instance.GNSSDevice ).Control ).COM2BaudRate.Value;
+				b2 = "baud" + ( ( Lorlerix.API.GNSSDevice.IControlViewer ) ( ( Lorlerix.API.GNSSDevice.IGNSSDeviceController ) Lorlerix.Mmi.Proxies.GnssDriver.Instance.GNSSDevice ).Control ).COM2BaudRate.Value;
 			}
 
 			// String equality is exact and case-sensitive, unlike ComSettingCommand.

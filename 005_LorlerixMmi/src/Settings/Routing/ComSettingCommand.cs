@@ -51,8 +51,9 @@ namespace Lorlerix.Mmi.Settings.Routing
 			bool bSuccess = true;
 
 
-			// If the read fails, the command keeps polling and no failure state is set here.
-			if ( RouterProxy.Instance.GetCom( comPort ) == false )
+			// If the read fails, the command keeps polling and no failure state is set here. An
+			// internal port is read as the GNSS card's, as OnStart set it.
+			if ( RouterProxy.Instance.GetCom( comPort, this.internalComPort ? "gnss" : null ) == false )
 			{
 				bSuccess = false;
 			}
