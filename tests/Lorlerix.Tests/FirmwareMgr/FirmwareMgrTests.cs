@@ -51,6 +51,8 @@ namespace Lorlerix.Tests.FirmwareMgr
             Assert.Contains("Firmware update of LBAND card was successful", log);
             Assert.False(File.Exists(CommissionDate));
             Assert.Contains("SetSystemPowerState (null) 8388608 0", File.ReadAllText(Path.Combine(dir, "coredll.log")));
+            // the card took the image: it now reports the manifest's version
+            Assert.Contains("<firmware version=\"1.1.0\">", MmiScreens.MmiUnit.Ask(port, "lif,Identification", "SER1>"));
         }
 
         [Fact]
