@@ -7,7 +7,11 @@ SELECTCHANCONFIG, SERIALCONFIG, PPPSOURCE, GGAQUALITY, HEADINGOFFSET, LOG/UNLOG,
 reports them back in the binary logs asked for with LOG <name>B: frames AA 44 12, 28-byte
 header, little-endian body, CRC-32 (reflected 0xEDB88320, seed 0). The position and the
 satellites it reports are the ones given on the command line; the solution type follows
-the SBAS/PPP settings it holds.
+the SBAS/PPP settings it holds. The NMEA logs it is told to LOG (LOG COM1 GPGGA ONTIME 1)
+it sends at their period, built from that position, those satellites and its clock, on the
+card port named: COM1 (DATA1) and COM2 (DATA2) go to the files or pseudo-terminals given
+with --com1/--com2 (e.g. COM11.peer, the far end of the Router's COM11), COM3 to the link
+that asked; UNLOG stops them.
 
 It listens on TCP (default 9013, the card's control port behind the Router; --port may be
 given more than once) or, with --pty NAME, on a pseudo-terminal linked at NAME (e.g.
@@ -20,7 +24,7 @@ of an S5 record are checked; at the end record the status (LOG SOFTLOADSTATUSA O
 COMPLETE, the card restarts with the new version (printing its "[COM3]" prompt), or BAD_IMAGE_CRC.
 RESET restarts the card the same way.
 """
-import argparse, os, struct, sys, time
+import argparse, functools, os, struct, sys, time
 sys.path.insert(0, os.path.dirname(os.path.dirname(os.path.abspath(__file__))))
 from serve import serve  # noqa: E402  (stubs/serve.py)
 
@@ -74,7 +78,7 @@ class Card:
         self.softload_link = None                     # the link that runs the upload
         self.softload_version = None
         self.image = None
-        self.events = []                              # (time, function) run by the main loop
+        self.events = []                              # (time, function[, NMEA log]) run by the main loop
         self.sbas = [0, 1, 0, 0]                      # switch, system, prn, test mode
         self.pps = [1, 1, 1.0, 1000]                  # switch, polarity, period, pulse width
         self.nmea_format = {0: "12.7", 1: "13.7", 2: ".4"}
@@ -86,6 +90,7 @@ class Card:
         self.dual_antenna = "DISABLE"
         self.other = {}                               # further accepted settings, by command name
         self.nmea_logs = {}                           # (port, name) -> period
+        self.data_ports = {"COM1": a.com1, "COM2": a.com2}    # card port -> path its output is written to
         self.sequence = 0
         self.saved_logs = [(n.upper()[:-1], float(p)) for n, p in (i.split(":") for i in a.logs.split(",") if i)]
         self.sats = []
@@ -231,6 +236,8 @@ class Card:
                 self.saved_logs = [(name, entry[0]) for name, entry in link.schedule.items()]
             elif cmd in ("INTERFACEMODE", "SETRTCMRXVERSION", "FRESET", "RESET"):
                 self.other[cmd] = " ".join(args)
+            elif cmd == "TRACKSV":                    # per system and satellite
+                self.other[" ".join([cmd] + args[:2])] = args[2]
             else:
                 error = "Invalid Message ID"
         except (IndexError, ValueError):
@@ -252,7 +259,10 @@ class Card:
             else:
                 period = float(w)
         if name in NMEA_IDS:                          # NMEA output on a port: kept for LOGLIST
-            self.nmea_logs[(port, name)] = period or 1.0
+            key = (port, name)
+            self.nmea_logs[key] = period or 1.0
+            self.events[:] = [e for e in self.events if e[2:] != (key,)]
+            self.events.append((time.time() + self.nmea_logs[key], lambda: self.send_nmea(key, link), key))
             return None, b""
         if name in ("VERSION", "VERSIONA"):           # ASCII logs
             return None, self.ascii_log("VERSIONA", '1,GPSCARD,"%s","%s","%s","%s","%s","2016/Jan/12","12:00:00"' % (
@@ -269,6 +279,68 @@ class Card:
             link.schedule[base] = [period, time.time() + period]
         return None, self.log_frames(base)
 
+
+    # ---- NMEA logs ----------------------------------------------------------------------
+    def send_nmea(self, key, link):
+        """One NMEA log on its card port, then the next one after its period (until UNLOG)."""
+        if key not in self.nmea_logs:
+            return
+        self.events.append((time.time() + self.nmea_logs[key], lambda: self.send_nmea(key, link), key))
+        data = "".join("$%s*%02X\r\n" % (s, functools.reduce(lambda c, ch: c ^ ord(ch), s, 0))
+                       for s in self.nmea(key[1][2:])).encode("ascii")
+        path = self.data_ports.get(key[0])
+        if path is None:
+            link.write(data)
+        elif path:
+            try:
+                fd = os.open(path, os.O_WRONLY | os.O_APPEND | os.O_NOCTTY | os.O_NONBLOCK)
+                os.write(fd, data)
+                os.close(fd)
+            except OSError:
+                pass
+
+    def nmea(self, kind):
+        """The sentences (without $ and checksum) of one NMEA log, e.g. GGA."""
+        a, now = self.a, time.time()
+        utc = time.strftime("%H%M%S", time.gmtime(now)) + ("%.2f" % (now % 1))[1:]
+        date = time.gmtime(now)
+        fmt = lambda v, f: ("%0" + self.nmea_format[f] + "f") % v
+        lat = "%02d%s,%s" % (int(abs(a.lat)), fmt(abs(a.lat) % 1 * 60, 0)[2:], "S" if a.lat < 0 else "N")
+        lon = "%03d%s,%s" % (int(abs(a.lon)), fmt(abs(a.lon) % 1 * 60, 1)[3:], "W" if a.lon < 0 else "E")
+        pos_type = {1: "SINGLE", 4: "WAAS"}.get(self.solution_type(), "PPP")
+        quality = dict(self.gga_quality).get(GGA_POS_TYPES[pos_type], {"SINGLE": 1, "WAAS": 2}.get(pos_type, 5))
+        mode = "A" if quality == 1 else "D"
+        gps = [n for system, n in self.sats if system == "GPS"]
+        if kind == "GGA":
+            return ["GPGGA,%s,%s,%s,%d,%02d,0.9,%s,M,%.2f,M,," % (utc, lat, lon, quality, len(self.sats),
+                                                                 fmt(a.height - a.undulation, 2), a.undulation)]
+        if kind == "GLL":
+            return ["GPGLL,%s,%s,%s,A,%s" % (lat, lon, utc, mode)]
+        if kind == "VTG":
+            return ["GPVTG,0.000,T,0.000,M,0.000,N,0.000,K,%s" % mode]
+        if kind == "ZDA":
+            return ["GPZDA,%s,%02d,%02d,%04d,," % (utc, date.tm_mday, date.tm_mon, date.tm_year)]
+        if kind == "RMC":
+            return ["GPRMC,%s,A,%s,%s,0.000,0.000,%s,0.0,E,%s" % (utc, lat, lon, time.strftime("%d%m%y", date), mode)]
+        if kind == "GSA":
+            return ["GPGSA,M,3,%s,1.8,0.9,1.5" % ",".join((["%02d" % n for n in gps] + [""] * 12)[:12])]
+        if kind == "GST":
+            return ["GPGST,%s,1.0,0.8,0.7,0.0,0.8,0.7,1.5" % utc]
+        if kind == "GRS":
+            return ["GPGRS,%s,1,%s" % (utc, ",".join((["0.0"] * len(gps) + [""] * 12)[:12]))]
+        if kind == "GSV":
+            sentences = []
+            for talker, system, offset in (("GP", "GPS", 0), ("GL", "GLONASS", 64)):
+                sats = [n for s, n in self.sats if s == system]
+                groups = [sats[i:i + 4] for i in range(0, len(sats), 4)]
+                for i, group in enumerate(groups):
+                    fields = []
+                    for n in group:
+                        az, el = self.sat_geometry(system, n)
+                        fields.append("%02d,%02d,%03d,%02d" % (n + offset, el, az, 38.0 + el / 10))
+                    sentences.append("%sGSV,%d,%d,%02d,%s" % (talker, len(groups), i + 1, len(sats), ",".join(fields)))
+            return sentences
+        return []                                     # no almanac (ALM) held
 
     # ---- firmware upload ----------------------------------------------------------------
     def ascii_log(self, name, fields):
@@ -390,6 +462,8 @@ def main():
     p.add_argument("--host", default="127.0.0.1")
     p.add_argument("--pty", help="also serve on a pseudo-terminal linked at this path (e.g. COM13)")
     p.add_argument("--com", default="COM3", help="name of the card port in the prompt")
+    p.add_argument("--com1", default="", help="file or pseudo-terminal the card's COM1 (DATA1) output is written to (e.g. COM11.peer)")
+    p.add_argument("--com2", default="", help="file or pseudo-terminal the card's COM2 (DATA2) output is written to (e.g. COM12.peer)")
     p.add_argument("--lat", type=float, default=52.0)
     p.add_argument("--lon", type=float, default=4.5)
     p.add_argument("--height", type=float, default=45.0, help="ellipsoid height")

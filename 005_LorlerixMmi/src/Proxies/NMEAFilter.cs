@@ -205,7 +205,7 @@ namespace Lorlerix.Mmi.Proxies
         {
             // Splits on CR and LF separately, so CRLF gives an empty piece in between, skipped
             // below.
-            string[] messages = message.Split(Environment.NewLine.ToCharArray());
+            string[] messages = message.Split('\r', '\n');
 
             // If a NMEA CRC is invalid, buffer the string and concatenate with the subsequent invalid packet
             // until a CRC pass can be performed. If a subsequent packet fails, raise an invalid CRC flag 

@@ -50,8 +50,8 @@ namespace Lorlerix.Mmi.Proxies
             // parameterless or copying constructor.
             if (types.Contains(msg.Type))
             {
-                nmeaServerOut.SendString(msg.Body + Environment.NewLine);
-                nmeaClientOut.SendString(msg.Body + Environment.NewLine);
+                nmeaServerOut.SendString(msg.Body + "\r\n");
+                nmeaClientOut.SendString(msg.Body + "\r\n");
             }
         }
 

@@ -111,8 +111,9 @@ namespace IXMETRA.IO
 			active = new Bytes();
 			active.Capacity = 1024;
 
-			// One socket for the lifetime of the object. After Shutdown sets it to null, Open
-			// cannot reconnect it, so callers recreate the device (see HasShutdown).
+			// One socket for the object (a failed connect replaces it with a new one, see AcceptConnect).
+			// After Shutdown sets it to null, Open cannot reconnect it, so callers recreate the
+			// device (see HasShutdown).
 			socket = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
 		} // Client constructor
 
@@ -524,7 +525,13 @@ namespace IXMETRA.IO
         catch (SocketException e)
         {
             System.Diagnostics.Debug.WriteLine("ClientSocketDevice.AcceptConnect: " + e.ToString());
-            // Expect to check this later. This does not mean quit trying.
+            // Expect to check this later. This does not mean quit trying. The next attempt gets a
+            // fresh socket: under Mono a connect on a socket whose connect failed never completes.
+            if (socket == iar.AsyncState)
+            {
+                socket.Close();
+                socket = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
+            }
         }
         catch (Exception e)
         {
