@@ -170,6 +170,9 @@ namespace Lorlerix.Mmi.BaseClasses
       this.ClientSize = new Size(ScreenWidth, ScreenHeight);
       this.ControlBox = false;
       this.FormBorderStyle = FormBorderStyle.None;
+      // Every menu covers the screen from its top left corner, as on the unit; screens such as
+      // the station page place their controls from the menu's Location.
+      this.StartPosition = FormStartPosition.Manual;
       // KeyPreview lets the form see key presses before its child controls.
       this.KeyPreview = true;
       this.Name = "Menu";
