@@ -183,10 +183,13 @@ namespace Lorlerix.Tests
                 get { lock (received) return received.ToString(); }
             }
 
-            /// <summary>Waits up to 5 s until the received text contains text.</summary>
+            /// <summary>
+            /// Waits up to 15 s until the received text contains text (a Router just started on a
+            /// loaded two-core machine can be slow to pass the first bytes).
+            /// </summary>
             public bool WaitFor(string text)
             {
-                for (int i = 0; i < 250; i++)
+                for (int i = 0; i < 750; i++)
                 {
                     if (Received.Contains(text)) return true;
                     Thread.Sleep(20);
