@@ -1,7 +1,16 @@
 # Shared by the receiver stand-ins (gnss-card, lband, mf-beacon; no device of its own): the TCP ports and
 # the pseudo-terminal a stand-in serves, and the loop that hands each link's bytes to it, fires the
-# device's due events (device.events: [(time, action)]) and lets each link tick.
+# device's due events (device.events: [(time, action, ...)]) and lets each link tick; and the NMEA
+# sentence framing that the GNSS card and the MF beacon both send.
 import os, pty, select, socket, time, tty
+
+
+def sentence(body):
+    """One NMEA sentence: $body*hh CR LF, hh the XOR of the body's bytes."""
+    check = 0
+    for c in body.encode("ascii"):
+        check ^= c
+    return ("$%s*%02X\r\n" % (body, check)).encode("ascii")
 
 
 def serve(name, device, make_link, ports, host, pty_path, closed=None):

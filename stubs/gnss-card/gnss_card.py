@@ -24,9 +24,9 @@ of an S5 record are checked; at the end record the status (LOG SOFTLOADSTATUSA O
 COMPLETE, the card restarts with the new version (printing its "[COM3]" prompt), or BAD_IMAGE_CRC.
 RESET restarts the card the same way.
 """
-import argparse, functools, os, struct, sys, time
+import argparse, os, struct, sys, time
 sys.path.insert(0, os.path.dirname(os.path.dirname(os.path.abspath(__file__))))
-from serve import serve  # noqa: E402  (stubs/serve.py)
+from serve import serve, sentence  # noqa: E402  (stubs/serve.py)
 
 GPS_EPOCH = 315964800          # 1980-01-06 in Unix seconds
 LEAP_SECONDS = 18
@@ -286,8 +286,7 @@ class Card:
         if key not in self.nmea_logs:
             return
         self.events.append((time.time() + self.nmea_logs[key], lambda: self.send_nmea(key, link), key))
-        data = "".join("$%s*%02X\r\n" % (s, functools.reduce(lambda c, ch: c ^ ord(ch), s, 0))
-                       for s in self.nmea(key[1][2:])).encode("ascii")
+        data = b"".join(sentence(s) for s in self.nmea(key[1][2:]))
         path = self.data_ports.get(key[0])
         if path is None:
             link.write(data)

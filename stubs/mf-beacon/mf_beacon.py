@@ -15,14 +15,7 @@ COM14) so that it can sit behind the Router's serial side.
 """
 import argparse, os, sys
 sys.path.insert(0, os.path.dirname(os.path.dirname(os.path.abspath(__file__))))
-from serve import serve  # noqa: E402  (stubs/serve.py)
-
-
-def sentence(body):
-    check = 0
-    for c in body.encode("ascii"):
-        check ^= c
-    return ("$%s*%02X\r\n" % (body, check)).encode("ascii")
+from serve import serve, sentence  # noqa: E402  (stubs/serve.py)
 
 
 class Beacon:

@@ -1,10 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using Lorlerix.Tests.ApiTests;
 
 namespace Lorlerix.Tests.Devices
 {
@@ -19,7 +18,7 @@ namespace Lorlerix.Tests.Devices
 
         public StandIn(string script, params string[] args)
         {
-            Port = FreePort();
+            Port = Link.FreePort();
             var info = new ProcessStartInfo("python3",
                 "\"" + Find(script) + "\" --port " + Port + " " + string.Join(" ", args))
             {
@@ -28,15 +27,6 @@ namespace Lorlerix.Tests.Devices
             process = Process.Start(info);
             // The stand-in says it is ready once it listens.
             process.StandardOutput.ReadLine();
-        }
-
-        public static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         static string Find(string script, [CallerFilePath] string source = "")

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
@@ -13,6 +12,7 @@ using Lorlerix.Mmi;
 using Lorlerix.Mmi.BaseClasses;
 using Microsoft.Win32;
 using Xunit;
+using static Lorlerix.Tests.ApiTests.Link;
 
 namespace Lorlerix.Tests.MmiScreens
 {
@@ -116,18 +116,7 @@ namespace Lorlerix.Tests.MmiScreens
             string dir = AppContext.BaseDirectory;
             while (dir != null && !Directory.Exists(Path.Combine(dir, "stubs", "lband")))
                 dir = Path.GetDirectoryName(dir);
-            if (dir == null)
-                dir = "/work/main";
             return Path.Combine(dir, "stubs");
-        }
-
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         void StartStandIn(string script, params string[] args)

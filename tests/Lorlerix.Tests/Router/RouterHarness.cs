@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using RouterConfig = global::Router.Config.RouterConfig;
+using static Lorlerix.Tests.ApiTests.Link;
 
 namespace Lorlerix.Tests
 {
@@ -143,15 +144,6 @@ namespace Lorlerix.Tests
                 if (File.Exists(Path.Combine(dir, "stubs", "build.sh"))) return dir;
             }
             return null;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>Gathers what arrives on a stream in a background thread.</summary>
