@@ -140,22 +140,22 @@ namespace Lorlerix.Tests.MmiDrivers
             // The card holds SBAS on: Home shows corrected positions only. The GNSS stand-in
             // reports 52° N 4.5° E by default.
             MmiUnit.Ask(unit.GnssPort, "SBASCONTROL ENABLE", "[COM");
-            Assert.True(unit.WaitFor(() => Value(0).StartsWith("52° 00'") && Value(1).StartsWith("004° 30'"), 60),
-                "Home shows " + Value(0) + " / " + Value(1));
+            Assert.True(unit.WaitFor(() => unit.Value(0).StartsWith("52° 00'") && unit.Value(1).StartsWith("004° 30'"), 60),
+                "Home shows " + unit.Value(0) + " / " + unit.Value(1));
         }
 
         public void SbasSetInItsScreenReachesTheCard()
         {
             OpenFromHome("buttonGnss");
-            Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
+            unit.Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
             unit.Press(KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Gnss.ConfigMenu>();
+            unit.Shows<Lorlerix.Mmi.Gnss.ConfigMenu>();
             unit.Press(KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Gnss.Config.SBASConfigMenu>();
+            unit.Shows<Lorlerix.Mmi.Gnss.Config.SBASConfigMenu>();
 
-            bool wasOn = Value(0) == "On";
+            bool wasOn = unit.Value(0) == "On";
             unit.Press(KEY.OK, KEY.DOWN, KEY.OK);
-            Assert.Equal(wasOn ? "Off" : "On", Value(0));
+            Assert.Equal(wasOn ? "Off" : "On", unit.Value(0));
             unit.Press(KEY.DOWN, KEY.OK);
 
             // SBASCONTROL log body: the first 32-bit word is 1 while SBAS is enabled.
@@ -215,18 +215,18 @@ namespace Lorlerix.Tests.MmiDrivers
                     });
 
                     OpenFromHome("buttonSetup");
-                    Shows<SettingsMenu>();
+                    unit.Shows<SettingsMenu>();
                     unit.Press(KEY.OK);
-                    Shows<Lorlerix.Mmi.Settings.RoutingMenu>();
+                    unit.Shows<Lorlerix.Mmi.Settings.RoutingMenu>();
                     unit.Press(KEY.OK);
-                    Shows<Lorlerix.Mmi.Settings.Routing.ComMenu>();
-                    Assert.Equal("RTCM A", Value(0));
+                    unit.Shows<Lorlerix.Mmi.Settings.Routing.ComMenu>();
+                    Assert.Equal("RTCM A", unit.Value(0));
 
                     // Stream page: Next; line page: baud 9600 -> 19200, then Apply.
                     unit.Press(KEY.DOWN, KEY.OK);
-                    Assert.True(unit.WaitFor(() => Value(1) == "9600"), "baud " + Value(1));
+                    Assert.True(unit.WaitFor(() => unit.Value(1) == "9600"), "baud " + unit.Value(1));
                     unit.Press(KEY.DOWN, KEY.OK, KEY.DOWN, KEY.OK);
-                    Assert.Equal("19200", Value(1));
+                    Assert.Equal("19200", unit.Value(1));
                     unit.Press(KEY.UP, KEY.UP, KEY.OK);
 
                     var ttp = new RouterHarness.TtpClient(router.ControlPort);
@@ -263,9 +263,9 @@ namespace Lorlerix.Tests.MmiDrivers
             try
             {
                 OpenFromHome("buttonSetup");
-                Shows<SettingsMenu>();
+                unit.Shows<SettingsMenu>();
                 unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
-                Shows<PasswordMenu>();
+                unit.Shows<PasswordMenu>();
 
                 // "aa": refused.
                 EnterLetter(0);
@@ -273,13 +273,13 @@ namespace Lorlerix.Tests.MmiDrivers
                 EnterLetter(0);
                 unit.Press(KEY.DOWN, KEY.OK);
                 Thread.Sleep(300);
-                Shows<PasswordMenu>();
+                unit.Shows<PasswordMenu>();
 
                 // "ab": Administration.
                 unit.Press(KEY.UP);
                 EnterLetter(1);
                 unit.Press(KEY.DOWN, KEY.OK);
-                Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
+                unit.Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
             }
             finally
             {
@@ -295,13 +295,13 @@ namespace Lorlerix.Tests.MmiDrivers
             try
             {
                 OpenFromHome("buttonSetup");
-                Shows<SettingsMenu>();
+                unit.Shows<SettingsMenu>();
                 unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
-                Shows<PasswordMenu>();
+                unit.Shows<PasswordMenu>();
                 Assert.False(unit.OnUi(() => Password.Instance.Passed()));
                 unit.Press(KEY.DOWN, KEY.OK);
                 Thread.Sleep(300);
-                Shows<PasswordMenu>();
+                unit.Shows<PasswordMenu>();
             }
             finally
             {
@@ -317,27 +317,27 @@ namespace Lorlerix.Tests.MmiDrivers
             try
             {
                 OpenFromHome("buttonSetup");
-                Shows<SettingsMenu>();
+                unit.Shows<SettingsMenu>();
                 unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
-                Shows<PasswordMenu>();
+                unit.Shows<PasswordMenu>();
                 EnterLetter(0);
                 unit.Press(KEY.DOWN, KEY.OK);
-                Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
+                unit.Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
                 unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
-                Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
+                unit.Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
 
                 // Six digits picked from the grid's first entry, then Apply.
                 for (int i = 0; i < License.NumberOfDigits; i++)
                 {
                     unit.Press(KEY.OK);
-                    Shows<LicenseDigitMenu>();
+                    unit.Shows<LicenseDigitMenu>();
                     unit.Press(KEY.OK);
-                    Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
+                    unit.Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
                     unit.Press(KEY.RIGHT);
                 }
                 unit.Press(KEY.DOWN, KEY.OK);
                 Thread.Sleep(300);
-                Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
+                unit.Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
                 Assert.False(License.Instance.isValid);
                 Assert.Null(CommandManager.Instance.Find(Lorlerix.Mmi.Settings.AdminMode.LicenseCommand.Ident));
             }
@@ -438,11 +438,11 @@ namespace Lorlerix.Tests.MmiDrivers
         void EnterLetter(int index)
         {
             unit.Press(KEY.OK);
-            Shows<PasswordDigitMenu>();
+            unit.Shows<PasswordDigitMenu>();
             for (int i = 0; i < index; i++)
                 unit.Press(KEY.RIGHT);
             unit.Press(KEY.OK);
-            Shows<PasswordMenu>();
+            unit.Shows<PasswordMenu>();
         }
 
         /// <summary>Sends a command to the card stand-in and returns its reply bytes (acknowledgement and log).</summary>
@@ -504,22 +504,6 @@ namespace Lorlerix.Tests.MmiDrivers
                 unit.Press(KEY.RIGHT);
             Assert.True(unit.OnUi(() => get().Selected));
             unit.Press(KEY.OK);
-        }
-
-        T Shows<T>() where T : MmiMenu
-        {
-            Assert.True(unit.WaitFor(() => unit.Current is T), "expected " + typeof(T).Name + ", on " + unit.Current);
-            return (T)unit.Current;
-        }
-
-        string Value(int index)
-        {
-            return unit.OnUi(() =>
-            {
-                DataMenu menu = (DataMenu)unit.Current;
-                menu.Refresh();
-                return menu.DataWidget.GetFieldValue(index);
-            });
         }
     }
 }

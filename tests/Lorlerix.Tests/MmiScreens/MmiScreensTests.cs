@@ -155,6 +155,25 @@ namespace Lorlerix.Tests.MmiScreens
             OnUi<object>(() => { work(); return null; });
         }
 
+        /// <summary>Waits until the screen on top is a T and returns it, repainted.</summary>
+        public T Shows<T>() where T : MmiMenu
+        {
+            Assert.True(WaitFor(() => Current is T), "expected " + typeof(T).Name + ", on " + Current.GetType().Name);
+            OnUi(() => Current.Refresh());
+            return (T)Current;
+        }
+
+        /// <summary>The value field at index of the data screen on top.</summary>
+        public string Value(int index)
+        {
+            return OnUi(() =>
+            {
+                DataMenu menu = (DataMenu)Current;
+                menu.Refresh();
+                return menu.DataWidget.GetFieldValue(index);
+            });
+        }
+
         /// <summary>The screen on top, as the user sees it.</summary>
         public MmiMenu Current
         {
@@ -292,38 +311,38 @@ namespace Lorlerix.Tests.MmiScreens
         {
             var demod = Lorlerix.Mmi.Proxies.LBandDriver.Instance.Demodulator;
             OpenFromHome("buttonLband");
-            Shows<LbandMenu>();
+            unit.Shows<LbandMenu>();
             unit.Press(KEY.OK);
-            Shows<Lorlerix.Mmi.Lband.StatusMenu>();
+            unit.Shows<Lorlerix.Mmi.Lband.StatusMenu>();
             unit.Press(KEY.BACK, KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Lband.ConfigMenu>();
+            unit.Shows<Lorlerix.Mmi.Lband.ConfigMenu>();
 
             // Beam: the popup lists the stand-in's beams; the next one is applied.
             Assert.True(unit.WaitFor(() => demod.ChannelCount > 1 && demod.ActiveChannelIndex >= 0, 30), "no beams");
             unit.Press(KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Lband.Config.BeamSelectionMenu>();
-            string before = Value(0);
+            unit.Shows<Lorlerix.Mmi.Lband.Config.BeamSelectionMenu>();
+            string before = unit.Value(0);
             unit.Press(KEY.OK, KEY.DOWN, KEY.OK);
-            string beam = Value(0);
+            string beam = unit.Value(0);
             Assert.NotEqual(before, beam);
             unit.Press(KEY.DOWN, KEY.OK);
             Assert.True(StandInHas(unit.LbandPort, "getLBandSelectMode", "SER", a => a.Contains("manual, Lorlerix, " + beam)), "beam not selected");
 
             // RTCM reference: stream RTCMa, the first station of the beam is switched on for it.
             unit.Press(KEY.BACK, KEY.LEFT, KEY.OK);
-            Shows<Lorlerix.Mmi.Lband.Config.RtcmSelectionMenu>();
+            unit.Shows<Lorlerix.Mmi.Lband.Config.RtcmSelectionMenu>();
             Assert.True(unit.WaitFor(() => demod.ActiveChannel != null && demod.ActiveChannel.AllStations.Count > 0, 30), "no stations");
             unit.Press(KEY.OK);
-            Shows<Lorlerix.Mmi.Lband.Config.ReferenceStationMenu>();
+            unit.Shows<Lorlerix.Mmi.Lband.Config.ReferenceStationMenu>();
             unit.Press(KEY.OK);
             Assert.True(StandInHas(unit.LbandPort, "getLorlerixReferenceStations", "SER", a => Array.Exists(a.Split('\n'), l => l.Contains("RTCMa") && l.Contains("+"))), "station not selected");
 
             // Receiver: the antenna supply is switched off.
             unit.Press(KEY.BACK, KEY.BACK);
-            Shows<Lorlerix.Mmi.Lband.ConfigMenu>();
+            unit.Shows<Lorlerix.Mmi.Lband.ConfigMenu>();
             unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Lband.Config.ReceiverMenu>();
-            Assert.Equal("On", Value(0));
+            unit.Shows<Lorlerix.Mmi.Lband.Config.ReceiverMenu>();
+            Assert.Equal("On", unit.Value(0));
             unit.Press(KEY.OK, KEY.DOWN, KEY.OK, KEY.DOWN, KEY.OK);
             Assert.Equal(Lorlerix.Mmi.GPIO.GpioNativeMethods.PIN_LEVEL_ENUM.PIN_LO,
                          Lorlerix.Mmi.GPIO.GpioNativeMethods.GetPinLevel(Lorlerix.Mmi.GPIO.GpioNativeMethods.LD5_NETNAME.LBR_LNA_EN));
@@ -335,25 +354,25 @@ namespace Lorlerix.Tests.MmiScreens
             // An SBAS-corrected fix (the driver reads an uncorrected one as no fix).
             Assert.Contains("OK", MmiUnit.Ask(unit.GnssPort, "SBASCONTROL ENABLE AUTO", "[COM"));
             OpenFromHome("buttonGnss");
-            Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
+            unit.Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
             unit.Press(KEY.OK);
-            Shows<Lorlerix.Mmi.Gnss.StatusMenu>();
+            unit.Shows<Lorlerix.Mmi.Gnss.StatusMenu>();
 
             unit.Press(KEY.OK);
-            Shows<Lorlerix.Mmi.Gnss.Status.ModuleInfoMenu>();
-            Assert.True(ValueShows(2, v => v.Contains("BMHR00000001A")), "serial number: " + Value(2));
+            unit.Shows<Lorlerix.Mmi.Gnss.Status.ModuleInfoMenu>();
+            Assert.True(ValueShows(2, v => v.Contains("BMHR00000001A")), "serial number: " + unit.Value(2));
 
             unit.Press(KEY.BACK, KEY.RIGHT, KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Gnss.Status.PositionInfoMenu>();
-            Assert.True(ValueShows(0, v => v.StartsWith("52")), "latitude: " + Value(0) + ", mode: " + Value(3));
+            unit.Shows<Lorlerix.Mmi.Gnss.Status.PositionInfoMenu>();
+            Assert.True(ValueShows(0, v => v.StartsWith("52")), "latitude: " + unit.Value(0) + ", mode: " + unit.Value(3));
 
             unit.Press(KEY.BACK, KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Gnss.Status.DopValuesMenu>();
+            unit.Shows<Lorlerix.Mmi.Gnss.Status.DopValuesMenu>();
             double hdop;
-            Assert.True(ValueShows(0, v => double.TryParse(v, out hdop) && hdop > 0), "HDOP: " + Value(0));
+            Assert.True(ValueShows(0, v => double.TryParse(v, out hdop) && hdop > 0), "HDOP: " + unit.Value(0));
 
             unit.Press(KEY.BACK, KEY.BACK, KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Gnss.ConfigMenu>();
+            unit.Shows<Lorlerix.Mmi.Gnss.ConfigMenu>();
             Type[] pages = { typeof(Lorlerix.Mmi.Gnss.Config.NmeaMenu), typeof(Lorlerix.Mmi.Gnss.Config.SBASConfigMenu),
                              typeof(Lorlerix.Mmi.Gnss.Config.PPSMenu), typeof(Lorlerix.Mmi.Gnss.Config.HeadingConfigMenu),
                              typeof(Lorlerix.Mmi.Gnss.Config.ChannelConfig) };
@@ -369,32 +388,32 @@ namespace Lorlerix.Tests.MmiScreens
         public void MfScreensSetManualModeAndTune()
         {
             OpenFromHome("buttonMf");
-            Shows<Lorlerix.Mmi.Iala.IalaMenu>();
+            unit.Shows<Lorlerix.Mmi.Iala.IalaMenu>();
             unit.Press(KEY.OK);
-            Shows<Lorlerix.Mmi.Iala.StatusMenu>();
+            unit.Shows<Lorlerix.Mmi.Iala.StatusMenu>();
             unit.Press(KEY.BACK, KEY.RIGHT, KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Iala.Help>();
+            unit.Shows<Lorlerix.Mmi.Iala.Help>();
             unit.Press(KEY.BACK, KEY.LEFT, KEY.OK);
-            Shows<Lorlerix.Mmi.Iala.ConfigMenu>();
+            unit.Shows<Lorlerix.Mmi.Iala.ConfigMenu>();
 
             // Mode: AUTOMATIC -> MANUAL.
             unit.Press(KEY.OK);
-            Shows<Lorlerix.Mmi.Iala.Config.ModeMenu>();
-            Assert.True(ValueShows(0, v => v == "AUTOMATIC"), "mode: " + Value(0));
+            unit.Shows<Lorlerix.Mmi.Iala.Config.ModeMenu>();
+            Assert.True(ValueShows(0, v => v == "AUTOMATIC"), "mode: " + unit.Value(0));
             unit.Press(KEY.OK, KEY.DOWN, KEY.DOWN, KEY.OK);
-            Assert.Equal("MANUAL", Value(0));
+            Assert.Equal("MANUAL", unit.Value(0));
             unit.Press(KEY.DOWN, KEY.OK);
             Assert.True(StandInHas(unit.MfPort, "$PCSI,1", "\n", a => a.Split(',').Length > 5 && a.Split(',')[5] == "M"), "not manual");
 
             // Channel (enabled in manual mode): a new transmission rate.
             unit.Press(KEY.BACK);
-            Shows<Lorlerix.Mmi.Iala.ConfigMenu>();
+            unit.Shows<Lorlerix.Mmi.Iala.ConfigMenu>();
             Assert.True(unit.WaitFor(() => Lorlerix.Mmi.Proxies.IalaDriver.Instance.Proxy.OperatingMode == "MANUAL"));
             unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Iala.Config.ManualTune>();
-            string rate = Value(2);
+            unit.Shows<Lorlerix.Mmi.Iala.Config.ManualTune>();
+            string rate = unit.Value(2);
             unit.Press(KEY.DOWN, KEY.OK, KEY.DOWN, KEY.OK);
-            string newRate = Value(2);
+            string newRate = unit.Value(2);
             Assert.NotEqual(rate, newRate);
             unit.Press(KEY.DOWN, KEY.OK);
             Assert.True(StandInHas(unit.MfPort, "$PCSI,1", "\n", a => a.Split(',').Length > 6 && a.Split(',')[6] == newRate), "rate not tuned");
@@ -404,10 +423,10 @@ namespace Lorlerix.Tests.MmiScreens
         public void MiscellaneousSwitchesToNightColours()
         {
             OpenFromHome("buttonSetup");
-            Shows<SettingsMenu>();
+            unit.Shows<SettingsMenu>();
             unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
-            Shows<Lorlerix.Mmi.Settings.MiscellaneousMenu>();
-            Assert.Equal("Day", Value(0));
+            unit.Shows<Lorlerix.Mmi.Settings.MiscellaneousMenu>();
+            Assert.Equal("Day", unit.Value(0));
             try
             {
                 unit.Press(KEY.OK, KEY.DOWN, KEY.OK, KEY.DOWN, KEY.DOWN, KEY.OK);
@@ -447,26 +466,9 @@ namespace Lorlerix.Tests.MmiScreens
             return state;
         }
 
-        T Shows<T>() where T : MmiMenu
-        {
-            Assert.True(unit.WaitFor(() => unit.Current is T), "expected " + typeof(T).Name + ", on " + unit.Current.GetType().Name);
-            unit.OnUi(() => unit.Current.Refresh());
-            return (T)unit.Current;
-        }
-
-        string Value(int index)
-        {
-            return unit.OnUi(() =>
-            {
-                DataMenu menu = (DataMenu)unit.Current;
-                menu.Refresh();
-                return menu.DataWidget.GetFieldValue(index);
-            });
-        }
-
         bool ValueShows(int index, Func<string, bool> check)
         {
-            return unit.WaitFor(() => check(Value(index)));
+            return unit.WaitFor(() => check(unit.Value(index)));
         }
 
         /// <summary>Waits until the stand-in answers the query with text holding the expected part.</summary>
