@@ -940,8 +940,8 @@ namespace Lorlerix.Mmi
     }
 
     /// <summary>
-    /// Runs once every outstanding script has reported; any caller with the count still above zero
-    /// returns without touching the marker file.
+    /// Runs once every outstanding script has reported; any caller with the count still above zero,
+    /// or before every fitted card has reported, returns without touching the marker file.
     /// </summary>
     void CompleteCommissioning()
     {
@@ -969,6 +969,12 @@ namespace Lorlerix.Mmi
       else
       {
         Invalidate();
+      }
+
+      // A fitted card that has not reported yet is still to be commissioned when it does.
+      if (!AreAllCardsEnabled())
+      {
+        return;
       }
 
       // Delete commissioning marker file if it exists

@@ -439,6 +439,32 @@ namespace Lorlerix.Tests.MmiScreens
             }
         }
 
+        // The marker that ends first-start commissioning waits for every fitted card: the L-band
+        // script can end before the GNSS card has sent its first message, whose commissioning is
+        // then still to run.
+        [Fact]
+        public void CommissioningIsMarkedDoneOnlyOnceEveryCardHasReported()
+        {
+            string marker = HomeMenu.COMMISSIONING_MARKER_FILE;
+            MethodInfo complete = typeof(HomeMenu).GetMethod("CompleteCommissioning", BindingFlags.Instance | BindingFlags.NonPublic);
+            MmiButton gnss = (MmiButton)typeof(HomeMenu).GetField("buttonGnss", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(unit.Home);
+            Assert.True(unit.WaitFor(() => gnss.Enabled, 60), "GNSS card not reported");
+            File.Delete(marker);
+            try
+            {
+                unit.OnUi(() => { gnss.Enabled = false; complete.Invoke(unit.Home, null); });
+                Assert.False(File.Exists(marker));
+                unit.OnUi(() => { gnss.Enabled = true; complete.Invoke(unit.Home, null); });
+                Assert.True(File.Exists(marker));
+            }
+            finally
+            {
+                unit.OnUi(() => gnss.Enabled = true);
+                if (!File.Exists(marker))
+                    File.WriteAllText(marker, DateTime.UtcNow.ToString());
+            }
+        }
+
         /// <summary>Moves the Home selection with RIGHT onto the named button once its card has reported, then OK.</summary>
         void OpenFromHome(string button)
         {
