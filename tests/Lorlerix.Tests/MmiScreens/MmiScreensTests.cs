@@ -447,8 +447,10 @@ namespace Lorlerix.Tests.MmiScreens
         {
             string marker = HomeMenu.COMMISSIONING_MARKER_FILE;
             MethodInfo complete = typeof(HomeMenu).GetMethod("CompleteCommissioning", BindingFlags.Instance | BindingFlags.NonPublic);
-            MmiButton gnss = (MmiButton)typeof(HomeMenu).GetField("buttonGnss", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(unit.Home);
-            Assert.True(unit.WaitFor(() => gnss.Enabled, 60), "GNSS card not reported");
+            Func<string, MmiButton> button = name => (MmiButton)typeof(HomeMenu).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(unit.Home);
+            MmiButton gnss = button("buttonGnss");
+            // Every card has reported, so that no first message starts a script while the marker is away.
+            Assert.True(unit.WaitFor(() => button("buttonLband").Enabled && gnss.Enabled && button("buttonMf").Enabled, 60), "cards not reported");
             File.Delete(marker);
             try
             {
