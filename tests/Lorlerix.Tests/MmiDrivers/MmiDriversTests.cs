@@ -497,8 +497,7 @@ namespace Lorlerix.Tests.MmiDrivers
         /// <summary>Moves the Home selection onto the named button once it is enabled, then OK.</summary>
         void OpenFromHome(string button)
         {
-            FieldInfo field = typeof(HomeMenu).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic);
-            Func<MmiButton> get = () => (MmiButton)field.GetValue(unit.Home);
+            Func<MmiButton> get = () => unit.HomeField<MmiButton>(button);
             Assert.True(unit.WaitFor(() => get().Enabled, 60), button + " not enabled");
             for (int i = 0; i < 6 && !unit.OnUi(() => get().Selected); i++)
                 unit.Press(KEY.RIGHT);

@@ -174,6 +174,12 @@ namespace Lorlerix.Tests.MmiScreens
             });
         }
 
+        /// <summary>A private field of the Home screen: a button (buttonGnss) or CurrentlyCommissioning.</summary>
+        public T HomeField<T>(string name)
+        {
+            return (T)typeof(HomeMenu).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Home);
+        }
+
         /// <summary>The screen on top, as the user sees it.</summary>
         public MmiMenu Current
         {
@@ -447,10 +453,9 @@ namespace Lorlerix.Tests.MmiScreens
         {
             string marker = HomeMenu.COMMISSIONING_MARKER_FILE;
             MethodInfo complete = typeof(HomeMenu).GetMethod("CompleteCommissioning", BindingFlags.Instance | BindingFlags.NonPublic);
-            Func<string, MmiButton> button = name => (MmiButton)typeof(HomeMenu).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(unit.Home);
-            MmiButton gnss = button("buttonGnss");
+            MmiButton gnss = unit.HomeField<MmiButton>("buttonGnss");
             // Every card has reported, so that no first message starts a script while the marker is away.
-            Assert.True(unit.WaitFor(() => button("buttonLband").Enabled && gnss.Enabled && button("buttonMf").Enabled, 60), "cards not reported");
+            Assert.True(unit.WaitFor(() => unit.HomeField<MmiButton>("buttonLband").Enabled && gnss.Enabled && unit.HomeField<MmiButton>("buttonMf").Enabled, 60), "cards not reported");
             File.Delete(marker);
             try
             {
@@ -470,11 +475,9 @@ namespace Lorlerix.Tests.MmiScreens
         /// <summary>Moves the Home selection with RIGHT onto the named button once its card has reported, then OK.</summary>
         void OpenFromHome(string button)
         {
-            FieldInfo field = typeof(HomeMenu).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic);
-            Func<MmiButton> get = () => (MmiButton)field.GetValue(unit.Home);
-            FieldInfo setup = typeof(HomeMenu).GetField("buttonSetup", BindingFlags.Instance | BindingFlags.NonPublic);
+            Func<MmiButton> get = () => unit.HomeField<MmiButton>(button);
             // The keys work once Setup is lit (all cards reported, or 10 s).
-            Assert.True(unit.WaitFor(() => get().Enabled && ((MmiButton)setup.GetValue(unit.Home)).Enabled, 60),
+            Assert.True(unit.WaitFor(() => get().Enabled && unit.HomeField<MmiButton>("buttonSetup").Enabled, 60),
                         button + " not enabled; " + unit.OnUi(() => HomeState()));
             for (int i = 0; i < 6 && !unit.OnUi(() => get().Selected); i++)
                 unit.Press(KEY.RIGHT);
@@ -487,7 +490,7 @@ namespace Lorlerix.Tests.MmiScreens
             string state = "";
             foreach (string name in new[] { "buttonLband", "buttonGnss", "buttonMf", "buttonSetup", "CurrentlyCommissioning" })
             {
-                object value = typeof(HomeMenu).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(unit.Home);
+                object value = unit.HomeField<object>(name);
                 MmiButton b = value as MmiButton;
                 state += name + "=" + (b != null ? b.Enabled + "/" + b.Selected : "" + value) + " ";
             }
