@@ -118,6 +118,9 @@ namespace Lorlerix.Tests.MmiDrivers
         public void LicenceNotMatchingTheLbandSerialIsRefused() { Check(nameof(DriverChecks.LicenceNotMatchingTheLbandSerialIsRefused)); }
 
         [Fact]
+        public void FactoryResetRestoresFilesAndNetworkAndReboots() { Check(nameof(DriverChecks.FactoryResetRestoresFilesAndNetworkAndReboots)); }
+
+        [Fact]
         public void DataLoggerStartedAtTheFirstPositionLogsItsInputs() { Check(nameof(DriverChecks.DataLoggerStartedAtTheFirstPositionLogsItsInputs)); }
     }
 
@@ -316,13 +319,7 @@ namespace Lorlerix.Tests.MmiDrivers
             unit.OnUi(() => settings.AdminPassword = "a");
             try
             {
-                OpenFromHome("buttonSetup");
-                unit.Shows<SettingsMenu>();
-                unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
-                unit.Shows<PasswordMenu>();
-                EnterLetter(0);
-                unit.Press(KEY.DOWN, KEY.OK);
-                unit.Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
+                OpenAdministration();
                 unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
                 unit.Shows<Lorlerix.Mmi.Settings.AdminMode.LicenseMenu>();
 
@@ -344,6 +341,57 @@ namespace Lorlerix.Tests.MmiDrivers
             finally
             {
                 unit.OnUi(() => settings.AdminPassword = old);
+            }
+        }
+
+        public void FactoryResetRestoresFilesAndNetworkAndReboots()
+        {
+            const string tcpIp = @"COMM\FEC1\Parms\TcpIp";
+            const string factory = "/Application/Lorlerix/factory.config", restored = "/Application/Lorlerix/config/factory-reset-check.txt";
+            string marker = HomeMenu.COMMISSIONING_MARKER_FILE;
+            string dir = Path.Combine(Path.GetTempPath(), "factory-reset-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("COREDLL_LOG", Path.Combine(dir, "coredll.log"));
+            Environment.SetEnvironmentVariable("SAVEREG_LOG", Path.Combine(dir, "savereg.log"));
+            Directory.CreateDirectory(factory);
+            File.WriteAllText(Path.Combine(factory, "factory-reset-check.txt"), "factory");
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(tcpIp))
+            {
+                key.SetValue("IpAddress", "10.9.9.9");
+                key.SetValue("EnableDHCP", 1);
+                key.Flush();
+            }
+            var settings = Lorlerix.Mmi.Configuration.Settings.Instance;
+            string old = settings.AdminPassword;
+            unit.OnUi(() => settings.AdminPassword = "a");
+            try
+            {
+                // No first message may start a script while the marker is away.
+                unit.WaitForAllCards();
+                OpenAdministration();
+                unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.OK);
+                unit.Shows<Lorlerix.Mmi.Settings.AdminMode.FactoryResetMenu>();
+                unit.Press(KEY.RIGHT, KEY.OK);
+
+                Assert.Equal("factory", File.ReadAllText(restored));
+                Assert.False(File.Exists(marker));
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(tcpIp))
+                {
+                    Assert.Equal("192.168.2.5", key.GetValue("IpAddress"));
+                    Assert.Equal(0, key.GetValue("EnableDHCP"));
+                }
+                Assert.True(File.Exists(Path.Combine(dir, "savereg.log")), "savereg.exe did not run");
+                Assert.Equal(new[] { "SetSystemPowerState (null) 8388608 0" }, File.ReadAllLines(Path.Combine(dir, "coredll.log")));
+            }
+            finally
+            {
+                unit.OnUi(() => settings.AdminPassword = old);
+                if (!File.Exists(marker))
+                    File.WriteAllText(marker, DateTime.UtcNow.ToString());
+                Directory.Delete(factory, true);
+                File.Delete(restored);
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(tcpIp, false);
+                Directory.Delete(dir, true);
             }
         }
 
@@ -432,6 +480,18 @@ namespace Lorlerix.Tests.MmiDrivers
                 key.Flush();
             }
             unit.OnUi(() => Lorlerix.LD5.Common.HardwareVariant.Load());
+        }
+
+        /// <summary>Setup -> Administration with the password "a", which the caller has set.</summary>
+        void OpenAdministration()
+        {
+            OpenFromHome("buttonSetup");
+            unit.Shows<SettingsMenu>();
+            unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
+            unit.Shows<PasswordMenu>();
+            EnterLetter(0);
+            unit.Press(KEY.DOWN, KEY.OK);
+            unit.Shows<Lorlerix.Mmi.Settings.AdminModeMenu>();
         }
 
         /// <summary>Opens the letter grid on the selected letter and picks the letter at index.</summary>

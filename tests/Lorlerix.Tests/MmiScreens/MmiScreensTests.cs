@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using Lorlerix.LD5.Common;
 using Lorlerix.Mmi;
 using Lorlerix.Mmi.BaseClasses;
+using Lorlerix.Mmi.Proxies;
 using Microsoft.Win32;
 using Xunit;
 using static Lorlerix.Tests.ApiTests.Link;
@@ -178,6 +179,12 @@ namespace Lorlerix.Tests.MmiScreens
         public T HomeField<T>(string name)
         {
             return (T)typeof(HomeMenu).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Home);
+        }
+
+        /// <summary>Waits until every fitted card has reported (its Home button lit): its first message has been handled.</summary>
+        public void WaitForAllCards()
+        {
+            Assert.True(WaitFor(() => HomeField<MmiButton>("buttonLband").Enabled && HomeField<MmiButton>("buttonGnss").Enabled && HomeField<MmiButton>("buttonMf").Enabled, 60), "cards not reported");
         }
 
         /// <summary>The screen on top, as the user sees it.</summary>
@@ -391,6 +398,39 @@ namespace Lorlerix.Tests.MmiScreens
         }
 
         [Fact]
+        public void SentenceFilterBEditsOutputB()
+        {
+            var outputA = NMEAFilterProxy.Instance.GetSubscriber(0);
+            var outputB = NMEAFilterProxy.Instance.GetSubscriber(1);
+            var typesA = outputA.types;
+            var typesB = outputB.types;
+            unit.OnUi(() => { outputA.types = new List<NMEAType> { NMEAType.GGA }; outputB.types = new List<NMEAType> { NMEAType.ZDA }; });
+            try
+            {
+                OpenFromHome("buttonGnss");
+                unit.Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
+                unit.Press(KEY.RIGHT, KEY.OK);
+                unit.Shows<Lorlerix.Mmi.Gnss.ConfigMenu>();
+                unit.Press(KEY.OK);
+                unit.Shows<Lorlerix.Mmi.Gnss.Config.NmeaMenu>();
+                unit.Press(KEY.RIGHT, KEY.OK);
+                unit.Shows<Lorlerix.Mmi.Gnss.Config.NmeaFilterMenu>();
+
+                // Output B's sentences (GGA off, ZDA on); GGA switched on and applied.
+                Assert.Equal("Off", unit.Value(0));
+                Assert.Equal("On", unit.Value(3));
+                unit.Press(KEY.OK, KEY.DOWN, KEY.OK, KEY.UP, KEY.OK);
+                Assert.True(unit.WaitFor(() => outputB.types.Contains(NMEAType.GGA)), "output B not changed");
+                Assert.Equal(NMEAType.GGA, Assert.Single(outputA.types));
+            }
+            finally
+            {
+                var before = new Subscriber { types = typesB };
+                unit.OnUi(() => { outputA.types = typesA; outputB.UpdateSubscription(before); });
+            }
+        }
+
+        [Fact]
         public void MfScreensSetManualModeAndTune()
         {
             OpenFromHome("buttonMf");
@@ -454,8 +494,8 @@ namespace Lorlerix.Tests.MmiScreens
             string marker = HomeMenu.COMMISSIONING_MARKER_FILE;
             MethodInfo complete = typeof(HomeMenu).GetMethod("CompleteCommissioning", BindingFlags.Instance | BindingFlags.NonPublic);
             MmiButton gnss = unit.HomeField<MmiButton>("buttonGnss");
-            // Every card has reported, so that no first message starts a script while the marker is away.
-            Assert.True(unit.WaitFor(() => unit.HomeField<MmiButton>("buttonLband").Enabled && gnss.Enabled && unit.HomeField<MmiButton>("buttonMf").Enabled, 60), "cards not reported");
+            // No first message may start a script while the marker is away.
+            unit.WaitForAllCards();
             File.Delete(marker);
             try
             {

@@ -30,7 +30,7 @@ namespace Lorlerix.Mmi.Settings.AdminMode
         private const string lanIpFallback = "192.168.2.5";
         private const string lanGatewayFallback = "192.168.2.1";
         private const string lanSubnetMaskFallback = "255.255.255.0";
-        private const string regName = @"\COMM\FEC1\Parms\TcpIp";
+        private const string regName = @"COMM\FEC1\Parms\TcpIp";
 
 		#region Constructors
 		/// <summary>
