@@ -149,7 +149,7 @@ namespace Lorlerix.Tests.MmiDrivers
 
         public void SbasSetInItsScreenReachesTheCard()
         {
-            OpenFromHome("buttonGnss");
+            unit.OpenFromHome("buttonGnss");
             unit.Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
             unit.Press(KEY.RIGHT, KEY.OK);
             unit.Shows<Lorlerix.Mmi.Gnss.ConfigMenu>();
@@ -217,7 +217,7 @@ namespace Lorlerix.Tests.MmiDrivers
                         lband.RTCM1Port = stream;
                     });
 
-                    OpenFromHome("buttonSetup");
+                    unit.OpenFromHome("buttonSetup");
                     unit.Shows<SettingsMenu>();
                     unit.Press(KEY.OK);
                     unit.Shows<Lorlerix.Mmi.Settings.RoutingMenu>();
@@ -265,7 +265,7 @@ namespace Lorlerix.Tests.MmiDrivers
             unit.OnUi(() => settings.AdminPassword = "ab");
             try
             {
-                OpenFromHome("buttonSetup");
+                unit.OpenFromHome("buttonSetup");
                 unit.Shows<SettingsMenu>();
                 unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
                 unit.Shows<PasswordMenu>();
@@ -297,7 +297,7 @@ namespace Lorlerix.Tests.MmiDrivers
             unit.OnUi(() => settings.AdminPassword = null);
             try
             {
-                OpenFromHome("buttonSetup");
+                unit.OpenFromHome("buttonSetup");
                 unit.Shows<SettingsMenu>();
                 unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
                 unit.Shows<PasswordMenu>();
@@ -485,7 +485,7 @@ namespace Lorlerix.Tests.MmiDrivers
         /// <summary>Setup -> Administration with the password "a", which the caller has set.</summary>
         void OpenAdministration()
         {
-            OpenFromHome("buttonSetup");
+            unit.OpenFromHome("buttonSetup");
             unit.Shows<SettingsMenu>();
             unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
             unit.Shows<PasswordMenu>();
@@ -552,17 +552,6 @@ namespace Lorlerix.Tests.MmiDrivers
                 }
             }
             return uint.MaxValue;
-        }
-
-        /// <summary>Moves the Home selection onto the named button once it is enabled, then OK.</summary>
-        void OpenFromHome(string button)
-        {
-            Func<MmiButton> get = () => unit.HomeField<MmiButton>(button);
-            Assert.True(unit.WaitFor(() => get().Enabled, 60), button + " not enabled");
-            for (int i = 0; i < 6 && !unit.OnUi(() => get().Selected); i++)
-                unit.Press(KEY.RIGHT);
-            Assert.True(unit.OnUi(() => get().Selected));
-            unit.Press(KEY.OK);
         }
     }
 }

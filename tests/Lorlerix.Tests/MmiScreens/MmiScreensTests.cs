@@ -181,6 +181,32 @@ namespace Lorlerix.Tests.MmiScreens
             return (T)typeof(HomeMenu).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Home);
         }
 
+        /// <summary>Moves the Home selection with RIGHT onto the named button once its card has reported, then OK.</summary>
+        public void OpenFromHome(string button)
+        {
+            Func<MmiButton> get = () => HomeField<MmiButton>(button);
+            // The keys work once Setup is lit (all cards reported, or 10 s).
+            Assert.True(WaitFor(() => get().Enabled && HomeField<MmiButton>("buttonSetup").Enabled, 60),
+                        button + " not enabled; " + OnUi(() => HomeState()));
+            for (int i = 0; i < 6 && !OnUi(() => get().Selected); i++)
+                Press(KEY.RIGHT);
+            Assert.True(OnUi(() => get().Selected), button + " not selected; " + OnUi(() => HomeState()));
+            Press(KEY.OK);
+        }
+
+        /// <summary>Home's buttons (enabled/selected) and commissioning state, for a failure message.</summary>
+        string HomeState()
+        {
+            string state = "";
+            foreach (string name in new[] { "buttonLband", "buttonGnss", "buttonMf", "buttonSetup", "CurrentlyCommissioning" })
+            {
+                object value = HomeField<object>(name);
+                MmiButton b = value as MmiButton;
+                state += name + "=" + (b != null ? b.Enabled + "/" + b.Selected : "" + value) + " ";
+            }
+            return state;
+        }
+
         /// <summary>Waits until every fitted card has reported (its Home button lit): its first message has been handled.</summary>
         public void WaitForAllCards()
         {
@@ -323,7 +349,7 @@ namespace Lorlerix.Tests.MmiScreens
         public void LbandScreensSelectBeamStationsAndAntenna()
         {
             var demod = Lorlerix.Mmi.Proxies.LBandDriver.Instance.Demodulator;
-            OpenFromHome("buttonLband");
+            unit.OpenFromHome("buttonLband");
             unit.Shows<LbandMenu>();
             unit.Press(KEY.OK);
             unit.Shows<Lorlerix.Mmi.Lband.StatusMenu>();
@@ -366,7 +392,7 @@ namespace Lorlerix.Tests.MmiScreens
         {
             // An SBAS-corrected fix (the driver reads an uncorrected one as no fix).
             Assert.Contains("OK", MmiUnit.Ask(unit.GnssPort, "SBASCONTROL ENABLE AUTO", "[COM"));
-            OpenFromHome("buttonGnss");
+            unit.OpenFromHome("buttonGnss");
             unit.Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
             unit.Press(KEY.OK);
             unit.Shows<Lorlerix.Mmi.Gnss.StatusMenu>();
@@ -407,7 +433,7 @@ namespace Lorlerix.Tests.MmiScreens
             unit.OnUi(() => { outputA.types = new List<NMEAType> { NMEAType.GGA }; outputB.types = new List<NMEAType> { NMEAType.ZDA }; });
             try
             {
-                OpenFromHome("buttonGnss");
+                unit.OpenFromHome("buttonGnss");
                 unit.Shows<Lorlerix.Mmi.Gnss.GnssMenu>();
                 unit.Press(KEY.RIGHT, KEY.OK);
                 unit.Shows<Lorlerix.Mmi.Gnss.ConfigMenu>();
@@ -433,7 +459,7 @@ namespace Lorlerix.Tests.MmiScreens
         [Fact]
         public void MfScreensSetManualModeAndTune()
         {
-            OpenFromHome("buttonMf");
+            unit.OpenFromHome("buttonMf");
             unit.Shows<Lorlerix.Mmi.Iala.IalaMenu>();
             unit.Press(KEY.OK);
             unit.Shows<Lorlerix.Mmi.Iala.StatusMenu>();
@@ -468,7 +494,7 @@ namespace Lorlerix.Tests.MmiScreens
         [Fact]
         public void MiscellaneousSwitchesToNightColours()
         {
-            OpenFromHome("buttonSetup");
+            unit.OpenFromHome("buttonSetup");
             unit.Shows<SettingsMenu>();
             unit.Press(KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.RIGHT, KEY.OK);
             unit.Shows<Lorlerix.Mmi.Settings.MiscellaneousMenu>();
@@ -510,31 +536,6 @@ namespace Lorlerix.Tests.MmiScreens
                 if (!File.Exists(marker))
                     File.WriteAllText(marker, DateTime.UtcNow.ToString());
             }
-        }
-
-        /// <summary>Moves the Home selection with RIGHT onto the named button once its card has reported, then OK.</summary>
-        void OpenFromHome(string button)
-        {
-            Func<MmiButton> get = () => unit.HomeField<MmiButton>(button);
-            // The keys work once Setup is lit (all cards reported, or 10 s).
-            Assert.True(unit.WaitFor(() => get().Enabled && unit.HomeField<MmiButton>("buttonSetup").Enabled, 60),
-                        button + " not enabled; " + unit.OnUi(() => HomeState()));
-            for (int i = 0; i < 6 && !unit.OnUi(() => get().Selected); i++)
-                unit.Press(KEY.RIGHT);
-            Assert.True(unit.OnUi(() => get().Selected), button + " not selected; " + unit.OnUi(() => HomeState()));
-            unit.Press(KEY.OK);
-        }
-
-        string HomeState()
-        {
-            string state = "";
-            foreach (string name in new[] { "buttonLband", "buttonGnss", "buttonMf", "buttonSetup", "CurrentlyCommissioning" })
-            {
-                object value = unit.HomeField<object>(name);
-                MmiButton b = value as MmiButton;
-                state += name + "=" + (b != null ? b.Enabled + "/" + b.Selected : "" + value) + " ";
-            }
-            return state;
         }
 
         bool ValueShows(int index, Func<string, bool> check)
