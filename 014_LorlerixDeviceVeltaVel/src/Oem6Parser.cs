@@ -80,7 +80,9 @@ namespace Lorlerix.Device.VeltaVel
                 // complete ack found in block
                 parsedBytes = new IXMETRA.IO.Bytes(s.Remove(s.IndexOf(sACK), sACK.Length));
                 cmdComplete = true;
-                ackCommand = parsedBytes.DirectString();
+                // The acknowledged command is the text before the marker; the block may go on
+                // with the binary log and further replies, whose "[COM3]" is no part of it.
+                ackCommand = s.Substring(0, s.IndexOf(sACK));
             }
             else if (!cmdComplete && (s.Equals(sPartial) || s.EndsWith(sCR)))
             {
@@ -92,7 +94,7 @@ namespace Lorlerix.Device.VeltaVel
                 {
                     parsedBytes = new IXMETRA.IO.Bytes(ack.Remove(ack.IndexOf(sACK), sACK.Length));
                     cmdComplete = true;
-                    ackCommand = parsedBytes.DirectString();
+                    ackCommand = ack.Substring(0, ack.IndexOf(sACK));
                     ack = "";
                 }
             }
