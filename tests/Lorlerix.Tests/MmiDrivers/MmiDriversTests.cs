@@ -161,12 +161,13 @@ namespace Lorlerix.Tests.MmiDrivers
             Assert.Equal(wasOn ? "Off" : "On", unit.Value(0));
             unit.Press(KEY.DOWN, KEY.OK);
 
-            // SBASCONTROL log body: the first 32-bit word is 1 while SBAS is enabled.
+            // SBASCONTROL log (id 652) body: the first 32-bit word is 1 while SBAS is enabled. The card
+            // also sends the logs of its saved configuration, so other frames are skipped.
             DateTime end = DateTime.UtcNow.AddSeconds(20);
             uint enabled = wasOn ? 1u : 0u;
             while (DateTime.UtcNow < end && enabled == (wasOn ? 1u : 0u))
             {
-                enabled = FirstBodyWord(AskBinary(unit.GnssPort, "LOG SBASCONTROLB ONCE"));
+                enabled = FirstBodyWord(AskBinary(unit.GnssPort, "LOG SBASCONTROLB ONCE", SbasControlId), SbasControlId);
                 Thread.Sleep(200);
             }
             Assert.Equal(wasOn ? 0u : 1u, enabled);
@@ -505,8 +506,11 @@ namespace Lorlerix.Tests.MmiDrivers
             unit.Shows<PasswordMenu>();
         }
 
-        /// <summary>Sends a command to the card stand-in and returns its reply bytes (acknowledgement and log).</summary>
-        static byte[] AskBinary(int port, string command)
+        const ushort SbasControlId = 652;
+
+        /// <summary>Sends a command to the card stand-in and returns its reply bytes, up to the whole
+        /// frame of the given message id.</summary>
+        static byte[] AskBinary(int port, string command, ushort messageId)
         {
             using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", port))
             {
@@ -516,42 +520,42 @@ namespace Lorlerix.Tests.MmiDrivers
                 stream.ReadTimeout = 5000;
                 var answer = new MemoryStream();
                 var buffer = new byte[4096];
-                // The acknowledgement, then one frame: header length at byte 3, body length at bytes 8-9, CRC.
                 while (true)
                 {
                     int n = stream.Read(buffer, 0, buffer.Length);
                     if (n <= 0) break;
                     answer.Write(buffer, 0, n);
-                    byte[] all = answer.ToArray();
-                    int frame = IndexOfSync(all);
-                    if (frame >= 0 && frame + 10 <= all.Length &&
-                        all.Length >= frame + all[frame + 3] + BitConverter.ToUInt16(all, frame + 8) + 4)
+                    if (BodyOf(answer.ToArray(), messageId) >= 0)
                         break;
                 }
                 return answer.ToArray();
             }
         }
 
-        static int IndexOfSync(byte[] bytes)
+        /// <summary>Where the body of the first whole frame of the given message id starts, or -1. A frame:
+        /// sync AA 44 12, header length at byte 3, message id at bytes 4-5, body length at bytes 8-9, CRC.</summary>
+        static int BodyOf(byte[] bytes, ushort messageId)
         {
-            for (int i = 0; i + 3 < bytes.Length; i++)
-                if (bytes[i] == 0xAA && bytes[i + 1] == 0x44 && bytes[i + 2] == 0x12)
-                    return i;
+            for (int i = 0; i + 10 <= bytes.Length; i++)
+            {
+                if (bytes[i] != 0xAA || bytes[i + 1] != 0x44 || bytes[i + 2] != 0x12)
+                    continue;
+                int body = i + bytes[i + 3];
+                int length = bytes[i + 3] + BitConverter.ToUInt16(bytes, i + 8) + 4;
+                if (i + length > bytes.Length)
+                    return -1;
+                if (BitConverter.ToUInt16(bytes, i + 4) == messageId)
+                    return body;
+                i += length - 1;
+            }
             return -1;
         }
 
-        /// <summary>The first 32-bit word of the body of the first binary frame in the reply.</summary>
-        static uint FirstBodyWord(byte[] bytes)
+        /// <summary>The first 32-bit word of the body of the frame of the given message id in the reply.</summary>
+        static uint FirstBodyWord(byte[] bytes, ushort messageId)
         {
-            for (int i = 0; i + 3 < bytes.Length; i++)
-            {
-                if (bytes[i] == 0xAA && bytes[i + 1] == 0x44 && bytes[i + 2] == 0x12)
-                {
-                    int body = i + bytes[i + 3];
-                    return body + 4 <= bytes.Length ? BitConverter.ToUInt32(bytes, body) : uint.MaxValue;
-                }
-            }
-            return uint.MaxValue;
+            int body = BodyOf(bytes, messageId);
+            return body >= 0 && body + 4 <= bytes.Length ? BitConverter.ToUInt32(bytes, body) : uint.MaxValue;
         }
     }
 }
