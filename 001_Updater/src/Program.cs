@@ -48,14 +48,17 @@ namespace Updater
                 if (args[3].ToLower() == "yes")
                 {
                     // The folder deleted is the one holding the installer, so this runs only after
-                    // RunInstaller has returned. Only IOException is caught; other errors such as
-                    // missing access stop the updater before the relaunch.
+                    // RunInstaller has returned. IOException and missing access are caught so the
+                    // relaunch still runs.
                     try
                     {
                         var appPath = Path.GetDirectoryName(installerFilePath);
                         if (Directory.Exists(appPath)) { Directory.Delete(appPath, true); }
                     }
                     catch (IOException)
+                    {
+                    }
+                    catch (UnauthorizedAccessException)
                     {
                     }
                 }
