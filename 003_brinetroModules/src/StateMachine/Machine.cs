@@ -254,7 +254,7 @@ namespace brinetro.Modules.StateMachine
       {
           foreach (ApplicationInfo info in applicationsInfo)
           {
-              if(info.ApplicationProcess!=null)
+              if(info.ApplicationProcess!=null && !info.ApplicationProcess.HasExited)
               {
                   info.ApplicationProcess.Kill();
               }
