@@ -161,12 +161,14 @@ namespace Lorlerix.FirmwareMgr
             try
             {
                 UpgradeFileTransmitter installer = installerParameter;
-                // A bad port number or a transmit exception is only logged here.
+                // A bad port number or a transmit exception is logged and the run moves on to the next card.
                 installer.TransmitFile(firmwareUpdateDetails.cardType, Int32.Parse(firmwareUpdateDetails.portNumber), sourceFolder, sourceFilename, postInstallCommands);
             }
             catch(Exception ex)
             {
                 LogMessage("An error occurred:\n\n" + ex.Message + Environment.NewLine);
+                installerParameter.UpgradeCompleted -= new EventHandler<UpgradeCompleteEventArgs>(installer_Completed);
+                nextCard();
             }
         }
 
