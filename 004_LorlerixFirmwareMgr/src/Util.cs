@@ -53,7 +53,9 @@ namespace Lorlerix.FirmwareMgr
 			try 
 			{
 				process.StartInfo = this.CreateProcessInfo(false, true);
+				process.StartInfo.RedirectStandardOutput = true;
 				process.Start();
+				output = process.StandardOutput.ReadToEnd();
 				// This blocks the calling thread until the program exits. On the UI thread, the
 				// form stops responding while it runs.
 				process.WaitForExit();
