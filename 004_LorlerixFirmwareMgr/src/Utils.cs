@@ -187,10 +187,9 @@ namespace Lorlerix.FirmwareMgr
 
                     foreach (string foundDirectory in GetDirectoriesRecursively(CurrentDirectory, "*"))
                     {
-                        // Replace removes every occurrence of the source path, not just the
-                        // leading one. For example, with source C:\a and C:\a\b\c found, it gives
-                        // \b\c and then b\c.
-                        string subPath = foundDirectory.Replace(CurrentDirectory, "");
+                        // Only the leading source path is removed. For example, with source C:\a
+                        // and C:\a\b\c found, it gives \b\c and then b\c.
+                        string subPath = foundDirectory.Substring(CurrentDirectory.Length);
                         subPath = subPath.TrimStart('\\');
 
                         string combinedPath = Path.Combine(destFullPath, subPath);
@@ -202,7 +201,7 @@ namespace Lorlerix.FirmwareMgr
                     // Copy each file into its new directory.
                     foreach (string file in GetFilesRecursively(CurrentDirectory, "*"))
                     {
-                        string subPath = file.Replace(CurrentDirectory, "");
+                        string subPath = file.Substring(CurrentDirectory.Length);
                         subPath = subPath.TrimStart('\\');
 
                         string combinedPath = Path.Combine(destFullPath, subPath);
