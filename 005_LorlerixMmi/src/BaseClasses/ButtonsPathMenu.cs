@@ -48,15 +48,15 @@ namespace Lorlerix.Mmi.BaseClasses
 
         /// <summary>
         /// Shows the first numButtons buttons and hides the rest; zero leaves the layout unchanged
-        /// and values above seven are clamped to seven.
+        /// and values above six are clamped to six.
         /// </summary>
         public void SetLastButton(int numButtons)
         {
             if (numButtons == 0)
                 return;
 
-            if (numButtons > MaxNumButtons)
-                numButtons = MaxNumButtons;
+            if (numButtons > MaxNumButtons - 1)
+                numButtons = MaxNumButtons - 1;
 
             this.numButtons = numButtons;
             // The last present button also becomes the last enabled one, so Left from the first
@@ -193,7 +193,7 @@ namespace Lorlerix.Mmi.BaseClasses
                         break;
                     case KEY.LEFT:
                         buttons[0].Selected = false;
-                        lastEnabledButton.Selected = true;
+                        (lastEnabledButton ?? buttons[numEnabledButtons - 1]).Selected = true;
                         break;
                     case KEY.RIGHT:
                         if (numEnabledButtons > 1)
