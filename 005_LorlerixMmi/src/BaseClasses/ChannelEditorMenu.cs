@@ -323,10 +323,10 @@ namespace Lorlerix.Mmi.BaseClasses
                 }
 
                 // re-read so that the change is observed.
-                IChannel channelUpdate = GetUserSettings();
+                IChannel channelUpdate = config.ChannelCollection.GetChannel(config.UpdateChannelIndex);
 
-                // The new baseline is taken from the widget values, so DataChanged reports false
-                // and Apply stays disabled after a successful update.
+                // The new baseline is taken from the stored channel, so DataChanged reports false
+                // and Apply stays disabled only when the stored values match the edited ones.
                 channelFrequency = channelUpdate.Frequency * config.DeviceToDisplayScale;
                 channelTransmissionRate = channelUpdate.TransmissionRate;
 
