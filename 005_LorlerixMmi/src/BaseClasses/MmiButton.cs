@@ -766,6 +766,11 @@ namespace Lorlerix.Mmi.BaseClasses
         {
             List<string> textLines;
 
+            if (Text == null)
+            {
+                return;
+            }
+
             if (ForceTextSplit)
             {
                 // Every word goes on its own line, whatever the width.
@@ -850,7 +855,7 @@ namespace Lorlerix.Mmi.BaseClasses
         private void DrawBlurredText(string text, int xpos, int ypos, StringFormat format)
         {
             // Blur text in button by using orignal text color and object background
-            Color textColor = Style.Instance.GetTextColor();
+            Color textColor = textColorDelegate();
             // The background colour for the blend is read from one pixel at the middle of the
             // button's size, offset from the text origin and clamped to the last row and column of
             // the off-screen bitmap. Because FillButton has already run, this pixel shows the
