@@ -121,7 +121,7 @@ namespace Lorlerix.Mmi.BaseClasses
     public virtual void CloseMenu()
     {
       // Return to previous menu, or home menu when there is no previous menu
-      thisMenu = previousMenu;
+      thisMenu = (previousMenu != null) ? previousMenu : homeMenu;
 
       // Disable restoring focus to this close window and dispose it
       this.LostFocus -= new System.EventHandler(this.MenuLostFocus);
