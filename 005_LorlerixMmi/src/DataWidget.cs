@@ -768,9 +768,11 @@ namespace Lorlerix.Mmi
 			if (modifiable == true)
 			{
 				// deselect the current field item to set another location
-				if (selectedField != InvalidSelection)
+				if ((selectedField != InvalidSelection) && (selectedField < fieldList.Count))
 					if (fieldList[selectedField] != null)
 						fieldList[selectedField].Selected = false;
+
+				selectedField = InvalidSelection;
 
 				int end;
 				// end index of field selection
