@@ -134,6 +134,8 @@ namespace Lorlerix.Mmi
               {
                 Style.Instance.Palette = Style.ColorPalette.Night;
               }
+
+              Style.Instance.Blur = false;
             }
           }
         }
@@ -303,6 +305,15 @@ namespace Lorlerix.Mmi
             }
             
             selected = initiallySelected;
+            try
+            {
+                // If convert fails, then character is not an editable hex digit
+                Convert.ToInt32(buttons[selected].Text, 16);
+            }
+            catch
+            {
+                MoveToNextEditableDigit(1);
+            }
             buttons[selected].Selected = true;
 
             UpdateButtonLayout();
@@ -380,7 +391,7 @@ namespace Lorlerix.Mmi
 
                     // Wraps past the maximum back to the minimum. For example, with max 15, F goes
                     // to the minimum.
-                    if (value > maxDigitValue)
+                    if (value > maxDigitValue || value > 0xF)
                     {
                         value = minDigitValue;
                     }
