@@ -105,8 +105,9 @@ namespace Lorlerix.Mmi.Gnss.Status
 
         private void HandleRestoreFocus(object sender, EventArgs e)
         {
-            // Each focus gain adds one more subscription of this handler, so later focus events
-            // invalidate several times over.
+            // Keeps exactly one subscription of this handler, so each focus event invalidates
+            // once.
+            this.GotFocus -= new EventHandler(HandleRestoreFocus);
             this.GotFocus += new EventHandler(HandleRestoreFocus);
             this.Invalidate();
         }
