@@ -324,7 +324,7 @@ namespace Lorlerix.Mmi
                             pageNumber++;
                             // The page number wraps to 0 once that page would start beyond the end
                             // of the list.
-                            if (maxButtonsPerPage * pageNumber > buttonList.Count)
+                            if (maxButtonsPerPage * pageNumber >= buttonList.Count)
                             {
                                 // Wrap the page number
                                 pageNumber = 0;
@@ -367,7 +367,7 @@ namespace Lorlerix.Mmi
 
                             // Lands on the last column of the new page's first row.
                             selected = (maxButtonsPerPage * pageNumber) + numColumns - 1;
-                            if (selected > buttonList.Count)
+                            if (selected >= buttonList.Count)
                             {
                                 selected = maxButtonsPerPage * pageNumber;
                             }
