@@ -407,8 +407,8 @@ namespace Lorlerix.Mmi
     }
 
 	  /// <summary>
-	  /// Assumes all three monitors exist; if a receiver never reported, its monitor is still null
-	  /// and this throws before base.CloseMenu.
+	  /// Monitors that were never created, because a receiver never reported, are skipped when
+	  /// unsubscribing.
 	  /// </summary>
 	  public override void CloseMenu()
 	  {
@@ -420,9 +420,18 @@ namespace Lorlerix.Mmi
 		  GnssDriver.Instance.GNSSDevice.Observation.PositionReceived -= HandleInitialPosition;
 		  IalaDriver.Instance.Proxy.OperatingModeChanged -= IalaOperatingModeChanged;
 		  IalaDriver.Instance.Proxy.ChannelChanged -= IalaChannelChanged;
-		  gnssWatchDogMonitor.WatchStatusChanged -= HandleGnssWatchDogStatusChanged;
-		  lbandStatusMonitor.StatusChange -= HandleLBandStatusChanged;
-		  mfStatusMonitor.StatusChange -= HandleMfStatusChanged;
+		  if (gnssWatchDogMonitor != null)
+		  {
+			  gnssWatchDogMonitor.WatchStatusChanged -= HandleGnssWatchDogStatusChanged;
+		  }
+		  if (lbandStatusMonitor != null)
+		  {
+			  lbandStatusMonitor.StatusChange -= HandleLBandStatusChanged;
+		  }
+		  if (mfStatusMonitor != null)
+		  {
+			  mfStatusMonitor.StatusChange -= HandleMfStatusChanged;
+		  }
 
 		  base.CloseMenu();
 		  this.Dispose(true);
@@ -878,8 +887,8 @@ namespace Lorlerix.Mmi
     }
 
     /// <summary>
-    /// Called from the worker thread; if the watchdog has no status codes it returns early without
-    /// lowering the count, which leaves commissioning counted as running.
+    /// Called from the worker thread; if the watchdog has no status codes the count is lowered and
+    /// the button update is skipped.
     /// </summary>
     void OnOem6InitializeComplete(object sender, EventArgs args)
     {
@@ -888,13 +897,14 @@ namespace Lorlerix.Mmi
       int status = GnssDriver.Instance.GNSSDevice.WatchDog.Status;
       string[] codes = GnssDriver.Instance.GNSSDevice.WatchDog.StatusCodes;
 
-      if (codes == null)
-      {
-        return;
-      }
-
       this.CurrentlyCommissioning--;
       this.oem6Commissioning = false;
+
+      if (codes == null)
+      {
+        CompleteCommissioning();
+        return;
+      }
 
       ResourceManager rmp = new ResourceManager("Lorlerix.Mmi.HomeMenu.Strings", Assembly.GetExecutingAssembly());
       buttonGnss.Text = rmp.GetString("GNSS", CultureInfo.CurrentCulture);
@@ -1675,8 +1685,23 @@ namespace Lorlerix.Mmi
 		    localList = new List<IDeviceCommand>();
 
 		    // Create TCP/IP Client Server Port and Stream for raw communication to OEM617D
-		    bwSocket = new TcpClient("localhost", 9013);
-		    serverStream = bwSocket.GetStream();
+		    try
+		    {
+			    bwSocket = new TcpClient("localhost", 9013);
+			    serverStream = bwSocket.GetStream();
+		    }
+		    catch (SocketException)
+		    {
+			    if (this.script == "MMI")
+			    {
+				    mmi.OnMmiCommissioningComplete(this, new EventArgs());
+			    }
+			    else if (this.script == "OEMSIX")
+			    {
+				    mmi.OnOem6InitializeComplete(this, new EventArgs());
+			    }
+			    return;
+		    }
 
 		    foreach (IDeviceCommand cm in local)
 		    {
