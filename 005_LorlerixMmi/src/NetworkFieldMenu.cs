@@ -88,6 +88,7 @@ namespace Lorlerix.Mmi
                     updating = true;
                 }
 
+                networkCommand.Completed -= this.HandleCommandCompleted;
                 networkCommand.Completed += this.HandleCommandCompleted;
             }
         }
