@@ -98,6 +98,7 @@ namespace Lorlerix.Mmi
         public override void CloseMenu()
         {
             GotFocus -= HandleRestoreFocus;
+            UI.Remove(RefreshData);
 
             if(blackButton != null)
             {
