@@ -119,6 +119,7 @@ namespace Lorlerix.Mmi.Proxies
             subscribers = new List<ISubscriber>();
             nmeaMsgs = new List<NMEAMessage>();
             parser = parseState.crc;
+            control = Oem6OptionsMessageControl.ControlInstance;
 
             // Create default NMEA settings if file is not found
             if (!File.Exists(filePath))
