@@ -120,6 +120,7 @@ namespace Lorlerix.Mmi.Settings.AdminMode
                     }
                     catch (Exception)
                     {
+                        RebootNativeMethods.Reboot();
                     }					
 				}
 			}
