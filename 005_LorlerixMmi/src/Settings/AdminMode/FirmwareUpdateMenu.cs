@@ -167,7 +167,7 @@ namespace Lorlerix.Mmi.Settings.AdminMode
             // before this key press.
             if (e.KeyCode == (Keys)KEY.ENTER)
             {
-                if (buttonYes != null && buttonYes.Selected)
+                if (buttonYes != null && buttonYes.Selected && isUpdateAvailable())
                 {
                     DoFirmwareUpdate();
                 }
