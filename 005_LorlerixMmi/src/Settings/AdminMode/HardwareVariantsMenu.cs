@@ -51,7 +51,7 @@ namespace Lorlerix.Mmi.Settings.AdminMode
         }
 
         /// <summary>
-        /// HOME and BACK are swallowed, so the menu can only be left by applying a variant.
+        /// HOME and BACK are swallowed, so the menu can only be left through the apply button.
         /// </summary>
         protected override void MenuKeyDown(object sender, KeyEventArgs e)
         {
@@ -81,6 +81,14 @@ namespace Lorlerix.Mmi.Settings.AdminMode
         {
             if (this.DataWidget.ApplyButton.Selected)
             {
+                if (this.variantList.Count == 0)
+                {
+                    // nothing to apply; go back to the previous menu
+                    DelPath();
+                    PreviousMenu.ShowMenu(this);
+                    CloseMenu();
+                    return;
+                }
                 var executable = this.variantList.Variants[this.hardwareVariantOptions.SelectedIndex].Executable;
                 // Records the chosen variant's executable before closing and rebooting; the reboot
                 // is what brings it into use.
