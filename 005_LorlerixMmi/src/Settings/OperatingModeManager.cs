@@ -171,9 +171,12 @@ namespace Lorlerix.Mmi.Settings
                 bwSocket.Close();
             }
 
-            // This also runs after a failure has been caught above. In that case the router stage
-            // can still start after Complete has already reported the failure.
-            OnOEM6CommissioningComplete(this, new EventArgs());
+            // This is skipped after a failure has been caught above, since Complete has already
+            // reported the failure.
+            if (CurrentState != State.Failed)
+            {
+                OnOEM6CommissioningComplete(this, new EventArgs());
+            }
         }
 
         private void StartRouterUpdate()
