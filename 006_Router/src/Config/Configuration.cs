@@ -73,8 +73,7 @@ namespace Router.Config
         /// <param name="value">Retrieved value</param>
         public void Add(string name, string value)
         {
-            // Unlike the indexer, this throws on a duplicate key, so a key repeated in the file
-            // aborts Load.
+            // Unlike the indexer, this throws on a duplicate key.
             settings.Add(name, value);
         }
 
@@ -186,7 +185,7 @@ namespace Router.Config
             // The ".config" suffix is added here and in Load, so the two always use the same path.
             string fname = String.Format("{0}.config", fileName);
             string dir = Path.GetDirectoryName(fname);
-            if (!Directory.Exists(dir))
+            if (!String.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
             }
@@ -257,7 +256,7 @@ namespace Router.Config
 
                 if (key != null && value != null)
                 {
-                    appSettings.Add(key.InnerText, value.InnerText);
+                    appSettings[key.InnerText] = value.InnerText;
                 }
             }
 
