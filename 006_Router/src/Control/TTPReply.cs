@@ -188,7 +188,21 @@ namespace Router.Control
 
 			// Any three-digit number is accepted, even one outside the ResponseCode values.
 			code = (ResponseCode)rawCode;
-			input = splitArrTrim[0];
+			// The first line holds ": <input>" plus " [<description>]" for non-success codes.
+			string first = splitArrTrim[0];
+			if (first.StartsWith (":", StringComparison.Ordinal))
+			{
+				first = first.Substring (1);
+			}
+			if (code != ResponseCode.Success)
+			{
+				string suffix = string.Format (" [{0}]", Utility.RemoveCamelCase (code.ToString()));
+				if (first.EndsWith (suffix, StringComparison.Ordinal))
+				{
+					first = first.Substring (0, first.Length - suffix.Length);
+				}
+			}
+			input = first.Trim ();
 			response.Clear ();
 
 			// The last piece is skipped because it holds the "TTP>" prompt, so only the lines
