@@ -286,9 +286,8 @@ namespace Router
                 {
                     // Only ports 29016 and 29017 forward socket input along their routes; data
                     // from other sockets goes only to their own com port. Sending it on normally
-                    // would loop back to the client through loopback mode. Each nonzero output
-                    // here must be a TCP port mapped to a com port, because socketToComPort and
-                    // comPortList are indexed directly.
+                    // would loop back to the client through loopback mode. Only nonzero outputs
+                    // that are TCP ports mapped to a com port receive the data; others are skipped.
                     if(sckt.Port == 29016 || sckt.Port == 29017)
                     {
                         //Special case. Message may be from a client in reponse to a loopback mode
@@ -298,7 +297,7 @@ namespace Router
                         routes.TryGetValue(sckt.Port, out outputList);                        
                         foreach (int outputPort in outputList)
                         {
-                            if (outputPort!=0) { comPortList[socketToComPort[outputPort]].SendData(e.Bytes); }                            
+                            if (outputPort!=0 && socketToComPort.ContainsKey(outputPort) && comPortList.ContainsKey(socketToComPort[outputPort])) { comPortList[socketToComPort[outputPort]].SendData(e.Bytes); }
                         }
                     }
                 }
@@ -307,7 +306,7 @@ namespace Router
 
         private void Run()
         {
-            // Any exception ends the thread, and routing stops with nothing logged.
+            // An exception within one cycle is logged and the loop carries on with the next cycle.
             try
             {
                 // buffer for incoming data
@@ -317,6 +316,8 @@ namespace Router
                 // cycle's data. The 40 ms sleep caps the loop at about 25 cycles per second.
                 while (endThread == false)
                 {
+                    try
+                    {
                     // Check for and process control messages 
                     messageHandler.Cycle();
 
@@ -366,6 +367,12 @@ namespace Router
                     foreach (ServerSocket socket in sockets.Values)
                     {
                         socket.ClearClosedConnections();
+                    }
+
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.WriteLine("RouterForm.Run cycle failed: " + ex);
                     }
 
                     Thread.Sleep(40);
