@@ -221,8 +221,8 @@ namespace Router
         /// </summary>
         public bool IsOpen
         {
-            // This throws once Close has set listener to null.
-            get { return listener.IsListening; }
+            // This is false once Close has set listener to null.
+            get { return listener != null && listener.IsListening; }
         }
 
         #endregion Properties
