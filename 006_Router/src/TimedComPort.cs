@@ -87,6 +87,7 @@ namespace Router
             }
             catch (Exception)
             {
+                this.Close();
             }
 
             return recvBuffer;
