@@ -53,8 +53,16 @@ namespace IXMETRA
         return true;
       return false;
     }
-    public static bool operator == (Angle one, Angle two) { return Angle.Compare(one, two) == 0; }
-    public static bool operator != (Angle one, Angle two) { return Angle.Compare(one, two) != 0; }
+    public static bool operator == (Angle one, Angle two)
+    {
+      if (Object.ReferenceEquals(one, null) || Object.ReferenceEquals(two, null)) return Object.ReferenceEquals(one, two);
+      return Angle.Compare(one, two) == 0;
+    }
+    public static bool operator != (Angle one, Angle two)
+    {
+      if (Object.ReferenceEquals(one, null) || Object.ReferenceEquals(two, null)) return !Object.ReferenceEquals(one, two);
+      return Angle.Compare(one, two) != 0;
+    }
     public static bool operator <= (Angle one, Angle two) { return Angle.Compare(one, two) <= 0; }
     public static bool operator <  (Angle one, Angle two) { return Angle.Compare(one, two) < 0; }
     public static bool operator >= (Angle one, Angle two) { return Angle.Compare(one, two) >= 0; }
