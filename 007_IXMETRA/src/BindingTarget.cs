@@ -273,10 +273,11 @@ namespace IXMETRA
 				// the property check.
 				if (realEventType == typeof (EventHandler))
 				{
-					// A new delegate each time, not kept in handler.
-					EventHandler realHandler = new EventHandler (OnChange);
+					// Made on first use and kept in handler, so RemoveEvent can take it out.
+					if (handler == null)
+					{ handler = new EventHandler (OnChange); }
 					// Subscribes OnChange to the host's event.
-					realEventInfo.AddEventHandler (host, realHandler);
+					realEventInfo.AddEventHandler (host, handler);
 					// Marks that a change event is now hooked.
 					hasEvent = true;
 					// A .NET event found stops the search for a IXMETRA-style property.
@@ -334,13 +335,21 @@ namespace IXMETRA
 		}
 
 		/// <summary>
-		/// Takes the IXMETRA-style handler off the host before host or name change.
+		/// Takes the hooked handler off the host before host or name change.
 		/// </summary>
 		void RemoveEvent ()
 		{
 			// Acts only when a change event was hooked and the stored handler exists.
 			if (!hasEvent || handler == null)
 			{ return; }
+			// The hook is gone once removed here.
+			hasEvent = false;
+			// A .NET event hooked by Apply is unsubscribed directly.
+			if (realEventInfo != null && realEventInfo.EventHandlerType == typeof (EventHandler))
+			{
+				realEventInfo.RemoveEventHandler (host, handler);
+				return;
+			}
 			// Reads the handlers currently on the host.
 			EventHandler hdl = (EventHandler) eventInfo.GetValue (host, null);
 			// Nothing to remove when no handlers are attached.
