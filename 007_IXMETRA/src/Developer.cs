@@ -53,7 +53,8 @@ namespace IXMETRA {
 		/// returning true if they are the same.
 		/// </summary>
 		static public bool operator ==(Developer developer1, Developer developer2) {
-			// A null left operand throws, even when both sides are null.
+			// Two null operands are equal; a single null operand is not.
+			if (object.ReferenceEquals(developer1, null)) { return object.ReferenceEquals(developer2, null); }
 			return developer1.IsTheSame(developer2);
 		}
 		/// <summary>
@@ -61,7 +62,7 @@ namespace IXMETRA {
 		/// returning true if they are not the same.
 		/// </summary>
 		static public bool operator !=(Developer developer1, Developer developer2) {
-			return !developer1.IsTheSame(developer2);
+			return !(developer1 == developer2);
 		}
 		/// <summary>
 		/// This method overloads the equal method to see if the developer is
