@@ -255,8 +255,11 @@ ALFReader
 			{
 			Step();
 			calcTime		= info.CalcTime(startTime);
+			if (playRate != 0.0)
+				playNow		= playNow + TimeSpan.FromSeconds((calcTime - playTime).TotalSeconds / playRate);
+			else
+				playNow		= calcTime + adjust;
 			playTime		= calcTime;
-			playNow 		= playTime + adjust;
 			reads++;
 			}
 		}
