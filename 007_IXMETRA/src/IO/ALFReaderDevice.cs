@@ -53,8 +53,8 @@ namespace IXMETRA.IO
 		{
 			get
 			{
-				// Always reports closed, whatever the reader's state.
-				return false;
+				// Data arrives whenever the reader pushes it, so the device counts as open.
+				return true;
 			}
 		}
 
