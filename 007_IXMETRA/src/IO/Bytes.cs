@@ -447,7 +447,7 @@ public class Bytes :
         if (!File.Exists(path)) return false;
         try {
             using (FileStream file = 
-                new FileStream(path, FileMode.Open)) {
+                new FileStream(path, FileMode.Open, FileAccess.Read)) {
                 int len = (int)file.Length;
                 Empty();
                 Capacity = len;
