@@ -96,7 +96,7 @@ namespace IXMETRA.IO
     {
       if (!File.Exists(path))
         throw new ArgumentException("Unable to open file " + path);
-      using (Stream fileStream = (Stream) new FileStream(path, FileMode.Open))
+      using (Stream fileStream = (Stream) new FileStream(path, FileMode.Open, FileAccess.Read))
       {
         byte[] numArray = new byte[(int) fileStream.Length];
         fileStream.Read(numArray, 0, (int) fileStream.Length);
