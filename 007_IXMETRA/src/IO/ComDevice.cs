@@ -83,6 +83,7 @@ namespace IXMETRA.IO
 			}
 			else if (sendBuffer.Length > 0)
 			{
+				sendBuffer.Add(bytes);
 				SendBufferedBytes();
 			}
 			else
