@@ -56,8 +56,8 @@ public class DeviceFront : MarshalByRefObject, IStandardDevice
 
     public bool IsOpen
     {
-        // Always reports open, whatever state inner reports.
-        get { return true; }
+        // Reports the open state last received from inner.
+        get { return isOpen; }
     }
 
     public event EventHandler IsOpenChanged
