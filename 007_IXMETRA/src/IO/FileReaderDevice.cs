@@ -128,8 +128,9 @@ namespace IXMETRA.IO
 				return false;
 			}
 			// The current file is closed before the new one is checked, so a missing new file
-			// leaves the device closed with the old path still recorded.
+			// leaves the device closed with the new path recorded.
 			Close();
+			this.path = inPath;
 			if (!File.Exists(inPath))
 			{
 				return false;
@@ -164,9 +165,8 @@ namespace IXMETRA.IO
 			int tickdelta = when.AgeMS;
 
 			// Integer arithmetic: for example 9600 bytes/s over 250 ms gives 2400 bytes. The
-			// product overflows int once BytesPerSec times the elapsed milliseconds passes about
-			// 2.1 billion.
-			int desired = BytesPerSec * tickdelta / 1000;
+			// product is taken as a long so long idle periods do not overflow it.
+			long desired = (long)BytesPerSec * tickdelta / 1000;
 
 			// Nothing is read until the budget reaches MinimumRead, so data arrives in chunks of
 			// at least that size, except that the last chunk of the file may be smaller.
@@ -178,7 +178,7 @@ namespace IXMETRA.IO
 			int toread = avail;
 			if (avail > desired)
 			{
-				toread = desired;
+				toread = (int)desired;
 			}
 
 			byte[] buffer = new byte[toread];
