@@ -154,8 +154,14 @@ NBFWriter
             {
             foreach (string file in filesToDelete)
                 {
-                if (File.Exists(file))
-                    File.Delete(file);
+                try
+                    {
+                    if (File.Exists(file))
+                        File.Delete(file);
+                    }
+                catch (Exception)
+                    {
+                    }
 
                 // Deletions are spaced 250 ms apart to spread out the disk load.
                 Thread.Sleep(250);
@@ -337,11 +343,13 @@ NBFWriter
             try
                 {
                 FileStream stream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+                stream.Seek(0, SeekOrigin.End);
                 loggingStream     = stream;
                 }
             catch (Exception)
                 {
                 loggingStream     = null;
+                throw;
                 }
             }
 
