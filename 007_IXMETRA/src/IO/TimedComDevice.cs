@@ -209,7 +209,7 @@ namespace IXMETRA.IO
     {
       if (!this.isOpen || bytes == null)
         return;
-      if (this.isSending)
+      if (this.isSending || this.sendBuffer.Length > 0)
         this.sendBuffer.Add(bytes);
       else
       {
