@@ -121,8 +121,9 @@ namespace IXMETRA {
 		/// Index class 2.
 		/// </summary>
 		static public bool operator ==(Index index1, Index index2) {
-			// The left operand is dereferenced, so a null Index on the left throws. Comparing
-			// against Index.Null is safe.
+			// Two null references are equal and a null reference never equals an Index.
+			// Comparing against Index.Null is safe.
+			if (object.ReferenceEquals(index1, null)) { return object.ReferenceEquals(index2, null); }
 			return index1.IsTheSame(index2);
 		}
 		/// <summary>
@@ -130,7 +131,7 @@ namespace IXMETRA {
 		/// Index class 2.
 		/// </summary>
 		static public bool operator !=(Index index1, Index index2) {
-			return !index1.IsTheSame(index2);
+			return !(index1 == index2);
 		}
 		/// <summary>
 		/// This less than or equals function compares two Index classes.
@@ -598,9 +599,8 @@ namespace IXMETRA {
 		/// </summary>
 		public bool Split(int point, Index front, Index back) {
 			if (point >= length) {
-				// Assigning to the parameter only changes the local reference. The caller's front
-				// object is not filled in this case.
-				front = this;
+				// The whole index is copied into the caller's front object and back is left empty.
+				front.Copy(this);
 				back.Reset();
 				return false;
 			}
