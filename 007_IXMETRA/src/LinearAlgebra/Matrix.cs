@@ -403,10 +403,10 @@ namespace IXMETRA.LinearAlgebra
 		/// <param name="rhs">the matrix to add to lhs</param>
 		public static void AddTo (Matrix lhs, Matrix rhs)
 		{
-			// Null lhs takes rhs's holder itself, not a copy, so the two matrices then share data
-			// and a later write to either shows in both.
+			// Null lhs takes a copy of rhs's holder, so the two matrices can change independently
+			// afterwards.
 			if (lhs.IsNull)
-			{ lhs.matrix = rhs.matrix; return; }
+			{ lhs.matrix = (rhs.IsNull ? null : rhs.matrix.CloneData ()); return; }
 
 			// else ...
 
