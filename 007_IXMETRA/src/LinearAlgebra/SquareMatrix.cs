@@ -208,6 +208,10 @@ namespace IXMETRA.LinearAlgebra
             }
           }
         }
+        if (big == 0.0)
+        {
+          return null;
+        }
         // The pivot row is swapped onto the diagonal. The swap is recorded in irow and icol so the
         // columns can be swapped back at the end.
         ++(ipiv[col] );
