@@ -508,9 +508,9 @@ namespace IXMETRA.LinearAlgebra
 		{
 			if (lhs.IsNull)
 			{
-				// Adding into a null Vector shares rhs's body instead of copying it, so later
-				// in-place changes to either affect both.
-				lhs.vector = rhs.vector;
+				// Adding into a null Vector copies rhs's body, so later in-place changes to
+				// either do not affect the other.
+				lhs.vector = rhs.Exists ? rhs.vector.Clone() : null;
 				return;
 			}
 			if (rhs.Exists)
