@@ -44,9 +44,11 @@ namespace IXMETRA
         
         public void Recover(T[] array)
         {
-            // Arrays that are not already a power of two go into the bucket of the next power up
-            // and may be shorter than that size.
+            // Arrays that are not already a power of two go into the bucket of the next power down,
+            // so they are never shorter than that size.
             int powOf2 = PowerOf2(array.Length);
+            if (powOf2 != array.Length)
+                powOf2 >>= 1;
 
             ArrayList<T[]> arrayArray;
             if (!store.TryGetValue(powOf2, out arrayArray))
