@@ -717,10 +717,10 @@ namespace IXMETRA
 			{
 				double sgn = value < 0 ? -1 : 1;
 				double log = Math.Log10(value * sgn);
-				// The int cast truncates toward zero, so logs below 0 are shifted down one to get
-				// the floor. 250 gives exponent 2 and mantissa 2.5; 0.05 gives exponent -2 and
+				// The int cast truncates toward zero, so logs below 0 are floored explicitly.
+				// 250 gives exponent 2 and mantissa 2.5; 0.05 gives exponent -2 and
 				// mantissa 5. The mantissa keeps the sign of value.
-				exponent = (log < 0 ? (int)(log - 1) : (int)log);
+				exponent = (log < 0 ? (int)Math.Floor(log) : (int)log);
 				mantissa = value * Math.Pow(10, -exponent);
 			}
 		}
@@ -901,7 +901,7 @@ namespace IXMETRA
 			// Cancellation can leave a tiny negative result, which Root tolerates.
 			if (count < 2)
 				return 0.0;
-			double rat = 1.0 / (count * (count - 1));
+			double rat = 1.0 / ((double)count * (count - 1));
 			double ans = rat * (count * sigmaX2 - sigmaX * sigmaX);
 			return ans;
 		}
