@@ -128,19 +128,18 @@ namespace IXMETRA
 		}
 
 		/// <summary>
-		/// Copies from the source starting at index into the target starting at 0, filling the
-		/// whole target length.
+		/// Copies every item into the target, starting at target position index.
 		/// </summary>
 		public void CopyTo (Array array, int index)
 		{
-			// A start index past the last item copies nothing.
-			if (index > arrayList.Count - 1)
+			// An empty list copies nothing.
+			if (arrayList.Count == 0)
 			{ return; }
-			// The target's full length sets how many items are read.
-			int len = array.Length;
-			// Fills target positions 0 to len - 1.
+			// The list's count sets how many items are read.
+			int len = arrayList.Count;
+			// Fills target positions index to index + len - 1.
 			for (int i = 0; i < len; i++)
-			{ array.SetValue (arrayList[i + index], i); }
+			{ array.SetValue (arrayList[i], i + index); }
 		}
 
 		/// <summary>
