@@ -239,7 +239,7 @@ namespace IXMETRA
 		
 		public double Variance
 		{
-			get { return sd*sd; }
+			get { return sd < 0.0 ? -1.0 : sd*sd; }
 		}
 		
 		public double SD
