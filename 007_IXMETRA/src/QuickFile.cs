@@ -177,7 +177,11 @@ namespace IXMETRA
 			}
 			else
 			{
-				Flash(info.Path,info.Bytes);
+				try {
+					Flash(info.Path,info.Bytes);
+				}
+				catch (IOException) {
+				}
 			}
 		}
 		
@@ -340,7 +344,7 @@ namespace IXMETRA
 			}
 			
 			string dir = Path.GetDirectoryName(path);
-			if (!Directory.Exists(dir)) {
+			if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir)) {
 				Directory.CreateDirectory(dir);
 			}
 			
@@ -442,14 +446,19 @@ namespace IXMETRA
 				BinaryWriters = new Dictionary<string,Stream>();
 			}
 			
+			string _path = path;
+			if (IsOnlyKnown(path)) {
+				_path = path.Substring(1);
+			}
+			
 			Stream writer = null;
-			if (BinaryWriters.TryGetValue(path,out writer)) {
+			if (BinaryWriters.TryGetValue(_path,out writer)) {
 				return writer;
 			}
 			
 			writer = OpenBinary(path,append);
 			if (writer != null) {
-				BinaryWriters.Add(path,writer);
+				BinaryWriters.Add(_path,writer);
 			}
 			return writer;
 		}
