@@ -38,6 +38,7 @@ namespace IXMETRA
 			this.index	= -1;
 			this.ident	= 0;
 			this.name	= string.Empty;
+			this.AssertChoices();
 			Reset();
 		}
 
