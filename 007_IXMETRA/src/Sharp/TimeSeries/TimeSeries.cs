@@ -240,9 +240,9 @@ namespace IXMETRA.Sharp.TimeSeries
                 if (currMinTime <= minTime && currMinTime > 0)
                 {
                     double slope = (rec.Value - last.Value) / currMinTime;
-                    // The slope is stamped at the later time plus half the interval; for records
-                    // at 10 and 12 seconds it sits at 13.
-                    double time = (rec.Seconds + 0.5 * currMinTime);
+                    // The slope is stamped at the midpoint of the interval; for records
+                    // at 10 and 12 seconds it sits at 11.
+                    double time = (last.Seconds + 0.5 * currMinTime);
 
                     int flags = orFlags ? (rec.Flags | last.Flags) : (rec.Flags & last.Flags);
 
