@@ -152,9 +152,15 @@ namespace IXMETRA.Sharp.TimeSeries
         /// <param name="slot">The time series</param>
         public void AddSlot(TimeSeries slot)
         {
-            // The series is appended without sorting or duplicate checks, so a set built this way
-            // may break the ordering FindSlot and ObtainSlot depend on.
-            this.slots.Add(slot);
+            // The series is inserted in slot order, keeping the ordering FindSlot and ObtainSlot
+            // depend on; one whose slot is already held replaces that series.
+            int i = 0;
+            while (i < this.slots.Count && this.slots[i].Slot < slot.Slot)
+                ++i;
+            if (i < this.slots.Count && this.slots[i].Slot == slot.Slot)
+                this.slots[i] = slot;
+            else
+                this.slots.Insert(i, slot);
             foreach (IRecord record in slot)
                 this.UpdateStats(record.Seconds, record.Value);
         }
