@@ -20,7 +20,7 @@ namespace IXMETRA
 
         public bool SkipWhiteSpace()
         {
-            while (!this.IsEOF && Utility.IsWhiteSpace(this.str[this.index]))
+            while (this.IsGood && Utility.IsWhiteSpace(this.str[this.index]))
             {
                 this.index++;
             }
@@ -34,7 +34,7 @@ namespace IXMETRA
         public bool SkipCharacter(string chars)
         {
             this.SkipWhiteSpace();
-            if (!this.IsEOF)
+            if (this.IsGood)
             {
                 char ch = this.str[this.index];
                 if (chars.IndexOf(ch) >= 0)
@@ -58,7 +58,7 @@ namespace IXMETRA
         public bool ObtainCharacter(string chars, ref char found)
         {
             this.SkipWhiteSpace();
-            if (!this.IsEOF)
+            if (this.IsGood)
             {
                 char ch = this.str[this.index];
                 if (chars.IndexOf(ch) >= 0)
