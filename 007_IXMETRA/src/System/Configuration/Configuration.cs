@@ -149,9 +149,9 @@ string path = String.Format("{0}.config", fileName);
             XmlNode keyNode = node.Attributes.GetNamedItem("key");
             XmlNode valueNode = node.Attributes.GetNamedItem("value");
             if (keyNode != null && valueNode != null) {
-                // Add throws on a repeated key, and that exception is not caught here.
-                appSettings.Settings.Add(keyNode.InnerText,
-                                          valueNode.InnerText);
+                // A repeated key replaces the earlier value.
+                appSettings.Settings[keyNode.InnerText] =
+                                          valueNode.InnerText;
             }
         }
         return true;
