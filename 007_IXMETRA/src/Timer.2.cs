@@ -184,7 +184,7 @@ public class ClockTick
     /// <param name="ct"></param>
     public void Copy(ClockTick ct)
     {
-        tick = ct.tick;
+        tick = new System(ct.tick);
         active = ct.active;
     }
 
