@@ -528,11 +528,11 @@ namespace IXMETRA
                     return true;
                 }
                 double num = (now - this.fireTime).TotalMilliseconds;
-                // Drift guard: if now is more than ten periods after or before the scheduled time,
+                // Drift guard: if now is more than ten periods after the scheduled time,
                 // the event is rescheduled one period from now instead of firing a burst of
                 // catch-up calls. With a 100 ms period, the threshold is 1000 ms.
                 double num2 = 10 * this.msPeriod;
-                if ((num > num2) || (num < -num2))
+                if (num > num2)
                 {
                     this.fireTime = Timer.Now + TimeSpan.FromMilliseconds((double)this.msPeriod);
                 }
