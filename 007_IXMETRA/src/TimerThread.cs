@@ -462,6 +462,11 @@ namespace IXMETRA {
 				//do ident end
 				QuickFile.FlashLine("!Closedown", "Thread Terminated: " + name);
 			} catch (System.Exception) {
+				System.Threading.Interlocked.Exchange(ref stopState, 2);
+				if (thread != null) {
+					Timer.Remove(thread);
+					System.Threading.Interlocked.Exchange(ref thread, null);
+				}
 			}
 		}
 
@@ -483,7 +488,7 @@ namespace IXMETRA {
 		public void ProcessTicks() {
 			long checkPoint = stopWatch.ElapsedMilliseconds;
 			// Exceptions from OnTick handlers are not caught here; they leave the loop and end Run
-			// through its outer catch, which skips the stopped state and cleanup.
+			// through its outer catch, which marks the timer stopped and clears its thread.
 			if (OnTick != null) {
 				OnTick(this, System.EventArgs.Empty);
 			}
