@@ -417,7 +417,7 @@ namespace IXMETRA
                             index = start;
                         }
                     }
-                    lastIndex = length;
+                    lastIndex = index > start ? index - start : 0;
                     if (index < text.Length)
                     {
                         index = text.IndexOf(' ', index + 1);
@@ -504,7 +504,7 @@ namespace IXMETRA
             try
             {
                 string dir = Path.GetDirectoryName(path);
-                if (!Directory.Exists(dir))
+                if (!String.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                 {
                     Directory.CreateDirectory(dir);
                 }
