@@ -22,7 +22,7 @@ namespace IXMETRA.Coord
 		/// </summary>
 		public Datum()
 		{
-			// Name stays null here, which makes GetHashCode throw for a default-constructed Datum.
+			// Name stays null here for a default-constructed Datum.
 			this.Spheroid = IXMETRA.Coord.Spheroid.International1924;
 		}
 
@@ -87,8 +87,8 @@ namespace IXMETRA.Coord
 		/// <returns>Hash code for this object</returns>
 		public override int GetHashCode()
 		{
-			// Both Name and Spheroid must be non-null, or this throws.
-			return this.Name.GetHashCode() ^ this.Spheroid.GetHashCode();
+			// Spheroid must be non-null, or this throws; a null Name hashes as 0.
+			return (this.Name == null ? 0 : this.Name.GetHashCode()) ^ this.Spheroid.GetHashCode();
 		}
 		
 		/// <summary>
