@@ -98,7 +98,7 @@ namespace IXMETRA.Coord
         public FlatEarth(FlatEarth proj)
         {
             // No Init call here: every reference field except transform is cloned from the source,
-            // so transform stays null in the copy.
+            // and transform is allocated and filled from the copied origin below.
             this.Spheroid = proj.Spheroid;
             this.isValid = proj.isValid;
             this.geog = proj.geog.Clone();
@@ -106,6 +106,9 @@ namespace IXMETRA.Coord
             this.east = proj.east.Clone();
             this.north = proj.north.Clone();
             this.up = proj.up.Clone();
+            LinearAlgebra.SquareMatrix sq = new LinearAlgebra.SquareMatrix(3);
+            this.transform = new LinearAlgebra.Matrix(sq);
+            CalcDirections();
             this.FalseEasting = proj.FalseEasting;
             this.FalseNorthing = proj.FalseNorthing;
         }
