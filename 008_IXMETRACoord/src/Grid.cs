@@ -289,9 +289,8 @@ namespace IXMETRA.Coord
 
 		public Grid Remove(Offset offset, Heading heading)
 		{
-			// Turning the heading by 180 degrees negates only the east and north parts. offset.Up
-			// is still added to height, not subtracted.
-			return Add(this, new Grid.Delta(offset, heading+Degree.P180));
+			// Negating the whole delta undoes Apply, so offset.Up is subtracted from height.
+			return Add(this, -new Grid.Delta(offset, heading));
 		}
 
 		public double DistanceTo(Grid grid)
