@@ -63,8 +63,8 @@ namespace IXMETRA.Coord
     /// Every comparison operator goes through Compare, so ordering and equality follow
     /// Angle.Compare on the stored angle.
     /// </summary>
-    public static Boolean operator ==(Latitude one, Latitude two) { return Compare(one, two) == 0; }
-    public static Boolean operator !=(Latitude one, Latitude two) { return Compare(one, two) != 0; }
+    public static Boolean operator ==(Latitude one, Latitude two) { if((Object) one == null || (Object) two == null) { return (Object) one == (Object) two; } return Compare(one, two) == 0; }
+    public static Boolean operator !=(Latitude one, Latitude two) { if((Object) one == null || (Object) two == null) { return (Object) one != (Object) two; } return Compare(one, two) != 0; }
     public static Boolean operator <=(Latitude one, Latitude two) { return Compare(one, two) <= 0; }
     public static Boolean operator < (Latitude one, Latitude two) { return Compare(one, two) <  0; }
     public static Boolean operator >=(Latitude one, Latitude two) { return Compare(one, two) >= 0; }
