@@ -69,7 +69,7 @@ namespace IXMETRA.Coord
       // Computes R·C·Rᵀ for the horizontal part. Height terms only rotate their horizontal index.
       gridCovar.eastVar          =  offVar.rightVar*cos2   + 2*offVar.rightForwardCovar*cosSin + offVar.forwardVar*sin2;
       gridCovar.northVar         =  offVar.rightVar*sin2   - 2*offVar.rightForwardCovar*cosSin + offVar.forwardVar*cos2;
-      gridCovar.eastNorthCovar   = -offVar.rightVar*cosSin - offVar.rightForwardCovar*(cos2-sin2) + offVar.forwardVar*cosSin;
+      gridCovar.eastNorthCovar   = -offVar.rightVar*cosSin + offVar.rightForwardCovar*(cos2-sin2) + offVar.forwardVar*cosSin;
       gridCovar.eastHeightCovar  = offVar.rightUpCovar*cos + offVar.forwardUpCovar*sin;
       gridCovar.northHeightCovar = -offVar.rightUpCovar*sin + offVar.forwardUpCovar*cos;
       gridCovar.heightVar = offVar.upVar;
