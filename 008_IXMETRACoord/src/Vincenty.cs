@@ -125,7 +125,7 @@ namespace IXMETRA.Coord
 			// Eqn 3
 			Angle dl1 = two.Lambda - one.Lambda;// Difference in longitude in radians
 			// The loop starts from the plain longitude difference and refines it. Coincident
-			// points give sinsig of 0 and a division by zero.
+			// points give sinsig of 0 and are returned as a zero-length line.
 			Angle dl = dl1.Clone();
 
 			// Iterate to convergence of lambda
@@ -142,12 +142,13 @@ namespace IXMETRA.Coord
 				_tanb = (cosU1*sinU2)-(sinU1*cosU2*coslam);
 				sinsig = Number.Root(_sinb*_sinb + _tanb*_tanb);
 				cossig = sinU1*sinU2+cosU1*cosU2*coslam;
+				if (sinsig == 0.0 && cossig > 0.0) { delta.Set(Angle.Zero, 0.0, two.Height - one.Height); delta.SetReverse(Angle.D180); return; }
 				_a = Angle.ArcTan(sinsig, cossig);
-				// For two points on the equator, cost2 is 0 and the division by cost2 below is
-				// undefined.
+				// For two points on the equator, cost2 is 0 and _oldSig below is taken as 0
+				// instead of dividing by cost2.
 				_sinalpha = cosU1*cosU2*sinlam/sinsig;
 				cost2 = 1.0-_sinalpha*_sinalpha;
-				_oldSig = cossig-2.0*(sinU1*sinU2/cost2);
+				_oldSig = (cost2 != 0.0) ? cossig-2.0*(sinU1*sinU2/cost2) : 0.0;
 				double _oldSigSq = _oldSig*_oldSig;
 				double _c = (f/16.0)*cost2*(4.0+f*(4.0-3.0*cost2));
 				
