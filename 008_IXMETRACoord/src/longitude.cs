@@ -130,6 +130,8 @@ namespace IXMETRA.Coord
 		///
 		public static bool operator==(Longitude one, Longitude two)
 		{
+			if (ReferenceEquals(one, null) || ReferenceEquals(two, null))
+				return ReferenceEquals(one, two);
 			return (Compare(one, two) == 0);
 		}
 
@@ -138,6 +140,8 @@ namespace IXMETRA.Coord
 		///
 		public static bool operator!=(Longitude one, Longitude two)
 		{
+			if (ReferenceEquals(one, null) || ReferenceEquals(two, null))
+				return !ReferenceEquals(one, two);
 			return !(Compare(one, two) == 0);
 		}
 
