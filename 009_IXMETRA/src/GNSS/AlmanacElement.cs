@@ -38,9 +38,9 @@ namespace IXMETRA.GNSS
 		public AlmanacElement(AlmanacElementType _type)
 		{
 			this.type = _type;
-			// Only GPSSV and other types without a payload are allowed here; types that need a
-			// slot, iono or UTC value must use their own constructor.
-			if (type == AlmanacElementType.All || type == AlmanacElementType.GlonassSV || type == AlmanacElementType.UTC || type == AlmanacElementType.Iono)
+			// Only types without a payload are allowed here; types that need a
+			// PRN, slot, iono or UTC value must use their own constructor.
+			if (type == AlmanacElementType.GPSSV || type == AlmanacElementType.GlonassSV || type == AlmanacElementType.UTC || type == AlmanacElementType.Iono)
 				throw new ArgumentException(string.Format("Cannot accept {0} in this constructor",type));
 		}
 
