@@ -163,7 +163,7 @@ namespace IXMETRA.GNSS
         /// <summary>
         /// Only the final TUT1 value is returned, in seconds of the day in the range 0 to 86400.
         /// term1 and term2 are computed but not used. The day difference counts from 1 Jan 2000 and
-        /// is an integer, so there is no fraction of a day.
+        /// is an integer; half a day is taken off so that time counts from J2000.0 (noon) to 0h.
         /// </summary>
         public double CalcSiderealTime(Date day)
         {
@@ -176,7 +176,7 @@ namespace IXMETRA.GNSS
             term1 = Number.Modulo(term1, 24);
             term2 = Number.Modulo(term2, 24);
 
-            double time = datedifference / 36525.0;
+            double time = (datedifference - 0.5) / 36525.0;
             double TUT1 = new TimeOfDay(6, 41, 50.54841).Seconds +
                 8640184.812866 * time +
                 0.093104 * time * time -
@@ -245,7 +245,7 @@ namespace IXMETRA.GNSS
             double part1 = Number.Root((1.0 - eccent) / (1.0 + eccent));
             // The true anomaly at the node is -w_t. Half-angle tangent form: E =
             // 2*atan(tan(v/2)*sqrt((1-e)/(1+e))).
-            SAngle part2 = 2.0 * SAngle.ArcTan((0.5 * wp_t * part1).Tan);
+            SAngle part2 = 2.0 * SAngle.ArcTan((0.5 * wp_t).Tan * part1);
             Radian part3a = part2.AsRadian;
             double Mk = part3a.Value - eccent * part2.Sin;
 
@@ -348,7 +348,7 @@ namespace IXMETRA.GNSS
         /// Earth rotation rate in rad/s. This is a public mutable static, so changing it alters
         /// every position computed afterwards.
         /// </summary>
-        public static SAngle EarthRate = SAngle.FromRadians(0.7392115E-04);
+        public static SAngle EarthRate = SAngle.FromRadians(0.7292115E-04);
 
         #region data
 
