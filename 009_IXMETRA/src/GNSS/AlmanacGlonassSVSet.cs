@@ -10,7 +10,7 @@ namespace IXMETRA.GNSS
 {
     /// <summary>
     /// Almanac records kept in ascending slot order. Find and UpdateGlonassSV both rely on this
-    /// order, but Add appends without sorting.
+    /// order, and Add inserts in slot order to keep it.
     /// </summary>
     public class AlmanacGlonassSVSet : IAlmanacGlonassSVSet
     {
@@ -85,7 +85,19 @@ namespace IXMETRA.GNSS
 
         public void Add(IAlmanacGlonassSV toAdd)
         {
-            svs.Add(toAdd);
+            int i = 0;
+            while (i < svs.Count && svs[i].Slot.Value <= toAdd.Slot.Value)
+            {
+                i++;
+            }
+            if (i < svs.Count)
+            {
+                svs.Insert(i, toAdd);
+            }
+            else
+            {
+                svs.Add(toAdd);
+            }
         }
 
         public int NmrSV
