@@ -346,15 +346,17 @@ namespace IXMETRA.GNSS
 
         private void InternalAddMeas(BeidouMeas meas)
         {
-            // Adding to the SV first and then to the views keeps both in step; AddFreq skips the
-            // views, so the views stay stale after it until AssertMeasLists runs.
+            // Adding to the SV first and then to the views keeps both in step; AddFreq rebuilds
+            // the views after adding to the SV.
             sv.AddMeas(meas);
             InternalAddToList(meas);
         }
 
         public BeidouMeas AddFreq(PRN prn, GPSFreqy freq)
         {
-            return sv.AddFreq(prn, freq);
+            BeidouMeas meas = sv.AddFreq(prn, freq);
+            AssertMeasLists();
+            return meas;
         }
 
         public bool HasCA
