@@ -477,8 +477,8 @@ namespace IXMETRA.GNSS
 			hdop = _hdop;
 			vdop = _vdop;
 			tdop = _tdop;
-			edop = 0.5 * hdop * hdop;
-			ndop = 0.5 * hdop * hdop;
+			edop = hdop / Number.Root2;
+			ndop = edop;
 			source = DOPSource.All;
 		}
 		#endregion
