@@ -394,7 +394,7 @@ namespace IXMETRA.GNSS {
 			icd.Cis = (short) Number.ClosestInt (cis.AsRadian.Value / ICDDefinition.Cis.SF);
 			icd.I0 = (int) Number.ClosestInt (i0.AsRadian.Value / ICDDefinition.I0.SF);
 			icd.Crc = (short) Number.ClosestInt (crc / ICDDefinition.Crc.SF);
-			icd.Omega = (short) Number.ClosestInt (omega.AsRadian.Value / ICDDefinition.Omega.SF);
+			icd.Omega = (int) Number.ClosestInt (omega.AsRadian.Value / ICDDefinition.Omega.SF);
 			icd.OmegaDot = (int) Number.ClosestInt (omegaDot.AsRadian.Value / ICDDefinition.OmegaDot.SF);
 			icd.IDot = (short) Number.ClosestInt (iDot.AsRadian.Value / ICDDefinition.IDot.SF);
 			icd.IODC = (ushort) iodc;
@@ -544,9 +544,9 @@ namespace IXMETRA.GNSS {
 		}
 
 		private bool IsTooOld (GPSTime when) {
-			// Age is measured against toc using seconds only, so the check assumes both times lie
-			// in the same week frame.
-			var toeageseconds = when.Seconds - toc.Seconds;														// In seconds
+			// Age is measured against toc as a full time difference, so a week rollover between
+			// them does not shift the result.
+			var toeageseconds = (when - toc).TotalSeconds;														// In seconds
 
 			// Without a fit interval flag the window is 7500 s either side of toc.
 			var fit = 7500.0;																					// Default 2 hrs plus a margin

@@ -22,16 +22,16 @@ namespace IXMETRA.GNSS
             orb.ToA.SetTo(1185, 250410.00);                                 // GPS date taken from PRN 3 NAV message (actually on simulator date)
             orb.IODC = 202;
 
-            // ToC and ToE are week 0, second 252000, so the query at 250412 s falls 1588 s before
+            // ToC and ToE are week 1185, second 252000, so the query at 250412 s falls 1588 s before
             // them.
-            orb.ToC = new GPSTime(0, 252000.00);
+            orb.ToC = new GPSTime(1185, 252000.00);
             orb.Tgd = -4.1909516e-09;
             orb.Af2 = 0.0;
             orb.Af1 = 3.1832315e-12;
             orb.Af0 = 6.5968372e-05;
 
             orb.IODE = 202;
-            orb.ToE = new GPSTime(0, 252000.00);
+            orb.ToE = new GPSTime(1185, 252000.00);
             orb.RootA = 5153.710401535034;
             orb.E = 0.0035506283165887;
             orb.M0 = SAngle.FromRadians(pi * 0.025805986486375332);
