@@ -74,7 +74,9 @@ namespace IXMETRA.GNSS
 
         static private bool AssertInt(int value, int truth)
         {
-            return (truth == value);
+            if (truth != value)
+                throw new System.Exception("expected " + truth + " but got " + value);
+            return true;
         }
 
         /// <summary>
@@ -83,7 +85,10 @@ namespace IXMETRA.GNSS
         static private bool AssertDouble(double value, double truth, double tol)
         {
             double diff = value - truth;
-            return (diff <= tol) && (diff >= -tol);
+            bool ok = (diff <= tol) && (diff >= -tol);
+            if (!ok)
+                throw new System.Exception("expected " + truth + " +/- " + tol + " but got " + value);
+            return ok;
         }
 
     }
