@@ -172,11 +172,12 @@ namespace IXMETRA.GNSS
 			try
 			{
 				GNSSMeasSet tmp = new GNSSMeasSet();
-				tmp.gps.ReadFrom(reader);
-				tmp.glonass.ReadFrom(reader);
-				tmp.galileo.ReadFrom(reader);
-				tmp.beidou.ReadFrom(reader);
-				tmp.qzss.ReadFrom(reader);
+				if (!tmp.gps.ReadFrom(reader)
+					|| !tmp.glonass.ReadFrom(reader)
+					|| !tmp.galileo.ReadFrom(reader)
+					|| !tmp.beidou.ReadFrom(reader)
+					|| !tmp.qzss.ReadFrom(reader))
+					return false;
 
 				this.Copy(tmp);
 				return true;
