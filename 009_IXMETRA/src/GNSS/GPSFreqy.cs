@@ -21,31 +21,40 @@ namespace IXMETRA.GNSS
 
         public static bool operator ==(GPSFreqy f1, GPSFreqy f2)
         {
-            return f1.Compare(f2) == 0;
+            return IsTheSameAs(f1, f2);
         }
         public static bool operator !=(GPSFreqy f1, GPSFreqy f2)
         {
-            return f1.Compare(f2) != 0;
+            return !IsTheSameAs(f1, f2);
         }
 
         public static bool operator <=(GPSFreqy f1, GPSFreqy f2)
         {
-            return f1.Compare(f2) <= 0;
+            return Order(f1, f2) <= 0;
         }
 
         public static bool operator <(GPSFreqy f1, GPSFreqy f2)
         {
-            return f1.Compare(f2) < 0;
+            return Order(f1, f2) < 0;
         }
 
         public static bool operator >=(GPSFreqy f1, GPSFreqy f2)
         {
-            return f1.Compare(f2) >= 0;
+            return Order(f1, f2) >= 0;
         }
 
         public static bool operator >(GPSFreqy f1, GPSFreqy f2)
         {
-            return f1.Compare(f2) > 0;
+            return Order(f1, f2) > 0;
+        }
+
+        private static int Order(GPSFreqy f1, GPSFreqy f2)
+        {
+            bool n1 = ReferenceEquals(f1, null) || f1.IsNull;
+            bool n2 = ReferenceEquals(f2, null) || f2.IsNull;
+            if (n1 || n2)
+                return (n1 ? 0 : 1) - (n2 ? 0 : 1);
+            return f1.Compare(f2);
         }
 
 
@@ -57,8 +66,8 @@ namespace IXMETRA.GNSS
             if (ReferenceEquals(freqy1, null) || ReferenceEquals(freqy2, null))
                 return false;
 
-            if (freqy1.IsNull && freqy2.IsNull) 
-                return true;
+            if (freqy1.IsNull || freqy2.IsNull) 
+                return freqy1.IsNull == freqy2.IsNull;
 
             return freqy1.Ident == freqy2.Ident;
         }
@@ -178,14 +187,14 @@ namespace IXMETRA.GNSS
                 return false;
 
             GPSFreqy other = obj as GPSFreqy;
-            return other.Ident == Ident;
+            return IsTheSameAs(this, other);
         }
         /// <summary>
         /// The hash is the ident, which keeps it consistent with Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return Ident;
+            return IsNull ? 0 : Ident;
         }
 
         public int Compare(GPSFreqy freqy)
