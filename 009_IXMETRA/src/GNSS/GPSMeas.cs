@@ -269,8 +269,8 @@ namespace IXMETRA.GNSS
             // Only the frequency's one-byte Ident is written, and ReadFrom accepts only CA, L1 or
             // L2, so any other frequency is written but cannot be read back.
             writer.Write((byte)freqy.Ident);
-            // The PRN is not written; the reader gets a Null PRN, which ReadFrom's Copy then
-            // stores over this object's PRN.
+            // The PRN is not written; ReadFrom keeps the PRN already held by the reading
+            // object.
             writer.Write((uint)flags);
 
             // write out the optional values only if they exist
@@ -296,7 +296,7 @@ namespace IXMETRA.GNSS
             {
                 // Reads into a temporary measurement so any failure, including an unknown
                 // frequency byte, leaves this one unchanged.
-                GPSMeas meas = new GPSMeas();
+                GPSMeas meas = new GPSMeas(prn);
 
                 // frequency
                 byte freqyByte = reader.ReadByte();
