@@ -163,8 +163,8 @@ namespace IXMETRA.GNSS
 				testSV.prn = new PRN(reader.ReadByte());
 				// PRNs above 32 are rejected as invalid input.
 				if (testSV.prn.Value > 32) return false;
-				testSV.info.ReadFrom(reader);
-				testSV.meas.ReadFrom(reader);
+				if (!testSV.info.ReadFrom(reader)) return false;
+				if (!testSV.meas.ReadFrom(reader)) return false;
 				// The PRN is not stored per measurement in the stream, so it is restored here from
 				// the satellite record.
 				foreach (GPSMeas meas in testSV.meas) meas.PRN = testSV.prn;
