@@ -443,7 +443,7 @@ namespace IXMETRA.GNSS {
                 // before the leap offset. SetTo carries any overflow into the next week.
                 double nSecs    = (totalDay % 7) * SecsInDay + utc.TimeOfDay.TotalSeconds;
 
-                int  leapDay  = leapChange.Day - utc.Day;
+                int  leapDay  = (leapChange.week * 7 + leapChange.Day) - totalDay;
                 if       (leapDay <= 0) nSecs += leapAfter.TotalSeconds;
                 else                    nSecs += leapBefore.TotalSeconds;
 
