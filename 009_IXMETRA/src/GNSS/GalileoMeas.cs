@@ -336,7 +336,8 @@ namespace IXMETRA.GNSS
 					meas.locktime = reader.ReadDouble();
 
 				// The temporary object is a GalileoMeas, so this flat-copies every field,
-				// including the PRN, which the temporary object does not set.
+				// including the PRN, which is first carried over from this object.
+				meas.prn = prn;
 				Copy(meas);
 
 				return true;
