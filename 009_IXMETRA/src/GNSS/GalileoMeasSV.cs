@@ -1532,9 +1532,11 @@ get { return sv; }
   /// <returns>The new measurement.</returns>
   public GalileoMeas AddFreq(PRN prn, GPSFreqy freq)
   {
-    // Adds only to the SV list, not to measCA, measL1, measL2 or measAll; HasMeas and the
-    // frequency lists do not see the new measurement until AssertMeasLists runs.
-    return sv.AddFreq(prn, freq);
+    // Adds to the SV list, then rebuilds measCA, measL1, measL2 and measAll so HasMeas and the
+    // frequency lists see the new measurement.
+    GalileoMeas meas = sv.AddFreq(prn, freq);
+    AssertMeasLists();
+    return meas;
   }
   /// <summary>
   /// Gets a value indicating whether to Measurement Set has measurements on the CA frequency.
