@@ -45,12 +45,12 @@ namespace IXMETRA.GNSS
 
 		//-------- operators
 
-		public static bool operator ==(GloTime one , GloTime two) 		{ return ( one.Subtract( two ) == 0.0 ); }
+		public static bool operator ==(GloTime one , GloTime two) 		{ if (ReferenceEquals(one, two)) return true; if (ReferenceEquals(one, null) || ReferenceEquals(two, null)) return false; return ( one.Subtract( two ) == 0.0 ); }
 		/// <summary>
 		/// Comparisons go through Subtract, so a time with an unknown leap year is resolved against
 		/// the other operand first.
 		/// </summary>
-		public static bool operator !=(GloTime one , GloTime two) 		{ return ( one.Subtract( two ) != 0.0 ); }
+		public static bool operator !=(GloTime one , GloTime two) 		{ if (ReferenceEquals(one, two)) return false; if (ReferenceEquals(one, null) || ReferenceEquals(two, null)) return true; return ( one.Subtract( two ) != 0.0 ); }
 		public static bool operator <=(GloTime one , GloTime two) 		{ return ( one.Subtract( two ) <= 0.0 ); }
 		public static bool operator < (GloTime one , GloTime two) 		{ return ( one.Subtract( two ) < 0.0 );  }
 		public static bool operator > (GloTime one , GloTime two) 		{ return ( one.Subtract( two ) > 0.0 );  }
