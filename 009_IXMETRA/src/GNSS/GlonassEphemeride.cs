@@ -383,6 +383,8 @@ namespace IXMETRA.GNSS
 			private bool					isHealthy;
             public Result()
             {
+                posn        = new ECEF();
+                vely        = new ECEF.Delta();
                 Reset();
             }
             public void Reset()
