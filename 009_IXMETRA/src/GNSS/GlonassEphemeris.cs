@@ -48,7 +48,7 @@ namespace IXMETRA.GNSS
 			for (int i = 0; i < nmr; i++) {
 				GlonassEphemerisSV	v = ephemeris.GetSV(i) as GlonassEphemerisSV;
 				if (v != null) {
-   					sv.Add(v);
+   					sv.Add(new GlonassEphemerisSV(v));
 				}
 			}
 		}
