@@ -135,7 +135,9 @@ namespace IXMETRA.GNSS
 			refer.X = where.X * cosG + where.Y * sinG;
 			refer.Y = -where.X * sinG + where.Y * cosG;
 			refer.Z = where.Z;
-			where = refer;
+			where.X = refer.X;
+			where.Y = refer.Y;
+			where.Z = refer.Z;
 		}
 	}
 }
