@@ -153,9 +153,9 @@ namespace IXMETRA.GNSS
 
       // some constants
 
-      // 1.6469444445
-      public const double Gamma = 1.6469444444444445;
+      // (1602/1246)^2 = 81/49
+      public const double Gamma = 81.0 / 49.0;
 
-      public const double GammaDivisor = -1.54572778016316;
+      public const double GammaDivisor = -49.0 / 32.0;
    }
 }
