@@ -202,14 +202,14 @@ public class GlonassMeasSV : IGlonassMeasSV
     IEnumerator IEnumerable.GetEnumerator() {return meas.GetEnumerator();}
 
     /// <summary>
-    /// The slot is forced to this satellite's slot before the sorted insert, then only the shortcut
-    /// for this frequency is updated.
+    /// The slot is forced to this satellite's slot before the sorted insert, then the shortcuts are
+    /// rebuilt from the list.
     /// </summary>
     public void AddMeas(GlonassMeas toAdd)
     {
         toAdd.SetSlot(slot);
         meas.AddMeas(toAdd);
-        CheckFreqy(toAdd);
+        AssertFrequency();
     }
 
     /// <summary>
