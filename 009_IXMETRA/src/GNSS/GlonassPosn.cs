@@ -64,7 +64,19 @@ namespace IXMETRA.GNSS
         public new GlonassPosn Clone()
         {
             GlonassPosn      result  = new GlonassPosn(this);
+            result.position     = CopyOf(position);
+            result.velocity     = CopyOf(velocity);
+            result.acceleration = CopyOf(acceleration);
             return result;
+        }
+
+        private static ECEF CopyOf(ECEF v)
+        {
+            ECEF r = new ECEF();
+            r.X = v.X;
+            r.Y = v.Y;
+            r.Z = v.Z;
+            return r;
         }
 
         object System.ICloneable.Clone()
@@ -96,14 +108,14 @@ namespace IXMETRA.GNSS
         #region IFlattenable members
 
         /// <summary>
-        /// 94 = Int16 day + 11 doubles (tk, tb and nine vector components) + Int16 en. tbCount is
+        /// 92 = Int16 day + 11 doubles (tk, tb and nine vector components) + Int16 en. tbCount is
         /// not serialised and reads back as -1.
         /// </summary>
         public int BytesRequired
         {
             get
             {
-                return 94;
+                return 92;
             }
         }
 
