@@ -79,7 +79,7 @@ namespace IXMETRA.GNSS
         {
             get
             {
-                return 12;
+                return 24;
             }
         }
 
