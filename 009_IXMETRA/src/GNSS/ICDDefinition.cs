@@ -185,7 +185,7 @@ namespace IXMETRA.GNSS
         public static ICDDefinition Cic    = new ICDDefinition("Cic",3,  3, 61,16,true,-29,ICDUnits.Radian);
         public static ICDDefinition Omega0 = new ICDDefinition("Omega0",3,  3, 77,32,true,-31,ICDUnits.SemiCircle);
         public static ICDDefinition Cis    = new ICDDefinition("Cis",3,  5,121,16,true,-29,ICDUnits.Radian);
-        public static ICDDefinition I0     = new ICDDefinition("I0",3,  5,137,8,true,-31,ICDUnits.SemiCircle);
+        public static ICDDefinition I0     = new ICDDefinition("I0",3,  5,137,32,true,-31,ICDUnits.SemiCircle);
         public static ICDDefinition Crc    = new ICDDefinition("Crc",3,  7,181,16,true,-5,ICDUnits.Metres);
         public static ICDDefinition Omega  = new ICDDefinition("Omega",3,  7,197,32,true,-31,ICDUnits.SemiCircle);
         public static ICDDefinition OmegaDot = new ICDDefinition("OmegaDot",3,  9,241,24,true,-43,ICDUnits.SemiCircle);
