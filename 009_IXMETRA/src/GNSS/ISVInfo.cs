@@ -802,9 +802,11 @@ namespace IXMETRA.GNSS
             try
             {
                 Slot sl = new Slot();
-                // The result of Slot.ReadFrom is not checked here; only an exception counts as
-                // failure.
-                sl.ReadFrom(reader);
+                // A false result from Slot.ReadFrom, or an exception, counts as failure.
+                if (!sl.ReadFrom(reader))
+                {
+                    return false;
+                }
                 SetIdent(sl);
             }
             catch (Exception)
