@@ -171,7 +171,11 @@ namespace IXMETRA.GNSS
 
         public void WriteTo(BinaryWriter writer)
         {
-            StandardWriteBody(this, writer);
+            writer.Write((short)NmrSV);
+            foreach (ISVInfo<T> sv in svs)
+            {
+                ((IFlattenable)sv).WriteTo(writer);
+            }
         }
 
         public abstract ISVInfo<T> CreateDefaultSV();
