@@ -259,7 +259,7 @@ public class QZSSMeas : IQZSSMeas {
         try {
             // Decodes into a temporary object so this one is left unchanged when reading fails
             // part way.
-            QZSSMeas mValue = new QZSSMeas();
+            QZSSMeas mValue = new QZSSMeas(prn);
 
             Byte freqy = reader.ReadByte();
             // Only the CA, L1 and L2 identifiers are accepted; any other byte fails the read.
