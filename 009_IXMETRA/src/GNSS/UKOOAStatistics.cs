@@ -590,8 +590,15 @@ namespace IXMETRA.GNSS
 			}
 
 			// equality
-			public static bool operator == (Desc desc1, Desc desc2) { return (desc1.IsTheSame(desc2)); }
-			public static bool operator != (Desc desc1, Desc desc2) { return !(desc1.IsTheSame(desc2)); }
+			public static bool operator == (Desc desc1, Desc desc2)
+			{
+				if (Object.ReferenceEquals(desc1, desc2))
+					return true;
+				if (Object.ReferenceEquals(desc1, null) || Object.ReferenceEquals(desc2, null))
+					return false;
+				return (desc1.IsTheSame(desc2));
+			}
+			public static bool operator != (Desc desc1, Desc desc2) { return !(desc1 == desc2); }
 			public override bool Equals(Object obj) 
 			{
 				Desc desc = obj as Desc;
