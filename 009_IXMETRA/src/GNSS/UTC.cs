@@ -233,21 +233,21 @@ namespace IXMETRA.GNSS
         /// </summary>
         public DateTime CalcUTC(GPSTime when)
         {
-            // The leap-second instant is built from wnLSF and dn, but only its Seconds part is
-            // compared below, so the week numbers of 'when' and of this instant are never
-            // compared.
+            // The leap-second instant is built from wnLSF and dn, and the whole time span from
+            // this instant to 'when', weeks included, is compared below.
             GPSTime dot = new GPSTime(wnLSF, dn * 86400.0);
+            TimeSpan sinceLSF = when - dot;
 
             // Case A
             // t < tLSF − 21600
-            if (when.Seconds < dot.Seconds - 21600)
+            if (sinceLSF.TotalSeconds < -21600)
             {
                 return CaseA(when);
             }
 
             // Case B
             // (t ≥ tLSF - 21600) & (t < tLSF + 21600)
-            if (when.Seconds < dot.Seconds + 21600)
+            if (sinceLSF.TotalSeconds < 21600)
             {
                 return CaseB(when);
             }
@@ -320,13 +320,12 @@ namespace IXMETRA.GNSS
             // 86401, so a value of 86400 stays as the extra second instead of wrapping to 0.
             double utc = Number.Modulo(deltaPlusOffset, 86400.0 + dtLSF - dtLS);
 
-            Date d1 = Date.GPSZero;
             // The date is built from day 7*wnLSF+dn counted from the GPS zero date, so dn is taken
             // as a day offset inside week wnLSF.
-            d1.Add(7 * wnLSF + dn);
-            // A result under half a day lands on the day after the leap-second day, so step back
-            // one day before adding the seconds.
-            if (utc < 12 * 3600)
+            Date d1 = Date.GPSZero + (7 * wnLSF + dn);
+            // A result over half a day lands on the leap-second day, the day before the date built
+            // above, so step back one day before adding the seconds.
+            if (utc > 12 * 3600)
             {
                 d1 = d1 - 1;
             }
@@ -373,8 +372,7 @@ namespace IXMETRA.GNSS
 
             double utc = Number.Modulo(deltaPlusOffset, 86400.0 + dtLSF - dtLS);
 
-            // Here the day is stepped back when the result is above half a day, the reverse of the
-            // test in CaseB.
+            // Here the day is stepped back when the result is above half a day, as in CaseB.
             Date d1 = Date.GPSZero + 7 * wnLSF + dn;
             if (utc > 12 * 3600)
             {
@@ -401,11 +399,11 @@ namespace IXMETRA.GNSS
         {
             get
             {
-                // Ten bytes for toi, three doubles (24), and five Int32 values (20) minus the ten
-                // already counted; WriteTo writes 2+8+8+8+4+8+4+4+4+4 = 54 bytes.
+                // Ten bytes for toi, three doubles (24), and five Int32 values (20); WriteTo
+                // writes 2+8+8+8+4+8+4+4+4+4 = 54 bytes.
                 return toi.BytesRequired +                              // 2+8
                        24 +
-                       10;
+                       20;
             }
         }
         public bool Decode(Bytes bytes)
