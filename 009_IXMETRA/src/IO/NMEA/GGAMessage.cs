@@ -81,6 +81,9 @@ namespace IXMETRA.IO.NMEA
             hasDOP = false;
             hasNmrSV = false;
             hasTime = false;
+            hasQuality = false;
+            hasRefID = false;
+            hasAge = false;
         }
 
         /// <summary>
