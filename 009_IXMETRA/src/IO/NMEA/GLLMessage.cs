@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 
 namespace IXMETRA.IO.NMEA
 {
@@ -272,7 +273,7 @@ namespace IXMETRA.IO.NMEA
 
          if (this.hasDOP)
          {
-            telegram.AddItem(String.Format("{0:f1}", this.dop));
+            telegram.AddItem(String.Format(CultureInfo.InvariantCulture, "{0:f1}", this.dop));
          }
          else
          {
