@@ -3,7 +3,7 @@ namespace IXMETRA.IO.NMEA
 {
     /// <summary>
     /// Which GST fields are present. Ellipse is 28, that is SemiMajor, SemiMinor and Orientation (4
-    /// + 8 + 16). SDs is 14 (2 + 4 + 8), which is not the SD bits 32, 64 and 128.
+    /// + 8 + 16). SDs is 224, that is SDLatitude, SDLongitude and SDHeight (32 + 64 + 128).
     /// </summary>
     [Flags]
     public enum GSTAvailable
@@ -18,7 +18,7 @@ namespace IXMETRA.IO.NMEA
         SDLatitude = 32,
         SDLongitude = 64,
         SDHeight = 128,
-        SDs = 14,
+        SDs = 224,
         All = 255
     }
 }
