@@ -322,8 +322,7 @@ namespace IXMETRA.IO.NMEA
                 if (j < nSV)
                 {
                     SV sv = svs[j];
-                    // PRN is written as stored, and the constructor took 64 off for Glonass SVs,
-                    // so a Glonass 65 goes out as 1.
+                    // PRN is written as stored, so a Glonass 65 goes out as 65.
                     telegram.AddItem(sv.PRN.ToString());
                     telegram.AddItem(string.Format("{0:r00}", sv.Elevation.AsDegree));
                     telegram.AddItem(string.Format("{0:r000}", sv.Azimuth.AsHeading));
@@ -387,10 +386,10 @@ namespace IXMETRA.IO.NMEA
             /// <param name="_snr"></param>
             public SV(int _prn, Angle _elevation, Angle _azimuth, double _snr)
             {
-                // Glonass is recognised by a PRN above 64; the PRN is then stored less 64, and
+                // Glonass is recognised by a PRN above 64; the PRN is stored as given, and
                 // IsGlonass keeps the constellation.
                 isGlonass = _prn > 64;
-                prn = isGlonass ? _prn - 64 : _prn;
+                prn = _prn;
                 hasPosition = true;
                 elevation = _elevation;
                 azimuth = _azimuth;
@@ -407,7 +406,7 @@ namespace IXMETRA.IO.NMEA
             public SV(int _prn, Angle _elevation, Angle _azimuth)
             {
                 isGlonass = _prn > 64;
-                prn = isGlonass ? _prn - 64 : _prn;
+                prn = _prn;
                 hasPosition = true;
                 elevation = _elevation;
                 azimuth = _azimuth;
@@ -423,7 +422,7 @@ namespace IXMETRA.IO.NMEA
             public SV(int _prn, double _snr)
             {
                 isGlonass = _prn > 64;
-                prn = isGlonass ? _prn - 64 : _prn;
+                prn = _prn;
                 hasPosition = false;
                 elevation = Angle.Zero;
                 azimuth = Angle.Zero;
@@ -438,7 +437,7 @@ namespace IXMETRA.IO.NMEA
             public SV(int _prn)
             {
                 isGlonass = _prn > 64;
-                prn = isGlonass ? _prn - 64 : _prn;
+                prn = _prn;
                 hasPosition = false;
                 elevation = Angle.Zero;
                 azimuth = Angle.Zero;
