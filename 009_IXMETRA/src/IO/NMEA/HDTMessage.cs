@@ -189,10 +189,11 @@ namespace IXMETRA.IO.NMEA
             /// </returns>
             public virtual IMessage Construct(Telegram telegram)
             {
-                // Reuses one builder message, so if the heading field is empty or not numeric, the
-                // heading left from the last telegram goes into the clone.
+                // Reuses one builder message, reset first so that a heading left from the last
+                // telegram never goes into the clone.
                 try
                 {
+                    message.Reset();
                     message.Talker = telegram.Talker;
 
                     if (telegram.OKForNumber(0))
