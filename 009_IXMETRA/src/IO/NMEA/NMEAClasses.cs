@@ -56,7 +56,7 @@ namespace IXMETRA.IO.NMEA
                 bool isnumber = false;
                 try
                 {
-                    r = double.Parse(text);
+                    r = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
                     isnumber = true;
                 }
                 catch (Exception)
