@@ -122,10 +122,9 @@ namespace IXMETRA.IO.NMEA
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // Only the whole-number parts of the values go into the hash; the flags, talker and
-            // vtgMode are not used. For a value unset on one side, == is still true while the two
-            // hashes can differ.
-            return (int)cog ^ (int)cogMagnetic ^ (int)knots ^ (int)kmh ^ mode;
+            // Only the talker and vtgMode go into the hash, since they are the only parts that ==
+            // always compares.
+            return (talker == null ? 0 : talker.GetHashCode()) ^ vtgMode.GetHashCode();
         }
 
         /// <summary>
@@ -395,9 +394,9 @@ namespace IXMETRA.IO.NMEA
             /// </returns>
             public virtual IMessage Construct(Telegram telegram)
             {
-                // Nine items are needed, so telegrams without the mode field are rejected. The
+                // Eight items are needed; the mode field is read only when present. The
                 // unit letters at 1, 3, 5 and 7 are not checked.
-                if (telegram.NmrItem < 9)  // 0 - 8
+                if (telegram.NmrItem < 8)  // 0 - 7
                     return null;
 
                 VTGMessage msg = new VTGMessage();
@@ -420,7 +419,7 @@ namespace IXMETRA.IO.NMEA
                     msg.KMH = telegram.GetNumber(6);
 
                 // mode
-                if (telegram.OKForText(8))
+                if (telegram.NmrItem > 8 && telegram.OKForText(8))
                     msg.Mode = telegram.GetText(8)[0];
 
                 return msg;
