@@ -285,6 +285,7 @@ namespace IXMETRA.IO.RTCM
         public void WriteToMessage(Message message)
         {
             message.SetType(Type);
+            message.Length = 1;
             int type = 6;
 
             message.SetUInt(type, 1, 1, 8);
@@ -754,6 +755,7 @@ namespace IXMETRA.IO.RTCM
                 for (int i = 0; i < 8; i++) // Max of 8 sets of orbits per mask
                 {
                     flagIx = Message.GetNextFlag(mask, flagIx + 1, 24);
+                    if (flagIx < 0) break; // no more slots in the mask
                     Slot slot = new Slot(flagIx);
 
                     int tb = message.GetUIntAndIncrement(ref word, ref start, 7);
