@@ -175,6 +175,10 @@ namespace Lorlerix.API
                         writer.Write(code);
                     }
                 }
+                else
+                {
+                    writer.Write((ushort) 0);
+                }
                 // Sent inside the using block, before the writer is disposed.
                 teleDevice.SendTelegram(tele);
             }
