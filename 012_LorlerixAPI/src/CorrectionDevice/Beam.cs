@@ -60,6 +60,11 @@ namespace Lorlerix.API.CorrectionDevice
 		/// <param name="channel"></param>
 		public Beam(IChannel channel) :  base(channel)
 		{
+			Beam source = channel as Beam;
+			if(source != null)
+			{
+				this.stations = source.stations;
+			}
 		}
 
 		/// <summary>
