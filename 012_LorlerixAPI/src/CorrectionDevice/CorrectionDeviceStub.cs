@@ -331,6 +331,8 @@ namespace Lorlerix.API.CorrectionDevice
         IChannelCollection channels = correctionDevice as IChannelCollection;
         // Channel count
         bytes += 4;
+        // Active channel index
+        bytes += 4;
         if (channels != null)
         {
           for (int i = 0; i < channels.ChannelCount; i++)
