@@ -907,6 +907,18 @@ namespace Lorlerix.API.CorrectionDevice
 		}
 
 		/// <summary>
+		/// Keeps the active index on the same channel after a channel before it is removed.
+		/// </summary>
+		/// <param name="removedIndex"></param>
+		private void AdjustActiveIndexForRemoval(int removedIndex)
+		{
+			if (removedIndex < this.activeChannelIndex)
+			{
+				this.activeChannelIndex--;
+			}
+		}
+
+		/// <summary>
 		/// 
 		/// </summary>
 		/// <param name="channel"></param>
@@ -1020,6 +1032,10 @@ namespace Lorlerix.API.CorrectionDevice
 			OnActiveChannelChanged();
 			OnChannelChanged(this.activeChannelIndex);
 			OnHardwareInfoChanged();
+			OnNewFormatCodeChanged();
+			OnServiceCodeChanged();
+			OnRTCMMessageTypesChanged();
+			OnFirmwareVersionChanged();
 			OnBootloaderVersionChanged();
 			OnDecoderVersionChanged();
 			OnDisplayNameChanged();
@@ -1367,6 +1383,7 @@ namespace Lorlerix.API.CorrectionDevice
 				{
 					string channelId = this.channels[index].ChannelID;
 					this.channels.RemoveAt(index);
+					AdjustActiveIndexForRemoval(index);
 					OnChannelDeleted(channelId);
 				}
 			}
@@ -1383,7 +1400,8 @@ namespace Lorlerix.API.CorrectionDevice
 						if (index >= 0)
 						{
 							this.channels.RemoveAt(index);
-							// Removing a channel here can leave activeChannelIndex pointing at
+							AdjustActiveIndexForRemoval(index);
+							// Removing the active channel itself can leave activeChannelIndex pointing at
 							// another channel or past the end; GetActiveChannel handles the
 							// past-the-end case by returning null.
 							OnChannelDeleted(entry.ChannelId);
