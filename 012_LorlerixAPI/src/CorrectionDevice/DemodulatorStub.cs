@@ -366,6 +366,7 @@ namespace Lorlerix.API.CorrectionDevice
             // Status is only meaningful to a client that has received the init response.
             if (!hasSentInit) return;
             if (teleDevice == null) return;
+            if (demodulator == null) return;
             Telegram teleStatus = filter.Create((int)RemoteDemodulatorMessageType.StatusUpdate);
             OrderedBinaryWriter writer = teleStatus.Writer;
             writer.Write(demodulator.AccessEnabled);
