@@ -103,11 +103,11 @@ namespace Lorlerix.API.CorrectionDevice
       {
         try
         {
-          // If the subclass read throws, success stays true, so a truncated subclass section is
-          // still reported as a successful decode.
+          // If the subclass read throws, a truncated subclass section is reported as a failed
+          // decode.
           success = SubclassReadFrom(reader);
         }
-        catch (Exception) { } // ignore, drop through
+        catch (Exception) { success = false; } // report failure to the caller
       }
 
       return success;
