@@ -27,6 +27,12 @@ namespace Lorlerix.API.CorrectionDevice
         public RemoteStatusInfo (ILBandStatus info) : base(info)
         {
             alarms = new List<string>();
+            for (int i = 0; i < info.NmrAlarms; ++i)
+            {
+                alarms.Add(info.GetAlarmDescription(i));
+            }
+            geoMode = info.GeoGatingMode;
+            geoStatus = info.GeoGatingStatus;
             isError = info.IsError;
             isGood = info.IsGood;
             isWarning = info.IsWarning;
@@ -137,7 +143,7 @@ namespace Lorlerix.API.CorrectionDevice
 
                 foreach (string s in alarms)
                 {
-                    bytes += alarms.BytesRequired();
+                    bytes += s.BytesRequired();
                 }
 
                 return bytes;
