@@ -70,8 +70,8 @@ namespace Lorlerix.API.CorrectionDevice
 		public IStationDatabase StationsDB
 		{
 			get { return stationsDB; } 
-			// An IStationDatabase that is not a StdStationDatabase leaves stationsDB null.
-			set { stationsDB = value as StdStationDatabase; }
+			// An IStationDatabase that is not a StdStationDatabase is rejected with an InvalidCastException.
+			set { stationsDB = (StdStationDatabase)value; }
 		}
 
 		/// <summary>
