@@ -16,9 +16,9 @@ namespace Lorlerix.API.CorrectionDevice
 		/// </summary>
 		public void StartChannelMonitor(IChannel channel)
 		{
-			// The channel argument is ignored; monitoring starts on the current active channel's
-			// index, or -1 if there is none.
-			StartChannelMonitor(channels.IndexOf(activeChannel));
+			// Monitoring starts on the index of the channel with the given ID (a remote request
+			// carries a copy), or -1 if it is not in the collection.
+			StartChannelMonitor(channels.FindIndex(c => c.ChannelID == channel.ChannelID));
 		}
 
 		public virtual void StartChannelMonitor(int channelIndex)
