@@ -317,7 +317,7 @@ namespace Lorlerix.API.CorrectionDevice {
             if (messageSent != null)
                 messageSent.Invoke(message);
 
-            lBandComponent.SendMessage(message);
+            lBandComponent?.SendMessage(message);
         }
 
         #endregion
@@ -473,18 +473,24 @@ namespace Lorlerix.API.CorrectionDevice {
             }
 
             // Now check whether this channel is new or a further submission for an existing updae
-            if (channelToUpdate != null && channelToUpdate.ChannelID == channel.ChannelID) {
+            if (controllerIsActive && channelToUpdate != null && channelToUpdate.ChannelID == channel.ChannelID) {
                 channelUpdateCounter = cChannelOpAttempts;
+                Timer.Current.Remove(updateChannelHandler);
+                Timer.Current.AddRepeat(0, 2000, cChannelOpAttempts, updateChannelHandler);
                 return;
             }
 
-            if (channelToAdd != null && channelToAdd.ChannelID == channel.ChannelID) {
+            if (controllerIsActive && channelToAdd != null && channelToAdd.ChannelID == channel.ChannelID) {
                 channelAddCounter = cChannelOpAttempts;
+                Timer.Current.Remove(addChannelHandler);
+                Timer.Current.AddRepeat(500, 2000, cChannelOpAttempts, addChannelHandler);
                 return;
             }
 
-            if (channelToDelete != null && channelToDelete.ChannelID == channel.ChannelID) {
+            if (controllerIsActive && channelToDelete != null && channelToDelete.ChannelID == channel.ChannelID) {
                 channelDeleteCounter = cChannelOpAttempts;
+                Timer.Current.Remove(deleteChannelHandler);
+                Timer.Current.AddRepeat(500, 2000, cChannelOpAttempts, deleteChannelHandler);
                 return;
             }
 
@@ -509,6 +515,7 @@ namespace Lorlerix.API.CorrectionDevice {
                         Timer.Current.AddRepeat(500, 2000, cChannelOpAttempts, deleteChannelHandler);
                     }
                     else {
+                        channelDeleteCounter = 1;
                         DeleteUserChannel();
                     }
                 }
@@ -519,6 +526,7 @@ namespace Lorlerix.API.CorrectionDevice {
                         Timer.Current.AddRepeat(500, 2000, cChannelOpAttempts, addChannelHandler);
                     }
                     else {
+                        channelAddCounter = 1;
                         AddUserChannel();
                     }
                 }
@@ -532,6 +540,7 @@ namespace Lorlerix.API.CorrectionDevice {
                         Timer.Current.AddRepeat(0, 2000, cChannelOpAttempts, updateChannelHandler);
                     }
                     else {
+                        channelUpdateCounter = 1;
                         UpdateChannelData();
                     }
                 }
@@ -1218,6 +1227,7 @@ namespace Lorlerix.API.CorrectionDevice {
         }
 
         private void CompleteInitialisation(ILBandFactory factory, LBandFactoryResult result) {
+            Industry.CreationComplete -= CompleteInitialisation;
             if (result == null) {
                 throw new InvalidOperationException("Unable to Create Named LBand Component");
             }
@@ -1458,8 +1468,8 @@ namespace Lorlerix.API.CorrectionDevice {
         public void RequestBeamChange() {
             // While a change is pending, keeps resending it until a current-channel reply
             // acknowledges the beam. After that, the retry timer removes itself.
-            if (currentBeam == null && requestBeam != null && currentChannel != null) {
-                RequestBeamChange(requestBeam);
+            if (currentBeam == null && requestBeam != null) {
+                driver.RequestBeamChange(requestBeam.ChannelID);
             }
             else {
                 Timer.Current.Remove(requestBeamChangeHandler);
