@@ -80,26 +80,47 @@ namespace Lorlerix.API
         }
 
         /// <summary>
-        /// Resets only the socket, the name, the LD5 configurable flag and the baud list. The other
-        /// per-port values and the global flags keep their current values.
+        /// Resets every setting to the values the default constructor gives.
         /// </summary>
         public void SetToDefault()
         {
             this.socketID = -1;
             this.displayName = "";
+            this.globalConfigurableOnceSet = true;
             this.configurableOnceLD5 = false;
+            this.configurableOnceQC = false;
+            this.configurableOnceMaint = false;
+            this.globalDefaultBaudRateSet = true;
+            this.defaultBaudRateLD5 = 9600;
+            this.defaultBaudRateQC = 9600;
+            this.defaultBaudRateMaint = 9600;
+            this.globalOutputOnlySet = false;
+            this.outputOnlyLD5 = false;
+            this.outputOnlyQC = false;
+            this.outputOnlyMaint = false;
             this.validBaudRates = new List<int>();
         }
 
         /// <summary>
-        /// Copies the socket, the name, the LD5 configurable flag and a new copy of the baud list.
-        /// The other per-port settings and the global flags are not copied.
+        /// Copies the socket, the name, every per-port setting, the global flags and a new copy of
+        /// the baud list.
         /// </summary>
         public void Copy(DataSourceIOConfig config)
         {
             this.socketID = config.socketID;
             this.displayName = config.displayName;
+            this.globalConfigurableOnceSet = config.globalConfigurableOnceSet;
             this.configurableOnceLD5 = config.configurableOnceLD5;
+            this.configurableOnceQC = config.configurableOnceQC;
+            this.configurableOnceMaint = config.configurableOnceMaint;
+            this.globalDefaultBaudRateSet = config.globalDefaultBaudRateSet;
+            this.defaultBaudRateLD5 = config.defaultBaudRateLD5;
+            this.defaultBaudRateQC = config.defaultBaudRateQC;
+            this.defaultBaudRateMaint = config.defaultBaudRateMaint;
+            this.globalOutputOnlySet = config.globalOutputOnlySet;
+            this.outputOnlyLD5 = config.outputOnlyLD5;
+            this.outputOnlyQC = config.outputOnlyQC;
+            this.outputOnlyMaint = config.outputOnlyMaint;
             this.validBaudRates = new List<int>();
             foreach (int rate in config.ValidBaudRates)
             {
