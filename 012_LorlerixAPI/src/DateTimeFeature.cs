@@ -127,12 +127,13 @@ namespace Lorlerix.API
             try
             {
                 // ToFileTimeUtc throws for times before 1601; a value such as DateTime.MinValue
-                // therefore raises an exception that the catch below does not handle.
+                // therefore raises an ArgumentOutOfRangeException, which is caught below.
                 fileTime = this.Value.ToFileTimeUtc();
             }
             catch (PositionFeature<DateTime>.Exception){}
-            // The zero start value is written only if the conversion threw the caught exception
-            // type.
+            catch (ArgumentOutOfRangeException){}
+            // The zero start value is written only if the conversion threw one of the caught
+            // exception types.
             writer.Write(fileTime);
         }
         #endregion
