@@ -66,11 +66,12 @@ namespace Lorlerix.API.Device {
 		/// <param name="oneID">The <see cref="Telegram.Head">telegram head</see> one id to filter on.</param>
 		/// <param name="twoID">The <see cref="Telegram.Head">telegram head</see> two id to filter on.</param>
 		public void SetFilter(int oneID, int twoID) {
-			// Resetting both flags stops state telegrams until a subscription changes and
-			// CheckDevice runs again.
+			// Both flags are reset and then derived again from the current subscribers, so
+			// state telegrams continue on the new filter.
 			sendMessages = false;
 			receiveMessages = false;
 			filter.Set(oneID, twoID);
+			CheckDevice();
 		}
 
 
