@@ -183,13 +183,15 @@ namespace Lorlerix.API.Device {
 		/// call, always sends.
 		/// </summary>
 		private void SendRequest() {
+			if (device == null) return;
+
 			double deltaMS = Timer.AgeMS - lastRequestTimeMS;
 
 			if (deltaMS < RequestInterval && deltaMS > 0) return;
 
 			Telegram telegram = filter.Create(0);
 
-			// device must be set by now, because this line has no null check.
+			// device is known to be set here, because it was checked above.
 			device.SendTelegram(telegram);
 
 			lastRequestTimeMS = Timer.AgeMS;
