@@ -190,7 +190,8 @@ namespace Lorlerix.API.Device {
 
 			Telegram telegram = filter.Create(0);
 
-			// device must be set by now, because this line has no null check.
+			// Without a device there is nothing to send on yet.
+			if (device == null) return;
 			device.SendTelegram(telegram);
 
 			lastRequestTimeMS = Timer.AgeMS;
