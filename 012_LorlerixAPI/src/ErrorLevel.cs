@@ -16,9 +16,8 @@ namespace Lorlerix.API
         }
 
         /// <summary>
-        /// Every state change that records a mode goes through SetErrorLevel, and that is only
-        /// reached when a log is set; without a log the Set methods only touch the acknowledgement
-        /// flags.
+        /// Every state change that records a mode goes through SetErrorLevel, which writes a report
+        /// only when a log is set; without a log the mode still changes.
         /// </summary>
         public bool IsLogging { get { return errorLog != null; } }
 
@@ -51,7 +50,7 @@ namespace Lorlerix.API
 
             // A Disabled or Unknown level also reaches here, so leaving Disabled is logged as a
             // success like clearing an alarm.
-            if (IsLogging && mode != 0)
+            if (mode != 0)
                 SetErrorLevel(desc, info, EventType.Success);
 
             warningAck = true;           
@@ -70,7 +69,7 @@ namespace Lorlerix.API
 
             // The info string is a format pattern with one placeholder for param, e.g. "SNR {0}"
             // with 12.5 gives "SNR 12.5".
-            if (IsLogging && mode != 0)
+            if (mode != 0)
                 SetErrorLevel(desc, string.Format(info,param), EventType.Success);
 
             warningAck = true;           
@@ -87,8 +86,7 @@ namespace Lorlerix.API
             if (mode == ErrorLevelMode.Warning)
                 return;
 
-            if (IsLogging)
-                SetErrorLevel(desc, info, EventType.Warning);
+            SetErrorLevel(desc, info, EventType.Warning);
 
             // Only the warning flag is cleared; an earlier unacknowledged error flag is left as it
             // was.
@@ -102,8 +100,7 @@ namespace Lorlerix.API
             if (mode == ErrorLevelMode.Warning)
                 return;
 
-            if (IsLogging)
-                SetErrorLevel(desc, string.Format(info,param), EventType.Warning);
+            SetErrorLevel(desc, string.Format(info,param), EventType.Warning);
 
             warningAck = false;
         }
@@ -115,8 +112,7 @@ namespace Lorlerix.API
             if (mode == ErrorLevelMode.Error)
                 return;
 
-            if (IsLogging)
-                SetErrorLevel(desc,info, EventType.Error);
+            SetErrorLevel(desc,info, EventType.Error);
 
             // Only the error flag is cleared here, so returning to Warning later still reads the
             // old warning flag.
@@ -131,8 +127,7 @@ namespace Lorlerix.API
                 return;
 
 
-            if (IsLogging)
-                SetErrorLevel(desc,string.Format(info,param), EventType.Error);           
+            SetErrorLevel(desc,string.Format(info,param), EventType.Error);
 
             errorAck = false;
         }
