@@ -584,6 +584,10 @@ namespace Lorlerix.API.GNSSDevice {
 				return;
 			}
 
+			if ( control == null ) {
+				return;
+			}
+
 			// suppressEvent stays true while a received value is written into the control, so the
 			// control's ValueChanged handlers return early and do not echo the same value back to
 			// the peer. The finally block clears it even when a handler throws.
@@ -661,8 +665,7 @@ namespace Lorlerix.API.GNSSDevice {
 				return;
 			}
 
-			// control is not checked for null here. A matching change telegram that arrives while
-			// no control is bound dereferences null.
+			// HandleTelegram drops telegrams while no control is bound, so control is set here.
 			control.PvtElevMask.Value = data.Value;
 		}
 
