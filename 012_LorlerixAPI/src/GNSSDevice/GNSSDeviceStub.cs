@@ -95,24 +95,24 @@ namespace Lorlerix.API.GNSSDevice
         }
 
         /// <summary>
-        /// Components are wired to the GNSS device only when a link is already set; setting the
-        /// device first leaves them unwired until it changes again.
+        /// Components are wired to the GNSS device whether or not a link is set; a null device
+        /// detaches them.
         /// </summary>
         private void SetGNSSDevice(IGNSSDeviceController _gnss)
         {
             if (gnss == _gnss) { return; }
             gnss = _gnss;
 
+            IGNSSDevice device = gnss;
+            watchDog.WatchDog = device != null ? device.WatchDog : null;
+            module.Module = device != null ? device.Module : null;
+            control.Control = gnss != null ? gnss.Control : null;
+
+            rxServer.Module = device != null ? device.Module : null;
+            rxServer.Observation = device != null ? device.Observation : null;
+
             if (teleDevice != null)
             {
-                // Assumes gnss is non-null here; clearing the device while a link is set throws.
-                watchDog.WatchDog = ((IGNSSDevice) gnss).WatchDog;
-                module.Module = ((IGNSSDevice) gnss).Module;
-                control.Control = gnss.Control;
-
-                rxServer.Module = ((IGNSSDevice) gnss).Module;
-                rxServer.Observation = ((IGNSSDevice) gnss).Observation;
-
                 module.TelegramDevice = teleDevice;
                 control.TelegramDevice = teleDevice;
                 rxServer.TelegramDevice = teleDevice;
