@@ -273,9 +273,9 @@ public class PortsConfig: IPortsConfig, IPorts
         }
         set
         {
-            // A null value throws here; a port that is not in the list clears the current
+            // A null value or a port that is not in the list clears the current
             // selection.
-            SetCurrent(value.Ident);
+            SetCurrent(value == null ? null : value.Ident);
         }
     }
     #endregion Properties
@@ -401,6 +401,7 @@ public class ThreadedPortsConfig: PortsConfig
         // This is called before the null check below, so a null portsConfig throws here instead of
         // being skipped.
         portsConfig.CurrentChanged += HandleCurrentPortChanged;
+        CurrentChanged += HandleLocalCurrentPortChanged;
         // Per-message changes from any local port reach the underlying ports through this one
         // handler.
         ConfigChanged += ThreadedPortsConfig_ConfigChanged;
@@ -480,12 +481,13 @@ public class ThreadedPortsConfig: PortsConfig
     /// <param name="e">This event has no arguments.</param>
     private void HandleLocalCurrentPortChanged(object sender, EventArgs e)
     {
-        PortConfig pc = sender as PortConfig;
-        if (pc != null)
-            portThread.Call<PortConfig>(UpdateCurrentPort, pc);
+        IPort pc = sender == this ? Current : sender as PortConfig;
+        // A current port that came from the device is not sent back to it.
+        if (pc != null && !updatingFromPort)
+            portThread.Call<IPort>(UpdateCurrentPort, pc);
 
         EventHandler ev = currentChanged;
-        if (ev != null)
+        if (ev != null && sender != this)
             ev(this, EventArgs.Empty);
     }
     #endregion Event Handlers
@@ -494,7 +496,9 @@ public class ThreadedPortsConfig: PortsConfig
     {
         // Setting Current looks up the port by identifier in the local list, so a port the local
         // list lacks clears the selection.
+        updatingFromPort = true;
         Current = port;
+        updatingFromPort = false;
     }
     private void UpdateCurrentPort(IPort port)
     {
@@ -511,6 +515,7 @@ public class ThreadedPortsConfig: PortsConfig
     private IPortsConfig portsConfig;
     private Timer localThread;
     private Timer portThread;
+    private bool updatingFromPort;
     #endregion Data
 }
 }
