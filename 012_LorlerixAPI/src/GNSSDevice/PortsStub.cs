@@ -50,7 +50,7 @@ namespace Lorlerix.API.GNSSDevice
 
     private void SendCurrentPort()
     {
-      if (ports.Current == null) return;
+      if (ports.Current == null || teleDevice == null) return;
       // Message type 4 carries only the current port's Ident.
       Telegram tele = filter.Create(4);
       OrderedBinaryWriter writer = tele.Writer;
@@ -166,13 +166,12 @@ namespace Lorlerix.API.GNSSDevice
     private void HandlePortChanged(object sender, EventArgs e)
     {
       IPortConfig myPort = sender as IPortConfig;
-      if (myPort == null) return;
+      if (myPort == null || teleDevice == null) return;
 
       Telegram tele = filter.Create( (int)PortsMessageType.PortUpdate);
       OrderedBinaryWriter writer = tele.Writer;
       PortConfig.Write(writer, myPort);
-      // teleDevice is used without a null check, so a port change before a device is assigned
-      // throws here.
+      // A port change before a device is assigned is not sent.
       teleDevice.SendTelegram(tele);
     }
   }
