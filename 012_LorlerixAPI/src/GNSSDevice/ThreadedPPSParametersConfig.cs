@@ -101,6 +101,9 @@ namespace Lorlerix.API.GNSSDevice
         /// </summary>
         protected void OnLocalParametersChanged(IPPSParametersConfig update)
         {
+            if (config == null)
+                return;
+
             config.DelayNS = update.DelayNS;
             config.Interval = update.Interval;
             config.Polarity = update.Polarity;
