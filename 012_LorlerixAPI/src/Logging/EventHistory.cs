@@ -96,9 +96,8 @@ namespace Lorlerix.API.Logging
 					EventReport report = new EventReport();
 					if (report.ReadFrom(reader))
 					{
-						// Add reverses order and applies the cap, so a stored list comes back
-						// reversed and possibly truncated.
-						Add(report);
+						// Appending keeps the stored newest-first order.
+						reports.Add(report);
 					}
 				}
 			}
