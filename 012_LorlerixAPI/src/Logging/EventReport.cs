@@ -356,6 +356,9 @@ namespace Lorlerix.API.Logging
         public void Copy(IEventReport other)
         {
             Set(other.Desc, other.When, other.Type, other.Source, other.Param, other.Tag);
+            App = other.App;
+            ConfigChange = other.ConfigChange;
+            subsystemError = other.SubsystemError != null ? new SubsystemErrorRecord(other.SubsystemError) : null;
         }
 
         object ICloneable.Clone()
