@@ -180,6 +180,7 @@ namespace Lorlerix.API.Logging
 
         private void SendDefinitions()
         {
+            if (logger == null) { return; }
             Telegram tele = filter.Create((int) LoggerMessage.Definitions);
 
             Bytes bytes = new Bytes();
