@@ -326,6 +326,11 @@ namespace Lorlerix.API.Logging
             teleDevice = _teleDevice;
             // A null device throws here, since the handler is added without a null check.
             teleDevice.TelegramReceived += new TelegramHandler(HandleTelegramReceived);
+
+            foreach (FullLoggerStub i in this.loggerStubs)
+            {
+                i.TelegramDevice = teleDevice;
+            }
         }
         #endregion
 
