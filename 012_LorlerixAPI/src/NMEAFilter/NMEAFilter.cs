@@ -380,8 +380,8 @@ namespace Lorlerix.API.NMEAFilter
 
                 StreamReader listReader = new StreamReader(this.filePath);
 
-                // A missing or malformed file leaves outSettings empty, and the indexing below
-                // then throws.
+                // A missing or malformed file leaves outSettings empty, and the default lists
+                // below are used instead.
                 outSettings = (List<List<NMEAType>>)listSerializer.Deserialize(listReader);
 
                 listReader.Close();
@@ -398,6 +398,13 @@ namespace Lorlerix.API.NMEAFilter
 
             this.RegisterSubscriber(nmeaOutSubA);
             this.RegisterSubscriber(nmeaOutSubB);
+
+            if (outSettings == null || outSettings.Count < 2)
+            {
+                outSettings = new List<List<NMEAType>>();
+                outSettings.Add(new List<NMEAType> { NMEAType.GGA });
+                outSettings.Add(new List<NMEAType> { NMEAType.ZDA });
+            }
             
             this.subscribers[0].types = outSettings[0];
             this.subscribers[1].types = outSettings[1];
