@@ -151,7 +151,7 @@ namespace Lorlerix.API
         /// <returns></returns>
         public bool UpdateGNSSMeas(IGNSSMeasSet meas)
         {
-            return UpdateMeas(meas.GPS, meas.Glonass);
+            return UpdateMeas(meas.GPS, meas.Glonass, meas.Galileo, meas.Beidou, meas.QZSS);
         }
 
         /// <summary>
