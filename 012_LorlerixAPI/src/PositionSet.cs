@@ -86,7 +86,10 @@ namespace Lorlerix.API
 
         public void AddPosition()
         {
-            AssertPositions(NmrPosition + 1);
+            Position pos = new Position();
+            foreach (IPositionFeature pf in featuresToAdd)
+                pos.AddFeature(pf.Clone());
+            positions.Add(pos);
         }
 
         public void AddPosition(IPosition pos)
