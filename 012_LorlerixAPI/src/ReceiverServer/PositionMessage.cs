@@ -85,7 +85,9 @@ namespace Lorlerix.API.ReceiverServer {
             OrderedBinaryReader reader = new OrderedBinaryReader(bytes, Telegram.Order);
 
             PositionMessage positionReceiver = new PositionMessage();
-            positionReceiver.ReadFrom(reader);
+            if (!positionReceiver.ReadFrom(reader)) {
+                return null;
+            }
             return positionReceiver;
         }
 

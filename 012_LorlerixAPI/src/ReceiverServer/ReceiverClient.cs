@@ -306,7 +306,8 @@ namespace Lorlerix.API.ReceiverServer
 		{
 			PositionMessage msg = PositionMessage.Decode(telegram);
 			// When the state never reaches the time step, msRequest stays 0.
-			if (fullPosition == null)
+			// A body that does not decode (null) is not published.
+			if (fullPosition == null && msg != null)
 				observation.UpdatePosition(msg.Position);			
 			fullPosition = null;
 		}
