@@ -315,6 +315,9 @@ namespace Lorlerix.API.ReceiverServer
 		void DecodeTimeSynch(Telegram telegram)
 		{				
 			TimeSynchMessage msg = TimeSynchMessage.Decode(telegram);
+			// A body that does not decode (null) is dropped; a later time telegram is used.
+			if (msg == null)
+				return;
 			// Example: a request at 10000 ms and a reply at 10400 ms give 400 ms, which is under
 			// 1500, so the request time is attached to the sync.
 			double msFetch = msReceived - msRequest;

@@ -87,7 +87,9 @@ namespace Lorlerix.API.ReceiverServer {
             BytesReader bytes = new BytesReader(tele.Body);
             OrderedBinaryReader reader = new OrderedBinaryReader(bytes, Telegram.Order);
             TimeSynchMessage tsReceiver = new TimeSynchMessage();
-            tsReceiver.ReadFrom(reader);
+            if (!tsReceiver.ReadFrom(reader)) {
+                return null;
+            }
             return tsReceiver;
         }
 
