@@ -91,7 +91,7 @@ namespace Lorlerix.API.Tools.Commands {
     /// <summary>
     /// Destination of commands.
     /// </summary>
-    public DeviceCommandSender CommandRecipient { get; set; }
+    public DeviceCommandSender CommandRecipient { get { return commandRecipient; } set { commandRecipient = value; } }
 
     /// <summary>
     /// Times between times we check command queue.
