@@ -121,6 +121,11 @@ namespace Lorlerix.API.Tools {
                 throw new ArgumentNullException("script");
             }
 			FireEvent(commissioningStarting);
+			if (CommandQueue == null)
+			{
+				CommandQueue = new CommandQueue(new DeviceCommandSender(device.SendMessage));
+				CommandQueue.Description = description;
+			}
 			this.script = script;
             Log("Script started", script.Count + " commands", EventType.Minor);
             executedCommandCount = 0;
@@ -144,8 +149,8 @@ namespace Lorlerix.API.Tools {
 		/// </summary>
 		public void StopScript()
 		{
-			// StopScript assumes a running script; a second call finds script and CommandQueue
-			// already null.
+			// StopScript returns at once when no script is running.
+			if (script == null) return;
 			IXMETRA.Timer.Current.Remove(KillScript);
 			script.FlushScript();
 			script.ScriptProgress -= new CommandScript.CommandProgressHandler(script_OnScriptProgress);
@@ -154,8 +159,7 @@ namespace Lorlerix.API.Tools {
 			CommandQueue.OnCommandExpired -= new CommandQueue.CommandQueueHandler(ScriptComplete);
 			CommandQueue.OnCommandCancelled -= new CommandQueue.CommandQueueHandler(ScriptComplete);
 			CommandQueue.Stop();
-			// After a stop the queue is null, and a later StartScript would fail because no new
-			// queue is created.
+			// After a stop the queue is null; a later StartScript creates a new queue.
 			CommandQueue = null;
 			device.MessageReceived -= new MessageHandler(device_MessageReceived);
             Log("Script stopped", "", EventType.Minor);
