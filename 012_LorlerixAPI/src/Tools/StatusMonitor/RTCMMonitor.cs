@@ -31,9 +31,8 @@ namespace Lorlerix.API.Tools.StatusMonitor {
         /// <param name="host"> Host name / address. </param>
         /// <param name="port"> Port number. </param>
         public override void Start(string host, int port) {
-            // Unlike the base version, deviceOwned is not set here, so Dispose does not close this
-            // socket.
-            Start(new CheckedClientSocketDevice(host, port));
+            // The base version sets deviceOwned, so Dispose closes this socket.
+            base.Start(host, port);
         }
 
         /// <summary> Start the monitor checking RTCM messages
