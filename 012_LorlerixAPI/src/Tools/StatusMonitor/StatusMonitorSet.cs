@@ -202,7 +202,7 @@ namespace Lorlerix.API.Tools.StatusMonitor
             AddMonitor(RawMonitor);
 
             SVCountMonitor = new Tools.StatusMonitor.RangedValueMonitor();
-            SVCountMonitor.HighErrorLowGood = true;
+            SVCountMonitor.HighErrorLowGood = false;
             // Satellite counts are rated with high values good, using thresholds of 5 and 3
             // satellites.
             SVCountMonitor.Thresholds.Update(5, 3, 0);
@@ -279,7 +279,8 @@ namespace Lorlerix.API.Tools.StatusMonitor
         public Tools.StatusMonitor.DeviceDirectMonitor ControlMonitor { get; private set; }
         public override void StartAll(IGNSSDeviceController gnss, Device.IConnectivity connections)
         {
-            // Only the control monitor is started here; the base StartAll is not called.
+            // The base monitors start first, then the control monitor.
+            base.StartAll(gnss, connections);
             ControlMonitor.Device = gnss.Control.Device;
             ControlMonitor.Start();
         }
