@@ -78,8 +78,8 @@ namespace Lorlerix.Device.HemisphereSBX4
             {
                 var ids = GetIDsOfNearestStations();
                 // Retunes only when the nearest non-user station differs from the current
-                // reference station. In AUTODIST the update call tunes to the nearest entry in the
-                // collection.
+                // reference station. In AUTODIST the update call tunes to the nearest non-user
+                // station.
                 if (ids.Count > 0 && ids[0] != channels[0].ReferenceStation.UID)
                 {
                     DispatchDeviceCommand(PrepareChannelPropertyUpdate(channels[0], channels[0]));
@@ -134,9 +134,9 @@ namespace Lorlerix.Device.HemisphereSBX4
         {
             var collection = stationsDB.GetCollection(MFType);
             List<StdStation> list = collection.Find(channel.Frequency, channel.TransmissionRate);
-            // A single match is used directly only if it is not a user station. A lone
-            // user-station match falls through to Unknown.
-            if (list.Count == 1 && !userStations.ContainsKey(list[0].UID))
+            // A single match is used directly in manual mode, otherwise only if it is not a user
+            // station. Outside manual mode a lone user-station match falls through to Unknown.
+            if (list.Count == 1 && (operatingMode == SBX4Mode.Manual || !userStations.ContainsKey(list[0].UID)))
                 return list[0];
 
             if (list.Count > 1)
@@ -158,7 +158,7 @@ namespace Lorlerix.Device.HemisphereSBX4
                 return collection.FindNearest(realStations);
             }
 
-            // Reached when nothing matched. A lone user station also ends up here.
+            // Reached when nothing matched. A lone user station also ends up here outside manual mode.
             return collection.Unknown;
         }
 
@@ -284,7 +284,7 @@ namespace Lorlerix.Device.HemisphereSBX4
             if (operatingMode == SBX4Mode.Distance)
             {
                 var collection = stationsDB.GetCollection(MFType);
-                var nearestFirst = new List<string>(collection.NearbyStationIDs);
+                var nearestFirst = GetIDsOfNearestStations();
                 if (nearestFirst.Count > 0)
                     command = MakeStationTuneCommand(nearestFirst[0]);
             }
