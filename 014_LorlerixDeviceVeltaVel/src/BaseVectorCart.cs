@@ -61,12 +61,12 @@ namespace Lorlerix.Device.VeltaVel
                     ++readLength;
                     // A satellite count of 255 marks the block as having no solution.
                     if (nrSV == 255)
-                        return false;
+                        result = false;
 
                     error = (PVTError)reader.ReadByte();
                     ++readLength;
                     if (error != PVTError.NoError)
-                        return false;
+                        result = false;
 
                     // This byte is read and discarded. It is still counted so the padding step
                     // below stays aligned.
@@ -78,32 +78,32 @@ namespace Lorlerix.Device.VeltaVel
                     dx = reader.ReadDouble();
                     readLength += 8;
                     if (dx == -2e-10)
-                        return false;
+                        result = false;
 
                     dy = reader.ReadDouble();
                     readLength += 8;
                     if (dy == -2e-10)
-                        return false;
+                        result = false;
 
                     dz = reader.ReadDouble();
                     readLength += 8;
                     if (dz == -2e-10)
-                        return false;
+                        result = false;
 
                     dvx = reader.ReadSingle();
                     readLength += 4;
                     if (dvx == -2e-10)
-                        return false;
+                        result = false;
 
                     dvy = reader.ReadSingle();
                     readLength += 4;
                     if (dvy == -2e-10)
-                        return false;
+                        result = false;
 
                     dvz = reader.ReadSingle();
                     readLength += 4;
                     if (dvz == -2e-10)
-                        return false;
+                        result = false;
 
                     // Values arrive in hundredths. A raw 12345 becomes 123.45.
                     azimuth = 0.01 * reader.ReadUInt16();
