@@ -309,6 +309,11 @@ namespace Lorlerix.Device.VeltaVel
                         {
                             if(ch == responseSynch[cmdCount])
                             {
+                                if(cmdCount == 0)
+                                {
+                                    buffer = new Bytes();
+                                    buffer.Capacity = BUFSIZE + 1;
+                                }
                                 buffer.Add(ch);
                                 // A text reply ends only when its last byte is ']' and a port
                                 // prompt appears in its last ten characters.
