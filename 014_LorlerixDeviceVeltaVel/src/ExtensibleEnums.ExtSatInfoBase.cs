@@ -104,7 +104,7 @@ namespace Lorlerix.Device.VeltaVel
         /// low bit to get the field.
         /// </summary>
         trackstate = 0x1f,
-        svChNo = 0x3F << 4,
+        svChNo = 0x1F << 5,
         plf = 0x1 << 10,    // subframe information
         parKnown = 0x1 << 11,
         codeLock = 0x1 << 12,    //This bit was labelled PRN Lock, but the phase lock loop is what we use to determine this.
