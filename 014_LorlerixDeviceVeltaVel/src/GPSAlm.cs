@@ -114,14 +114,17 @@ namespace Lorlerix.Device.VeltaVel
       }
 
       /// <summary>
-      /// local.SetFrom reports failure by its return value, which is ignored here, so this returns
-      /// true even after a short read.
+      /// local.SetFrom reports failure by its return value, which is passed on here, so this returns
+      /// false after a short read.
       /// </summary>
       public virtual bool SetFrom(OrderedBinaryReader reader)
       {
         try
         {
-          this.local.SetFrom(reader);
+          if (!this.local.SetFrom(reader))
+          {
+            return false;
+          }
         }
         catch (Exception)
         {
@@ -236,6 +239,7 @@ namespace Lorlerix.Device.VeltaVel
     public IAlmanacGPSSVSet GetGPSAlmanac()
     {
       this.svs = new AlmanacGPSSVSet();
+      this.idx = 0;
 
       foreach (SV svInfo in this.sv)
       {
