@@ -203,10 +203,9 @@ namespace Lorlerix.Device.VeltaVel
             gloSV.DeltaDracDot = sv[idx].local.deltaTD;          //!< Rate of change of mean draconic period.
             gloSV.TauN = sv[idx].local.tau;             //!< Coarse time correction to system time.
 
-            // These fixed assignments overwrite the health copied above, so every extracted entry
-            // reports health 1.
+            // The day number is a fixed value; health keeps the value parsed from the message.
             gloSV.DNA = 1299;
-            gloSV.Health = 1;
+            gloSV.Health = (int)sv[idx].local.health;
             idx++;
 
             return true;
