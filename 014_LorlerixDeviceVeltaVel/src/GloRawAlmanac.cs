@@ -558,6 +558,7 @@ namespace Lorlerix.Device.VeltaVel
     public IAlmanacGlonassSVSet GetGlonassAlmanac()
     {
       this.svs = new AlmanacGlonassSVSet();
+      this.idx = 0;
 
       foreach (SV svInfo in this.svList)
       {
