@@ -85,9 +85,9 @@ namespace Lorlerix.Device.VeltaVel
         uint allRef   = reader.ReadULong();
         if (allRef == uint.MaxValue) { ok = false; }
         uint sndRef   = reader.ReadULong();
-        // The second value is a 32-bit read, but it is compared with ushort.MaxValue, so only
-        // 65535 marks it as not ok.
-        if (sndRef == ushort.MaxValue) { ok = false; }
+        // The second value is a 32-bit read, and it is compared with uint.MaxValue, so only
+        // the all-ones value marks it as not ok.
+        if (sndRef == uint.MaxValue) { ok = false; }
 
         // The time of interest pairs the reference week with the message's own time of week, in
         // milliseconds; 1000 ms gives 1.0 s.
