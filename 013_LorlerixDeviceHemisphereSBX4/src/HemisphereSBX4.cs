@@ -242,7 +242,7 @@ namespace Lorlerix.Device.HemisphereSBX4
                 case SBX4Mode.Distance:
                 {
                     var collection = stationsDB.GetCollection(MFType);
-                    var nearestFirst = new List<string>(collection.NearbyStationIDs);
+                    var nearestFirst = GetIDsOfNearestStations();
                     if (nearestFirst.Count > 0)
                         command = MakeStationTuneCommand(nearestFirst[0]);
                     else
