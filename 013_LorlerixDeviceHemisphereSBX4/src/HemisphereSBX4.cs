@@ -166,7 +166,7 @@ namespace Lorlerix.Device.HemisphereSBX4
         {
             var collection = stationsDB.GetCollection(MFType);
             List<StdStation> list = collection.Find(stationId);
-            if (list.Count == 1 && !userStations.ContainsKey(list[0].UID))
+            if (list.Count == 1 && (operatingMode == SBX4Mode.Manual || !userStations.ContainsKey(list[0].UID)))
                 return list[0];
 
             if (list.Count > 1)
