@@ -174,7 +174,7 @@ namespace Lorlerix.Device.VeltaVel {
 			alm.Af1 = 0.0;
 
 			// idx moves the cursor to the next page, so calls must follow record order; it is
-			// reset only by Zero, and one call too many indexes past the list.
+			// reset by Zero and GetGPSAlmanac, and one call too many indexes past the list.
 			idx++;
 
 			return true;
@@ -186,6 +186,7 @@ namespace Lorlerix.Device.VeltaVel {
 		public IAlmanacGPSSVSet GetGPSAlmanac() {
 
 			svs = new AlmanacGPSSVSet();
+			idx = 0;
 			foreach (SV s in sv) {
 				AlmanacGPSSV alm = new AlmanacGPSSV();
 				// One Extract per page keeps idx in step with the loop, provided idx starts at
