@@ -104,6 +104,24 @@ namespace Lorlerix.Tests
         }
 
         [Fact]
+        public void SoftwareUpdateGoesOnWhenAnApplicationHasAlreadyExited()
+        {
+            Put(StartupList + "basic.xml", List(App("router"), App("menu", diesFirst: true)));
+
+            Tick();
+            Assert.Same(RunningState.Instance, machine.CurrentState);
+            for (int i = 0; i < 40 && Launched().Length < 2; i++) System.Threading.Thread.Sleep(50);
+            System.Threading.Thread.Sleep(500);
+
+            Put(SoftwareMarker, "MyInstall.exe\n");
+            machine.SoftwareUpdateEvent();
+            Tick();
+
+            Assert.Equal(Process.GetCurrentProcess().Id + " /Data/Software_Updates/MyInstall.exe" + UpdaterLauncher + "yes",
+                File.ReadAllText(Log("updater")).Trim());
+        }
+
+        [Fact]
         public void FirmwareMarkerRestartsTheRouterAndRunsTheUpdaterWithFirmwareMgr()
         {
             Put(StartupList + "basic.xml", List(App("router"), App("menu")));
