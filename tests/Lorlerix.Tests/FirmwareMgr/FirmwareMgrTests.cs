@@ -113,6 +113,17 @@ namespace Lorlerix.Tests.FirmwareMgr
             Assert.Equal(2, Count(log, "Firmware update of MF card failed"));
         }
 
+        [Fact]
+        public void GoesOnWhenTheManifestPortNumberIsNotANumber()
+        {
+            Put(Firmware + "lband_fw.srec", Example("lband_fw.srec"));
+            Put(Firmware + "Manifest.xml", Manifest(LBand(1, "1.1.0").Replace("PortNumber=\"1\"", "PortNumber=\"COM9\"")));
+
+            string log = Run();
+            Assert.Contains("An error occurred", log);
+            Assert.Contains("SetSystemPowerState", File.ReadAllText(Path.Combine(dir, "coredll.log")));
+        }
+
         static string LBand(int port, string version)
         {
             return "  <OEM-CARD CardType=\"LBAND\" CardName=\"LBAND-CARD\" FirmwareVersion=\"" + version +
