@@ -91,6 +91,24 @@ namespace Lorlerix.Tests
         }
 
         [Fact]
+        public void LoopbackInputBridgedToAPlainTcpPortStillReachesTheComPortRoutes()
+        {
+            using (var h = new RouterHarness())
+            {
+                var com9 = h.Pty(9);
+                var ttp = h.Start();
+                string plain = "AddRoute,29016," + ApiTests.Link.FreePort();
+                string data1 = "AddRoute,29016," + h.Config.LBand.Data1.Port;
+                Assert.Equal("$TTP-RC000: " + plain + "\r\nTTP>", ttp.Request(plain));
+                Assert.Equal("$TTP-RC000: " + data1 + "\r\nTTP>", ttp.Request(data1));
+
+                var loopback = h.Connect(29016);
+                loopback.Write("x");
+                Assert.True(com9.WaitFor("x"));
+            }
+        }
+
+        [Fact]
         public void ControlPortAnswersPrintableRequests()
         {
             using (var h = new RouterHarness())
