@@ -59,8 +59,9 @@ namespace Lorlerix.Mmi.Iala.Config
                 if (antennaCommand.State == Command.CommandState.Waiting)
                     updating = true;
 
-                // Subscribes on every call. SendCommand detaches from the old command before
-                // replacing it.
+                // Detaches first, so a command that SendCommand already hooked keeps exactly one
+                // subscription.
+                antennaCommand.Completed -= HandleAntennaCommandCompleted;
                 antennaCommand.Completed += HandleAntennaCommandCompleted;
             }
         }
