@@ -75,5 +75,25 @@ namespace Lorlerix.Tests.Mmi
             }
             return steps;
         }
+
+        [Fact]
+        public void GridRightFromTheLastButtonOfAFullLastPageWrapsToTheFirst()
+        {
+            Assert.Equal(0, (int)MmiDomain.Start(false).Run(StepRightPastTheEnd));
+        }
+
+        /// <summary>Two full pages of three buttons (one row each); Right six times from the first.</summary>
+        static object StepRightPastTheEnd()
+        {
+            var grid = new GridWidget();
+            grid.Location = new System.Drawing.Point(0, 40);
+            grid.Size = new System.Drawing.Size(320, 195);
+            grid.ButtonSize = new System.Drawing.Size(100, 150);
+            for (int i = 0; i < 6; i++)
+                grid.AddField(new MmiButton { Text = i.ToString() });
+            for (int i = 0; i < 6; i++)
+                grid.GridWidgetKeyDown(KEY.RIGHT);
+            return grid.SelectedIndex;
+        }
     }
 }
