@@ -536,7 +536,7 @@ namespace IXMETRA
             FileStream fs = null;
             try
             {
-                fs = new FileStream(path, FileMode.Open);
+                fs = new FileStream(path, FileMode.Open, FileAccess.Read);
                 return xmlSerializer.Deserialize(fs);
             }
             catch (Exception)
