@@ -133,5 +133,21 @@ namespace Lorlerix.Tests
             Assert.Equal(1.0, rolled.east, 9);
             Assert.Equal(0.0, rolled.north, 9);
         }
+
+        // A copy takes its own rotation, so moving its origin works and leaves the original as it was.
+        [Fact]
+        public void FlatEarthCloneTakesANewOrigin()
+        {
+            FlatEarth proj = new FlatEarth(DegGeog(51.5, -0.12, 45.0));
+            FlatEarth copy = (FlatEarth)proj.Clone();
+            copy.Origin = DegGeog(52.0, 1.0, 0.0);
+
+            Grid grid = new Grid();
+            Assert.True(copy.GeogToGrid(DegGeog(52.0, 1.0, 0.0), grid));
+            Assert.Equal(0.0, grid.east, 6);
+            Assert.Equal(0.0, grid.north, 6);
+            Assert.Equal(System.Math.Cos(System.Math.PI / 180.0), copy.Transform.GetValue(0, 1), 9);
+            Assert.Equal(51.5, proj.Origin.Phi.AsDegree.Value, 9);
+        }
     }
 }
