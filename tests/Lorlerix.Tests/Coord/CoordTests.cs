@@ -149,5 +149,17 @@ namespace Lorlerix.Tests
             Assert.Equal(System.Math.Cos(System.Math.PI / 180.0), copy.Transform.GetValue(0, 1), 9);
             Assert.Equal(51.5, proj.Origin.Phi.AsDegree.Value, 9);
         }
+
+        // Remove undoes Apply, height included.
+        [Fact]
+        public void RemoveUndoesApply()
+        {
+            Grid start = new Grid(1000.0, 2000.0, 10.0);
+            Offset offset = new Offset(2.0, 10.0, 1.0);
+            Grid back = start.Apply(offset, new Heading(90.0)).Remove(offset, new Heading(90.0));
+            Assert.Equal(1000.0, back.east, 9);
+            Assert.Equal(2000.0, back.north, 9);
+            Assert.Equal(10.0, back.height, 9);
+        }
     }
 }
