@@ -56,7 +56,7 @@ namespace IXMETRA
 		public static void Write(string path,Bytes bytes,bool flush)
 		{
 			string _path = Path.GetDirectoryName(path);
-			if (!Directory.Exists(_path)) {
+			if (!string.IsNullOrEmpty(_path) && !Directory.Exists(_path)) {
 				Directory.CreateDirectory(_path);
 			}
 			
@@ -102,7 +102,7 @@ namespace IXMETRA
 		public static void Flash(string path,Bytes bytes)
 		{
 			string _path = Path.GetDirectoryName(path);
-			if (!Directory.Exists(_path)) {
+			if (!string.IsNullOrEmpty(_path) && !Directory.Exists(_path)) {
 				Directory.CreateDirectory(_path);
 			}
 			
@@ -386,7 +386,7 @@ namespace IXMETRA
 			}
 			
 			string dir = Path.GetDirectoryName(path);
-			if (!Directory.Exists(dir)) {
+			if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir)) {
 				Directory.CreateDirectory(dir);
 			}
 			
