@@ -918,7 +918,7 @@ namespace IXMETRA
 		{
 			if (count < 2)
 				return 0.0;
-			double rat = 1.0 / (count * (count - 1));
+			double rat = 1.0 / ((double)count * (count - 1));
 			double ans = rat * (count * sigmaXY - sigmaX * sigmaY);
 			return ans;
 		}
