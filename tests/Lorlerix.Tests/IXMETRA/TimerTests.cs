@@ -49,5 +49,19 @@ namespace Lorlerix.Tests
             Assert.Equal(3, counted);
             Assert.InRange(unlimited, 5, 20);
         }
+
+        [Fact]
+        public void AddRepeatKeepsAWaitLongerThanTenPeriods()
+        {
+            Timer timer = new Timer();
+            int fired = 0;
+            timer.AddRepeat(400, 20, 1, delegate { fired++; });
+
+            CycleFor(timer, 200);
+            Assert.Equal(0, fired);
+
+            CycleFor(timer, 400);
+            Assert.Equal(1, fired);
+        }
     }
 }
