@@ -264,17 +264,18 @@ namespace IXMETRA.GNSS
         public DateTime CalcUTCShort(GPSTime when)
         {
             GPSTime dot = new GPSTime(wnLSF, dn * 86400.0);
+            TimeSpan sinceLSF = when - dot;
 
             // Case A
             // t < tLSF − 21600
-            if (when.Seconds < dot.Seconds - 21600)
+            if (sinceLSF.TotalSeconds < -21600)
             {
                 return CaseAShort(when);
             }
 
             // Case B
             // (t ≥ tLSF - 21600) & (t < tLSF + 21600)
-            if (when.Seconds < dot.Seconds + 21600)
+            if (sinceLSF.TotalSeconds < 21600)
             {
                 return CaseBShort(when);
             }
