@@ -206,7 +206,7 @@ namespace IXMETRA.GNSS
 			{
 				// Parsing goes into a temporary object, so a failed or truncated read leaves this
 				// instance unchanged. Copy is only called once every field has been read.
-				BeidouMeas tmp = new BeidouMeas();
+				BeidouMeas tmp = new BeidouMeas(prn);
 
 				// Only the CA, L1 and L2 idents are accepted. Any other byte fails the read, with
 				// nothing consumed beyond that byte.
@@ -231,7 +231,7 @@ namespace IXMETRA.GNSS
 				if (tmp.HasLockTime)		tmp.locktime	= reader.ReadDouble();
 				
 				// tmp is a BeidouMeas, so Copy takes the FlatCopy path. The PRN is not carried in
-				// the wire form, so it comes back as PRN.Null.
+				// the wire form, so tmp was made with this object's PRN.
 				Copy( tmp );
 
 				return true;
