@@ -280,7 +280,7 @@ namespace IXMETRA.GNSS
             {
                 // Reading into a temporary object leaves this instance unchanged if any read
                 // fails.
-                GlonassMeas meas = new GlonassMeas();
+                GlonassMeas meas = new GlonassMeas(slot);
                 Byte frequencyByte = reader.ReadByte();
                 // Only the identifiers of CA, L1 and L2 are accepted; any other byte fails the
                 // read.
@@ -306,7 +306,7 @@ namespace IXMETRA.GNSS
                 if (meas.HasSmoothRange && !meas.smooth.ReadFrom(reader)) return false;
                 if (meas.HasLockTime) meas.locktime = reader.ReadDouble();
 
-                // The stream carries no slot, so after this copy the slot here is Slot.Null.
+                // The stream carries no slot, so meas was made with this object's slot.
                 Copy(meas);
                 return true;
             }
