@@ -213,9 +213,9 @@ namespace IXMETRA.GNSS
 			// set.
 			toAdd.PRN = prn;
 			meas.AddMeas(toAdd);
-            // Only the new measurement is checked, because the other shortcuts are already
-            // current.
-            CheckFreqy(toAdd);
+            // The shortcuts are rebuilt from the list, since toAdd may have been merged into a
+            // stored entry.
+            AssertFrequency();
 		}
 
 		/// <summary>
