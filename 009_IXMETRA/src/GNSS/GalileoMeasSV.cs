@@ -330,10 +330,8 @@ public class GalileoMeasSV : IGalileoMeasSV
     // The measurement is stamped with this SV's PRN, overriding whatever PRN it carried.
     toAdd.PRN = prn;
     meas.AddMeas(toAdd);
-    // Only the slot for this frequency is updated; adding a second measurement on the same
-    // frequency makes the later one the one returned by CA, L1 or L2, whereas FindFreqy returns
-    // the first.
-    CheckFreqy(toAdd);
+    // The slots are rebuilt from the list, since toAdd may have been merged into a stored entry.
+    AssertFrequency();
   }
   /// <summary>
   /// Updates the SV from another SV object.
