@@ -208,14 +208,14 @@ namespace IXMETRA.GNSS
     }
 
     /// <summary>
-    /// The measurement takes this satellite's PRN, whatever it carried before. If a second
-    /// measurement on the same band is added, the shortcut moves to it.
+    /// The measurement takes this satellite's PRN, whatever it carried before. The shortcuts are
+    /// then rebuilt from the list, so they point at the stored entries.
     /// </summary>
     public void AddMeas( QZSSMeas toAdd )
     {
       toAdd.PRN = prn;
       meas.AddMeas( toAdd );
-      CheckFreqy( toAdd );
+      AssertFrequency();
     }
 
     public void UpdateMeas( IQZSSMeasSV sv )
