@@ -213,9 +213,8 @@ namespace IXMETRA.GNSS
 			toAdd.PRN = prn;
 
 			meas.AddMeas(toAdd);
-			// If AddMeas merged toAdd into an existing entry, this slot now points at toAdd, not
-			// at the stored entry.
-			CheckFreqy(toAdd);
+			// Rebuilt from the list, since AddMeas may have merged toAdd into an existing entry.
+			AssertFrequency();
 		}
 
 		public void UpdateMeas( IBeidouMeasSV sv )
