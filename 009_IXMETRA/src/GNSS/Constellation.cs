@@ -201,9 +201,14 @@ namespace IXMETRA.GNSS
         /// <param name="writer"> A <see cref="System.IO.BinaryWriter"/> object.</param>
         public void WriteTo( BinaryWriter writer )
         {
-            // Writing through the static helpers gives the same layout for this class as for any
-            // other IConstellation.
-            StandardWriteBody(this, writer);
+            // Each set writes its satellites with their identities, as ReadFrom and BytesRequired
+            // expect, in the order ReadFrom reads them.
+            gps.WriteTo(writer);
+            glonass.WriteTo(writer);
+            sbas.WriteTo(writer);
+            galileo.WriteTo(writer);
+            beidou.WriteTo(writer);
+            qzss.WriteTo(writer);
         }
 
         /// <summary>
