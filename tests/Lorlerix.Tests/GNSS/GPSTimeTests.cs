@@ -32,5 +32,25 @@ namespace Lorlerix.Tests
 
             Assert.Equal(15.0, (late - early).TotalSeconds - (1722 - 4 - 1) * GPSTime.SecsInWeek, 6);
         }
+
+        // Leap second at the end of day 4 of week 1929, 17 s before and 18 s after: an hour
+        // before it falls on the leap-second day, and ten weeks later the new count applies.
+        [Fact]
+        public void CalcUTCAroundALeapSecond()
+        {
+            UTC utc = new UTC();
+            utc.A0 = 0.0;
+            utc.A1 = 0.0;
+            utc.DtLS = 17;
+            utc.DtLSF = 18;
+            utc.WnLSF = 1929;
+            utc.Dn = 4;
+
+            GPSTime before = new GPSTime(1929, 4 * GPSTime.SecsInDay - 3600.0);
+            Assert.Equal(new GPSTime(1929, 4 * GPSTime.SecsInDay - 3600.0 - 17.0).DateTime, utc.CalcUTC(before));
+
+            GPSTime later = new GPSTime(1939, 100000.0);
+            Assert.Equal(new GPSTime(1939, 100000.0 - 18.0).DateTime, utc.CalcUTC(later));
+        }
     }
 }
