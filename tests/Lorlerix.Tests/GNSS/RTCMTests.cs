@@ -112,5 +112,24 @@ namespace Lorlerix.Tests
             Type1 decoded = Assert.IsType<Type1>(Assert.Single(typed));
             Assert.Equal(0.5, decoded.GetSV(0).prc, 6);
         }
+
+        // A Type 48 message of five words carrying one GLONASS orbit (slot 1 in the mask)
+        // decodes to that one orbit.
+        [Fact]
+        public void Type48WithOneOrbitDecodes()
+        {
+            Message message = new Message();
+            message.SetType(Type48.Type);
+            message.Length = 5;
+            message.SetUInt(0x800000, 1, 9, 24); // mask
+            message.SetUInt(5, 2, 9, 7);         // tb
+            message.SetSInt(-3, 2, 16, 13);      // delta X
+
+            Type48 orbits = new Type48(message);
+            Assert.True(orbits.IsValid);
+            Assert.Equal(1, orbits.NmrSV);
+            Assert.Equal(1, orbits.GetOrbit(0).Slot.Value);
+            Assert.Equal(5, orbits.GetOrbit(0).Tb);
+        }
     }
 }
