@@ -128,5 +128,16 @@ namespace Lorlerix.Tests
             Assert.IsType<HDTMessage>(messages[0]);
             Assert.Equal(545.4, Assert.IsType<GGAMessage>(messages[1]).TheHeight, 9);
         }
+
+        // A VTG in the older eight-field layout, without the mode field, is decoded too.
+        [Fact]
+        public void ParserReadsVTGWithoutMode()
+        {
+            List<IMessage> messages = Parse("$GPVTG,054.7,T,034.4,M,005.5,N,010.2,K*48\r\n");
+            VTGMessage vtg = Assert.IsType<VTGMessage>(Assert.Single(messages));
+            Assert.Equal(54.7, vtg.COG, 9);
+            Assert.Equal(10.2, vtg.KMH, 9);
+            Assert.False(vtg.HasMode);
+        }
     }
 }
