@@ -212,7 +212,7 @@ namespace IXMETRA.IO.NMEA
             // Gives hhmmss plus TimeDP decimals; for example 12:03:07.5 with one decimal becomes
             // "120307.5".
             string format = "{0:00}{1:00}" + Utility.CreateFormatString(2, 2, this.TimeDP);
-            string text = String.Format(format, hms.Hour, hms.Minute, hms.Second);
+            string text = String.Format(CultureInfo.InvariantCulture, format, hms.Hour, hms.Minute, hms.Second);
             telegram.AddItem(text);
          }
          else
@@ -236,11 +236,11 @@ namespace IXMETRA.IO.NMEA
             string formLON = "{0:000}" + formSeconds;
 
             string text;
-            text = String.Format(formDM, latDM.Degree, latDM.Minute);
+            text = String.Format(CultureInfo.InvariantCulture, formDM, latDM.Degree, latDM.Minute);
             telegram.AddItem(text);
             telegram.AddItem(latDM.IsPositive ? "N" : "S");
 
-            text = String.Format(formLON, lonDM.Degree, lonDM.Minute);
+            text = String.Format(CultureInfo.InvariantCulture, formLON, lonDM.Degree, lonDM.Minute);
             telegram.AddItem(text);
             telegram.AddItem(lonDM.IsPositive ? "E" : "W");
          }
@@ -288,7 +288,7 @@ namespace IXMETRA.IO.NMEA
          // it.
          if (this.hasPosition)
          {
-            telegram.AddItem(String.Format(hgtForm, this.height));
+            telegram.AddItem(String.Format(CultureInfo.InvariantCulture, hgtForm, this.height));
             telegram.AddItem("M");
          }
          else
@@ -299,7 +299,7 @@ namespace IXMETRA.IO.NMEA
 
          if (this.hasGeoid)
          {
-            telegram.AddItem(String.Format(hgtForm, this.geoid));
+            telegram.AddItem(String.Format(CultureInfo.InvariantCulture, hgtForm, this.geoid));
             telegram.AddItem("M");
          }
          else
@@ -310,7 +310,7 @@ namespace IXMETRA.IO.NMEA
 
          if (this.hasAge)
          {
-            telegram.AddItem(String.Format("{0:f1}", this.age));
+            telegram.AddItem(String.Format(CultureInfo.InvariantCulture, "{0:f1}", this.age));
          }
          else
          {
