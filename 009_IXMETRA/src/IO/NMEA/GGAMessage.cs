@@ -334,7 +334,7 @@ namespace IXMETRA.IO.NMEA
                 // giving text like 123519.00.
                 string format = "{0:00}{1:00}" + Utility.CreateFormatString(2, 2, TimeDP);
                 string theTime =
-                    string.Format(format, hms.Hour, hms.Minute, hms.Second);
+                    string.Format(System.Globalization.CultureInfo.InvariantCulture, format, hms.Hour, hms.Minute, hms.Second);
                 telegram.AddItem(theTime);
             }
             else
@@ -351,8 +351,8 @@ namespace IXMETRA.IO.NMEA
                 // width, e.g. 4807.038 and 01131.000.
                 string format2b = "{0:00}" + format;
                 string format3b = "{0:000}" + format;
-                string latitudeText = string.Format(format2b, dmLAT.Degree, dmLAT.Minute);
-                string longitudeText = string.Format(format3b, dmLONG.Degree, dmLONG.Minute);
+                string latitudeText = string.Format(System.Globalization.CultureInfo.InvariantCulture, format2b, dmLAT.Degree, dmLAT.Minute);
+                string longitudeText = string.Format(System.Globalization.CultureInfo.InvariantCulture, format3b, dmLONG.Degree, dmLONG.Minute);
                 telegram.AddItem(latitudeText);
                 telegram.AddItem(dmLAT.IsPositive ? "N" : "S");
                 telegram.AddItem(longitudeText);
@@ -377,7 +377,7 @@ namespace IXMETRA.IO.NMEA
                 telegram.AddEmptyItem();
 
             if (hasDOP)
-                telegram.AddItem(string.Format("{0:f1}", dop));
+                telegram.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:f1}", dop));
             else
                 telegram.AddEmptyItem();
 
@@ -385,7 +385,7 @@ namespace IXMETRA.IO.NMEA
             // the same HeightDP format.
             string formatHeight = Utility.CreateFormatString(0, -1, HeightDP);
             if (hasPosition)
-                telegram.AddItem(string.Format(formatHeight, height));
+                telegram.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, formatHeight, height));
             else
                 telegram.AddEmptyItem();
 
@@ -393,14 +393,14 @@ namespace IXMETRA.IO.NMEA
             telegram.AddItem("M");
 
             if (hasGeoid)
-                telegram.AddItem(string.Format(formatHeight, geoid));
+                telegram.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, formatHeight, geoid));
             else
                 telegram.AddEmptyItem();
 
             telegram.AddItem("M");
 
             if (hasAge)
-                telegram.AddItem(string.Format("{0:f1}", age));
+                telegram.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:f1}", age));
             else
                 telegram.AddEmptyItem();
 
