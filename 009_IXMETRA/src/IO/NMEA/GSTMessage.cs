@@ -189,7 +189,7 @@ namespace IXMETRA.IO.NMEA
 
                // Hour and minute are zero-padded to two digits, so 9 h 5 min gives the prefix
                // "0905". Seconds follow with timeDP decimals.
-               string sTime = string.Format("{0:00}{1:00}" +
+               string sTime = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:00}{1:00}" +
                                             Utility.CreateFormatString(2,2,timeDP,true),
                                             hms.Hour,hms.Minute,hms.Second);
                gst.AddItem(sTime);
@@ -201,7 +201,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.RMS) == GSTAvailable.RMS)
             {
-               gst.AddItem(string.Format(Utility.CreateFormatString(0,rmsDP),rms));
+               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,rmsDP),rms));
             }
             else
             {
@@ -212,7 +212,7 @@ namespace IXMETRA.IO.NMEA
             {
                // Semi-major and semi-minor share ellipseDP, so both print with the same number of
                // decimals.
-               gst.AddItem(string.Format(Utility.CreateFormatString(0,ellipseDP),semiMajor)); 
+               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,ellipseDP),semiMajor)); 
             }
             else
             {
@@ -221,7 +221,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.SemiMinor) == GSTAvailable.SemiMinor)
             {
-               gst.AddItem(string.Format(Utility.CreateFormatString(0,ellipseDP),semiMinor)); 
+               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,ellipseDP),semiMinor)); 
             }
             else
             {
@@ -230,7 +230,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.Orientation) == GSTAvailable.Orientation)
             {
-               gst.AddItem(string.Format(Utility.CreateFormatString(0,orientDP),orientation.Value)); 
+               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,orientDP),orientation.Value)); 
             }
             else
             {
@@ -241,7 +241,7 @@ namespace IXMETRA.IO.NMEA
             {
                // Latitude and longitude SD share geogDP, so both print with the same number of
                // decimals.
-               gst.AddItem(string.Format(Utility.CreateFormatString(0,geogDP),sdLatitude)); 
+               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,geogDP),sdLatitude)); 
             }
             else
             {
@@ -250,7 +250,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.SDLongitude) == GSTAvailable.SDLongitude)
             {
-               gst.AddItem(string.Format(Utility.CreateFormatString(0,geogDP),sdLongitude)); 
+               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,geogDP),sdLongitude)); 
             }
             else
             {
@@ -259,7 +259,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.SDHeight) == GSTAvailable.SDHeight)
             {
-               gst.AddItem(string.Format(Utility.CreateFormatString(0,heightDP),sdHeight)); 
+               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,heightDP),sdHeight)); 
             }
             else
             {
