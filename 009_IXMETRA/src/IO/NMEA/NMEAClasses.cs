@@ -497,7 +497,7 @@ namespace IXMETRA.IO.NMEA
         }
         public void AddItem(string format, object value)
         {
-            items.Add(new TelegramItem(string.Format(format, value)));
+            items.Add(new TelegramItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, format, value)));
         }
 
         #endregion General Access
@@ -1070,7 +1070,7 @@ namespace IXMETRA.IO.NMEA
             // printed match timeDP.
             np.Round(this.timeDP);
             TimeOfDay.HMS hms = np.GetHMS();
-            string s = string.Format("{0:00}{1:00}" + Utility.CreateFormatString(2, 2, this.timeDP, true), hms.Hour, hms.Minute, hms.Second);
+            string s = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:00}{1:00}" + Utility.CreateFormatString(2, 2, this.timeDP, true), hms.Hour, hms.Minute, hms.Second);
             telegram.AddItem(s);
             telegram.AddItem(string.Format("{0:00}", this.date.Day));
             telegram.AddItem(string.Format("{0:00}", (int)this.date.Month));
