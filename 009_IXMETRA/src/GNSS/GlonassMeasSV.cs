@@ -278,9 +278,8 @@ public class GlonassMeasSV : IGlonassMeasSV
         }
 
         // The range is a linear combination of the F2 and F1 ranges with fixed coefficients: for
-        // example, with both ranges equal to R, iono is
-        // -1.54572778016316*(1-1.6469444444444445)*R, about 1.0*R.
-        QValue iono=-1.54572778016316*(rangeF2-1.6469444444444445*rangeF1);
+        // example, with both ranges equal to R, iono is GammaDivisor*(1-Gamma)*R, that is R.
+        QValue iono=GlonassFrequency.GammaDivisor*(rangeF2-GlonassFrequency.Gamma*rangeF1);
         // Assigns to the parameter only; the caller's QValue reference does not receive this
         // result.
         delay=rangeF1-iono;
