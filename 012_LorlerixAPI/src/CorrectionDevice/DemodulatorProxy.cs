@@ -1294,6 +1294,7 @@ namespace Lorlerix.API.CorrectionDevice
 					if (index >= 0)
 					{
 						this.channels.RemoveAt(index);
+						AdjustActiveIndexForRemoval(index);
 						OnChannelDeleted(message.Index);
 					}
 					return message;
