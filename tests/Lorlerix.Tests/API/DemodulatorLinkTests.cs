@@ -90,5 +90,55 @@ namespace Lorlerix.Tests.ApiTests
                 IXMETRA.Timer.Remove(Thread.CurrentThread);
             }
         }
+
+        // The demodulator above with beams A, B, C, the last one active, that reports a beam table.
+        class BeamDemod : Demod, IDemodulatorConfig
+        {
+            public List<IChannel> Beams = new List<IChannel> { new StdChannel("A"), new StdChannel("B"), new StdChannel("C") };
+            public new int ChannelCount { get { return Beams.Count; } }
+            public new int ActiveChannelIndex { get; set; } = 2;
+            public new IChannel ActiveChannel { get { return Beams[ActiveChannelIndex]; } set { } }
+            public new IChannel GetChannel(int channelIndex) { return Beams[channelIndex]; }
+            public new event LBandMessageHandler LBandMessageReceived;
+            public void Report(ILBandMessage message) { LBandMessageReceived(this, message); }
+        }
+
+        class Table : StdMessage, ILBandBeamTable
+        {
+            public List<BeamTableEntry> BeamTable { get; } = new List<BeamTableEntry>();
+            public bool BeamExists(string id) { return BeamTable.Exists(e => e.ChannelId == id); }
+        }
+
+        [Fact]
+        public void ActiveBeamStaysWhenBeamTableDropsAnEarlierBeam()
+        {
+            var timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            var ends = Link.Pair(timer);
+            try
+            {
+                var demod = new BeamDemod();
+                var stub = new DemodulatorStub { TelegramDevice = new TelegramDevice { Device = ends[0] }, Demodulator = demod };
+                timer.AddCycle((s, e) => stub.Cycle());
+                var proxy = new DemodulatorProxy { TelegramDevice = new TelegramDevice { Device = ends[1] } };
+                timer.AddCycle(proxy.Cycle);
+                Assert.True(Link.Pump(timer, () => proxy.IsInitialised && proxy.ChannelCount == 3));
+                Assert.Equal("C", proxy.ActiveChannel.ChannelID);
+
+                // Beam A leaves the demodulator's table: C is still the active beam.
+                var table = new Table();
+                table.BeamTable.Add(new BeamTableEntry { ChannelId = "B", Name = "B", Enabled = true });
+                table.BeamTable.Add(new BeamTableEntry { ChannelId = "C", Name = "C", Enabled = true });
+                demod.Report(table);
+                Assert.True(Link.Pump(timer, () => proxy.ChannelCount == 2));
+                Assert.NotNull(proxy.ActiveChannel);
+                Assert.Equal("C", proxy.ActiveChannel.ChannelID);
+            }
+            finally
+            {
+                foreach (var end in ends) end.Close();
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
+        }
     }
 }
