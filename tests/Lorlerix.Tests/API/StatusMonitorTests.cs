@@ -47,5 +47,17 @@ namespace Lorlerix.Tests.ApiTests
                 IXMETRA.Timer.Remove(Thread.CurrentThread);
             }
         }
+
+        [Fact]
+        public void GnssSatelliteCountRatesManySatellitesGood()
+        {
+            var monitor = new Lorlerix.API.GNSSDevice.GNSSStatusMonitor().SVCountMonitor;
+            monitor.Start(0);
+            Assert.Equal(ErrorLevelMode.Error, monitor.ErrorLevel);
+            monitor.MonitoredValue = 10;
+            Assert.Equal(ErrorLevelMode.Good, monitor.ErrorLevel);
+            monitor.MonitoredValue = 4;
+            Assert.Equal(ErrorLevelMode.Warning, monitor.ErrorLevel);
+        }
     }
 }
