@@ -34,5 +34,22 @@ namespace Lorlerix.Tests.ApiTests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void EventHistoryKeepsItsOrderThroughEncodeAndDecode()
+        {
+            var history = new EventHistory();
+            history.Add(new EventReport("first", EventType.Minor));
+            history.Add(new EventReport("second", EventType.Minor));
+            history.Add(new EventReport("third", EventType.Minor));
+
+            var decoded = new EventHistory();
+            Assert.True(decoded.Decode(history.Encode()));
+
+            Assert.Equal(3, decoded.Count);
+            Assert.Equal("third", decoded[0].Desc);
+            Assert.Equal("second", decoded[1].Desc);
+            Assert.Equal("first", decoded[2].Desc);
+        }
     }
 }
