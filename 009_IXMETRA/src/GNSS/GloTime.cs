@@ -206,9 +206,9 @@ namespace IXMETRA.GNSS
 		{
 			int refJDN = new Date(1,Month.January,2000).GetJulianDayNumber();
 			int dyDiffRef = day.GetJulianDayNumber() - refJDN;
-			// t is Julian centuries since 1 January 2000; whole days only, so the result is the
-			// sidereal time at 0h of that date.
-			double t = dyDiffRef / 36525.0;
+			// t is Julian centuries from J2000.0 (noon, 1 January 2000) to 0h of that date, so the
+			// result is the sidereal time at 0h of that date.
+			double t = (dyDiffRef - 0.5) / 36525.0;
 			double tSq = t*t;
 			double sidTime = new TimeOfDay(6,41,50.54841).Seconds
 				+ 8640184.812866 * t + 0.093104*tSq - 0.0000062*tSq*t;
