@@ -255,8 +255,8 @@ public class GalileoMeasSV : IGalileoMeasSV
         return false;
       }
 
-      temp.info.ReadFrom(reader);
-      temp.meas.ReadFrom(reader);
+      if (!temp.info.ReadFrom(reader)) return false;
+      if (!temp.meas.ReadFrom(reader)) return false;
 
       // The PRN is not stored per measurement in the stream, so each decoded measurement receives
       // the SV's PRN here.
