@@ -155,8 +155,8 @@ namespace IXMETRA.GNSS
         {
           return false;
         }
-        newValue.info.ReadFrom(reader);
-        newValue.meas.ReadFrom(reader);
+        if (!newValue.info.ReadFrom(reader)) return false;
+        if (!newValue.meas.ReadFrom(reader)) return false;
         // The stream stores the PRN once per satellite, not per measurement, so each read
         // measurement is given this satellite's PRN.
         foreach (QZSSMeas nextMeas in newValue.meas)
