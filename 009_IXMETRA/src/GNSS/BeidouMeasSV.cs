@@ -150,9 +150,8 @@ namespace IXMETRA.GNSS
 				_tmp.prn = new PRN( reader.ReadByte() );
 				if (_tmp.prn.Value > 32) return false;
 				
-				// The result of ReadFrom is ignored here. Only an exception makes this read fail.
-				_tmp.info.ReadFrom( reader );
-				_tmp.meas.ReadFrom( reader );
+				if (!_tmp.info.ReadFrom( reader )) return false;
+				if (!_tmp.meas.ReadFrom( reader )) return false;
 
 				// The per-measurement encoding carries no PRN, so each measurement gets the
 				// satellite's PRN after reading.
