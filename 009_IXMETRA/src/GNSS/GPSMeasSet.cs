@@ -271,7 +271,9 @@ namespace IXMETRA.GNSS
 		// more properties
 		public GPSMeas AddFreq(PRN prn, GPSFreqy freq)
 		{
-			return sv.AddFreq(prn, freq);
+			GPSMeas meas = sv.AddFreq(prn, freq);
+			AssertMeasLists();
+			return meas;
 		}
 
 		public void AddElevAzi(PRN prn, SAngle elev, SAngle azi)
