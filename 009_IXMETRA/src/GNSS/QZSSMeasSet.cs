@@ -292,12 +292,13 @@ namespace IXMETRA.GNSS
     }
 
     /// <summary>
-    /// Measurements created here go into sv only. They appear in the band lists after the next
-    /// AssertMeasLists.
+    /// Measurements created here go into sv, then the band lists are rebuilt.
     /// </summary>
     public QZSSMeas AddFreq(PRN prn, GPSFreqy freq)
     {
-      return sv.AddFreq(prn, freq);
+      QZSSMeas meas = sv.AddFreq(prn, freq);
+      AssertMeasLists();
+      return meas;
     }
 
     public bool HasCA { get { return (measCA.Count > 0); } }
