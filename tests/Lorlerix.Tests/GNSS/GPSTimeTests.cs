@@ -52,5 +52,18 @@ namespace Lorlerix.Tests
             GPSTime later = new GPSTime(1939, 100000.0);
             Assert.Equal(new GPSTime(1939, 100000.0 - 18.0).DateTime, utc.CalcUTC(later));
         }
+
+        // An ephemeris whose clock epoch is 25 minutes before a week rollover is still valid
+        // 5 minutes after it.
+        [Fact]
+        public void EphemerisStaysValidAcrossWeekRollover()
+        {
+            GPSEphemeride orb = new GPSEphemeride();
+            orb.PRN = new PRN(3);
+            orb.ToC = new GPSTime(1185, 603000.0);
+            orb.ToE = new GPSTime(1185, 603000.0);
+            orb.RootA = 5153.710401535034;
+            Assert.True(orb.CalculatePosn(new GPSTime(1186, 300.0), new GPSEphemeride.Result()));
+        }
     }
 }
