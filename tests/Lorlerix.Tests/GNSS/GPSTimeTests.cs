@@ -65,5 +65,29 @@ namespace Lorlerix.Tests
             orb.RootA = 5153.710401535034;
             Assert.True(orb.CalculatePosn(new GPSTime(1186, 300.0), new GPSEphemeride.Result()));
         }
+
+        // A newer block given to a cloned Glonass ephemeris leaves the original untouched.
+        [Fact]
+        public void GlonassEphemerisCloneUpdatesOnItsOwn()
+        {
+            GlonassEphemeris original = new GlonassEphemeris();
+            original.Update(MakeGlonassEphemeride(900.0, 1000.0));
+            GlonassEphemeris clone = (GlonassEphemeris)original.Clone();
+            Assert.True(clone.Update(MakeGlonassEphemeride(2700.0, 3000.0)));
+            Assert.Equal(2, clone.GetSV(0).NmrEphem);
+            Assert.Equal(1, original.GetSV(0).NmrEphem);
+        }
+
+        private static GlonassEphemeride MakeGlonassEphemeride(double tb, double toiSeconds)
+        {
+            GlonassEphemeride ephem = new GlonassEphemeride();
+            ephem.SetSlot(new Slot(1));
+            ephem.SetGPSTime(new GPSTime(2000, toiSeconds));
+            GlonassPosn posn = new GlonassPosn();
+            posn.DayNo = 100;
+            posn.Tb = tb;
+            ephem.SetPosn(posn);
+            return ephem;
+        }
     }
 }
