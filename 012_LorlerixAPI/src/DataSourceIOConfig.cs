@@ -84,21 +84,7 @@ namespace Lorlerix.API
         /// </summary>
         public void SetToDefault()
         {
-            this.socketID = -1;
-            this.displayName = "";
-            this.globalConfigurableOnceSet = true;
-            this.configurableOnceLD5 = false;
-            this.configurableOnceQC = false;
-            this.configurableOnceMaint = false;
-            this.globalDefaultBaudRateSet = true;
-            this.defaultBaudRateLD5 = 9600;
-            this.defaultBaudRateQC = 9600;
-            this.defaultBaudRateMaint = 9600;
-            this.globalOutputOnlySet = false;
-            this.outputOnlyLD5 = false;
-            this.outputOnlyQC = false;
-            this.outputOnlyMaint = false;
-            this.validBaudRates = new List<int>();
+            Copy(new DataSourceIOConfig());
         }
 
         /// <summary>

@@ -64,19 +64,10 @@ namespace IXMETRA.GNSS
         public new GlonassPosn Clone()
         {
             GlonassPosn      result  = new GlonassPosn(this);
-            result.position     = CopyOf(position);
-            result.velocity     = CopyOf(velocity);
-            result.acceleration = CopyOf(acceleration);
+            result.position     = position.Clone();
+            result.velocity     = velocity.Clone();
+            result.acceleration = acceleration.Clone();
             return result;
-        }
-
-        private static ECEF CopyOf(ECEF v)
-        {
-            ECEF r = new ECEF();
-            r.X = v.X;
-            r.Y = v.Y;
-            r.Z = v.Z;
-            return r;
         }
 
         object System.ICloneable.Clone()

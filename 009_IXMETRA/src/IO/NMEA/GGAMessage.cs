@@ -377,7 +377,7 @@ namespace IXMETRA.IO.NMEA
                 telegram.AddEmptyItem();
 
             if (hasDOP)
-                telegram.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:f1}", dop));
+                telegram.AddItem("{0:f1}", dop);
             else
                 telegram.AddEmptyItem();
 
@@ -385,7 +385,7 @@ namespace IXMETRA.IO.NMEA
             // the same HeightDP format.
             string formatHeight = Utility.CreateFormatString(0, -1, HeightDP);
             if (hasPosition)
-                telegram.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, formatHeight, height));
+                telegram.AddItem(formatHeight, height);
             else
                 telegram.AddEmptyItem();
 
@@ -393,14 +393,14 @@ namespace IXMETRA.IO.NMEA
             telegram.AddItem("M");
 
             if (hasGeoid)
-                telegram.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, formatHeight, geoid));
+                telegram.AddItem(formatHeight, geoid);
             else
                 telegram.AddEmptyItem();
 
             telegram.AddItem("M");
 
             if (hasAge)
-                telegram.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:f1}", age));
+                telegram.AddItem("{0:f1}", age);
             else
                 telegram.AddEmptyItem();
 

@@ -273,7 +273,7 @@ namespace IXMETRA.IO.NMEA
 
          if (this.hasDOP)
          {
-            telegram.AddItem(String.Format(CultureInfo.InvariantCulture, "{0:f1}", this.dop));
+            telegram.AddItem("{0:f1}", this.dop);
          }
          else
          {
@@ -288,7 +288,7 @@ namespace IXMETRA.IO.NMEA
          // it.
          if (this.hasPosition)
          {
-            telegram.AddItem(String.Format(CultureInfo.InvariantCulture, hgtForm, this.height));
+            telegram.AddItem(hgtForm, this.height);
             telegram.AddItem("M");
          }
          else
@@ -299,7 +299,7 @@ namespace IXMETRA.IO.NMEA
 
          if (this.hasGeoid)
          {
-            telegram.AddItem(String.Format(CultureInfo.InvariantCulture, hgtForm, this.geoid));
+            telegram.AddItem(hgtForm, this.geoid);
             telegram.AddItem("M");
          }
          else
@@ -310,7 +310,7 @@ namespace IXMETRA.IO.NMEA
 
          if (this.hasAge)
          {
-            telegram.AddItem(String.Format(CultureInfo.InvariantCulture, "{0:f1}", this.age));
+            telegram.AddItem("{0:f1}", this.age);
          }
          else
          {

@@ -201,7 +201,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.RMS) == GSTAvailable.RMS)
             {
-               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,rmsDP),rms));
+               gst.AddItem(Utility.CreateFormatString(0,rmsDP), rms);
             }
             else
             {
@@ -212,7 +212,7 @@ namespace IXMETRA.IO.NMEA
             {
                // Semi-major and semi-minor share ellipseDP, so both print with the same number of
                // decimals.
-               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,ellipseDP),semiMajor)); 
+               gst.AddItem(Utility.CreateFormatString(0,ellipseDP), semiMajor); 
             }
             else
             {
@@ -221,7 +221,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.SemiMinor) == GSTAvailable.SemiMinor)
             {
-               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,ellipseDP),semiMinor)); 
+               gst.AddItem(Utility.CreateFormatString(0,ellipseDP), semiMinor); 
             }
             else
             {
@@ -230,7 +230,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.Orientation) == GSTAvailable.Orientation)
             {
-               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,orientDP),orientation.Value)); 
+               gst.AddItem(Utility.CreateFormatString(0,orientDP), orientation.Value); 
             }
             else
             {
@@ -241,7 +241,7 @@ namespace IXMETRA.IO.NMEA
             {
                // Latitude and longitude SD share geogDP, so both print with the same number of
                // decimals.
-               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,geogDP),sdLatitude)); 
+               gst.AddItem(Utility.CreateFormatString(0,geogDP), sdLatitude); 
             }
             else
             {
@@ -250,7 +250,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.SDLongitude) == GSTAvailable.SDLongitude)
             {
-               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,geogDP),sdLongitude)); 
+               gst.AddItem(Utility.CreateFormatString(0,geogDP), sdLongitude); 
             }
             else
             {
@@ -259,7 +259,7 @@ namespace IXMETRA.IO.NMEA
 
             if ((available & GSTAvailable.SDHeight) == GSTAvailable.SDHeight)
             {
-               gst.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, Utility.CreateFormatString(0,heightDP),sdHeight)); 
+               gst.AddItem(Utility.CreateFormatString(0,heightDP), sdHeight); 
             }
             else
             {

@@ -134,7 +134,7 @@ namespace IXMETRA.IO.NMEA
             Telegram telegram = new Telegram(Type, Talker, string.Empty);
 
             // The heading is always written, since it has no flag to leave it empty.
-            telegram.AddItem(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:rf2}", Heading));
+            telegram.AddItem("{0:rf2}", Heading);
             telegram.AddItem("T");
 
             return telegram;
