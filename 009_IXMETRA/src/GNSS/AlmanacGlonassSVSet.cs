@@ -90,14 +90,7 @@ namespace IXMETRA.GNSS
             {
                 i++;
             }
-            if (i < svs.Count)
-            {
-                svs.Insert(i, toAdd);
-            }
-            else
-            {
-                svs.Add(toAdd);
-            }
+            svs.Insert(i, toAdd);
         }
 
         public int NmrSV

@@ -197,8 +197,7 @@ namespace Lorlerix.API.CorrectionDevice
     {
       // An unknown stream gets a selection entry but is not added to streamIDs, so it is not
       // written by WriteTo.
-      if (!streamIDs.Contains(streamID)) selections[streamID] = selection;
-      else selections[streamID] = selection;
+      selections[streamID] = selection;
     }
 
     /// <summary>
