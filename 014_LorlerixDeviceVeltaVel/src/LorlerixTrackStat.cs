@@ -185,6 +185,7 @@ namespace Lorlerix.Device.VeltaVel
 
             foreach(LorlerixTrackStat.SatRecord record in s.satRecords)
             {
+                meas = null;
                 if (record.sigType == SignalType.GLOL1CA)
                 {
                     freq = IXMETRA.GNSS.GlonassFrequency.CA;
@@ -194,7 +195,7 @@ namespace Lorlerix.Device.VeltaVel
                 }
                 else if (record.sigType == SignalType.GLOL2CA)
                 {
-                    freq = IXMETRA.GNSS.GlonassFrequency.L1;
+                    freq = IXMETRA.GNSS.GlonassFrequency.L2;
                     meas = measSet.AddFreq(slot, freq, 0);
                 }
                 else if (record.sigType == SignalType.GLOL2P)
