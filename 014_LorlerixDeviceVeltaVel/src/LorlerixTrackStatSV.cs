@@ -42,7 +42,10 @@ namespace Lorlerix.Device.VeltaVel
                     {
                         SatRecord satRecord = new SatRecord();
                         // Each record reads a 32-bit signal type and a single-precision C/N0.
-                        satRecord.SetFrom(reader);
+                        if (!satRecord.SetFrom(reader))
+                        {
+                            return false;
+                        }
                         this.satRecords.Add(satRecord);
                     }
                 }
@@ -66,14 +69,14 @@ namespace Lorlerix.Device.VeltaVel
             }
 
             /// <summary>
-            /// channel keeps bits 8 to 15 in place, without shifting. For example, 0x0305 gives
-            /// 0x0300, which is 768.
+            /// channel is bits 8 to 15 of satId, shifted down. For example, 0x0305 gives
+            /// 3.
             /// </summary>
             public TypeHolder<short> channel
             {
                 get
                 {
-                    Int16 id = System.Convert.ToInt16(this.satId & 0xFF00);
+                    Int16 id = System.Convert.ToInt16((this.satId & 0xFF00) >> 8);
                     return id;
                 }
             }
