@@ -104,7 +104,7 @@ namespace Lorlerix.Device.VeltaVel
 					return i;
 				}
 			}
-			return type.Count > 0 ? type[0].Ident : -1;
+			return type.Count > 0 ? 0 : -1;
 		}
 	}
 }
