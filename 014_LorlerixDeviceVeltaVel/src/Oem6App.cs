@@ -228,7 +228,7 @@ namespace Lorlerix.Device.VeltaVel
 
             // A zero timestamp means no bytes have arrived yet, so the data timeout only starts
             // after the first bytes. After a timeout all flags are cleared and the timer restarts.
-            if (msWatchDogData > 0 && ms - msWatchDogData > msWatchDogDataInterval)
+            if (statusCode != StatusCode.NotConnected && msWatchDogData > 0 && ms - msWatchDogData > msWatchDogDataInterval)
             {
                 watchDogFlags = 0;
                 SetStatusCode(StatusCode.NoData);
