@@ -313,9 +313,12 @@ namespace Lorlerix.Device.VeltaVel
                     // command enables it.
                     bool thisRate = cmd.Contains("UNLOG") ? false : true;
                     LogList.LL thisLog = new LogList.LL();
-                    // Any port other than COM2 or COM3, including COM1, is recorded as COM3.
+                    // Any port other than COM1, COM2 or COM3 is recorded as COM3.
                     switch (thisPort)
                     {
+                        case "COM1":
+                            thisLog.port = LogList.ePort.COM1;
+                            break;
                         case "COM2":
                             thisLog.port = LogList.ePort.COM2;
                             break;
