@@ -183,11 +183,11 @@ namespace Lorlerix.Device.VeltaVel
 						MessageHandler m = onMessage;
                         // The ack message is passed on only once per completed ack; clearing
                         // cmdComplete and ack afterwards lets the next command be detected.
-                        if (m != null && cmdComplete && type == Oem6Acknowledge.Type)
+                        if (cmdComplete && type == Oem6Acknowledge.Type)
                         {
 							parsedBytes.DirectString();
 							StdMessage p = new StdMessage(type, parsedBytes);
-							m(p);
+							if (m != null) m(p);
                             cmdComplete = false;
                             ack = "";
                         }
