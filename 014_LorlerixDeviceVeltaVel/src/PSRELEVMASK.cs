@@ -45,7 +45,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception)
             {
-                failure = true;
+                failure = false;
             }
 
             if (!failure)
