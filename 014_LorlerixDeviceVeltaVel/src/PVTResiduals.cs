@@ -384,7 +384,7 @@ namespace Lorlerix.Device.VeltaVel
             : base(Type)
         {
             Zero();
-            // The list is created once here and is not cleared by Zero.
+            // The list is created here and replaced by Zero on each reset.
             subBlocks = new List<Type1SubBlock>();
         }
 
@@ -395,6 +395,7 @@ namespace Lorlerix.Device.VeltaVel
             n = 0;
             sb1Length = 0;
             sb2Length = 0;
+            subBlocks = new List<Type1SubBlock>();
         }
 
         /// <summary>
