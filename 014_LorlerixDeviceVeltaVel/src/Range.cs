@@ -112,7 +112,7 @@ namespace Lorlerix.Device.VeltaVel
       {
         try
         {
-          local.SetFrom(reader);
+          if (!local.SetFrom(reader)) { return false; }
         }
         catch
         {
