@@ -93,6 +93,8 @@ namespace Lorlerix.Device.VeltaVel {
 				// 268435455 is 0x0FFFFFFF, keeping the low 28 bits of bytes 4..7; the value is in
 				// 1/256 Hz units, so a raw 512 gives 2.0.
 				tmp = tmp & 268435455;
+				if ((tmp & 0x08000000) != 0)
+					tmp -= 0x10000000;
 				dopp.Value = (Convert.ToSingle(tmp) / 256.0f);
 
 				tmp = local[17];
@@ -126,12 +128,13 @@ namespace Lorlerix.Device.VeltaVel {
 			}
 
 			/// <summary>
-			/// Returns true even when the inner read fails, because sRangeRF.SetFrom reports
-			/// failure by return value rather than by throwing.
+			/// Returns false when the inner read fails; sRangeRF.SetFrom reports failure by
+			/// return value rather than by throwing.
 			/// </summary>
 			public virtual bool SetFrom(OrderedBinaryReader reader) {
 				try {
-					local.SetFrom(reader);
+					if (!local.SetFrom(reader))
+						return false;
 				}
 				catch (Exception) {
 					return false;
@@ -192,6 +195,7 @@ namespace Lorlerix.Device.VeltaVel {
 
 		private int wnc;
 		private TypeHolder<float> tow;
+		private double towMs;
 		private uint obs;
 		private bool isL1Primary;
 
@@ -227,6 +231,7 @@ namespace Lorlerix.Device.VeltaVel {
 				When = message.When;
 				wnc = message.wnc;
 				tow = (float)message.tow;
+				towMs = (double)message.tow;
 
 				// The first field gives the number of 24-byte records that follow.
 				obs = reader.ReadULong();
@@ -321,7 +326,7 @@ namespace Lorlerix.Device.VeltaVel {
 		/// </summary>
 		public GPSTime GPS {
 			// tow is scaled by 0.001, so a stored 345600000 becomes 345600 s into the week.
-			get { return new GPSTime(wnc, (float)tow * 0.001); }
+			get { return new GPSTime(wnc, towMs * 0.001); }
 		}
 
 		private bool Set(GPSMeasSet measSet, SV s) {
