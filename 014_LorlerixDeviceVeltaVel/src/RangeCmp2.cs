@@ -70,8 +70,8 @@ namespace Lorlerix.Device.VeltaVel {
 			public sbyte SVID; // prn-1 GPS, slot+37 Glonass, slot - SBAS, slot-133 Galileo
 			public sbyte frequencyNumber; // GLO+7
 			public sbyte constellationID;
-			public TypeHolder<int> basePseudoRange; // 1/128 m unsigned umask 29 bits
-			public TypeHolder<int> baseDoppler; // 1/256 Hz scaled to L1 umask 21 bits
+			public TypeHolder<int> basePseudoRange; // 1 m unsigned umask 29 bits
+			public TypeHolder<int> baseDoppler; // 1 Hz scaled to L1 umask 21 bits
 			public List<sRangeRFSignal> signals;
 
 			// Public Methods
@@ -120,7 +120,7 @@ namespace Lorlerix.Device.VeltaVel {
 						bitsIn = 0;
 					}
 					else {
-						ret &= getU1Mask((ushort)(8 - bitsIn));
+						ret &= getU1Mask(bits);
 						sofar = bits;
 						bitsIn += bits;
 					}
@@ -268,13 +268,13 @@ namespace Lorlerix.Device.VeltaVel {
 					bitReader.skipBits(1); // reserved
 
 					s.basePseudoRange = bitReader.getBits(29);
-					// Shifting the 29-bit field to the top of the int and back copies bit 28 into
-					// the sign: raw 0x1FFFFFFF becomes -1.
+					// Shifting the 29-bit field to the top of the int and back with a logical
+					// shift keeps it unsigned: raw 0x1FFFFFFF stays positive.
 					s.basePseudoRange = (int)s.basePseudoRange << 3;
-					s.basePseudoRange = (int)s.basePseudoRange >> 3; // sign extend
+					s.basePseudoRange = (int)((uint)(int)s.basePseudoRange >> 3); // zero fill
 
 					s.baseDoppler = bitReader.getBits(21);
-					// Same sign extension for the 21-bit Doppler, using 32 - 21 = 11.
+					// Sign extension for the 21-bit Doppler, using 32 - 21 = 11.
 					s.baseDoppler = (int)s.baseDoppler << 11;
 					s.baseDoppler = (int)s.baseDoppler >> 11; // sign extend
 
@@ -306,23 +306,22 @@ namespace Lorlerix.Device.VeltaVel {
 						signal.sdPseudoRange = (sbyte)bitReader.getBits(4);
 						signal.sdCarrierPhase = (sbyte)bitReader.getBits(4);
 
-						// The 14-bit pseudorange difference and 20-bit phase difference are not
-						// sign extended, so they are treated as non-negative.
-						signal.diffPseudoRange = (short)bitReader.getBits(14);
+						// The 14-bit pseudorange difference and 20-bit phase difference are
+						// signed and are sign extended.
+						signal.diffPseudoRange = (short)(((int)bitReader.getBits(14) << 18) >> 18);
 						// umask for diffPseudoRange is 2^-7 m
-						signal.diffPhaseRange = bitReader.getBits(20);
+						signal.diffPhaseRange = ((int)bitReader.getBits(20) << 12) >> 12;
 						signal.diffScaledDoppler = bitReader.getBits(17);
 						signal.diffScaledDoppler = (int)signal.diffScaledDoppler << 15;
 						signal.diffScaledDoppler = (int)signal.diffScaledDoppler >> 15; // sign extend
 
-						// basePseudoRange is added in its raw 1/128 m units while the difference
-						// is scaled to metres, so the two terms are in different units.
+						// basePseudoRange is in whole metres and the differences are scaled to metres
+						// before they are added.
 						signal.pseudoRange = (int)s.basePseudoRange + ((short)signal.diffPseudoRange * (1.0 / 128.0));
 						signal.carrierPhase = (int)s.basePseudoRange + ((int)signal.diffPhaseRange / 2048.0);
-						// Division binds before addition: only the scaled difference is divided by
-						// the L1 scale factor, and the raw base Doppler is added unscaled before
-						// the sign flip.
-						signal.doppler = -((int)s.baseDoppler + (int)signal.diffScaledDoppler * (1.0 / 256.0) / getL1ScaleFactor(s.constellationID, signal.signalType));
+						// The base Doppler in Hz and the scaled difference are summed, then divided
+						// by the L1 scale factor before the sign flip.
+						signal.doppler = -(((int)s.baseDoppler + (int)signal.diffScaledDoppler * (1.0 / 256.0)) / getL1ScaleFactor(s.constellationID, signal.signalType));
 
 						s.signals.Add(signal);
 					}
@@ -455,8 +454,8 @@ namespace Lorlerix.Device.VeltaVel {
 			if (s.local.constellationID != 1)
 				return false;
 
-			// Unlike RangeCmp, no 37 offset is taken off SVID here.
-			Slot slot = new Slot(s.local.SVID);
+			// As in RangeCmp, the 37 offset is taken off SVID here.
+			Slot slot = new Slot((sbyte)(s.local.SVID - 37));
 
 			if (!slot.IsValid())
 				return false;
