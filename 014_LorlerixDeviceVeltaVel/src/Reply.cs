@@ -23,6 +23,7 @@ namespace Lorlerix.Device.VeltaVel
         public void Zero()
         {
             response = string.Empty;
+            xmlContent = null;
             IsXML = false;
         }
 
