@@ -128,7 +128,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 			// Zero or negative values are sent as empty fields. The frequency is cut to a whole
 			// number, so 1545525000.7 is sent as "1545525000".
 			message.AddParam(freq > 0 ? ((int)freq).ToString() : "");
-			message.AddParam(dataRate > 0 ? dataRate.ToString() : "");
+			message.AddParam(dataRate > 0 ? "baud" + dataRate.ToString() : "");
 			message.AddParam(beamID); // BeamSatellite (Not relevant for LBR1, but has to be set)
 			message.AddParam("U");
 			message.AddParam("Enabled");
