@@ -67,10 +67,9 @@ namespace Lorlerix.LD5.Common
         public static void Load()
         {
             registryEntry = string.Empty;
-            // The key is opened with write access even though it is only read, so opening it needs
-            // write permission under HKLM.
+            // The key is opened read-only, since it is only read.
             RegistryKey watchfolder_key = Registry.LocalMachine.OpenSubKey(LORLERIX_REGISTRY_KEY,
-                    true);
+                    false);
 
             if (watchfolder_key != null)
             {
@@ -199,9 +198,8 @@ namespace Lorlerix.LD5.Common
 
                     s.Shutdown(SocketShutdown.Both);
                     s.Close();
-                    // True means the exchange completed, not that the card matched; oem6Cnctd
-                    // carries the match.
-                    return true;
+                    // True means the exchange completed and the card matched.
+                    return oem6Cnctd;
 
                 }
                 catch (Exception)
