@@ -368,7 +368,7 @@ namespace brinetro.Modules.StateMachine
 
       public static void GetRegistryKeyValue(string valueName, ref int keyValue)
       {
-          Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(LORLERIX_REGISTRY_KEY, true);
+          Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(LORLERIX_REGISTRY_KEY);
           if (rk != null)
           {
               keyValue = (int)rk.GetValue(valueName, 0);
@@ -378,7 +378,7 @@ namespace brinetro.Modules.StateMachine
 
       public static void GetRegistryKeyValue(string valueName, ref string keyValue)
       {
-          Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(LORLERIX_REGISTRY_KEY, true);
+          Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(LORLERIX_REGISTRY_KEY);
           if (rk != null)
           {
               keyValue = (string)rk.GetValue(valueName, string.Empty);
