@@ -53,7 +53,8 @@ namespace Lorlerix.Device.VeltaVel {
 
 			public virtual bool SetFrom(OrderedBinaryReader reader) {
 				try {
-					local.SetFrom(reader);
+					if (!local.SetFrom(reader))
+						return false;
 				}
 				catch (Exception) {
 					return false;
