@@ -398,7 +398,7 @@ namespace Lorlerix.Device.VeltaVel {
 					break;
 
 				case 0x01:
-					freq = GlonassFrequency.L1;
+					freq = GlonassFrequency.L2;
 					// Only C/A keeps the channel value; L1 and L2 entries are added with channel
 					// 0.
 					meas = measSet.AddFreq(slot, freq, 0);
