@@ -476,7 +476,7 @@ namespace Lorlerix.Device.VeltaVel {
 						break;
 
 					case 0x03:
-						freq = GlonassFrequency.L1;
+						freq = GlonassFrequency.L2;
 						meas = measSet.AddFreq(slot, freq, 0);
 						break;
 
