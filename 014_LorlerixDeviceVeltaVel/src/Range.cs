@@ -224,9 +224,7 @@ namespace Lorlerix.Device.VeltaVel
         // Save Time Stamp
         When = message.When;
         wnc = message.wnc;
-        // The time of week is narrowed to float here, so millisecond precision can be lost on
-        // large values.
-        tow = (float)message.tow; // can be lost
+        tow = message.tow;
 
         // The record count comes from the message; one bad record discards all the records read
         // before it.
@@ -434,7 +432,7 @@ namespace Lorlerix.Device.VeltaVel
     #region Backing Fields
 
     private int wnc;
-    private float tow;
+    private double tow;
     private uint obs;
     private List<SV> sv;
     #endregion
