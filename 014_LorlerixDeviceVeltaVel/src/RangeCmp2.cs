@@ -209,7 +209,7 @@ namespace Lorlerix.Device.VeltaVel {
 		public static int Ident = 1273;
 
 		private int wnc;
-		private TypeHolder<float> tow;
+		private TypeHolder<double> tow;
 		private uint obs;
 		private bool isL1Primary;
 		private bool isValid;
@@ -243,7 +243,7 @@ namespace Lorlerix.Device.VeltaVel {
 
 				When = message.When;
 				wnc = message.wnc;
-				tow = (float)message.tow;
+				tow = (double)message.tow;
 
 				// Here the first field is the byte length of the compressed data, not a record
 				// count.
@@ -411,7 +411,7 @@ namespace Lorlerix.Device.VeltaVel {
 		/// GPS
 		/// </summary>
 		public GPSTime GPS {
-			get { return new GPSTime(wnc, (float)tow * 0.001); }
+			get { return new GPSTime(wnc, (double)tow * 0.001); }
 		}
 
 		// Private Methods
