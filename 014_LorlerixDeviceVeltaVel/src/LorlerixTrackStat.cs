@@ -17,7 +17,7 @@ namespace Lorlerix.Device.VeltaVel
         public static int Ident = 2010;
 
         private int wnc;
-        private TypeHolder<float> tow;
+        private TypeHolder<double> tow;
         public TypeHolder<float> pdop;
         public TypeHolder<float> hdop;
         public TypeHolder<float> vdop;
@@ -63,7 +63,7 @@ namespace Lorlerix.Device.VeltaVel
 
                 this.When = message.When;
                 this.wnc = message.wnc;
-                this.tow = (float)message.tow;
+                this.tow = message.tow;
                 // The body starts with three DOP singles, followed by the satellite count and the
                 // satellite entries.
                 this.pdop = reader.ReadSingle();
