@@ -108,7 +108,7 @@ namespace Lorlerix.Device.VeltaVel
                 // start straight at the solution type.
                 this.When = message.When;
                 this.wnc = message.wnc;
-                this.tow = (float)message.tow;
+                this.tow = message.tow;
                 GPSTime time = new GPSTime(wnc, LorlerixBestSolution.TowScaleFactor * tow);
                 this.utc = time.UTC;
 
@@ -431,7 +431,7 @@ namespace Lorlerix.Device.VeltaVel
         }
         public System.DateTime utc { get; set; }
         public Int32 wnc { get; set; }
-        public TypeHolder<float> tow { get; set; }
+        public TypeHolder<double> tow { get; set; }
         public LorlerixSolStatus solStat { get; set; }
         public TypeHolder<double> latitude { get; set; }
         public TypeHolder<double> longitude { get; set; }
