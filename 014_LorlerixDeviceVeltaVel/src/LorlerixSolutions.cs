@@ -134,11 +134,11 @@ namespace Lorlerix.Device.VeltaVel
 				this.When = message.When;
 				// Week and time of week come from the message header, not from the payload.
 				wnc = message.wnc;
-				tow = (float)message.tow;
+				tow = message.tow;
 
 				// Time of week is in milliseconds; example: 3600000 gives 3600 seconds into the
 				// week.
-				GPSTime tempTime = new GPSTime(wnc, TowScaleFactor * (float)tow);
+				GPSTime tempTime = new GPSTime(wnc, TowScaleFactor * (double)tow);
 				utc = tempTime.UTC;
 
 				// Get solution type
@@ -307,7 +307,7 @@ namespace Lorlerix.Device.VeltaVel
 				position.Geog = gDeg;
 
 				// Rebuilt from the stored week and time of week, so SetFrom must have run first.
-				GPSTime tempTime = new GPSTime(wnc, TowScaleFactor * (float)tow);
+				GPSTime tempTime = new GPSTime(wnc, TowScaleFactor * (double)tow);
 
 				DateTime tempUTCTime = tempTime.UTC;
 
@@ -468,7 +468,7 @@ namespace Lorlerix.Device.VeltaVel
 		public static String Type = "LorlerixSolutions";
         public static int Ident = 2031;
         public int wnc { get; set; }
-        public TypeHolder<float> tow { get; set; }
+        public TypeHolder<double> tow { get; set; }
 
 		#endregion
 
