@@ -37,7 +37,7 @@ namespace Lorlerix.Device.VeltaVel
         /// Taken from the message header, not the body. It is in milliseconds and is scaled by
         /// TowScaleFactor when a position is built.
         /// </summary>
-        private TypeHolder<float>  tow;    // ms
+        private TypeHolder<double> tow;    // ms
         private SolStatus  vSolStat;  // SolStatus error word
         private PosType    velType;   // Position type used
         private TypeHolder<double> vX;   // velocity in X direction (m/s)
