@@ -68,7 +68,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception)
             {
-                result = true;
+                result = false;
             }
 
             if (!result)
