@@ -194,8 +194,7 @@ namespace Lorlerix.Device.VeltaVel {
 		public static int Ident = 140;
 
 		private int wnc;
-		private TypeHolder<float> tow;
-		private double towMs;
+		private TypeHolder<double> tow;
 		private uint obs;
 		private bool isL1Primary;
 
@@ -230,8 +229,7 @@ namespace Lorlerix.Device.VeltaVel {
 
 				When = message.When;
 				wnc = message.wnc;
-				tow = (float)message.tow;
-				towMs = (double)message.tow;
+				tow = (double)message.tow;
 
 				// The first field gives the number of 24-byte records that follow.
 				obs = reader.ReadULong();
@@ -326,7 +324,7 @@ namespace Lorlerix.Device.VeltaVel {
 		/// </summary>
 		public GPSTime GPS {
 			// tow is scaled by 0.001, so a stored 345600000 becomes 345600 s into the week.
-			get { return new GPSTime(wnc, towMs * 0.001); }
+			get { return new GPSTime(wnc, (double)tow * 0.001); }
 		}
 
 		private bool Set(GPSMeasSet measSet, SV s) {
