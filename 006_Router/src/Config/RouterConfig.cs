@@ -170,28 +170,28 @@ namespace Router.Config
             // LBand uses TCP ports 9001 to 9003 and COM ports 9, 8 and 7. Each port is unique, so
             // no two endpoints collide.
             lband.Data1.ComPort = 9;
-            lband.Data1.BaudRate = StandardParam.BaudRates.b115200; // C003-302
+            lband.Data1.BaudRate = StandardParam.BaudRates.b115200;
             lband.Data2.Port = 9002;
             lband.Data2.ComPort = 8;
-            lband.Data2.BaudRate = StandardParam.BaudRates.b115200; // C003-302
+            lband.Data2.BaudRate = StandardParam.BaudRates.b115200;
             lband.Config.Port = 9003;
             lband.Config.ComPort = 7;
-            lband.Config.BaudRate = StandardParam.BaudRates.b115200; // C003-302
+            lband.Config.BaudRate = StandardParam.BaudRates.b115200;
 
             // Set up GNSS
             gnss.Data1.Port = 9011;
             // GNSS uses TCP ports 9011 to 9013 with COM ports 11 to 13, in step with the last
             // digit of each TCP port.
             gnss.Data1.ComPort = 11;
-            gnss.Data1.BaudRate = StandardParam.BaudRates.b115200; // C003-302
+            gnss.Data1.BaudRate = StandardParam.BaudRates.b115200;
             gnss.Data2.Port = 9012;
             gnss.Data2.ComPort = 12;
-            gnss.Data2.BaudRate = StandardParam.BaudRates.b115200; // C003-302
+            gnss.Data2.BaudRate = StandardParam.BaudRates.b115200;
             // Only the GNSS config channel is marked protected in these defaults.
             gnss.Config.IsProtected = true;
             gnss.Config.Port = 9013;
             gnss.Config.ComPort = 13;
-            gnss.Config.BaudRate = StandardParam.BaudRates.b115200; // C003-302
+            gnss.Config.BaudRate = StandardParam.BaudRates.b115200;
 
             // Set up IALA
             iala.Data1.Port = 9031;
