@@ -156,9 +156,8 @@ namespace Router
             get { return this.isOpen; }
         }
         
-        public void SendData(Bytes obj)
+        public void SendData(Bytes data)
         {
-            Bytes data = obj as Bytes;
             if (data != null)
             {
                 Int32 timeout = 0;
