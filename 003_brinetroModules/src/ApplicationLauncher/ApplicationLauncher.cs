@@ -17,9 +17,7 @@ namespace brinetro.Modules.ApplicationLauncher
 
 		public void launch(ApplicationInfo appInfo)
 		{
-            bool exists = File.Exists(appInfo.Path);
-
-            if (exists)
+            if (File.Exists(appInfo.Path))
             {
                 ProcessStartInfo si = new ProcessStartInfo();
                 // A device path (\Application\...) is opened here with the system's separator.

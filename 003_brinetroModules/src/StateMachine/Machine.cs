@@ -102,9 +102,7 @@ namespace brinetro.Modules.StateMachine
 
       public void readApplications()
       {
-          bool usbMode = UsbMode();
-
-          if (!usbMode)
+          if (!UsbMode())
           {
               switch (HardwareVariant.Configuration)
               {
