@@ -294,16 +294,16 @@ namespace brinetro.Modules.StateMachine
 
           //calculate hash
           System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-          byte[] retVal = md5.ComputeHash(file);
+          byte[] hash = md5.ComputeHash(file);
 
           //close file
           file.Close();
 
           //return
           System.Text.StringBuilder sb = new System.Text.StringBuilder();
-          for (int i = 0; i < retVal.Length; i++)
+          for (int i = 0; i < hash.Length; i++)
           {
-              sb.Append(retVal[i].ToString("x2"));
+              sb.Append(hash[i].ToString("x2"));
           }
           return sb.ToString();
       }
