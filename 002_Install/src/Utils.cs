@@ -87,8 +87,7 @@ namespace Install
 
             foreach (string dir in Directory.GetDirectories(path))
             {
-                string[] childFiles = GetFilesRecursively(dir, searchPattern);
-                files.AddRange(childFiles);
+                files.AddRange(GetFilesRecursively(dir, searchPattern));
             }
 
             foreach (string file in Directory.GetFiles(path, searchPattern))
@@ -109,8 +108,7 @@ namespace Install
 
             foreach (string dir in Directory.GetDirectories(path))
             {
-                string[] childFiles = GetDirectoriesRecursively(dir, searchPattern);
-                files.AddRange(childFiles);
+                files.AddRange(GetDirectoriesRecursively(dir, searchPattern));
             }
 
             foreach (string dir in Directory.GetDirectories(path, searchPattern))
@@ -239,8 +237,7 @@ namespace Install
             ProcessStarter starter = new ProcessStarter(pathToExe);
             starter.AllowNonZeroExit = false;
             starter.CommandLineArguments = string.Join(" ", cmdLineArguments);
-            string output = starter.ExecuteAndReadOutput();
-            return output;
+            return starter.ExecuteAndReadOutput();
         }
 
         public static void Execute(string pathToExe, ProcessStarter.StreamOutHandler outputHandler, params string[] cmdLineArguments)
