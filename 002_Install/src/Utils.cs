@@ -104,19 +104,19 @@ namespace Install
         /// </summary>
         private static string[] GetDirectoriesRecursively(string path, string searchPattern)
         {
-            List<string> files = new List<string>();
+            List<string> dirs = new List<string>();
 
             foreach (string dir in Directory.GetDirectories(path))
             {
-                files.AddRange(GetDirectoriesRecursively(dir, searchPattern));
+                dirs.AddRange(GetDirectoriesRecursively(dir, searchPattern));
             }
 
             foreach (string dir in Directory.GetDirectories(path, searchPattern))
             {
-                files.Add(dir);
+                dirs.Add(dir);
             }
 
-            return files.ToArray();
+            return dirs.ToArray();
         }
 
         /// <summary>
