@@ -51,10 +51,9 @@ namespace Lorlerix.FirmwareMgr
                         // Avoid circular references.
                         if (File.Exists(file) && Path.GetFullPath(scriptLocation) != Path.GetFullPath(file))
                         {
-                            var result = new Loader().LoadScript(file);
                             // Included steps are added where the include tag sits, so script order
                             // is kept.
-                            transactions.AddRange(result);
+                            transactions.AddRange(new Loader().LoadScript(file));
                         }
                     }
                     else if (node.Name == cTransactionNode)
@@ -78,8 +77,7 @@ namespace Lorlerix.FirmwareMgr
 
                             TransactionBuilder builder = transactionBuilders[type.Value];
                             // A transaction without a name attribute throws here.
-                            var transaction = builder(name.Value, parameters);
-                            transactions.Add(transaction);
+                            transactions.Add(builder(name.Value, parameters));
                         }
                     }
                 }

@@ -81,8 +81,7 @@ namespace Lorlerix.FirmwareMgr
 
             foreach (String directory in Directory.GetDirectories(path))
             {
-                string[] foundFiles = GetFilesRecursively(directory, searchPattern);
-                combinedList.AddRange(foundFiles);
+                combinedList.AddRange(GetFilesRecursively(directory, searchPattern));
             }
 
             foreach (String file in Directory.GetFiles(path, searchPattern))
@@ -103,8 +102,7 @@ namespace Lorlerix.FirmwareMgr
 
             foreach (String directory in Directory.GetDirectories(path))
             {
-                string[] foundDirectories = GetDirectoriesRecursively(directory, searchPattern);
-                combinedList.AddRange(foundDirectories);
+                combinedList.AddRange(GetDirectoriesRecursively(directory, searchPattern));
             }
 
             foreach (String directory in Directory.GetDirectories(path, searchPattern))
@@ -142,10 +140,8 @@ namespace Lorlerix.FirmwareMgr
 
         public static void EnsureCopy(string source, string destination)
         {
-            bool isFile = File.Exists(source);
-
             // Handling if copying a file or copying a folder.
-            if (isFile)
+            if (File.Exists(source))
             {
                 // Case 1) File -> Folder. This overload allows the
                 // user to copy a file to a directory with the same name.
