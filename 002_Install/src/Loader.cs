@@ -53,10 +53,9 @@ namespace Install
                         // directly is ignored, but a longer cycle between two files is not caught.
                         if (File.Exists(includeFile) && (Path.GetFullPath(scriptLocation) != Path.GetFullPath(includeFile)))
                         {
-                            List<Transaction> includedTransactions = context.LoadScript(includeFile);
                             // Included transactions are placed at the include element's position,
                             // which preserves document order.
-                            returning.AddRange(includedTransactions);
+                            returning.AddRange(context.LoadScript(includeFile));
                         }
                     }
                     else if (node.Name == cTransactionNode)
