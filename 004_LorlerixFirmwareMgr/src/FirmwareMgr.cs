@@ -160,9 +160,8 @@ namespace Lorlerix.FirmwareMgr
         {
             try
             {
-                UpgradeFileTransmitter installer = installerParameter;
                 // A bad port number or a transmit exception is logged and the run moves on to the next card.
-                installer.TransmitFile(firmwareUpdateDetails.cardType, Int32.Parse(firmwareUpdateDetails.portNumber), sourceFolder, sourceFilename, postInstallCommands);
+                installerParameter.TransmitFile(firmwareUpdateDetails.cardType, Int32.Parse(firmwareUpdateDetails.portNumber), sourceFolder, sourceFilename, postInstallCommands);
             }
             catch(Exception ex)
             {

@@ -476,8 +476,7 @@ namespace Lorlerix.FirmwareMgr
 
         private bool MessageContains(IMessage message, string expectedResponse)
         {
-            string msgString = message.Content.DirectString();
-            return msgString.Contains(expectedResponse);
+            return message.Content.DirectString().Contains(expectedResponse);
         }
 
         /// <summary>
