@@ -290,9 +290,7 @@ namespace Router
                     listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     port = _parent.Port;
 
-                    IPEndPoint ep = _parent.ServerEndPoint;
-
-                    listener.Bind(ep);
+                    listener.Bind(_parent.ServerEndPoint);
                     // The backlog is Int32.MaxValue, and the OS caps it at its own maximum.
                     listener.Listen(Int32.MaxValue);
 
@@ -363,8 +361,7 @@ namespace Router
                 {
                     // This blocks a thread-pool thread until a client connects or the listener
                     // socket is closed.
-                    Socket s = listener.Accept();
-                    toAdd = s;
+                    toAdd = listener.Accept();
                 }
                 catch (SocketException) 
                 {
