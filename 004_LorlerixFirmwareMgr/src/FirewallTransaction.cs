@@ -62,8 +62,7 @@ namespace Lorlerix.FirmwareMgr
 		// Returns whether the ending state is what we wanted (will unwind/abort if not)
 		private bool EnsureAction(bool shouldBeOpen)
 		{
-			string context = "firewall show allowedprogram";
-			string output = Utils.Execute("netsh.exe", context);
+			string output = Utils.Execute("netsh.exe", "firewall show allowedprogram");
 			string[] lines = output.Split(Environment.NewLine.ToCharArray());
 			string lookingFor = this.target.ToLower();
 			bool isOpen = false;
