@@ -99,7 +99,7 @@ namespace Lorlerix.Mmi
         }
         public Lorlerix.Mmi.BaseClasses.MmiButton SelectedButton
         {
-            get { return (Lorlerix.Mmi.BaseClasses.MmiButton) buttonList[selected]; }
+            get { return buttonList[selected]; }
         }
         public int Count
         {
@@ -108,8 +108,8 @@ namespace Lorlerix.Mmi
 
         public Lorlerix.Mmi.BaseClasses.MmiButton this[int index]
         {
-            get { return (Lorlerix.Mmi.BaseClasses.MmiButton) buttonList[index]; }
-            set { buttonList[index] = (Lorlerix.Mmi.BaseClasses.MmiButton)value; }
+            get { return buttonList[index]; }
+            set { buttonList[index] = value; }
         }
        
         public void AddField(Lorlerix.Mmi.BaseClasses.MmiButton field)
@@ -230,7 +230,7 @@ namespace Lorlerix.Mmi
             int newUpIndex;
             int newDownIndex;
 
-            switch ((KEY)keyCode)
+            switch (keyCode)
             {
                 case KEY.UP:
                     // Going up past the page's first row wraps to the same column on the bottom

@@ -242,9 +242,9 @@ namespace Lorlerix.Mmi
 	        btm.TextAlign = MmiButton.Align.Centre;
 	        btm.BlurEnabled = false;
             if (this.adapter.HeadingIsNegative == true)
-                btm.Text = ("-").ToString();
+                btm.Text = "-";
             else
-                btm.Text = ("+").ToString();   
+                btm.Text = "+";   
 
             #region Export
 

@@ -106,7 +106,7 @@ namespace Lorlerix.Mmi.BaseClasses
             // find the channel
             for (int i = 0, no = channelCollection.ChannelCount; i < no; i++)
             {
-                IChannel channel = (IChannel)channelCollection.GetChannel(i);
+                IChannel channel = channelCollection.GetChannel(i);
                 if (channel.ChannelID == channelUpdate.ChannelID)
                 {
                     existingchannel = channel;

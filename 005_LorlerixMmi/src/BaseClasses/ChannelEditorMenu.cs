@@ -406,9 +406,9 @@ namespace Lorlerix.Mmi.BaseClasses
             DataWidget.ClientButton.Dirty = true; 
 
             setChannelName();
-            DataWidget.SetFieldValue((int)cNameField, channelName, false);
-            DataWidget.SetFieldValue((int)cFreqField, DigitsWidget.Value, !config.ReadOnly);
-            DataWidget.SetFieldValue((int)cRateField, baudOptions.SelectedOption, !config.ReadOnly);
+            DataWidget.SetFieldValue(cNameField, channelName, false);
+            DataWidget.SetFieldValue(cFreqField, DigitsWidget.Value, !config.ReadOnly);
+            DataWidget.SetFieldValue(cRateField, baudOptions.SelectedOption, !config.ReadOnly);
 
             DataWidget.ApplyButton.Dirty = true;
 
@@ -486,14 +486,14 @@ namespace Lorlerix.Mmi.BaseClasses
                 PreviousMenu.ShowMenu(this);
                 CloseMenu();
             }
-            else if (DataWidget.SelectedFieldIndex == (int)cFreqField)
+            else if (DataWidget.SelectedFieldIndex == cFreqField)
             {
                 // Digits widget
                 DigitsWidget.SetField(DataWidget.SelectedField.Value.Text);
                 DigitsWidget.ScreenIndex = DataWidget.SelectedFieldScreenIndex;
                 DigitsWidget.Visible = true;
             }
-            else if (DataWidget.SelectedFieldIndex == (int)cRateField)
+            else if (DataWidget.SelectedFieldIndex == cRateField)
             {
                 // Popup widget
                 baudOptions.StartEdit();

@@ -320,7 +320,7 @@ namespace Lorlerix.Mmi.BaseClasses
 			this.buttonTime.FontSize = Style.Instance.SmallFontSize;
 			this.buttonTime.TextAlign = MmiButton.Align.Right;
 			this.buttonTime.DrawUnselectedBorder = false;
-            this.buttonTime.Size = new Size(cIdStatusXPos, (int)buttonTime.StandardHeight);
+            this.buttonTime.Size = new Size(cIdStatusXPos, buttonTime.StandardHeight);
             this.buttonTime.Fill = false;
             this.buttonTime.TransParent = true;
 
@@ -329,7 +329,7 @@ namespace Lorlerix.Mmi.BaseClasses
 			this.buttonSyncStatus.FontSize = Style.Instance.SmallFontSize;
 			this.buttonSyncStatus.TextAlign = MmiButton.Align.Centre;
             this.buttonSyncStatus.DrawUnselectedBorder = true;
-            this.buttonSyncStatus.Size = new Size(30, (int)this.buttonSyncStatus.StandardHeight);
+            this.buttonSyncStatus.Size = new Size(30, this.buttonSyncStatus.StandardHeight);
             this.buttonSyncStatus.Fill = true;
             this.buttonSyncStatus.TransParent = false;
 			this.buttonSyncStatus.Text = cSyncStatusText;
@@ -339,7 +339,7 @@ namespace Lorlerix.Mmi.BaseClasses
 			this.buttonIdStatus.FontSize = Style.Instance.SmallFontSize;
 			this.buttonIdStatus.TextAlign = MmiButton.Align.Centre;
 			this.buttonIdStatus.DrawUnselectedBorder = true;
-            this.buttonIdStatus.Size = new Size(30, (int)this.buttonIdStatus.StandardHeight);
+            this.buttonIdStatus.Size = new Size(30, this.buttonIdStatus.StandardHeight);
             this.buttonIdStatus.Fill = true;
             this.buttonIdStatus.TransParent = false;
 			this.buttonIdStatus.Text = cIdStatusText;
@@ -378,15 +378,15 @@ namespace Lorlerix.Mmi.BaseClasses
 			this.buttonPath.FontSize = Style.Instance.SmallFontSize;
 			this.buttonPath.TextAlign = MmiButton.Align.Left;
 			this.buttonPath.DrawUnselectedBorder = false;
-			this.buttonPath.Location = new Point(0, (int)buttonPath.StandardHeight);
-			this.buttonPath.Size = new Size(ScreenWidth, (int)buttonPath.StandardHeight);
+			this.buttonPath.Location = new Point(0, buttonPath.StandardHeight);
+			this.buttonPath.Size = new Size(ScreenWidth, buttonPath.StandardHeight);
             this.buttonPath.Fill = false;
 			
 			this.buttonModule = new MmiButton();
 			this.buttonModule.FontSize = Style.Instance.SmallFontSize;
 			this.buttonModule.TextAlign = MmiButton.Align.Left;
 			this.buttonModule.DrawUnselectedBorder = false;
-			this.buttonModule.Location = new Point(0, (int)buttonModule.StandardHeight);
+			this.buttonModule.Location = new Point(0, buttonModule.StandardHeight);
             this.buttonModule.Fill = false;
             this.buttonTime.TransParent = true;
 			
@@ -394,7 +394,7 @@ namespace Lorlerix.Mmi.BaseClasses
 			this.buttonTitle.FontSize = Style.Instance.SmallFontSize;
 			this.buttonTitle.TextAlign = MmiButton.Align.Left;
 			this.buttonTitle.DrawUnselectedBorder = false;
-			this.buttonTitle.Location = new Point(0, (int)buttonTitle.StandardHeight);
+			this.buttonTitle.Location = new Point(0, buttonTitle.StandardHeight);
             this.buttonTitle.Fill = false;
         }
 		#endregion
@@ -546,8 +546,8 @@ namespace Lorlerix.Mmi.BaseClasses
 
             // Each bar sits its width plus 2 px after the previous one: 150, 157 and 164 at the
             // default offset.
-            buttonSignalStrength2.Location = new Point((int)(buttonSignalStrength1.Location.X + (buttonSignalStrength1.Width + 2)), (cSignalStrengthBottom - buttonSignalStrength2.Height));
-            buttonSignalStrength3.Location = new Point((int)(buttonSignalStrength2.Location.X + (buttonSignalStrength2.Width + 2)), (cSignalStrengthBottom - buttonSignalStrength3.Height));
+            buttonSignalStrength2.Location = new Point(buttonSignalStrength1.Location.X + (buttonSignalStrength1.Width + 2), (cSignalStrengthBottom - buttonSignalStrength2.Height));
+            buttonSignalStrength3.Location = new Point(buttonSignalStrength2.Location.X + (buttonSignalStrength2.Width + 2), (cSignalStrengthBottom - buttonSignalStrength3.Height));
 
             buttonLBandDeviceNumber.Text = lbandDeviceNumber;
             buttonLBandDeviceNumber.Draw();

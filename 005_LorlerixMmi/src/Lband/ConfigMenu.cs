@@ -70,7 +70,7 @@ namespace Lorlerix.Mmi.Lband
 		/// </summary>
 		private void SetButtons()
 		{
-			SetLastButton((int)MenuButtonID.Receiver + 1);
+			SetLastButton(MenuButtonID.Receiver + 1);
 
 			Buttons[MenuButtonID.RtcmStreamStations].Text = LocaleGetString("RtcmReference");
 			Buttons[MenuButtonID.BeamSelection].Text = LocaleGetString("BeamSelection");

@@ -133,14 +133,14 @@ namespace Lorlerix.Mmi.Gnss.Config
         {
             // Port 1 carries the A stream; a value not in nmeaIntervals gives IndexOf of -1 as the
             // selection.
-            previousNMEAaRate = GnssDriver.Instance.GNSSDevice.Control.Port[1].Interval as string;
+            previousNMEAaRate = GnssDriver.Instance.GNSSDevice.Control.Port[1].Interval;
 
             nmeaARateOptions.SelectedIndex = nmeaIntervals.IndexOf(previousNMEAaRate);
         }
 
         private void PopulateNMEAbRate()
         {
-            previousNMEAbRate = GnssDriver.Instance.GNSSDevice.Control.Port[2].Interval as string;
+            previousNMEAbRate = GnssDriver.Instance.GNSSDevice.Control.Port[2].Interval;
 
             nmeaBRateOptions.SelectedIndex = nmeaIntervals.IndexOf(previousNMEAbRate);
         }
@@ -338,7 +338,7 @@ namespace Lorlerix.Mmi.Gnss.Config
 
 			if (nmeaACommand.State != Command.CommandState.Waiting)
 			{
-                previousNMEAaRate = GnssDriver.Instance.GNSSDevice.Control.Port[1].Interval as string;
+                previousNMEAaRate = GnssDriver.Instance.GNSSDevice.Control.Port[1].Interval;
 
 				nmeaAUpdating = false;
 
@@ -360,7 +360,7 @@ namespace Lorlerix.Mmi.Gnss.Config
 
 			if (nmeaBCommand.State != Command.CommandState.Waiting)
 			{
-                previousNMEAbRate = GnssDriver.Instance.GNSSDevice.Control.Port[2].Interval as string;
+                previousNMEAbRate = GnssDriver.Instance.GNSSDevice.Control.Port[2].Interval;
 
 				nmeaBUpdating = false;
 

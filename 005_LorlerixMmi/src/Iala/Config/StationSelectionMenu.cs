@@ -415,7 +415,7 @@ namespace Lorlerix.Mmi.Iala.Config
             if ((index < 0) || (index >= count))
                 channel = IalaDriver.Instance.Proxy.ActiveChannel;
             else
-                channel = IalaDriver.Instance.Proxy.GetChannel((int)index);
+                channel = IalaDriver.Instance.Proxy.GetChannel(index);
 
             if (channel == null)
                 return null;
