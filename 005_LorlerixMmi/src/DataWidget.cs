@@ -558,9 +558,7 @@ namespace Lorlerix.Mmi
 			pageSize = Size;
 			pageLocation = Location;
 
-			bool buttonsEnabled = ((modifiable == true) && (applyButton.Visible == true));
-
-			if ((buttonsEnabled == true) || (clientButton.Visible == true))
+			if (((modifiable == true) && (applyButton.Visible == true)) || (clientButton.Visible == true))
 				pageSize.Height -= Field.Height;
 
 			int fieldsPerPageLocal = pageSize.Height / Field.Height;

@@ -1465,8 +1465,7 @@ namespace Lorlerix.Mmi
       }
       else
       {
-        bool isConnected = ConnectionStatus(status, codes);
-        if (!isConnected)
+        if (!ConnectionStatus(status, codes))
         {
           image = redButton;
         }

@@ -49,9 +49,7 @@ namespace Lorlerix.Mmi
 
             // A reset cuts the running application off, so the return value is only seen if the
             // call does not reboot.
-            int result = SetSystemPowerState(null, POWER_STATE_RESET, 0);
-
-            return result;
+            return SetSystemPowerState(null, POWER_STATE_RESET, 0);
         }
     }
 }

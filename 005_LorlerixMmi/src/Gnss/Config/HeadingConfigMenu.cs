@@ -239,8 +239,7 @@ namespace Lorlerix.Mmi.Gnss.Config
 
         private IXMETRA.Degree GetHeadingOffsetState()
         {
-            IXMETRA.Degree device = (IXMETRA.Degree)Convert.ToInt32(GnssDriver.Instance.GNSSDevice.Control.HeadOffset.Value);
-            return device;
+            return (IXMETRA.Degree)Convert.ToInt32(GnssDriver.Instance.GNSSDevice.Control.HeadOffset.Value);
         }
 
         /// <returns>returns whether command has been created</returns>

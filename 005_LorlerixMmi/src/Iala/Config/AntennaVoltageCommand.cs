@@ -28,10 +28,7 @@ namespace Lorlerix.Mmi.Iala.Config
         {         
             try
             {
-                bool tempAntennaOn = GpioNativeMethods.SBX_LNA_EN;
-                bool updateFinished = (tempAntennaOn == isOn);
-
-                if (updateFinished)
+                if (GpioNativeMethods.SBX_LNA_EN == isOn)
                 {
                     SetState(CommandState.Success);
                     OnComplete();

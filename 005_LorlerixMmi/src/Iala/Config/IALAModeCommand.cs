@@ -37,9 +37,7 @@ namespace Lorlerix.Mmi.Iala.Config
         protected override void CheckState()
         {
             // Mode names are compared without regard to case, so "Auto" matches "AUTO".
-            bool complete = string.Compare(IalaDriver.Instance.Proxy.OperatingMode, this.mode, true) == 0;
-            
-            if (complete)
+            if (string.Compare(IalaDriver.Instance.Proxy.OperatingMode, this.mode, true) == 0)
             {
                 this.SetState(CommandState.Success);
                 this.OnComplete();

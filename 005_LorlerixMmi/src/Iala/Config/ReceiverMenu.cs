@@ -157,8 +157,7 @@ namespace Lorlerix.Mmi.Iala.Config
             }
             else
             {
-                int index = DataWidget.SelectedFieldIndex;
-                if (index == 0)
+                if (DataWidget.SelectedFieldIndex == 0)
                 {
                     PopupWidget.SetFieldOptions(antennaVoltageOptions);
                     antennaVoltageOptions.StartEdit();
@@ -175,8 +174,7 @@ namespace Lorlerix.Mmi.Iala.Config
         /// </summary>
         private bool DataChanged()
         {
-            bool tempOn = (antennaVoltageOptions.SelectedOption == "On");
-            return !(tempOn == GpioNativeMethods.SBX_LNA_EN);
+            return !((antennaVoltageOptions.SelectedOption == "On") == GpioNativeMethods.SBX_LNA_EN);
         }
 
         private bool SendCommand()

@@ -44,9 +44,7 @@ namespace Lorlerix.Mmi.Lband.Config
         /// </summary>
         protected override void CheckState()
         {
-            Boolean selectionCheck = (station.SelectionForStream(streamID) == isSelected);
-
-            if (selectionCheck)
+            if (station.SelectionForStream(streamID) == isSelected)
             {
                 SetState(CommandState.Success);
                 OnComplete();

@@ -104,8 +104,7 @@ namespace Lorlerix.Mmi.Settings.AdminMode
             }
             else
             {
-                var idx = this.DataWidget.SelectedFieldIndex;
-                if (idx == 0)
+                if (this.DataWidget.SelectedFieldIndex == 0)
                 {
                     this.PopupWidget.SetFieldOptions(this.hardwareVariantOptions);
                     this.hardwareVariantOptions.StartEdit();
