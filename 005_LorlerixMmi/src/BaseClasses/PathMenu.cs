@@ -546,8 +546,8 @@ namespace Lorlerix.Mmi.BaseClasses
 
             // Each bar sits its width plus 2 px after the previous one: 150, 157 and 164 at the
             // default offset.
-            buttonSignalStrength2.Location = new Point(buttonSignalStrength1.Location.X + (buttonSignalStrength1.Width + 2), (cSignalStrengthBottom - buttonSignalStrength2.Height));
-            buttonSignalStrength3.Location = new Point(buttonSignalStrength2.Location.X + (buttonSignalStrength2.Width + 2), (cSignalStrengthBottom - buttonSignalStrength3.Height));
+            buttonSignalStrength2.Location = new Point(buttonSignalStrength1.Location.X + (buttonSignalStrength1.Width + cSignalStrengthBarGap), (cSignalStrengthBottom - buttonSignalStrength2.Height));
+            buttonSignalStrength3.Location = new Point(buttonSignalStrength2.Location.X + (buttonSignalStrength2.Width + cSignalStrengthBarGap), (cSignalStrengthBottom - buttonSignalStrength3.Height));
 
             buttonLBandDeviceNumber.Text = lbandDeviceNumber;
             buttonLBandDeviceNumber.Draw();

@@ -22,7 +22,7 @@ namespace Lorlerix.Mmi.Gnss.Config
             messageControl = Proxies.Oem6OptionsMessageControl.ControlInstance;
             updating = false;
             this.DataWidget.ApplyButton.Enabled = false;
-            constChannelCommand = CommandManager.Instance.Find(101) as ConstChannelCommand;
+            constChannelCommand = CommandManager.Instance.Find(ConstChannelCommand.Ident) as ConstChannelCommand;
 
             // Run before the first paint so a command already waiting from an earlier visit starts
             // this page in the "Updating" state.

@@ -42,7 +42,7 @@ namespace Lorlerix.Mmi.Gnss.Config
             this.DataWidget.ApplyButton.Enabled = false;
 
             //commands and callbacks
-            this.HeadingOffsetCommand = CommandManager.Instance.Find(999) as HeadingOffsetCommand;
+            this.HeadingOffsetCommand = CommandManager.Instance.Find(HeadingOffsetCommand.Ident) as HeadingOffsetCommand;
 		    // A heading command left running by an earlier visit puts this menu straight into the
 		    // updating state and hooks its completion.
 		    CheckCommandWaiting();

@@ -17,7 +17,7 @@ namespace Lorlerix.Mmi.Gnss.Config
         /// <param name="_timer">Application timer</param>
         /// <param name="_precisionCode">New HE precision level</param>
         public NMEAFormatPrecisionCommand(IXMETRA.Timer _timer, string _precisionCode)
-            : base(8, _timer)
+            : base(CommandManager.Id.NMEAPrecision, _timer)
         {            
             precisionCode = _precisionCode;
             // The device is polled every 0.5 s, because this command does not subscribe to any

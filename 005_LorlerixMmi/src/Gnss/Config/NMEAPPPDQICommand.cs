@@ -20,7 +20,7 @@ namespace Lorlerix.Mmi.Gnss.Config
         /// <param name="_control">Options message control used to send the new level</param>
         /// <param name="_newDqi">New HE PPPDQI level</param>
         public NMEAPPPDQICommand(IXMETRA.Timer _timer, Oem6OptionsMessageControl _control, PPPDQI _newDqi)
-            : base(33, _timer)
+            : base(CommandManager.Id.NMEAPPPDQI, _timer)
         {
             this.control = _control;
             this.newDqi = _newDqi;

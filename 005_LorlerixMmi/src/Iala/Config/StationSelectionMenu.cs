@@ -48,7 +48,7 @@ namespace Lorlerix.Mmi.Iala.Config
             InitializeMenu();
 
             isWaiting = false;
-            stationCommand = CommandManager.Instance.Find(304) as StationSelectionCommand;
+            stationCommand = CommandManager.Instance.Find(StationSelectionCommand.Ident) as StationSelectionCommand;
 
             // Picks up a station command that is still waiting from an earlier opening of the
             // menu, so the waiting state is not lost.
