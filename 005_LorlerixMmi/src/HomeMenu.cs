@@ -1151,13 +1151,13 @@ namespace Lorlerix.Mmi
 
     void HandleIalaSnrChanged(IMessage message)
     {
-      string irs = message.Content.DirectString();
+      string text = message.Content.DirectString();
 
-      if (irs.Contains("CRMSS"))
+      if (text.Contains("CRMSS"))
       {
         // Takes the third comma-separated field as the SNR; a shorter or non-numeric message
         // throws.
-        UpdateButton(Convert.ToDouble(irs.Split(',')[2]), buttonMf);
+        UpdateButton(Convert.ToDouble(text.Split(',')[2]), buttonMf);
       }
     }
 

@@ -164,8 +164,8 @@ namespace Lorlerix.Mmi
                 UI.Remove(RefreshData);
                 try
                 {
-                    NetworkFieldMenu btkMenu = new NetworkFieldMenu(this, adapter);
-                    btkMenu.ShowMenu(this);
+                    NetworkFieldMenu fieldMenu = new NetworkFieldMenu(this, adapter);
+                    fieldMenu.ShowMenu(this);
                     Hide();
                 }
                 catch (Exception)
