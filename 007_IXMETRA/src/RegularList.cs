@@ -130,10 +130,10 @@ namespace IXMETRA
             {
                 // The 2 is the Int16 count prefix; with three 8-byte elements the total is 2 + 24
                 // = 26.
-                int annal = 2;
+                int total = 2;
                 foreach (T data in this)
-                    annal += data.BytesRequired;
-                return annal;
+                    total += data.BytesRequired;
+                return total;
             }
         }
         /// <summary>
