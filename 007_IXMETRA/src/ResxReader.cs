@@ -139,12 +139,12 @@ namespace IXMETRA
 				// ManifestModule.Name is a file name, so its extension is dropped. "App.exe" with
 				// streamName "Forms.Main" looks up "App.Forms.Main.resources". A name without a
 				// dot is used whole.
-				string conj = assem.ManifestModule.Name;
-				int ix = conj.LastIndexOf('.');
+				string moduleName = assem.ManifestModule.Name;
+				int ix = moduleName.LastIndexOf('.');
 				if (ix > 0)
-					conj = conj.Substring(0, ix);
-				string relation = conj + "." + streamName + ".resources";
-				stream = assem.GetManifestResourceStream(relation);
+					moduleName = moduleName.Substring(0, ix);
+				string resourceName = moduleName + "." + streamName + ".resources";
+				stream = assem.GetManifestResourceStream(resourceName);
 				// When the lookup fails, the available names go to debug output. Constructing
 				// ResourceReader with the null stream then throws, the catch absorbs it, and the
 				// method returns null.
