@@ -20,12 +20,12 @@ namespace IXMETRA.IO
     /// Each preset fixes reflection, initial value and complementing; these static instances are
     /// shared, so they hold no running state.
     /// </summary>
-    public static CRC XModem = new CRC(CRC.CCITT, false, (ushort) 0, false);
+    public static CRC XModem = new CRC(CRC.CCITT, false, 0, false);
     public static CRC X25 = new CRC(CRC.CCITT, true, ushort.MaxValue, true);
     public static CRC X25Zero = new CRC(CRC.CCITT, true, ushort.MaxValue, false);
-    public static CRC StdCCITT = new CRC(CRC.CCITT, true, (ushort) 0, false);
-    public static CRC RevCCITT = new CRC(CRC.CCITT, true, (ushort) 0, true);
-    public static CRC StdCCITTNonReverse = new CRC(CRC.CCITT, false, (ushort) 0, false);
+    public static CRC StdCCITT = new CRC(CRC.CCITT, true, 0, false);
+    public static CRC RevCCITT = new CRC(CRC.CCITT, true, 0, true);
+    public static CRC StdCCITTNonReverse = new CRC(CRC.CCITT, false, 0, false);
     private CRC.Poly poly;
     private bool isReverse;
     private ushort init;
@@ -34,7 +34,7 @@ namespace IXMETRA.IO
 
     public static byte lobyte(ushort x)
     {
-      return (byte) ((uint) x & (uint) byte.MaxValue);
+      return (byte) (x & byte.MaxValue);
     }
 
     public static byte hibyte(ushort x)
@@ -96,7 +96,7 @@ namespace IXMETRA.IO
     {
       if (!File.Exists(path))
         throw new ArgumentException("Unable to open file " + path);
-      using (Stream fileStream = (Stream) new FileStream(path, FileMode.Open, FileAccess.Read))
+      using (Stream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
       {
         byte[] numArray = new byte[(int) fileStream.Length];
         fileStream.Read(numArray, 0, (int) fileStream.Length);
@@ -117,7 +117,7 @@ namespace IXMETRA.IO
     public void AppendTo(ushort checksum, Bytes bytes)
     {
       if (this.isComplement)
-        checksum = (ushort) ~(int) checksum;
+        checksum = (ushort) ~checksum;
       byte _byte1 = CRC.hibyte(checksum);
       byte _byte2 = CRC.lobyte(checksum);
       // Reflected variants append low byte first, which is the order in which their register
@@ -155,7 +155,7 @@ namespace IXMETRA.IO
     /// </summary>
     public bool Assert(Bytes bytes, int start, int end)
     {
-      return (int) this.Calculate(bytes, start, end) == (int) this.checker;
+      return this.Calculate(bytes, start, end) == this.checker;
     }
 
     public static CRC.Reverser Reverse
@@ -190,30 +190,30 @@ namespace IXMETRA.IO
       {
         byte[] numArray = new byte[16]
         {
-          (byte) 0,
-          (byte) 8,
-          (byte) 4,
-          (byte) 12,
-          (byte) 2,
-          (byte) 10,
-          (byte) 6,
-          (byte) 14,
-          (byte) 1,
-          (byte) 9,
-          (byte) 5,
-          (byte) 13,
-          (byte) 3,
-          (byte) 11,
-          (byte) 7,
-          (byte) 15
+          0,
+          8,
+          4,
+          12,
+          2,
+          10,
+          6,
+          14,
+          1,
+          9,
+          5,
+          13,
+          3,
+          11,
+          7,
+          15
         };
-        for (int index = 0; index <= (int) byte.MaxValue; ++index)
-          this.reverse[index] = (byte) ((uint) numArray[index & 15] << 4 | (uint) numArray[index >> 4]);
+        for (int index = 0; index <= byte.MaxValue; ++index)
+          this.reverse[index] = (byte) ((uint) numArray[index & 15] << 4 | numArray[index >> 4]);
       }
 
       public byte Byte(byte ch)
       {
-        return this.reverse[(int) ch];
+        return this.reverse[ch];
       }
 
       /// <summary>
@@ -221,7 +221,7 @@ namespace IXMETRA.IO
       /// </summary>
       public ushort Short(ushort sh)
       {
-        return (ushort) ((uint) this.reverse[(int) CRC.hibyte(sh)] | (uint) this.reverse[(int) CRC.lobyte(sh)] << 8);
+        return (ushort) (this.reverse[CRC.hibyte(sh)] | (uint) this.reverse[CRC.lobyte(sh)] << 8);
       }
 
       /// <summary>
@@ -250,19 +250,19 @@ namespace IXMETRA.IO
       {
         this.polynomial = _polynomial;
         this.table = new ushort[256];
-        for (int index = 0; index <= (int) byte.MaxValue; ++index)
-          this.table[index] = this.OneChar((ushort) (index << 8), (byte) 0);
+        for (int index = 0; index <= byte.MaxValue; ++index)
+          this.table[index] = this.OneChar((ushort) (index << 8), 0);
       }
 
       public ushort OneChar(ushort crc, byte onech)
       {
-        ushort num1 = (ushort) ((uint) crc ^ (uint) onech << 8);
+        ushort num1 = (ushort) (crc ^ (uint) onech << 8);
         for (int index = 0; index < 8; ++index)
         {
-          if (((int) num1 & 32768) == 32768)
+          if ((num1 & 32768) == 32768)
           {
             ushort num2 = (ushort) ((uint) num1 << 1);
-            num1 = (ushort) ((uint) num2 ^ (uint) this.polynomial);
+            num1 = (ushort) (num2 ^ this.polynomial);
           }
           else
             num1 <<= 1;
@@ -313,10 +313,10 @@ namespace IXMETRA.IO
         int num1 = offset + length;
         for (int index = offset; index < num1; ++index)
         {
-          byte num2 = (byte) ((uint) calc & (uint) byte.MaxValue);
+          byte num2 = (byte) (calc & byte.MaxValue);
           byte num3 = (byte) ((uint) calc >> 8);
-          ushort num4 = this.table[(int) buffer[index] ^ (int) num3];
-          calc = (ushort) ((uint) num4 ^ (uint) num2 << 8);
+          ushort num4 = this.table[buffer[index] ^ num3];
+          calc = (ushort) (num4 ^ (uint) num2 << 8);
         }
         return calc;
       }
@@ -329,12 +329,12 @@ namespace IXMETRA.IO
         int num1 = offset + length;
         for (int index = offset; index < num1; ++index)
         {
-          byte num2 = (byte) ((uint) calc & (uint) byte.MaxValue);
+          byte num2 = (byte) (calc & byte.MaxValue);
           byte num3 = (byte) ((uint) calc >> 8);
           // Each input byte is bit-reversed before the lookup, so the forward table can serve the
           // reflected variant.
-          ushort num4 = this.table[(int) theArray[(int) buffer[index]] ^ (int) num3];
-          calc = (ushort) ((uint) num4 ^ (uint) num2 << 8);
+          ushort num4 = this.table[theArray[buffer[index]] ^ num3];
+          calc = (ushort) (num4 ^ (uint) num2 << 8);
         }
         return calc;
       }
