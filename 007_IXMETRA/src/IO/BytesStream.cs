@@ -64,7 +64,7 @@ namespace IXMETRA.IO {
 		}
         public override long Position
         {
-            get { return (long)this.position; }
+            get { return this.position; }
             set { this.Seek(value, System.IO.SeekOrigin.Begin); }
         }
 

@@ -17,7 +17,7 @@ namespace IXMETRA.IO
     /// </summary>
     public override object GetMessage()
     {
-      return (object) new CSVParser.Data(this.Text);
+      return new CSVParser.Data(this.Text);
     }
 
     public class Factory : Parser.Factory
@@ -34,7 +34,7 @@ namespace IXMETRA.IO
 
       public override Parser CreateParser()
       {
-        return (Parser) new CSVParser();
+        return new CSVParser();
       }
     }
 

@@ -38,7 +38,7 @@ namespace IXMETRA.IO
 
       public override Parser CreateParser()
       {
-        return (Parser) new NullParser();
+        return new NullParser();
       }
     }
   }

@@ -67,7 +67,7 @@ namespace IXMETRA.IO
     {
       // In edit-only mode just the parameters are recorded; no port or socket is created.
       if (!this.isEditOnly)
-        this.ConnectDevice((Device) new CheckedClientSocketDevice(host, port));
+        this.ConnectDevice(new CheckedClientSocketDevice(host, port));
       this.param.SetClientSocket(host, port);
       this.OnParamChanged();
     }
@@ -75,7 +75,7 @@ namespace IXMETRA.IO
     public void SetUnCheckedClientSocket(string host, int port)
     {
       if (!this.isEditOnly)
-        this.ConnectDevice((Device) new ClientSocketDevice(host, port));
+        this.ConnectDevice(new ClientSocketDevice(host, port));
       this.param.SetClientSocket(host, port);
       this.OnParamChanged();
     }
@@ -83,7 +83,7 @@ namespace IXMETRA.IO
     public void SetDatagramSocket(string host, int port)
     {
       if (!this.isEditOnly)
-        this.ConnectDevice((Device) new DatagramSocketDevice(host, port));
+        this.ConnectDevice(new DatagramSocketDevice(host, port));
       this.param.SetDatagramSocket(host, port);
       this.OnParamChanged();
     }
@@ -91,7 +91,7 @@ namespace IXMETRA.IO
     public void SetServerSocket(int port)
     {
       if (!this.isEditOnly)
-        this.ConnectDevice((Device) new ServerSocketDevice(port));
+        this.ConnectDevice(new ServerSocketDevice(port));
       this.param.SetServerSocket(port);
       this.OnParamChanged();
     }
@@ -105,9 +105,9 @@ namespace IXMETRA.IO
       if (!this.isEditOnly)
       {
         if (StandardDevice.UseTimedCom)
-          this.ConnectDevice((Device) new TimedComDevice(portNo, (int) baud, (int) dataBits, parity, stopBits));
+          this.ConnectDevice(new TimedComDevice(portNo, (int) baud, (int) dataBits, parity, stopBits));
         else
-          this.ConnectDevice((Device) new ComDevice(portNo, (int) baud, (int) dataBits, parity, stopBits));
+          this.ConnectDevice(new ComDevice(portNo, (int) baud, (int) dataBits, parity, stopBits));
       }
       this.param.SetSerialPort(portNo, baud, dataBits, parity, stopBits);
       this.OnParamChanged();
@@ -126,7 +126,7 @@ namespace IXMETRA.IO
     public void SetFileReader(string path, int bytesPerSec, int minRead)
     {
       if (!this.isEditOnly)
-        this.ConnectDevice((Device) new FileReaderDevice(path, bytesPerSec, minRead));
+        this.ConnectDevice(new FileReaderDevice(path, bytesPerSec, minRead));
       this.param.SetFileReader(path);
       this.OnParamChanged();
     }
@@ -134,7 +134,7 @@ namespace IXMETRA.IO
     public void SetFileWriter(string path)
     {
       if (!this.isEditOnly)
-        this.ConnectDevice((Device) new FileWriterDevice(path));
+        this.ConnectDevice(new FileWriterDevice(path));
       this.param.SetFileWriter(path);
       this.OnParamChanged();
     }
@@ -142,7 +142,7 @@ namespace IXMETRA.IO
     public void SetALFReader(string path, int handle)
     {
       if (!this.isEditOnly)
-        this.ConnectDevice((Device) new ALFDevice(path, handle, 128));
+        this.ConnectDevice(new ALFDevice(path, handle, 128));
       this.param.SetALFReader(path, handle);
       this.OnParamChanged();
     }
@@ -303,7 +303,7 @@ namespace IXMETRA.IO
 
     private void SetNullDevice()
     {
-      this.ConnectDevice((Device) null);
+      this.ConnectDevice(null);
     }
 
     /// <summary>
@@ -319,7 +319,7 @@ namespace IXMETRA.IO
         this.device.TimedInputReceived -= new TimedInputHandler(this.ReceiveInput);
         this.device.IsOpenChanged -= new EventHandler(this.HandleDeviceIsOpenChanged);
         this.device.Close();
-        this.device = (Device) null;
+        this.device = null;
       }
       this.device = toSet;
       if (this.device != null)

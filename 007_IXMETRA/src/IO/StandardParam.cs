@@ -568,7 +568,7 @@ namespace IXMETRA.IO
 					case IOType.SerialPort:
 						// The port number is one byte, so only numbers up to 255 survive a round
 						// trip.
-						int port = (int)reader.ReadByte();
+						int port = reader.ReadByte();
 						// Baud is two bytes here, so 115200 and 230400 are cut down when written
 						// and come back as values outside the enum.
 						BaudRates baud = (BaudRates)reader.ReadUInt16();
@@ -579,16 +579,16 @@ namespace IXMETRA.IO
 						break;
 					case IOType.ClientSocket:
 						string host = reader.ReadString();
-						int port3 = (int)reader.ReadUInt16();
+						int port3 = reader.ReadUInt16();
 						SetClientSocket(host, port3);
 						break;
 					case IOType.ServerSocket:
-						int port1 = (int)reader.ReadUInt16();
+						int port1 = reader.ReadUInt16();
 						SetServerSocket(port1);
 						break;
 					case IOType.DatagramSocket:
 						string host2 = reader.ReadString();
-						int port2 = (int)reader.ReadUInt16();
+						int port2 = reader.ReadUInt16();
 						SetDatagramSocket(host2, port2);
 						break;
 					case IOType.FileReader:

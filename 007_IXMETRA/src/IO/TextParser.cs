@@ -73,9 +73,9 @@ namespace IXMETRA.IO
             this.AddUnknown(num);
           }
         }
-        else if (num == (byte) 13)
+        else if (num == 13)
           this.AddUnknown(num);
-        else if (num == (byte) 10)
+        else if (num == 10)
         {
           if (this.ValidateText())
           {
@@ -105,7 +105,7 @@ namespace IXMETRA.IO
 
     public virtual object GetMessage()
     {
-      return (object) this.Text;
+      return this.Text;
     }
 
     public virtual bool IsStartByte(byte _byte)
@@ -125,8 +125,8 @@ namespace IXMETRA.IO
 
     public bool IsText(byte _byte)
     {
-      if (_byte >= (byte) 32)
-        return _byte <= (byte) 126;
+      if (_byte >= 32)
+        return _byte <= 126;
       return false;
     }
 
@@ -186,7 +186,7 @@ namespace IXMETRA.IO
 
       public override Parser CreateParser()
       {
-        return (Parser) new TextParser();
+        return new TextParser();
       }
     }
   }

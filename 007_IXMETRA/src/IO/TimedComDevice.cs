@@ -214,7 +214,7 @@ namespace IXMETRA.IO
       else
       {
         this.isSending = true;
-        ThreadPool.QueueUserWorkItem(new WaitCallback(this.PerformSendBytes), (object) bytes);
+        ThreadPool.QueueUserWorkItem(new WaitCallback(this.PerformSendBytes), bytes);
       }
       this.EchoSendBytes(bytes);
     }
@@ -244,7 +244,7 @@ namespace IXMETRA.IO
       Bytes bytes = this.sendBuffer.Clone();
       this.sendBuffer.Empty();
       this.isSending = true;
-      ThreadPool.QueueUserWorkItem(new WaitCallback(this.PerformSendBytes), (object) bytes);
+      ThreadPool.QueueUserWorkItem(new WaitCallback(this.PerformSendBytes), bytes);
     }
 
     public override void Cycle()
