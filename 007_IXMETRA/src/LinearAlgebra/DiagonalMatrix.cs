@@ -27,7 +27,7 @@ namespace IXMETRA.LinearAlgebra
     }
     public virtual IMatrix CloneData()
     {
-      return new DiagonalMatrix((IMatrix)this);
+      return new DiagonalMatrix(this);
     }
     public virtual bool IsConst
     {
@@ -106,7 +106,7 @@ namespace IXMETRA.LinearAlgebra
         SetDiagValue(row, value);
         return null;
       }
-      SquareMatrix sq = new SquareMatrix((IMatrix)this);
+      SquareMatrix sq = new SquareMatrix(this);
       IMatrix retStat = sq.SetValue(row, col, value);
       if (retStat != null)
       {
@@ -128,7 +128,7 @@ namespace IXMETRA.LinearAlgebra
         SetDiagValue(row, value);
         return null;
       }
-      SymmetricMatrix sym = new SymmetricMatrix((IMatrix)this);
+      SymmetricMatrix sym = new SymmetricMatrix(this);
       IMatrix retStat = sym.SetSymValue(row, col, value);
       if (retStat != null)
       {

@@ -35,7 +35,7 @@ namespace IXMETRA.LinearAlgebra
     }
     public virtual IMatrix CloneData()
     {
-      return new RectMatrix((IMatrix)this);
+      return new RectMatrix(this);
     }
     public virtual bool IsConst
     {
@@ -166,7 +166,7 @@ namespace IXMETRA.LinearAlgebra
       {
         return null;
       }
-      SquareMatrix core = new SquareMatrix((IMatrix)this);
+      SquareMatrix core = new SquareMatrix(this);
       return core.Inverse();
     }
     public virtual IMatrix SymTrans()

@@ -30,7 +30,7 @@ namespace IXMETRA.LinearAlgebra
     }
     public virtual IMatrix CloneData()
     {
-      return new SquareMatrix((IMatrix)this);
+      return new SquareMatrix(this);
     }
     public virtual bool IsConst
     {
@@ -166,7 +166,7 @@ namespace IXMETRA.LinearAlgebra
       {
         return null;
       }
-      SquareMatrix inv = new SquareMatrix((IMatrix)this);
+      SquareMatrix inv = new SquareMatrix(this);
       int[] icol = new int[size], irow = new int[size];
       int[] ipiv = new int[size];
 

@@ -26,7 +26,7 @@ namespace IXMETRA.LinearAlgebra
     }
     public virtual IMatrix CloneData()
     {
-      return new SymmetricMatrix((IMatrix)this);
+      return new SymmetricMatrix(this);
     }
     public virtual bool IsConst
     {
@@ -108,7 +108,7 @@ namespace IXMETRA.LinearAlgebra
         this.data.SetUpperValue(row, col, value);
         return null;
       }
-      SquareMatrix sq = new SquareMatrix((IMatrix)this);
+      SquareMatrix sq = new SquareMatrix(this);
       IMatrix retStat = sq.SetValue(row, col, value);
       if (retStat != null)
       {
@@ -191,7 +191,7 @@ namespace IXMETRA.LinearAlgebra
     /// </summary>
     public virtual IMatrix Inverse()
     {
-      SquareMatrix core = new SquareMatrix((IMatrix)this);
+      SquareMatrix core = new SquareMatrix(this);
       IMatrix result = core.Inverse();
       if (result == null)
       {
