@@ -137,7 +137,7 @@ namespace IXMETRA
 		/// Writes the given item
 		/// </summary>
 		public void WriteItem(System.IO.BinaryWriter writer, int item)
-		{ writer.Write((int) item); }
+		{ writer.Write(item); }
 		#endregion
 	}
 
@@ -183,7 +183,7 @@ namespace IXMETRA
 		/// Writes the given item
 		/// </summary>
 		public void WriteItem(System.IO.BinaryWriter writer, Int16 item)
-		{ writer.Write((Int16)item); }
+		{ writer.Write(item); }
 		#endregion
 	}
 
@@ -229,7 +229,7 @@ namespace IXMETRA
 		/// Writes the given item
 		/// </summary>
 		public void WriteItem(System.IO.BinaryWriter writer, UInt16 item)
-		{ writer.Write((UInt16)item); }
+		{ writer.Write(item); }
 		#endregion
 	}
 
@@ -275,7 +275,7 @@ namespace IXMETRA
 		/// Writes the given item
 		/// </summary>
 		public void WriteItem(System.IO.BinaryWriter writer, UInt32 item)
-		{ writer.Write((UInt32)item); }
+		{ writer.Write(item); }
 		#endregion
 	}
 
@@ -321,7 +321,7 @@ namespace IXMETRA
 		/// Writes the given item
 		/// </summary>
 		public void WriteItem(System.IO.BinaryWriter writer, Int64 item)
-		{ writer.Write((Int64) item); }
+		{ writer.Write(item); }
 		#endregion
 	}
 
@@ -367,7 +367,7 @@ namespace IXMETRA
 		/// Writes the given item
 		/// </summary>
 		public void WriteItem(System.IO.BinaryWriter writer, UInt64 item)
-		{ writer.Write((UInt64) item); }
+		{ writer.Write(item); }
 		#endregion
 	}
 
@@ -421,7 +421,7 @@ namespace IXMETRA
 			// types throw here.
 			int i = (int) System.Enum.ToObject (typeof (T), item);
 			// Writes the four bytes that ReadItem reads back.
-			writer.Write ((Int32) i);
+			writer.Write (i);
 		}
 		#endregion
 	}
@@ -452,7 +452,7 @@ namespace IXMETRA
 		/// <param name="writer">the manager of the stream</param>
 		/// <param name="item">the string a read in the stream</param>
 		public static void WriteTo(System.IO.BinaryWriter writer, string item)
-		{ writer.Write((string) item); }
+		{ writer.Write(item); }
 
 		/// <summary>
 		/// Reads the string from the stream managed by the reader.  This reads binary written
