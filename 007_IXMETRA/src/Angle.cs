@@ -35,7 +35,7 @@ namespace IXMETRA
     public void Copy(Angle _angle) { radian = _angle.radian; }
 
     //++++++++++++++++++++++++++ IMPLEMENT System.ICloneable INTERFACE ++++++++++++++++++++++++++++++//
-    object System.ICloneable.Clone() { return (object) Clone(); }
+    object System.ICloneable.Clone() { return Clone(); }
 
     //++++++++++++++++++++++++++++++++++++++++++ CONVENTIONAL CREATORS +++++++++++++++++++++++++++++++//
     public static Angle FromRadians(double radians) { return new Angle(new Radian(radians)); }

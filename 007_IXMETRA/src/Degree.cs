@@ -46,7 +46,7 @@ namespace IXMETRA
 
 			public double CalcDegrees()
 			{
-				double abs = Degree + (double) Minute / 60.0 + Second / 3600.0;
+				double abs = Degree + Minute / 60.0 + Second / 3600.0;
 				if (IsPositive) return abs;
 				return -abs;
 			}
@@ -67,7 +67,7 @@ namespace IXMETRA
 
 			public double CalcDegrees()
 			{
-				double abs = Degree + (double) Minute / 60.0;
+				double abs = Degree + Minute / 60.0;
 				if (IsPositive) return abs;
 				return -abs;
 			}
@@ -90,7 +90,7 @@ namespace IXMETRA
 		{
 			degree = 0.0;
 
-			double absValue = (double)deg + mins / 60.0;
+			double absValue = deg + mins / 60.0;
 			if (isPositive) SetDegree(absValue);
 			else SetDegree(-absValue);
 		}
@@ -99,7 +99,7 @@ namespace IXMETRA
 		{
 			degree = 0.0;
 
-			double absValue = deg + (double) mins / 60.0 + secs / 3600.0;
+			double absValue = deg + mins / 60.0 + secs / 3600.0;
 			if (isPositive) Value = absValue;
 			else Value = -absValue;
 		}
@@ -488,7 +488,7 @@ namespace IXMETRA
 				p.SkipWhiteSpace();
 				if (!p.IsEOF) return false;
 				double value = deg + val;
-				result = new Degree((double)neg * value);
+				result = new Degree(neg * value);
 				return true;
 			}
 
@@ -505,7 +505,7 @@ namespace IXMETRA
 				p.SkipWhiteSpace();
 				if (!p.IsEOF) return false;
 				double value = deg + val;
-				result = new Degree((double)neg * (mins + value / 60.0));
+				result = new Degree(neg * (mins + value / 60.0));
 				return true;
 			}
 
@@ -519,7 +519,7 @@ namespace IXMETRA
 
 			subsecs = deg + val;
 
-			result = new Degree((double)neg * (mins + (double)secs / 60.0 + subsecs / 3600.0));
+			result = new Degree(neg * (mins + secs / 60.0 + subsecs / 3600.0));
 			return true;
 		}
 

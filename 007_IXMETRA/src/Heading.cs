@@ -366,7 +366,7 @@ namespace IXMETRA
 
 			subsecs = deg + val;
 
-			result = new Heading(mins + (double)secs / 60.0 + subsecs / 3600.0);
+			result = new Heading(mins + secs / 60.0 + subsecs / 3600.0);
 			return true;
 		}
 

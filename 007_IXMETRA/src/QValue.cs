@@ -134,7 +134,7 @@ namespace IXMETRA
 		
 		public void WriteTo(BinaryWriter writer)
 		{
-			writer.Write((double)value);
+			writer.Write(value);
 			// sd is narrowed to float on the wire, so its precision drops. -1 survives the round
 			// trip.
 			writer.Write((float)sd);

@@ -44,7 +44,7 @@ namespace IXMETRA
     public void Copy(Radian _rad) { radian = _rad.radian; }
 
     //++++++++++++++++++++++++++ IMPLEMENT System.ICloneable INTERFACE ++++++++++++++++++++++++++++++//
-    object System.ICloneable.Clone() { return (object) Clone(); }
+    object System.ICloneable.Clone() { return Clone(); }
 
     //++++++++++++++++++++++++ IMPLEMENT System.IComparable<> INTERFACE ++++++++++++++++++++++++++++//
     int IComparable<Radian>.CompareTo(Radian rad) { return Compare(rad); }

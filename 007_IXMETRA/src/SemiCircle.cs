@@ -26,7 +26,7 @@ namespace IXMETRA
     public void Copy(SemiCircle _semi) { semi = _semi.semi; }
 
     //++++++++++++++++++++++++++ IMPLEMENT System.ICloneable INTERFACE ++++++++++++++++++++++++++++++//
-    object System.ICloneable.Clone() { return (object) Clone(); }
+    object System.ICloneable.Clone() { return Clone(); }
 
     //+++++++++++++++++++++++++++++++++++ CAST OPERATORS +++++++++++++++++++++++++++++++++++++++++++++++++//
     public static explicit operator double(SemiCircle value) { return value.Value; }

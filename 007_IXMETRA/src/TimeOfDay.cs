@@ -447,7 +447,7 @@ public struct TimeOfDay : IEditable
 
         if (!string.IsNullOrEmpty(format))
         {
-            switch ((char)format[0])
+            switch (format[0])
             {
                 case 'R':
                 case 'r':   format = format.Substring(1);
