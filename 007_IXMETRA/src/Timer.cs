@@ -166,7 +166,7 @@ namespace IXMETRA
 
         public void SetToFireAfter(EventHandler handler, int msWait)
         {
-            this.SetToFireAfter(handler, TimeSpan.FromMilliseconds((double)msWait));
+            this.SetToFireAfter(handler, TimeSpan.FromMilliseconds(msWait));
         }
 
         public void OnTick(object sender, EventArgs args)
@@ -484,7 +484,7 @@ namespace IXMETRA
             {
                 // A negative wait means the first firing is one period from now.
                 int num = (msWait >= 0) ? msWait : _msPeriod;
-                DateTime when = Timer.Now + TimeSpan.FromMilliseconds((double)num);
+                DateTime when = Timer.Now + TimeSpan.FromMilliseconds(num);
                 this.Init(_handler, _msPeriod, _nCount, when);
             }
 
@@ -534,7 +534,7 @@ namespace IXMETRA
                 double num2 = 10 * this.msPeriod;
                 if (num > num2)
                 {
-                    this.fireTime = Timer.Now + TimeSpan.FromMilliseconds((double)this.msPeriod);
+                    this.fireTime = Timer.Now + TimeSpan.FromMilliseconds(this.msPeriod);
                 }
                 return (now >= this.fireTime);
             }
@@ -552,7 +552,7 @@ namespace IXMETRA
                     {
                         // The next time is advanced from the previous scheduled time rather than
                         // from now, which keeps the phase steady.
-                        this.fireTime += TimeSpan.FromMilliseconds((double)this.msPeriod);
+                        this.fireTime += TimeSpan.FromMilliseconds(this.msPeriod);
                     }
                     // Exceptions from the handler are swallowed, so the remaining due events in
                     // the cycle still fire.
@@ -609,7 +609,7 @@ namespace IXMETRA
                         {
                             // When switching from per-cycle firing, the first firing is one period
                             // from now.
-                            this.fireTime = Timer.Now + TimeSpan.FromMilliseconds((double)value);
+                            this.fireTime = Timer.Now + TimeSpan.FromMilliseconds(value);
                         }
                         else
                         {
@@ -617,7 +617,7 @@ namespace IXMETRA
                             // new period. For example, changing from 100 to 250 moves it 150 ms
                             // later.
                             int num = value - this.msPeriod;
-                            this.fireTime += TimeSpan.FromMilliseconds((double)num);
+                            this.fireTime += TimeSpan.FromMilliseconds(num);
                         }
                         this.msPeriod = value;
                     }

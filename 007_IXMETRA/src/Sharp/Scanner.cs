@@ -164,7 +164,7 @@ namespace IXMETRA.Sharp
 				char ch = text[index + idx];
 				if (!Char.IsDigit(ch)) return false;
 
-				Int32 digit = (Int32)(ch - CharZeroDigit);
+				Int32 digit = ch - CharZeroDigit;
 				iVal = (iVal * 10) + digit;
 			}
 
@@ -206,7 +206,7 @@ namespace IXMETRA.Sharp
 				for (; digit >= 0; digit = SkipDigit())
 				{
 					nDigits++;
-					rVal = (rVal * 10.0) + (double)digit;
+					rVal = (rVal * 10.0) + digit;
 				}
 			}
 
@@ -217,7 +217,7 @@ namespace IXMETRA.Sharp
 				for (; digit >= 0; digit = SkipDigit())
 				{
 					nDigits++;
-					rVal = (rVal * 10.0) + (double)digit;
+					rVal = (rVal * 10.0) + digit;
 					i *= 10.0;
 				}
 
