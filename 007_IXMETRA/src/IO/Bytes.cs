@@ -496,8 +496,7 @@ public class Bytes :
     public static Bytes CreateFromFile(string path)
     {
         Bytes bytes = new Bytes();
-        bool status = bytes.ReadFrom(path);
-        return status ? bytes : null;
+        return bytes.ReadFrom(path) ? bytes : null;
     }
 
    // IEnumerable<byte> support
@@ -531,8 +530,7 @@ public class Bytes :
         Stream stream = new BytesReader(bytes);
         OrderedBinaryReader reader = 
           new OrderedBinaryReader(stream, ByteOrder.PC);
-        bool status = ReadFrom(reader);
-        return status;
+        return ReadFrom(reader);
     }
 
     public Bytes Encode()
@@ -626,15 +624,13 @@ public class Bytes :
     public static Bytes CreateFrom(BinaryReader reader)
     {
         Bytes bytes = new Bytes();
-         bool status = bytes.ReadFrom(reader);
-        return status ? bytes : null;
+        return bytes.ReadFrom(reader) ? bytes : null;
     }
 
     public static Bytes CreateFromBig(BinaryReader reader)
     {
         Bytes bytes = new Bytes();
-         bool status = bytes.BigReadFrom(reader);
-        return status ? bytes : null;
+        return bytes.BigReadFrom(reader) ? bytes : null;
     }
 
 } // class

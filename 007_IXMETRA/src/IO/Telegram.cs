@@ -158,15 +158,13 @@ namespace IXMETRA.IO
 
 			body.Capacity = capacity;
 			BytesWriter s = new BytesWriter(body);
-			OrderedBinaryWriter w = new OrderedBinaryWriter(s, Order);
-			return w;
+			return new OrderedBinaryWriter(s, Order);
 		}
 
 		public BinaryReader GetReader()
 		{
 			BytesReader s = new BytesReader(body);
-			OrderedBinaryReader r = new OrderedBinaryReader(s, Order);
-			return r;
+			return new OrderedBinaryReader(s, Order);
 		}
 
 		public void Reset()

@@ -82,8 +82,7 @@ namespace IXMETRA.IO
         while (true)
         {
           int num2 = num1 + 1;
-          int num3 = 10;
-          if (num2 <= num3 && bytesToRead > 0)
+          if (num2 <= 10 && bytesToRead > 0)
           {
             double ageMs = Timer.AgeMS;
             this.recvBuffer.Empty();
@@ -227,8 +226,7 @@ namespace IXMETRA.IO
       try
       {
         // Timeout grows with size, e.g. 100 bytes allow 300 + 1000 = 1300 ms.
-        int num = 300 + 10 * bytes.Length;
-        this.port.WriteTimeout = num;
+        this.port.WriteTimeout = 300 + 10 * bytes.Length;
         this.port.Write(bytes.Data, 0, bytes.Length);
       }
       catch (Exception ex)
