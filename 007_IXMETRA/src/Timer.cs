@@ -531,8 +531,7 @@ namespace IXMETRA
                 // Drift guard: if now is more than ten periods after the scheduled time,
                 // the event is rescheduled one period from now instead of firing a burst of
                 // catch-up calls. With a 100 ms period, the threshold is 1000 ms.
-                double num2 = 10 * this.msPeriod;
-                if (num > num2)
+                if (num > 10 * this.msPeriod)
                 {
                     this.fireTime = Timer.Now + TimeSpan.FromMilliseconds(this.msPeriod);
                 }
@@ -616,8 +615,7 @@ namespace IXMETRA
                             // Otherwise the next firing becomes the last scheduled time plus the
                             // new period. For example, changing from 100 to 250 moves it 150 ms
                             // later.
-                            int num = value - this.msPeriod;
-                            this.fireTime += TimeSpan.FromMilliseconds(num);
+                            this.fireTime += TimeSpan.FromMilliseconds(value - this.msPeriod);
                         }
                         this.msPeriod = value;
                     }
