@@ -419,8 +419,7 @@ public class Date :
     object IEditable.Parse(string format, string text)
     {
         Date result = new Date();
-        bool status = TryParse(text, out result);
-        if (!status) return null;
+        if (!TryParse(text, out result)) return null;
         Copy(result);
         return this;
     }

@@ -902,8 +902,7 @@ namespace IXMETRA
 			if (count < 2)
 				return 0.0;
 			double rat = 1.0 / ((double)count * (count - 1));
-			double ans = rat * (count * sigmaX2 - sigmaX * sigmaX);
-			return ans;
+			return rat * (count * sigmaX2 - sigmaX * sigmaX);
 		}
 
 		/// <summary>
@@ -919,8 +918,7 @@ namespace IXMETRA
 			if (count < 2)
 				return 0.0;
 			double rat = 1.0 / ((double)count * (count - 1));
-			double ans = rat * (count * sigmaXY - sigmaX * sigmaY);
-			return ans;
+			return rat * (count * sigmaXY - sigmaX * sigmaY);
 		}
 
 		/// <summary>

@@ -162,8 +162,7 @@ namespace IXMETRA
 					// The match ignores case, and the first matching entry wins.
 					if (String.Compare(FN, fileName, true) == 0)
 					{
-						object obj = en.Value;
-						return obj;
+						return en.Value;
 					}
 				}
 			}

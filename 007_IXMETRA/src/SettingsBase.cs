@@ -153,8 +153,7 @@ namespace IXMETRA
                 foreach (PropertyInfo info in properties)
                 {
                     string name = Utility.RemoveCamelCase(info.Name, '_');
-                    object obj2 = info.GetValue(this, null);
-                    string str2 = obj2.ToString();
+                    string str2 = info.GetValue(this, null).ToString();
                     if (SysConfig.AppSettings.Settings[name] == null)
                     {
                         SysConfig.AppSettings.Settings.Add(name, str2);
@@ -275,9 +274,8 @@ namespace IXMETRA
             {
                 return false;
             }
-            string str = strArray[index];
             // The match ignores case, but surrounding spaces are not trimmed, so " true" is false.
-            return (str.ToUpper() == "TRUE");
+            return (strArray[index].ToUpper() == "TRUE");
         }
     }
 }

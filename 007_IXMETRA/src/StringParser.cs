@@ -182,8 +182,7 @@ namespace IXMETRA
         public bool GetIntValue(ref int value, bool skipCommas)
         {
             int num;
-            bool flag = this.GetIntValue(ref value, skipCommas, out num);
-            return flag;
+            return this.GetIntValue(ref value, skipCommas, out num);
         }
 
         public bool GetIntValue(ref int value, bool skipCommas, out int nDigit)

@@ -682,10 +682,8 @@ namespace IXMETRA.LinearAlgebra
 			// diagonal ones only the diagonal.
 			foreach (double dbl in this)
 			{
-				// Local copy of the current value.
-				double d = dbl;
 				// Appends the value with a leading space.
-				sb.Append (string.Format (" {0}", d));
+				sb.Append (string.Format (" {0}", dbl));
 				// The test happens after the append, so up to seven values are shown before " ...
 				// ]" ends the string.
 				if (++nE > 6)
