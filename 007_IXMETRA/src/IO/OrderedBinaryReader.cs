@@ -32,37 +32,37 @@ namespace IXMETRA.IO
 		/// </summary>
 		public override double ReadDouble()
 		{
-			byte[] b8 = this.ReadBytes(8);
+			byte[] b8 = this.ReadBytes(ByteOrder.DoubleSize);
 			return this.order.GetDouble(b8);
 		}
 		public override float ReadSingle()
 		{
-			byte[] b4 = this.ReadBytes(4);
+			byte[] b4 = this.ReadBytes(ByteOrder.FloatSize);
 			return this.order.GetFloat(b4);
 		}
 		public override long ReadInt64()
 		{
-			byte[] b4 = this.ReadBytes(8);
+			byte[] b4 = this.ReadBytes(ByteOrder.HugeSize);
 			return this.order.GetHuge(b4);
 		}
 		public override int ReadInt32()
 		{
-			byte[] b4 = this.ReadBytes(4);
+			byte[] b4 = this.ReadBytes(ByteOrder.IntSize);
 			return this.order.GetLong(b4);
 		}
 		public override uint ReadUInt32()
 		{
-			byte[] b4 = this.ReadBytes(4);
+			byte[] b4 = this.ReadBytes(ByteOrder.IntSize);
 			return this.order.GetULong(b4);
 		}
 		public override short ReadInt16()
 		{
-			byte[] b2 = this.ReadBytes(2);
+			byte[] b2 = this.ReadBytes(ByteOrder.ShortSize);
 			return this.order.GetShort(b2);
 		}
 		public override ushort ReadUInt16()
 		{
-			byte[] b2 = this.ReadBytes(2);
+			byte[] b2 = this.ReadBytes(ByteOrder.ShortSize);
 			return this.order.GetUShort(b2);
 		}
 

@@ -38,43 +38,43 @@ namespace IXMETRA.IO
 		{
 			// base.Write(byte[]) copies raw bytes, so the byte order comes only from ByteOrder's
 			// setters.
-			byte[] b = new byte[8];
+			byte[] b = new byte[ByteOrder.DoubleSize];
 			this.Order.SetDouble(b, real);
 			base.Write(b);
 		}
 		public override void Write(float single)
 		{
-			byte[] b = new byte[4];
+			byte[] b = new byte[ByteOrder.FloatSize];
 			this.Order.SetFloat(b, single);
 			base.Write(b);
 		}
 		public override void Write(int z)
 		{
-			byte[] b = new byte[4];
+			byte[] b = new byte[ByteOrder.IntSize];
 			this.Order.SetLong(b, z);
 			base.Write(b);
 		}
 		public override void Write(uint z)
 		{
-			byte[] b = new byte[4];
+			byte[] b = new byte[ByteOrder.IntSize];
 			this.Order.SetULong(b, z);
 			base.Write(b);
 		}
 		public override void Write(short z)
 		{
-			byte[] b = new byte[2];
+			byte[] b = new byte[ByteOrder.ShortSize];
 			this.Order.SetShort(b, z);
 			base.Write(b);
 		}
 		public override void Write(ushort z)
 		{
-			byte[] b = new byte[2];
+			byte[] b = new byte[ByteOrder.ShortSize];
 			this.Order.SetUShort(b, z);
 			base.Write(b);
 		}
 		public override void Write(long z)
 		{
-			byte[] b = new byte[8];
+			byte[] b = new byte[ByteOrder.HugeSize];
 			this.Order.SetHuge(b, z);
 			base.Write(b);
 		}
