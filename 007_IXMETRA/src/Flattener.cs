@@ -18,7 +18,7 @@ namespace IXMETRA
 		/// <param name="item">the item</param>
 		/// <returns>the number of bytes required</returns>
 		public int ItemSize(float item)
-		{ return 4; }
+		{ return ByteOrder.FloatSize; }
 
 		/// <summary>
 		/// Reads the item, and if there's an error returns false.
@@ -64,7 +64,7 @@ namespace IXMETRA
 		/// <param name="item">the item</param>
 		/// <returns>the number of bytes required</returns>
 		public int ItemSize(double item)
-		{ return 8; }
+		{ return ByteOrder.DoubleSize; }
 
 		/// <summary>
 		/// Reads the item, and if there's an error returns false.
@@ -110,7 +110,7 @@ namespace IXMETRA
 		/// <param name="item">the item</param>
 		/// <returns>the number of bytes required</returns>
 		public int ItemSize(int item)
-		{ return 4; }
+		{ return ByteOrder.IntSize; }
 
 		/// <summary>
 		/// Reads the item, and if there's an error returns false.
@@ -156,7 +156,7 @@ namespace IXMETRA
 		/// <param name="item">the item</param>
 		/// <returns>the number of bytes required</returns>
 		public int ItemSize(Int16 item)
-		{ return 2; }
+		{ return ByteOrder.ShortSize; }
 
 		/// <summary>
 		/// Reads the item, and if there's an error returns false.
@@ -202,7 +202,7 @@ namespace IXMETRA
 		/// <param name="item">the item</param>
 		/// <returns>the number of bytes required</returns>
 		public int ItemSize(UInt16 item)
-		{ return 2; }
+		{ return ByteOrder.ShortSize; }
 
 		/// <summary>
 		/// Reads the item, and if there's an error returns false.
@@ -248,7 +248,7 @@ namespace IXMETRA
 		/// <param name="item">the item</param>
 		/// <returns>the number of bytes required</returns>
 		public int ItemSize(UInt32 item)
-		{ return 4; }
+		{ return ByteOrder.IntSize; }
 
 		/// <summary>
 		/// Reads the item, and if there's an error returns false.
@@ -294,7 +294,7 @@ namespace IXMETRA
 		/// <param name="item">the item</param>
 		/// <returns>the number of bytes required</returns>
 		public int ItemSize(Int64 item)
-		{ return 8; }
+		{ return ByteOrder.HugeSize; }
 
 		/// <summary>
 		/// Reads the item, and if there's an error returns false.
@@ -340,7 +340,7 @@ namespace IXMETRA
 		/// <param name="item">the item</param>
 		/// <returns>the number of bytes required</returns>
 		public int ItemSize(UInt64 item)
-		{ return 8; }
+		{ return ByteOrder.HugeSize; }
 
 		/// <summary>
 		/// Reads the item, and if there's an error returns false.
@@ -386,7 +386,7 @@ namespace IXMETRA
 		/// <param name="item">the item</param>
 		/// <returns>the number of bytes required</returns>
 		public int ItemSize(T item)
-		{ return 4; }
+		{ return ByteOrder.IntSize; }
 
 		/// <summary>
 		/// Reads the item, and if there's an error returns false.
