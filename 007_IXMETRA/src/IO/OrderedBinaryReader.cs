@@ -42,8 +42,8 @@ namespace IXMETRA.IO
 		}
 		public override long ReadInt64()
 		{
-			byte[] b4 = this.ReadBytes(ByteOrder.HugeSize);
-			return this.order.GetHuge(b4);
+			byte[] b8 = this.ReadBytes(ByteOrder.HugeSize);
+			return this.order.GetHuge(b8);
 		}
 		public override int ReadInt32()
 		{
