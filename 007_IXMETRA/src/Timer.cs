@@ -194,17 +194,15 @@ namespace IXMETRA
             {
                 event3.Fire(this);
             }
-            int num2 = this.events.Count;
             // Runs backwards so RemoveAt does not shift entries that have not been checked yet.
-            for (int i = num2 - 1; i >= 0; i--)
+            for (int i = this.events.Count - 1; i >= 0; i--)
             {
                 if (this.events[i].IsComplete)
                 {
                     this.events.RemoveAt(i);
                 }
             }
-            int num4 = this.windows.Count;
-            for (int j = num4 - 1; j >= 0; j--)
+            for (int j = this.windows.Count - 1; j >= 0; j--)
             {
                 if (this.windows[j].HasExpired)
                 {
@@ -249,8 +247,7 @@ namespace IXMETRA
                     }
                     this.threadRemove.Clear();
                 }
-                int num2 = this.threadAdd.Count;
-                if (num2 > 0)
+                if (this.threadAdd.Count > 0)
                 {
                     this.events.AddRange(this.threadAdd);
                     this.threadAdd.Clear();
@@ -288,8 +285,7 @@ namespace IXMETRA
         /// </summary>
         private static bool RemoveEventHandler(List<Event> eventList, EventHandler handler)
         {
-            int num = eventList.Count;
-            for (int i = num - 1; i >= 0; i--)
+            for (int i = eventList.Count - 1; i >= 0; i--)
             {
                 Event event2 = eventList[i];
                 if (event2.Handler == handler)
