@@ -146,7 +146,7 @@ namespace IXMETRA
 
         public void SetToFireAfter(EventHandler handler, TimeSpan dt)
         {
-            bool flag = false;
+            bool found = false;
             // Every event whose handler is equal to this one is rescheduled, and completed ones
             // are revived with a count of 1. A new one-shot is added only when none match.
             foreach (Event event2 in this.events)
@@ -154,10 +154,10 @@ namespace IXMETRA
                 if (event2.Handler == handler)
                 {
                     event2.FireAfter(dt);
-                    flag = true;
+                    found = true;
                 }
             }
-            if (!flag)
+            if (!found)
             {
                 // Fractional milliseconds are truncated here.
                 this.AddWait((int)dt.TotalMilliseconds, handler);
@@ -385,16 +385,16 @@ namespace IXMETRA
             wfTimer = new System.Windows.Forms.Timer();
             // For example, 20 cycles per second gives 50 ms. Rates above 2000 per second round to
             // 0, which is raised to the minimum of 1.
-            int num = Number.ClosestInt(1000.0 / cyclesPerSecond);
-            if (num < 1)
+            int msInterval = Number.ClosestInt(1000.0 / cyclesPerSecond);
+            if (msInterval < 1)
             {
-                num = 1;
+                msInterval = 1;
             }
             // The UI timer is registered to the calling thread, so this must be called on the
             // interface thread. StartUI and StopUI dereference wfTimer, so they need this to have
             // run first.
             ui = new Timer();
-            wfTimer.Interval = num;
+            wfTimer.Interval = msInterval;
             wfTimer.Tick += new EventHandler(ui.OnTick);
             Register(Thread.CurrentThread, ui);
         }
@@ -479,8 +479,8 @@ namespace IXMETRA
             public Event(EventHandler _handler, int msWait, int _msPeriod, int _nCount)
             {
                 // A negative wait means the first firing is one period from now.
-                int num = (msWait >= 0) ? msWait : _msPeriod;
-                DateTime when = Timer.Now + TimeSpan.FromMilliseconds(num);
+                int msFirst = (msWait >= 0) ? msWait : _msPeriod;
+                DateTime when = Timer.Now + TimeSpan.FromMilliseconds(msFirst);
                 this.Init(_handler, _msPeriod, _nCount, when);
             }
 
@@ -523,11 +523,11 @@ namespace IXMETRA
                 {
                     return true;
                 }
-                double num = (now - this.fireTime).TotalMilliseconds;
+                double msLate = (now - this.fireTime).TotalMilliseconds;
                 // Drift guard: if now is more than ten periods after the scheduled time,
                 // the event is rescheduled one period from now instead of firing a burst of
                 // catch-up calls. With a 100 ms period, the threshold is 1000 ms.
-                if (num > 10 * this.msPeriod)
+                if (msLate > 10 * this.msPeriod)
                 {
                     this.fireTime = Timer.Now + TimeSpan.FromMilliseconds(this.msPeriod);
                 }
