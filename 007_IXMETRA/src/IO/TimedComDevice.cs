@@ -77,12 +77,12 @@ namespace IXMETRA.IO
       TimedInput source = new TimedInput();
       try
       {
-        int num1 = 0;
+        int readCount = 0;
         int bytesToRead = this.port.BytesToRead;
         while (true)
         {
-          int num2 = num1 + 1;
-          if (num2 <= 10 && bytesToRead > 0)
+          int nextReadCount = readCount + 1;
+          if (nextReadCount <= 10 && bytesToRead > 0)
           {
             double ageMs = Timer.AgeMS;
             this.recvBuffer.Empty();
@@ -95,7 +95,7 @@ namespace IXMETRA.IO
             if (count > 0)
               source.Add(ageMs, this.recvBuffer);
             bytesToRead = this.port.BytesToRead;
-            num1 = num2;
+            readCount = nextReadCount;
           }
           else
             break;
