@@ -108,15 +108,15 @@ namespace IXMETRA
 
         public bool GetSignInt(ref int sign, char _plus, char _minus)
         {
-            bool flag = false;
-            bool flag2 = false;
-            bool flag3 = this.GetSign(ref flag, ref flag2, _plus, _minus);
+            bool positive = false;
+            bool signFound = false;
+            bool ok = this.GetSign(ref positive, ref signFound, _plus, _minus);
             // sign is left unchanged when no sign character is present.
-            if (flag2)
+            if (signFound)
             {
-                sign = flag ? 1 : -1;
+                sign = positive ? 1 : -1;
             }
-            return flag3;
+            return ok;
         }
 
         public bool GetSign(ref bool sign, ref bool signFound)
@@ -196,7 +196,7 @@ namespace IXMETRA
             {
                 return this.SetInvalid();
             }
-            bool flag = false;
+            bool done = false;
             value = 0;
             do
             {
@@ -207,7 +207,7 @@ namespace IXMETRA
                     value = (value * 10) + this.Digit;
                     nDigit++;
                 }
-                flag = true;
+                done = true;
                 // Accepts comma grouping, so "1,234" gives 1234. A comma must be followed by a
                 // digit or the parser is invalidated. Group sizes are not checked.
                 if (skipCommas && (!this.IsEOF && (this.Peek == 0x2c)))
@@ -217,18 +217,18 @@ namespace IXMETRA
                     {
                         return this.SetInvalid();
                     }
-                    flag = false;
+                    done = false;
                 }
             }
-            while (!flag);
+            while (!done);
             return true;
         }
 
         public bool GetFloat(ref double value)
         {
             bool sign = true;
-            bool flag2 = false;
-            if (!this.GetSign(ref sign, ref flag2, '+', '-'))
+            bool signFound = false;
+            if (!this.GetSign(ref sign, ref signFound, '+', '-'))
             {
                 return false;
             }
@@ -243,7 +243,7 @@ namespace IXMETRA
                 return false;
             }
             value = whole + fraction;
-            if (flag2 && !sign)
+            if (signFound && !sign)
             {
                 value = -value;
             }
@@ -324,15 +324,15 @@ namespace IXMETRA
                 return true;
             }
             fractionExists = true;
-            // For example, "25" gives num2 = 25 and num = 0.01, so the fraction is 0.25.
-            double num = 0.1;
-            long num2 = this.Digit;
+            // For example, "25" gives digits = 25 and scale = 0.01, so the fraction is 0.25.
+            double scale = 0.1;
+            long digits = this.Digit;
             while (this.IsPeekDigit)
             {
-                num2 = (num2 * 10L) + this.Digit;
-                num *= 0.1;
+                digits = (digits * 10L) + this.Digit;
+                scale *= 0.1;
             }
-            fraction = num * num2;
+            fraction = scale * digits;
             return true;
         }
 
