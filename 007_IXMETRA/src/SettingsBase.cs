@@ -71,29 +71,29 @@ namespace IXMETRA
         {
             Type type = base.GetType();
             PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
-            int num = 0;
+            int loaded = 0;
             foreach (PropertyInfo info in properties)
             {
-                string str = Utility.RemoveCamelCase(info.Name, '_');
-                if (SysConfig.AppSettings.Settings[str] != null)
+                string name = Utility.RemoveCamelCase(info.Name, '_');
+                if (SysConfig.AppSettings.Settings[name] != null)
                 {
-                    string actual = SysConfig.AppSettings.Settings[str];
-                    int result = 0;
-                    double num3 = 0.0;
-                    bool flag = false;
-                    object obj2 = null;
+                    string actual = SysConfig.AppSettings.Settings[name];
+                    int intValue = 0;
+                    double doubleValue = 0.0;
+                    bool boolValue = false;
+                    object enumValue = null;
                     if (info.PropertyType == typeof(string))
                     {
                         info.SetValue(this, actual, null);
-                        num++;
+                        loaded++;
                     }
                     else if (info.PropertyType == typeof(int))
                     {
                         try
                         {
-                            result = int.Parse(actual);
-                            info.SetValue(this, result, null);
-                            num++;
+                            intValue = int.Parse(actual);
+                            info.SetValue(this, intValue, null);
+                            loaded++;
                         }
                         catch (Exception)
                         {
@@ -103,9 +103,9 @@ namespace IXMETRA
                     {
                         try
                         {
-                            num3 = double.Parse(actual);
-                            info.SetValue(this, num3, null);
-                            num++;
+                            doubleValue = double.Parse(actual);
+                            info.SetValue(this, doubleValue, null);
+                            loaded++;
                         }
                         catch (Exception)
                         {
@@ -115,9 +115,9 @@ namespace IXMETRA
                     {
                         try
                         {
-                            flag = bool.Parse(actual);
-                            info.SetValue(this, flag, null);
-                            num++;
+                            boolValue = bool.Parse(actual);
+                            info.SetValue(this, boolValue, null);
+                            loaded++;
                         }
                         catch (Exception)
                         {
@@ -127,9 +127,9 @@ namespace IXMETRA
                     {
                         try
                         {
-                            obj2 = Enum.Parse(info.PropertyType, actual, true);
-                            info.SetValue(this, obj2, null);
-                            num++;
+                            enumValue = Enum.Parse(info.PropertyType, actual, true);
+                            info.SetValue(this, enumValue, null);
+                            loaded++;
                         }
                         catch (Exception)
                         {
@@ -139,7 +139,7 @@ namespace IXMETRA
             }
             // The count must match every public property, so a property of an unsupported type
             // makes this always return false, and every construction then saves.
-            return (num == properties.Length);
+            return (loaded == properties.Length);
         }
 
         public void Save()
@@ -153,14 +153,14 @@ namespace IXMETRA
                 foreach (PropertyInfo info in properties)
                 {
                     string name = Utility.RemoveCamelCase(info.Name, '_');
-                    string str2 = info.GetValue(this, null).ToString();
+                    string text = info.GetValue(this, null).ToString();
                     if (SysConfig.AppSettings.Settings[name] == null)
                     {
-                        SysConfig.AppSettings.Settings.Add(name, str2);
+                        SysConfig.AppSettings.Settings.Add(name, text);
                     }
                     else
                     {
-                        SysConfig.AppSettings.Settings[name] = str2;
+                        SysConfig.AppSettings.Settings[name] = text;
                     }
                 }
                 SysConfig.Save();
@@ -221,7 +221,7 @@ namespace IXMETRA
             // last item, so "5,x,7" with index 9 gives 7. Non-numeric items and negative indexes
             // give -1.
             string[] strArray = _params.Split(new char[] { ',' });
-            int num = -1;
+            int value = -1;
             int length = strArray.Length;
             if (length > 0)
             {
@@ -231,14 +231,14 @@ namespace IXMETRA
                 }
                 try
                 {
-                    num = int.Parse(strArray[index]);
+                    value = int.Parse(strArray[index]);
                 }
                 catch (Exception)
                 {
                     return -1;
                 }
             }
-            return num;
+            return value;
         }
 
         public static string GetStringParam(string _params, int index)
