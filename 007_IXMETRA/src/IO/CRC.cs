@@ -98,10 +98,10 @@ namespace IXMETRA.IO
         throw new ArgumentException("Unable to open file " + path);
       using (Stream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
       {
-        byte[] numArray = new byte[(int) fileStream.Length];
-        fileStream.Read(numArray, 0, (int) fileStream.Length);
+        byte[] data = new byte[(int) fileStream.Length];
+        fileStream.Read(data, 0, (int) fileStream.Length);
         length = (int) fileStream.Length;
-        return this.Calculate(new Bytes(numArray));
+        return this.Calculate(new Bytes(data));
       }
     }
 
@@ -188,7 +188,7 @@ namespace IXMETRA.IO
       /// </summary>
       public Reverser()
       {
-        byte[] numArray = new byte[16]
+        byte[] nibbleReverse = new byte[16]
         {
           0,
           8,
@@ -208,7 +208,7 @@ namespace IXMETRA.IO
           15
         };
         for (int index = 0; index <= byte.MaxValue; ++index)
-          this.reverse[index] = (byte) ((uint) numArray[index & 15] << 4 | numArray[index >> 4]);
+          this.reverse[index] = (byte) ((uint) nibbleReverse[index & 15] << 4 | nibbleReverse[index >> 4]);
       }
 
       public byte Byte(byte ch)
@@ -256,18 +256,18 @@ namespace IXMETRA.IO
 
       public ushort OneChar(ushort crc, byte onech)
       {
-        ushort num1 = (ushort) (crc ^ (uint) onech << 8);
+        ushort register = (ushort) (crc ^ (uint) onech << 8);
         for (int index = 0; index < 8; ++index)
         {
-          if ((num1 & 32768) == 32768)
+          if ((register & 32768) == 32768)
           {
-            ushort num2 = (ushort) ((uint) num1 << 1);
-            num1 = (ushort) (num2 ^ this.polynomial);
+            ushort shifted = (ushort) ((uint) register << 1);
+            register = (ushort) (shifted ^ this.polynomial);
           }
           else
-            num1 <<= 1;
+            register <<= 1;
         }
-        return num1;
+        return register;
       }
 
       public ushort Forward(ushort crc, byte[] buffer)
@@ -310,13 +310,13 @@ namespace IXMETRA.IO
         // is left unchanged and will throw on access.
         if (length < 0 && buffer != null)
           length = buffer.Length - offset;
-        int num1 = offset + length;
-        for (int index = offset; index < num1; ++index)
+        int end = offset + length;
+        for (int index = offset; index < end; ++index)
         {
-          byte num2 = (byte) (calc & byte.MaxValue);
-          byte num3 = (byte) ((uint) calc >> 8);
-          ushort num4 = this.table[buffer[index] ^ num3];
-          calc = (ushort) (num4 ^ (uint) num2 << 8);
+          byte low = (byte) (calc & byte.MaxValue);
+          byte high = (byte) ((uint) calc >> 8);
+          ushort entry = this.table[buffer[index] ^ high];
+          calc = (ushort) (entry ^ (uint) low << 8);
         }
         return calc;
       }
@@ -326,15 +326,15 @@ namespace IXMETRA.IO
         if (length < 0 && buffer != null)
           length = buffer.Length - offset;
         byte[] theArray = CRC.Reverse.TheArray;
-        int num1 = offset + length;
-        for (int index = offset; index < num1; ++index)
+        int end = offset + length;
+        for (int index = offset; index < end; ++index)
         {
-          byte num2 = (byte) (calc & byte.MaxValue);
-          byte num3 = (byte) ((uint) calc >> 8);
+          byte low = (byte) (calc & byte.MaxValue);
+          byte high = (byte) ((uint) calc >> 8);
           // Each input byte is bit-reversed before the lookup, so the forward table can serve the
           // reflected variant.
-          ushort num4 = this.table[theArray[buffer[index]] ^ num3];
-          calc = (ushort) (num4 ^ (uint) num2 << 8);
+          ushort entry = this.table[theArray[buffer[index]] ^ high];
+          calc = (ushort) (entry ^ (uint) low << 8);
         }
         return calc;
       }
