@@ -220,9 +220,9 @@ namespace IXMETRA
             // Split always yields at least one element. An index past the end is clamped to the
             // last item, so "5,x,7" with index 9 gives 7. Non-numeric items and negative indexes
             // give -1.
-            string[] strArray = _params.Split(new char[] { ',' });
+            string[] parts = _params.Split(new char[] { ',' });
             int value = -1;
-            int length = strArray.Length;
+            int length = parts.Length;
             if (length > 0)
             {
                 if (index >= length)
@@ -231,7 +231,7 @@ namespace IXMETRA
                 }
                 try
                 {
-                    value = int.Parse(strArray[index]);
+                    value = int.Parse(parts[index]);
                 }
                 catch (Exception)
                 {
@@ -243,8 +243,8 @@ namespace IXMETRA
 
         public static string GetStringParam(string _params, int index)
         {
-            string[] strArray = _params.Split(new char[] { ',' });
-            int length = strArray.Length;
+            string[] parts = _params.Split(new char[] { ',' });
+            int length = parts.Length;
             if (length > 0)
             {
                 if (index >= length)
@@ -256,13 +256,13 @@ namespace IXMETRA
             {
                 return string.Empty;
             }
-            return strArray[index];
+            return parts[index];
         }
 
         public static bool GetBoolParam(string _params, int index)
         {
-            string[] strArray = _params.Split(new char[] { ',' });
-            int length = strArray.Length;
+            string[] parts = _params.Split(new char[] { ',' });
+            int length = parts.Length;
             if (length > 0)
             {
                 if (index >= length)
@@ -275,7 +275,7 @@ namespace IXMETRA
                 return false;
             }
             // The match ignores case, but surrounding spaces are not trimmed, so " true" is false.
-            return (strArray[index].ToUpper() == "TRUE");
+            return (parts[index].ToUpper() == "TRUE");
         }
     }
 }

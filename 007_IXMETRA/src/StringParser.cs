@@ -181,8 +181,8 @@ namespace IXMETRA
 
         public bool GetIntValue(ref int value, bool skipCommas)
         {
-            int num;
-            return this.GetIntValue(ref value, skipCommas, out num);
+            int nDigit;
+            return this.GetIntValue(ref value, skipCommas, out nDigit);
         }
 
         public bool GetIntValue(ref int value, bool skipCommas, out int nDigit)
