@@ -230,12 +230,12 @@ namespace IXMETRA.IO
 			/// </summary>
 			private void OrderedAdd(string name)
 			{
-				int num = ParseCom(name);
-				if (num < 0)
+				int number = ParseCom(name);
+				if (number < 0)
 					return;
 				int n = ports.Count;
 				for (int i = 0; i < n; ++i) {
-					if (num < ports[i].PortNo) {
+					if (number < ports[i].PortNo) {
 						ports.Insert(i,new Port(name));
 						return;
 					}

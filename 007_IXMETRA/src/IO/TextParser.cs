@@ -47,51 +47,51 @@ namespace IXMETRA.IO
       int length = bytes.Length;
       for (int index = 0; index < length; ++index)
       {
-        byte num = bytes[index];
+        byte _byte = bytes[index];
         if (this.IsSearching())
         {
-          if (this.IsStartByte(num))
+          if (this.IsStartByte(_byte))
           {
             // The start time is the arrival age of the first byte, not of the LF.
             this.msStart = input.GetByteAge(index);
-            this.builder.Append((char) num);
-            this.AddUnknown(num);
+            this.builder.Append((char) _byte);
+            this.AddUnknown(_byte);
           }
           else
-            this.AddSearching(num);
+            this.AddSearching(_byte);
         }
-        else if (this.IsOKByte(num))
+        else if (this.IsOKByte(_byte))
         {
           if (this.builder.Length >= this.maxLen)
           {
-            this.AddBad(num);
+            this.AddBad(_byte);
             this.Reset();
           }
           else
           {
-            this.builder.Append((char) num);
-            this.AddUnknown(num);
+            this.builder.Append((char) _byte);
+            this.AddUnknown(_byte);
           }
         }
-        else if (num == 13)
-          this.AddUnknown(num);
-        else if (num == 10)
+        else if (_byte == 13)
+          this.AddUnknown(_byte);
+        else if (_byte == 10)
         {
           if (this.ValidateText())
           {
             // Message and description are read before Reset clears the builder.
             string messageDesc = this.GetMessageDesc();
             object message = this.GetMessage();
-            this.AddMessage(num, messageDesc);
+            this.AddMessage(_byte, messageDesc);
             this.SendMessage(message);
           }
           else
-            this.AddBad(num);
+            this.AddBad(_byte);
           this.Reset();
         }
         else
         {
-          this.AddBad(num);
+          this.AddBad(_byte);
           this.Reset();
         }
       }
