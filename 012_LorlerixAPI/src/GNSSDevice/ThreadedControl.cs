@@ -62,7 +62,7 @@ namespace Lorlerix.API.GNSSDevice
             control = _control;
 
             // Subscribe
-            ((IControlViewer)control).ParserOutput += new ParserBlockHandler(HandleControlParserOutput);
+            control.ParserOutput += new ParserBlockHandler(HandleControlParserOutput);
 
             // create threaded versions
             deviceDirect = new ThreadedDeviceDirect(control.Device, deviceTimer, localTimer);
@@ -80,16 +80,15 @@ namespace Lorlerix.API.GNSSDevice
             pvtMode = new ThreadedDataItemConfig<string>(control.PVTMode, deviceTimer, localTimer);
             dqi = new ThreadedDataItemConfig<uint>(control.DQI, deviceTimer, localTimer);
             sbasMode = new ThreadedDataItemConfig<string>(control.SBASMode, deviceTimer, localTimer);
-            // RTKEnabled and the COM settings exist only on IControlViewer, so the control has to
-            // be cast to that interface to reach them.
-            rtkEnabled = new ThreadedDataItemConfig<string>(((IControlViewer)control).RTKEnabled, deviceTimer, localTimer);
+            // RTKEnabled and the COM settings exist only on IControlViewer.
+            rtkEnabled = new ThreadedDataItemConfig<string>(control.RTKEnabled, deviceTimer, localTimer);
             pps = new ThreadedPPSParametersConfig(control.PPS, deviceTimer, localTimer);
             ports = new ThreadedPortsConfig(control.Port, deviceTimer, localTimer);
             obsControl = new ThreadedObsControl(control.ObsControl, deviceTimer, localTimer);
-            com2DataInOut = new ThreadedDataItemConfig<string>(((IControlViewer)control).Com2DataInOut, deviceTimer, localTimer);
-            rtcmv2Compatibility = new ThreadedDataItemConfig<string>(((IControlViewer)control).RTCMv2Compatibility, deviceTimer, localTimer);
-            com1BaudRate = new ThreadedDataItemConfig<string>(((IControlViewer)control).COM1BaudRate, deviceTimer, localTimer);
-            com2BaudRate = new ThreadedDataItemConfig<string>(((IControlViewer)control).COM2BaudRate, deviceTimer, localTimer);
+            com2DataInOut = new ThreadedDataItemConfig<string>(control.Com2DataInOut, deviceTimer, localTimer);
+            rtcmv2Compatibility = new ThreadedDataItemConfig<string>(control.RTCMv2Compatibility, deviceTimer, localTimer);
+            com1BaudRate = new ThreadedDataItemConfig<string>(control.COM1BaudRate, deviceTimer, localTimer);
+            com2BaudRate = new ThreadedDataItemConfig<string>(control.COM2BaudRate, deviceTimer, localTimer);
             nmeaMsg = new ThreadedDataItemConfig<string>(control.NmeaMsg, deviceTimer, localTimer);
             headingOffset = new ThreadedDataItemConfig<Degree>(control.HeadOffset, deviceTimer, localTimer);
             constellationChannel = new ThreadedDataItemConfig<uint>(control.ConstellationChannel, deviceTimer, localTimer);

@@ -36,13 +36,13 @@ namespace Lorlerix.API.GNSSDevice
 			localThread = _localThread;
 			controller = _controller;
             // replace the device's helper classes
-            watchDog = new ThreadedWatchDog((IWatchDog)(((IGNSSDevice)controller).WatchDog), thread.TheTimer, localThread);
-            module = new ThreadedModule(((IGNSSDevice)controller).Module, thread.TheTimer, localThread);
+            watchDog = new ThreadedWatchDog(controller.WatchDog, thread.TheTimer, localThread);
+            module = new ThreadedModule(controller.Module, thread.TheTimer, localThread);
             control = new ThreadedControl(controller.Control, thread.TheTimer, localThread);
-            observation = new ThreadedObservation(((IGNSSDevice)controller).Observation, thread.TheTimer, localThread);
+            observation = new ThreadedObservation(controller.Observation, thread.TheTimer, localThread);
             // Builds an empty position with the device's feature set, so Observation.Position has
             // the right features before the first fix arrives.
-            IPositionFeatures features = ((IGNSSDevice)controller).Observation.Position.Features;
+            IPositionFeatures features = controller.Observation.Position.Features;
 			Position position = new Position();
 			foreach (IPositionFeature feature in features)
 			{
@@ -76,21 +76,21 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			get
 			{
-                return (IOemSixModuleInformation)module;
+                return module;
 			}
 		}
 		public IControl Control
 		{
 			get
 			{
-                return (IControl)control;
+                return control;
 			}
 		}
         public IObservation Observation
 		{
 			get
 			{
-                return (IObservation)observation;
+                return observation;
 			}
 		}
         
@@ -107,7 +107,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			get
 			{
-                return (IControlViewer)control;
+                return control;
 			}
 		}
         public IWatchDog WatchDog

@@ -93,7 +93,7 @@ namespace Lorlerix.API.GNSSDevice
                 // A feature type is added only once, so a repeated TypeID in the source does not
                 // create duplicates.
                 if (copy.Features.Find(feature.TypeID) == null)
-                    copy.AddFeature(((IRegularClass<IPositionFeature>)feature).Clone());
+                    copy.AddFeature(feature.Clone());
             }
             copy.Copy(position);
 
@@ -111,7 +111,7 @@ namespace Lorlerix.API.GNSSDevice
         {
             // The whole ephemeris set is cloned, because the event does not say reliably which PRN
             // changed.
-            localThread.Call<IGPSEphemeris>(OnGPSEphemerisUpdate, ((IRegularClass<IGPSEphemeris>)observation.GPSEphemeris).Clone());
+            localThread.Call<IGPSEphemeris>(OnGPSEphemerisUpdate, observation.GPSEphemeris.Clone());
         }
 
         void HandleObservationGlonassEphemerisChanged(object sender, EventArgs e)
@@ -133,7 +133,7 @@ namespace Lorlerix.API.GNSSDevice
                     IAlmanacGPSSV sv = observation.Almanac.FindGPSSV(prn);
                     if (sv != null)
                     {
-                        localThread.Call<IAlmanacGPSSV>(OnAlmanacUpdate, ((IRegularClass<IAlmanacGPSSV>)sv).Clone());
+                        localThread.Call<IAlmanacGPSSV>(OnAlmanacUpdate, sv.Clone());
                         return;
                     }
                 }
@@ -143,20 +143,20 @@ namespace Lorlerix.API.GNSSDevice
                     IAlmanacGlonassSV sv = observation.Almanac.FindGloSV(slot);
                     if (sv != null)
                     {
-                        localThread.Call<IAlmanacGlonassSV>(OnAlmanacUpdate, ((IRegularClass<IAlmanacGlonassSV>)sv).Clone());
+                        localThread.Call<IAlmanacGlonassSV>(OnAlmanacUpdate, sv.Clone());
                         return;
                     }
                 }
                 else if (element.IsIono)
                 {
                     IGPSIono iono = element.Iono;
-                    localThread.Call<IGPSIono>(OnAlmanacUpdate, ((IRegularClass<IGPSIono>)iono).Clone());
+                    localThread.Call<IGPSIono>(OnAlmanacUpdate, iono.Clone());
                     return;
                 }
                 else if (element.IsUTC)
                 {
                     UTC utc = element.UTC;
-                    localThread.Call<UTC>(OnAlmanacUpdate, (UTC)utc.Clone());
+                    localThread.Call<UTC>(OnAlmanacUpdate, utc.Clone());
                     return;
                 }
 
@@ -164,13 +164,13 @@ namespace Lorlerix.API.GNSSDevice
                 if (observation == null || observation.Almanac == null) return;
                 // A full clone is sent for All elements and for satellites that could not be
                 // found.
-                IAlmanac copy = ((IRegularClass<IAlmanac>)observation.Almanac).Clone();
+                IAlmanac copy = observation.Almanac.Clone();
                 localThread.Call<IAlmanac>(OnAlmanacUpdate, copy);
             }
             else
             {
                 if (observation == null || observation.Almanac == null) return;
-                IAlmanac copy = ((IRegularClass<IAlmanac>)observation.Almanac).Clone();
+                IAlmanac copy = observation.Almanac.Clone();
                 localThread.Call<IAlmanac>(OnAlmanacUpdate, copy);
             }
         }

@@ -19,7 +19,7 @@ namespace Lorlerix.API.GNSSDevice
         public ThreadedWatchDog(IWatchDog _watchDog, Timer watchDogTimer, Timer localTimer) : base(true)
         {
             localThread = localTimer;
-            watchDog = (IWatchDog)_watchDog;
+            watchDog = _watchDog;
             // make watchdog match status codes
             SetStatusCodes(watchDog.StatusCodes);
             watchDog.LinkChanged += new EventHandler(HandleLinkChanged);
