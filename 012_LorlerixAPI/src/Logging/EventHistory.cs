@@ -60,7 +60,7 @@ namespace Lorlerix.API.Logging
 				c += 4;
 				foreach (IEventReport report in reports)
 				{
-					c += ((IFlattenable)report).BytesRequired;
+					c += report.BytesRequired;
 				}
 				return c;
 			}
@@ -114,7 +114,7 @@ namespace Lorlerix.API.Logging
 			writer.Write(reports.Count);
 			foreach (IEventReport report in reports)
 			{
-				((IFlattenable)report).WriteTo(writer);
+				report.WriteTo(writer);
 			}
 		}
 

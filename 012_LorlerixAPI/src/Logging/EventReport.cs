@@ -212,11 +212,11 @@ namespace Lorlerix.API.Logging
                 // sub-classes...
                 if (ConfigChange != null)
                 {
-                    count += ((IFlattenable)ConfigChange).BytesRequired;
+                    count += ConfigChange.BytesRequired;
                 }
                 if (SubsystemError != null)
                 {
-                    count += ((IFlattenable)SubsystemError).BytesRequired;
+                    count += SubsystemError.BytesRequired;
                 }
                 count += Bytes.BytesRequiredForString(Param);
                 return count;
@@ -325,12 +325,12 @@ namespace Lorlerix.API.Logging
             writer.Write((ConfigChange != null));
             if (ConfigChange != null)
             {
-                ((IFlattenable)ConfigChange).WriteTo(writer);
+                ConfigChange.WriteTo(writer);
             }
             writer.Write((SubsystemError != null));
             if (SubsystemError != null)
             {
-                ((IFlattenable)SubsystemError).WriteTo(writer);
+                SubsystemError.WriteTo(writer);
             }
         }
         #endregion
