@@ -328,7 +328,7 @@ namespace Lorlerix.API.CorrectionDevice
         {
           bytes += IXMETRA.Flattenable.BytesRequired(str);
         }
-        IChannelCollection channels = correctionDevice as IChannelCollection;
+        IChannelCollection channels = correctionDevice;
         // Channel count
         bytes += 4;
         // Active channel index
@@ -364,7 +364,7 @@ namespace Lorlerix.API.CorrectionDevice
         writer.Write(str);
       }
       // Channel count
-      IChannelCollection channels = correctionDevice as IChannelCollection;
+      IChannelCollection channels = correctionDevice;
       if (channels != null)
       {
         int count = channels.ChannelCount;
@@ -387,8 +387,8 @@ namespace Lorlerix.API.CorrectionDevice
       }
       else
       {
-        writer.Write((int)0);
-        writer.Write((int)-1);
+        writer.Write(0);
+        writer.Write(-1);
       }
 
       
@@ -465,7 +465,7 @@ namespace Lorlerix.API.CorrectionDevice
 
       OrderedBinaryWriter writer = telegram.Writer;
       writer.Write((short)index);
-      IChannelCollection channels = correctionDevice as IChannelCollection;
+      IChannelCollection channels = correctionDevice;
       if (channels == null)
         return;
 

@@ -433,7 +433,7 @@ namespace Lorlerix.API.CorrectionDevice
       writer.Write(name);
       writer.Write((float)frequency1);
       writer.Write((float)frequency2);
-      writer.Write((int)bitrate);
+      writer.Write(bitrate);
       writer.Write((float)distance);
       writer.Write(encrypted);
       writer.Write(streamIDs.Count);

@@ -42,7 +42,7 @@ namespace Lorlerix.API.Device
 			description = copyFrom.Description;
 			// Deep copy of the content, so the clone's bytes can change without touching the
 			// source.
-			content = (Bytes)copyFrom.Content.Clone();
+			content = copyFrom.Content.Clone();
 		}
 		
 		public StdMessage(string desc, Bytes _content, DateTime stamp)
