@@ -19,8 +19,7 @@ namespace Lorlerix.API.Tools
 				if(string.IsNullOrEmpty(input))
 					return false;
 
-				int val = int.Parse(input);
-				output = val;
+				output = int.Parse(input);
 			}
 			catch
 			{
@@ -37,8 +36,7 @@ namespace Lorlerix.API.Tools
 				if (string.IsNullOrEmpty(input))
 					return false;
 				
-				int val = int.Parse(input, styles, provider);
-				output = val;
+				output = int.Parse(input, styles, provider);
 			}
 			catch
 			{
@@ -56,8 +54,7 @@ namespace Lorlerix.API.Tools
 					return false;
 
 				// Uses the current culture, so the decimal separator depends on device settings.
-				double val = double.Parse(input);
-				output = val;
+				output = double.Parse(input);
 			}
 			catch
 			{
@@ -74,8 +71,7 @@ namespace Lorlerix.API.Tools
 			{
 				// The target type comes from output's current value, and matching ignores case.
 				// For example, "north" matches North.
-				EnumType val = (EnumType)(Enum.Parse(output.GetType(), input, true));
-				output = val;
+				output = (EnumType)(Enum.Parse(output.GetType(), input, true));
 			}
 			catch
 			{

@@ -94,8 +94,7 @@ namespace Lorlerix.API.Tools.StatusMonitor
                 // Before Start, or after Stop, the report is fixed text and not the value.
                 if (started)
                 {
-                    string v = monitoredValue.ToString();
-                     return v;
+                    return monitoredValue.ToString();
                 }
                 else
                 {

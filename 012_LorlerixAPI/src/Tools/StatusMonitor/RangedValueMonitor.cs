@@ -69,8 +69,7 @@ namespace Lorlerix.API.Tools.StatusMonitor
             {
                 if (started)
                 {
-                    string v = monitoredValue.ToString();
-                    return v;
+                    return monitoredValue.ToString();
                 }
                 else
                 {

@@ -15,8 +15,7 @@ namespace Lorlerix.API.Tools.StatusMonitor {
 		public string StatusReport {
 			get {
 				if (started) {
-                    string report = monitor.WatchStatus;
-                    return report;
+                    return monitor.WatchStatus;
                 }
 				return "Not started";
 			}
