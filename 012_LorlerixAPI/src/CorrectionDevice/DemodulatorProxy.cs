@@ -1288,8 +1288,7 @@ namespace Lorlerix.API.CorrectionDevice
 			if (message.Enabled == false)
 			{
 				List<string> beams = new List<string>(this.UserConfigurableBeams);
-				bool isUserBeam = beams.Contains(message.Index);
-				if (isUserBeam)
+				if (beams.Contains(message.Index))
 				{
 					if (index >= 0)
 					{
@@ -1395,8 +1394,7 @@ namespace Lorlerix.API.CorrectionDevice
 				if (entry.Enabled == false)
 				{
 					List<string> beams = new List<string>(this.UserConfigurableBeams);
-					bool isUserBeam = beams.Contains(entry.ChannelId);
-					if (isUserBeam)
+					if (beams.Contains(entry.ChannelId))
 					{
 						if (index >= 0)
 						{

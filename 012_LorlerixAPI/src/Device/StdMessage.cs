@@ -205,8 +205,7 @@ namespace Lorlerix.API.Device
 		
 		public static void WriteTo(System.IO.BinaryWriter writer, IMessage message)
 		{
-			Bytes temp = new Bytes( message.Description );
-			temp.WriteTo(writer);
+			new Bytes( message.Description ).WriteTo(writer);
 			// ToFileTimeUtc throws for dates before 1601 UTC.
 			writer.Write( message.TimeStamp.ToFileTimeUtc() );
 			message.Content.WriteTo(writer);
