@@ -2024,9 +2024,9 @@ namespace Lorlerix.API.CorrectionDevice {
         }
 
         private bool ShouldToggleStationSelection(ILBandStationAccess stationAccess, IStation station) {
-            int num1 = stationAccess.NmrStation;
+            int stationCount = stationAccess.NmrStation;
             bool selected = station.SelectionForStream(stationAccess.StreamID);
-            for (int i = 0; i < num1; i++) {
+            for (int i = 0; i < stationCount; i++) {
                 if (stationAccess.Ident(i) == station.StationID) {
                     // An explicit entry for the station decides the result. Without one, the
                     // all-selected or none-selected flags apply, and otherwise nothing changes.

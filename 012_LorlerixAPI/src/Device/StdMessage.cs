@@ -90,31 +90,31 @@ namespace Lorlerix.API.Device
 
 		public void AddShorts(params short[] shorts)
 		{
-			byte[] newbie = new byte[ 2 * shorts.Length ];
+			byte[] bytes = new byte[ 2 * shorts.Length ];
 			for (int ix=0; ix<shorts.Length; ix++) {
 				short curr = shorts[ix];
-				int oldex = ix << 1; // * 2
+				int byteIndex = ix << 1; // * 2
 				// Big-endian: e.g. 0x1234 adds bytes 0x12, 0x34. Negative values keep their
 				// two's-complement bytes.
-				newbie[oldex] = (byte)((curr & 0xFF00) >> 8);
-				newbie[oldex + 1] = (byte)(curr & 0x00FF);
+				bytes[byteIndex] = (byte)((curr & 0xFF00) >> 8);
+				bytes[byteIndex + 1] = (byte)(curr & 0x00FF);
 			}
-			AddBytes(newbie);
+			AddBytes(bytes);
 		}
 
 		public void AddInts(params int[] ints)
 		{
-			byte[] newbie = new byte[ 4 * ints.Length ];
+			byte[] bytes = new byte[ 4 * ints.Length ];
 			for (int ix=0; ix<ints.Length; ix++) {
 				int curr = ints[ix];
-				int oldex = ix << 2; // * 4
+				int byteIndex = ix << 2; // * 4
 				// Big-endian, most significant byte first; e.g. 0x01020304 adds 01 02 03 04.
-				newbie[oldex] = (byte)((curr & 0xFF000000L) >> 24);
-				newbie[oldex + 1] = (byte)((curr & 0x00FF0000) >> 16);
-				newbie[oldex + 2] = (byte)((curr & 0x0000FF00) >> 8);
-				newbie[oldex + 3] = (byte)(curr & 0x000000FF);
+				bytes[byteIndex] = (byte)((curr & 0xFF000000L) >> 24);
+				bytes[byteIndex + 1] = (byte)((curr & 0x00FF0000) >> 16);
+				bytes[byteIndex + 2] = (byte)((curr & 0x0000FF00) >> 8);
+				bytes[byteIndex + 3] = (byte)(curr & 0x000000FF);
 			}
-			AddBytes(newbie);
+			AddBytes(bytes);
 		}
 
 		public void Add(Bytes bytes)

@@ -76,8 +76,8 @@ namespace Lorlerix.API.Tools {
                 // wrapper.
                 if (interval > 0)
                 {
-                    TimeSpan liv = TimeSpan.FromMilliseconds(interval);
-                    script.AddCommand(new MinimumIntervalCommand(liv, cmdObj), failScript);
+                    TimeSpan minInterval = TimeSpan.FromMilliseconds(interval);
+                    script.AddCommand(new MinimumIntervalCommand(minInterval, cmdObj), failScript);
                 }
                 else script.AddCommand(cmdObj, failScript);
             }
