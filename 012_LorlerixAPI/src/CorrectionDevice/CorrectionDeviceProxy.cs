@@ -12,14 +12,14 @@ namespace Lorlerix.API.CorrectionDevice
 	{
 		public CorrectionDeviceProxy()
 		{
-			filter = new IXMETRA.IO.TelegramFilter( 0x42, 0x56 );
+			filter = new IXMETRA.IO.TelegramFilter( CorrectionDeviceStub.OneID, CorrectionDeviceStub.TwoID );
 
 			isInit = false;
 
 			InitDeviceMembers();
 
 			watchDog = new WatchDogProxy();
-			watchDog.SetFilter( 0x42, 0x33 );
+			watchDog.SetFilter( CorrectionDeviceStub.OneID, (int)WatchDogStubMessageType.Heartbeat );
 
 			module = new ModuleProxy();
 

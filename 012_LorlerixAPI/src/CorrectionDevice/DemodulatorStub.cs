@@ -42,7 +42,7 @@ namespace Lorlerix.API.CorrectionDevice
             this.watchDog = new WatchDogStub();
             // The watchdog stub shares the first ID but uses its own second ID, so its telegrams
             // are kept apart from demodulator telegrams.
-            this.watchDog.SetFilter(OneID, 0x33);
+            this.watchDog.SetFilter(OneID, (int)IXMETRA.Device.RemoteMessageType.RoCd);
             lastStatusTelegramSentTime = 0;
             hasSentInit = false;
         }

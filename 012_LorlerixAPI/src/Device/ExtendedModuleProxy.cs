@@ -49,7 +49,7 @@ namespace Lorlerix.API.Device {
 			filter = new TelegramFilter();
 			// Same head ids as ModuleProxy, so both kinds of proxy talk to the same source
 			// messages.
-			filter.Set(66, 77);
+			filter.Set(ExtendedModuleStub.OneID, ExtendedModuleStub.TwoID);
 
 			counter = -1;
 		}

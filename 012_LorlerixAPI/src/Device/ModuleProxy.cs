@@ -49,7 +49,7 @@ namespace Lorlerix.API.Device {
 			filter = new TelegramFilter();
 			// Only telegrams whose head carries these one and two ids are handled, and requests
 			// are created with them too.
-			filter.Set(66, 77);
+			filter.Set(ModuleStub.OneID, ModuleStub.TwoID);
 
 			counter = -1;
 		}

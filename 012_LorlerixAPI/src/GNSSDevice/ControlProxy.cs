@@ -99,7 +99,7 @@ namespace Lorlerix.API.GNSSDevice
 			
 			// Restricts this proxy to its own telegram family. Outgoing telegrams are created
 			// through the same filter that accepts incoming ones.
-			this.filter.Set(66, 78);
+			this.filter.Set(ControlStub.OneID, ControlStub.TwoID);
 			
 			this.pvtElevMask      = new DataItem<Degree>();
 			this.trackingElevMask = new DataItem<Degree>();

@@ -19,7 +19,7 @@ namespace Lorlerix.API.GNSSDevice
 		public ObsControlProxy()
 		{
 			// Outgoing telegrams carry these two IDs until SetFilter replaces them.
-			this.filter = new TelegramFilter(0x42, 0x52);
+			this.filter = new TelegramFilter(ObsControlStub.OneID, ObsControlStub.TwoID);
 		}
 
 		public void SetFilter(int oneID, int twoID) { filter.Set(oneID, twoID); }

@@ -50,7 +50,7 @@ namespace Lorlerix.API.GNSSDevice {
     public PPSParametersProxy() {
       tempParams = new PPSParameters();
       // Must match the stub's OneID and TwoID.
-      filter = new TelegramFilter(0x42, 0x53);
+      filter = new TelegramFilter(PPSParametersStub.OneID, PPSParametersStub.TwoID);
     }
 
     TelegramDevice teleDevice;
