@@ -189,7 +189,7 @@ namespace Lorlerix.API.Device {
 
 			if (deltaMS < RequestInterval && deltaMS > 0) return;
 
-			Telegram telegram = filter.Create(0);
+			Telegram telegram = filter.Create((int)ModuleMessageType.Request);
 
 			// device is known to be set here, because it was checked above.
 			device.SendTelegram(telegram);

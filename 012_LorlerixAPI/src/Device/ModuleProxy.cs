@@ -188,7 +188,7 @@ namespace Lorlerix.API.Device {
 
 			if (deltaMS < RequestInterval && deltaMS > 0) return;
 
-			Telegram telegram = filter.Create(0);
+			Telegram telegram = filter.Create((int)ModuleMessageType.Request);
 
 			// Without a device there is nothing to send on yet.
 			if (device == null) return;

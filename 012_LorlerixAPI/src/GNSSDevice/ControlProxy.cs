@@ -173,7 +173,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(4);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.PvtElevMaskChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -193,7 +193,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(5);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.TrackingElevMaskChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -213,7 +213,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(6);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.PSRElevMaskChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -233,7 +233,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(7);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.PPPElevMaskChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -253,7 +253,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(3);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.DOPMaskChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -273,7 +273,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(8);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.SNRMaskChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -290,7 +290,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(6);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.PSRElevMaskChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -307,7 +307,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(7);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.PPPElevMaskChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -327,7 +327,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(11);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.PPPDQIChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -347,7 +347,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(10);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.NMEAPrecisionChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -367,7 +367,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(9);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.AccessCodeChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -387,7 +387,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(16);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.HeadingOffsetChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  bwriter = new BytesWriter(bytes);
@@ -427,7 +427,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(13);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.PVTModeChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  btwriter = new BytesWriter(bytes);
@@ -447,7 +447,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(14);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.SBASModeChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  btwriter = new BytesWriter(bytes);
@@ -467,7 +467,7 @@ namespace Lorlerix.API.GNSSDevice
 		{
 			if(this.suppressEvent) return;
 			
-			Telegram  telegram = this.filter.Create(12);
+			Telegram  telegram = this.filter.Create((int)ControlMessageType.PPPTypeChange);
 			
 			Bytes        bytes = new Bytes();
 			BytesWriter  btwriter = new BytesWriter(bytes);
@@ -1010,7 +1010,7 @@ namespace Lorlerix.API.GNSSDevice
 			if(dt > RequestInterval || dt<0)
 			{
 				// A request is a bare telegram of type 0 with no body.
-				Telegram  telegram = this.filter.Create(0);
+				Telegram  telegram = this.filter.Create((int)ControlMessageType.InitRequest);
 				
 				// TelegramDevice must have been set before Cycle runs while the proxy is not yet
 				// initialised.

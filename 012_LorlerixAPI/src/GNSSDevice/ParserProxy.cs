@@ -93,7 +93,7 @@ namespace Lorlerix.API.GNSSDevice
 			// an explicit false.
 			if (!sendParser) return;
 
-			Telegram tele = filter.Create(0);
+			Telegram tele = filter.Create((int)RemoteParserMessageType.State);
 			Bytes bytes = new Bytes();
 			BytesWriter stream = new BytesWriter(bytes);
 			OrderedBinaryWriter writer = new OrderedBinaryWriter(stream, Telegram.Order);

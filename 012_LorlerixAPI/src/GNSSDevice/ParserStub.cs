@@ -54,7 +54,7 @@ namespace Lorlerix.API.GNSSDevice
 			if (!sendParser) return;
 
 			// Message type 1 carries a data block; the proxy uses 0 for state messages.
-			Telegram tele = filter.Create(1);
+			Telegram tele = filter.Create((int)RemoteParserMessageType.DataBlock);
 			OrderedBinaryWriter w = tele.CreateWriter(block.BytesRequired);
 			block.WriteTo(w);
 			teleDevice.SendTelegram(tele);

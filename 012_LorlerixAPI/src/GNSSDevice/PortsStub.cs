@@ -52,7 +52,7 @@ namespace Lorlerix.API.GNSSDevice
     {
       if (ports.Current == null || teleDevice == null) return;
       // Message type 4 carries only the current port's Ident.
-      Telegram tele = filter.Create(4);
+      Telegram tele = filter.Create((int)PortsMessageType.CurrentPort);
       OrderedBinaryWriter writer = tele.Writer;
       writer.Write(ports.Current.Ident);
       teleDevice.SendTelegram(tele);
@@ -114,7 +114,7 @@ namespace Lorlerix.API.GNSSDevice
     private void SendInit()
     {
       // Message type 2 carries the full port configuration in reply to a request.
-      Telegram tele = filter.Create(2);
+      Telegram tele = filter.Create((int)PortsMessageType.InitData);
       Bytes bytes = new Bytes();
       BytesWriter memory = new BytesWriter(bytes);
       OrderedBinaryWriter writer = new OrderedBinaryWriter(memory, Telegram.Order);

@@ -170,7 +170,7 @@ namespace Lorlerix.API.ReceiverServer
 		void OnTelegram(Telegram telegram)
 		{
 			// Head type 8 is treated as a full position before any other decoder is tried.
-			if (telegram.Head.three == 8)
+			if (telegram.Head.three == ReceiverServer.FullPosition)
 			{
 				DecodeFullPosition(telegram);
 				return;
