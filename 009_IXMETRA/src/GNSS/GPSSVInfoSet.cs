@@ -268,7 +268,7 @@ namespace IXMETRA.GNSS
             // The two SNR flags are removed from the caller's flags before they are ORed in, so
             // this overload never marks an SNR as present; only the SNR setters on the satellite
             // decide those bits.
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             GPSSVInfo sv = new GPSSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -286,7 +286,7 @@ namespace IXMETRA.GNSS
         {
             // The caller's SNR flags are dropped so that the SNR bits come only from the SetSNR
             // call below, not from the flags parameter.
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             GPSSVInfo sv = new GPSSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -308,7 +308,7 @@ namespace IXMETRA.GNSS
         {
             // The caller's SNR flags are dropped so that the L1 and L2 SNR bits come only from the
             // two SetSNR calls below.
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             GPSSVInfo sv = new GPSSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -627,7 +627,7 @@ namespace IXMETRA.GNSS
                               {
                                              // The caller's SNR flags are dropped so this overload
                                              // never marks an SNR as present.
-                                             flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+                                             flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
                                              GlonassSVInfo sv = new GlonassSVInfo(slot);
                                              sv.SetPosition(elev, azi);
@@ -645,7 +645,7 @@ namespace IXMETRA.GNSS
                               {
                                              // The SNR bits come from SetSNR, not from the flags
                                              // parameter.
-                                             flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+                                             flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
                                              GlonassSVInfo sv = new GlonassSVInfo(slot);
                                              sv.SetPosition(elev, azi);
@@ -667,7 +667,7 @@ namespace IXMETRA.GNSS
                               {
                                              // The L1 and L2 SNR bits come from the two SetSNR
                                              // calls, not from the flags parameter.
-                                             flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+                                             flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
                                              GlonassSVInfo sv = new GlonassSVInfo(slot);
                                              sv.SetPosition(elev, azi);
@@ -985,7 +985,7 @@ namespace IXMETRA.GNSS
         {
             // The caller's SNR flags are dropped so that only the SNR setters mark an SNR as
             // present.
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             GalileoSVInfo sv = new GalileoSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -1001,7 +1001,7 @@ namespace IXMETRA.GNSS
         /// <param name="snr"></param>
         public void AddSV(PRN prn, Angle elev, Angle azi, double snr, SVInfoFlags flags)
         {
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             GalileoSVInfo sv = new GalileoSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -1021,7 +1021,7 @@ namespace IXMETRA.GNSS
         /// <param name="snrL2"></param>
         public void AddSV(PRN prn, Angle elev, Angle azi, double snr, double snrL2, SVInfoFlags flags)
         {
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             GalileoSVInfo sv = new GalileoSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -1321,7 +1321,7 @@ namespace IXMETRA.GNSS
         {
             // The caller's SNR flags are dropped so that only the SNR setters mark an SNR as
             // present.
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             BeidouSVInfo sv = new BeidouSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -1337,7 +1337,7 @@ namespace IXMETRA.GNSS
         /// <param name="snr"></param>
         public void AddSV(PRN prn, Angle elev, Angle azi, double snr, SVInfoFlags flags)
         {
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             BeidouSVInfo sv = new BeidouSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -1357,7 +1357,7 @@ namespace IXMETRA.GNSS
         /// <param name="snrL2"></param>
         public void AddSV(PRN prn, Angle elev, Angle azi, double snr, double snrL2, SVInfoFlags flags)
         {
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             BeidouSVInfo sv = new BeidouSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -1656,7 +1656,7 @@ namespace IXMETRA.GNSS
         {
             // The caller's SNR flags are dropped so that only the SNR setters mark an SNR as
             // present.
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             QZSSSVInfo sv = new QZSSSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -1672,7 +1672,7 @@ namespace IXMETRA.GNSS
         /// <param name="snr"></param>
         public void AddSV(PRN prn, Angle elev, Angle azi, double snr, SVInfoFlags flags)
         {
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             QZSSSVInfo sv = new QZSSSVInfo(prn);
             sv.SetPosition(elev, azi);
@@ -1692,7 +1692,7 @@ namespace IXMETRA.GNSS
         /// <param name="snrL2"></param>
         public void AddSV(PRN prn, Angle elev, Angle azi, double snr, double snrL2, SVInfoFlags flags)
         {
-            flags = flags & (~(SVInfoFlags.WithL1Signalnoiseratio | SVInfoFlags.WithL2Signalnoiseratio)); // Data consistency...
+            flags = flags & (~(SVInfoFlags.SNR | SVInfoFlags.SNRL2)); // Data consistency...
 
             QZSSSVInfo sv = new QZSSSVInfo(prn);
             sv.SetPosition(elev, azi);

@@ -14,8 +14,6 @@ namespace IXMETRA.GNSS
         Position = 0x4,
         SNR = 0x8,
         SNRL2 = 0x10,
-        WithL1Signalnoiseratio = SNR,
-        WithL2Signalnoiseratio = SNRL2,
         BelowMask = 0x20,
         Unhealthy = 0x40,
         Disabled = 0x80,
