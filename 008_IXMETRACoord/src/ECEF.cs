@@ -77,9 +77,9 @@ namespace IXMETRA.Coord
       catch(Exception) { return false; }
     }public void WriteTo(BinaryWriter writer)
     {
-      writer.Write((Double)X);
-      writer.Write((Double)Y);
-      writer.Write((Double)Z);
+      writer.Write(X);
+      writer.Write(Y);
+      writer.Write(Z);
     }
     /// <summary>
     /// Equality is tolerant: each coordinate may differ by 0.0001 and still compare equal.

@@ -453,15 +453,15 @@ namespace IXMETRA.GNSS
 
             writer.Write((Int16)health);
 
-            writer.Write((Double)eccent);
+            writer.Write(eccent);
             writer.Write((Double)i0.AsRadian.Value);
             writer.Write((Double)omegaDot.AsRadian.Value);
-            writer.Write((Double)rootA);
+            writer.Write(rootA);
             writer.Write((Double)omega0.AsRadian.Value);
             writer.Write((Double)omega.AsRadian.Value);
             writer.Write((Double)m0.AsRadian.Value);
-            writer.Write((Double)af0);
-            writer.Write((Double)af1);
+            writer.Write(af0);
+            writer.Write(af1);
         }  // WriteTo()
 
         /// <summary>

@@ -221,7 +221,7 @@ namespace IXMETRA.GNSS
         {
             // Time since the node crossing in seconds, which may be negative when the requested
             // time is before the epoch.
-            double tk = when - new GloTime((int)dna, (double)tLambda);
+            double tk = when - new GloTime(dna, tLambda);
             SAngle Ikref = SAngle.FromDegrees(63) + deltaI;
             double T0 = 43200d + deltaDrac;
             double n0 = 2.0 * Math.PI / T0;
@@ -460,13 +460,13 @@ namespace IXMETRA.GNSS
             writer.Write((short)health);
             writer.Write((short)dna);
             writer.Write((double)lambda.AsRadian.Value);
-            writer.Write((double)tLambda);
-            writer.Write((double)eccent);
+            writer.Write(tLambda);
+            writer.Write(eccent);
             writer.Write((double)perigee.AsRadian.Value);
             writer.Write((double)deltaI.AsRadian.Value);
-            writer.Write((double)deltaDrac);
-            writer.Write((double)deltaDracDot);
-            writer.Write((double)tauN);
+            writer.Write(deltaDrac);
+            writer.Write(deltaDracDot);
+            writer.Write(tauN);
         }
 
 

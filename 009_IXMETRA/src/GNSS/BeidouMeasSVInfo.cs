@@ -79,7 +79,7 @@ namespace IXMETRA.GNSS
 		}
 
 		public void WriteTo(BinaryWriter writer) {
-			writer.Write((bool) isValid);
+			writer.Write(isValid);
 
 			if (isValid) {
 				// Angles are stored as Single radians.

@@ -124,8 +124,8 @@ namespace IXMETRA.GNSS {
 				writer.Write((Int16) ident);
 				writer.Write((Int16) rtcmID);
 				writer.Write((Single) baselineKM);
-				writer.Write((bool) isValid);
-				writer.Write((bool) withinRange);
+				writer.Write(isValid);
+				writer.Write(withinRange);
 				writer.Write((Single) gpsLatency.TotalSeconds);
 				writer.Write((Int16) nSV);
 			}
@@ -248,7 +248,7 @@ namespace IXMETRA.GNSS {
  
 		public void WriteTo(BinaryWriter writer) {
 			writer.Write((Int16) nUsed);
-			writer.Write((Int32) compositeID);
+			writer.Write(compositeID);
 			writer.Write((Single) gpsLatency.TotalSeconds);
 
 			stations.WriteTo(writer);

@@ -383,26 +383,26 @@ namespace IXMETRA.GNSS {
 			// wraps it.
 			icd.Crs = (short) Number.ClosestInt (crs / ICDDefinition.Crs.SF);
 			icd.DeltaN = (short) Number.ClosestInt (deltaN.AsRadian.Value / ICDDefinition.DeltaN.SF);
-			icd.M0 = (int) Number.ClosestInt (m0.AsRadian.Value / ICDDefinition.M0.SF);
+			icd.M0 = Number.ClosestInt (m0.AsRadian.Value / ICDDefinition.M0.SF);
 			icd.Cuc = (short) Number.ClosestInt (cuc.AsRadian.Value / ICDDefinition.Cuc.SF);
 			icd.E = (uint) Number.ClosestInt (e / ICDDefinition.E.SF);
 			icd.Cus = (short) Number.ClosestInt (cus.AsRadian.Value / ICDDefinition.Cus.SF);
 			icd.RootA = (uint) Number.ClosestInt (rootA / ICDDefinition.RootA.SF);
 			icd.ToE = (ushort) Number.ClosestInt (toe.Seconds / ICDDefinition.ToE.SF);
 			icd.Cic = (short) Number.ClosestInt (cic.AsRadian.Value / ICDDefinition.Cic.SF);
-			icd.Omega0 = (int) Number.ClosestInt (omega0.AsRadian.Value / ICDDefinition.Omega0.SF);
+			icd.Omega0 = Number.ClosestInt (omega0.AsRadian.Value / ICDDefinition.Omega0.SF);
 			icd.Cis = (short) Number.ClosestInt (cis.AsRadian.Value / ICDDefinition.Cis.SF);
-			icd.I0 = (int) Number.ClosestInt (i0.AsRadian.Value / ICDDefinition.I0.SF);
+			icd.I0 = Number.ClosestInt (i0.AsRadian.Value / ICDDefinition.I0.SF);
 			icd.Crc = (short) Number.ClosestInt (crc / ICDDefinition.Crc.SF);
-			icd.Omega = (int) Number.ClosestInt (omega.AsRadian.Value / ICDDefinition.Omega.SF);
-			icd.OmegaDot = (int) Number.ClosestInt (omegaDot.AsRadian.Value / ICDDefinition.OmegaDot.SF);
+			icd.Omega = Number.ClosestInt (omega.AsRadian.Value / ICDDefinition.Omega.SF);
+			icd.OmegaDot = Number.ClosestInt (omegaDot.AsRadian.Value / ICDDefinition.OmegaDot.SF);
 			icd.IDot = (short) Number.ClosestInt (iDot.AsRadian.Value / ICDDefinition.IDot.SF);
 			icd.IODC = (ushort) iodc;
 			icd.Tgd = (sbyte) Number.ClosestInt (tgd / ICDDefinition.Tgd.SF);
 			icd.ToC = (ushort) Number.ClosestInt (toc.Seconds / ICDDefinition.ToC.SF);
 			icd.Af2 = (sbyte) Number.ClosestInt (af2 / ICDDefinition.Af2.SF);
 			icd.Af1 = (short) Number.ClosestInt (af1 / ICDDefinition.Af1.SF);
-			icd.Af0 = (int) Number.ClosestInt (af0 / ICDDefinition.Af0.SF);
+			icd.Af0 = Number.ClosestInt (af0 / ICDDefinition.Af0.SF);
 
 			if (HasURA)
 				icd.URA = URA;
@@ -1204,8 +1204,8 @@ namespace IXMETRA.GNSS {
 			toa.WriteTo (writer);
 			writer.Write (iode);
 			writer.Write ((double) toe.Seconds);
-			writer.Write ((double) rootA);
-			writer.Write ((double) e);
+			writer.Write (rootA);
+			writer.Write (e);
 			writer.Write ((double) m0.AsDegree.Value);
 			writer.Write ((double) omega0.AsDegree.Value);
 			writer.Write ((double) i0.AsDegree.Value);
@@ -1213,18 +1213,18 @@ namespace IXMETRA.GNSS {
 			writer.Write ((double) deltaN.AsDegree.Value);
 			writer.Write ((double) omegaDot.AsDegree.Value);
 			writer.Write ((double) iDot.AsDegree.Value);
-			writer.Write ((double) crc);
-			writer.Write ((double) crs);
+			writer.Write (crc);
+			writer.Write (crs);
 			writer.Write ((double) cuc.AsDegree.Value);
 			writer.Write ((double) cus.AsDegree.Value);
 			writer.Write ((double) cic.AsDegree.Value);
 			writer.Write ((double) cis.AsDegree.Value);
 			writer.Write (iodc);
 			writer.Write ((double) toc.Seconds);
-			writer.Write ((double) tgd);
-			writer.Write ((double) af2);
-			writer.Write ((double) af1);
-			writer.Write ((double) af0);
+			writer.Write (tgd);
+			writer.Write (af2);
+			writer.Write (af1);
+			writer.Write (af0);
 			writer.Write ((Int32) flags);
 			writer.Write ((Int32) ura);
 			writer.Write ((Int32) health);

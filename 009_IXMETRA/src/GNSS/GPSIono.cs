@@ -156,14 +156,14 @@ namespace IXMETRA.GNSS
       public void WriteTo(BinaryWriter writer)
       {
          this.toi.WriteTo(writer);
-         writer.Write((double) this.alpha0);
-         writer.Write((double) this.alpha1);
-         writer.Write((double) this.alpha2);
-         writer.Write((double) this.alpha3);
-         writer.Write((double) this.beta0);
-         writer.Write((double) this.beta1);
-         writer.Write((double) this.beta2);
-         writer.Write((double) this.beta3);
+         writer.Write(this.alpha0);
+         writer.Write(this.alpha1);
+         writer.Write(this.alpha2);
+         writer.Write(this.alpha3);
+         writer.Write(this.beta0);
+         writer.Write(this.beta1);
+         writer.Write(this.beta2);
+         writer.Write(this.beta3);
       }
 
       public bool ReadFrom(BinaryReader reader)

@@ -275,7 +275,7 @@ namespace IXMETRA.GNSS
 
             // write out the optional values only if they exist
             if (HasSNR)
-                writer.Write((double) snr);
+                writer.Write(snr);
             if (HasRange)
                 range.WriteTo(writer);
             if (HasPhase)
@@ -287,7 +287,7 @@ namespace IXMETRA.GNSS
             if (HasSmoothRange)
                 smooth.WriteTo(writer);
             if (HasLockTime)
-                writer.Write((double) locktime);
+                writer.Write(locktime);
         }
 
         public bool ReadFrom(BinaryReader reader)

@@ -297,7 +297,7 @@ namespace IXMETRA.GNSS {
 		public void WriteTo(BinaryWriter writer) {
 			// The week is narrowed to Int16.
 			writer.Write((Int16)	week);
-			writer.Write((double)	seconds);
+			writer.Write(seconds);
 		}
 		
 		/// <summary>

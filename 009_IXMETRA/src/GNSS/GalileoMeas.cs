@@ -269,7 +269,7 @@ namespace IXMETRA.GNSS
 			writer.Write((UInt32)flags);
 
 			if ((flags & Flag.SNR) != 0 )
-				writer.Write((Double)snr);
+				writer.Write(snr);
 
 			if ((flags & Flag.Range) != 0)
 				range.WriteTo(writer);
@@ -285,7 +285,7 @@ namespace IXMETRA.GNSS
 			if ((flags & Flag.Smooth) != 0)
 				smooth.WriteTo(writer);
 			if ((flags & Flag.Locktime) != 0)
-				writer.Write((Double)locktime);
+				writer.Write(locktime);
 		}
 
 		/// <summary>

@@ -265,13 +265,13 @@ namespace IXMETRA.GNSS
             // between phase and Doppler, whether or not its flag is set.
             writer.Write((byte)freqy.Ident);
             writer.Write((UInt32)flags);
-            if (HasSNR) writer.Write((Double)snr);
+            if (HasSNR) writer.Write(snr);
             if (HasRange) range.WriteTo(writer);
             if (HasPhase) phase.WriteTo(writer);
             writer.Write((byte)cycleSlip); //slip always stored
             if (HasDoppler) doppler.WriteTo(writer);
             if (HasSmoothRange) smooth.WriteTo(writer);
-            if (HasLockTime) writer.Write((Double)locktime);
+            if (HasLockTime) writer.Write(locktime);
         }
 
         public bool ReadFrom(BinaryReader reader)

@@ -233,7 +233,7 @@ public class QZSSMeas : IQZSSMeas {
         writer.Write((Byte)freqy.Ident);
         writer.Write((UInt32)flags);
         if(HasSNR) {
-            writer.Write((Double)snr);
+            writer.Write(snr);
         }
         if(HasRange) {
             range.WriteTo(writer);
@@ -250,7 +250,7 @@ public class QZSSMeas : IQZSSMeas {
             smooth.WriteTo(writer);
         }
         if(HasLockTime) {
-            writer.Write((Double)locktime);
+            writer.Write(locktime);
         }
     }
 

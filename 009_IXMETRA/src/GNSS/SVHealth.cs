@@ -510,13 +510,13 @@ namespace IXMETRA.GNSS
                     return true;
 
                 case SVHealthUpdate.Mode.Almanac:
-                    int newAlmHealth = (int)update.Health;
+                    int newAlmHealth = update.Health;
                     if ( alm == newAlmHealth ) return false;
                     alm = newAlmHealth;
                     return true;
 
                 case SVHealthUpdate.Mode.Ephemeris:
-                    int newEpHealth = (int)update.Health;
+                    int newEpHealth = update.Health;
                     if ( ephem == newEpHealth ) return false;
                     ephem = newEpHealth;
                     return true;

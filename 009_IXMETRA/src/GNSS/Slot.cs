@@ -137,7 +137,7 @@ namespace IXMETRA.GNSS
       public Bytes Encode()
       {
          Bytes bytes = new Bytes();
-         bytes.Add((byte) this.slot);
+         bytes.Add(this.slot);
          return bytes;
       }
 
@@ -157,7 +157,7 @@ namespace IXMETRA.GNSS
 
       public void WriteTo(BinaryWriter writer)
       {
-         writer.Write((byte) this.slot);
+         writer.Write(this.slot);
       }
 
       // min and max values

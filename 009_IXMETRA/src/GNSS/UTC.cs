@@ -434,14 +434,14 @@ namespace IXMETRA.GNSS
             // carries no tags.
             writer.Write((Int16)toi.Week);
             writer.Write((double)toi.Seconds);
-            writer.Write((double)a0);
-            writer.Write((double)a1);
-            writer.Write((Int32)dtLS);
-            writer.Write((double)tot);
-            writer.Write((Int32)wnT);
-            writer.Write((Int32)wnLSF);
-            writer.Write((Int32)dn);
-            writer.Write((Int32)dtLSF);
+            writer.Write(a0);
+            writer.Write(a1);
+            writer.Write(dtLS);
+            writer.Write(tot);
+            writer.Write(wnT);
+            writer.Write(wnLSF);
+            writer.Write(dn);
+            writer.Write(dtLSF);
         }
 
         public bool ReadFrom(BinaryReader reader)

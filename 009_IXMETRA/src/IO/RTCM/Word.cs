@@ -49,7 +49,7 @@ namespace IXMETRA.IO.RTCM
 			uint val = GetUInt(start, width);
 
 			// if msb is not set...
-			uint msb = (uint)(Mask[width] - Mask[width-1]);
+			uint msb = Mask[width] - Mask[width-1];
 			if ((val & msb) != msb)
 				return (int) val;
 			// otherwise...			
@@ -62,7 +62,7 @@ namespace IXMETRA.IO.RTCM
 			// and width 8, the shift is 16.
 			int shift = ((start + width - 1) - 24) * -1;
 			uint mask = Mask[width];
-			return (uint) ((word >> shift) & mask);
+			return (word >> shift) & mask;
 		}
 
 		public void SetSInt(int value, int start, int width) { SetUInt((uint) value, start, width); }
@@ -71,7 +71,7 @@ namespace IXMETRA.IO.RTCM
 		{
 			int shift = ((start + width - 1) - 24) * -1;
 			uint mask = Mask[width];
-			uint val = (uint) (value & mask);
+			uint val = value & mask;
 			// Only ORs bits in; any bits already set in the field stay set, so fields must start
 			// from zero.
 			word = word | (val << shift);
