@@ -414,8 +414,7 @@ namespace IXMETRA.Coord
             ECEF.Delta deltaEcef = sv - origin;
             // No false offsets are applied here, unlike ECEFToGrid, because this is a displacement
             // from the origin.
-            Grid.Delta deltaGrid = new Grid.Delta(deltaEcef.Dot(east), deltaEcef.Dot(north), deltaEcef.Dot(up));
-            return deltaGrid;
+            return new Grid.Delta(deltaEcef.Dot(east), deltaEcef.Dot(north), deltaEcef.Dot(up));
         }
 
 

@@ -652,8 +652,7 @@ namespace IXMETRA.Coord
 				{
 					// East is passed first, the same pairing Polar.Set inverts with sin for east,
 					// so the angle counts from north toward east.
-					Angle ang = Angle.ArcTan(dEast, dNorth);
-					return ang;
+					return Angle.ArcTan(dEast, dNorth);
 				}
 			}
 

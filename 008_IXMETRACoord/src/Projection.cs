@@ -278,9 +278,7 @@ namespace IXMETRA.Coord
             Grid.Delta gridDelta = gridMet - grid;
             // This is the scale along the meridian only, measured over 10 m, so it is an
             // approximation that assumes the scale barely changes over that step.
-            double scaleFactor = gridDelta.Distance2D / testDistance;
-
-            return scaleFactor;
+            return gridDelta.Distance2D / testDistance;
         }
 
         /// <summary>
@@ -311,9 +309,7 @@ namespace IXMETRA.Coord
             // Angle of the grid displacement of a true-north step, measured from grid north. A
             // step drifting east gives a positive ArcTan, and the sign flip makes the convergence
             // negative.
-            Angle convergence = - Angle.ArcTan(gridDelta.dEast, gridDelta.dNorth);
-
-            return convergence;
+            return - Angle.ArcTan(gridDelta.dEast, gridDelta.dNorth);
         }
 
         /// <summary>

@@ -330,8 +330,7 @@ namespace IXMETRA.GNSS
             {
                 d1 = d1 - 1;
             }
-            DateTime d2 = d1.AsDateTime + TimeSpan.FromSeconds(utc);
-            return d2;
+            return d1.AsDateTime + TimeSpan.FromSeconds(utc);
         }
 
         /// <summary>
@@ -379,8 +378,7 @@ namespace IXMETRA.GNSS
             {
                 d1 = d1 - 1;
             }
-            DateTime d2 = d1.AsDateTime + TimeSpan.FromSeconds(utc);
-            return d2;
+            return d1.AsDateTime + TimeSpan.FromSeconds(utc);
         }
 
         /// <summary>

@@ -349,9 +349,7 @@ namespace IXMETRA.IO.NMEA
         /// </summary>
         public virtual Telegram CreateTelegram()
         {
-            Telegram telegram = new Telegram(Type, Talker, string.Empty);
-
-            return telegram;
+            return new Telegram(Type, Talker, string.Empty);
         }
 
         /// <summary>

@@ -286,8 +286,7 @@ namespace IXMETRA.IO.NMEA
                 // With no talker, everything between '$' and the first comma becomes the type.
                 string body = text.Substring(1, starPos - 1);
                 string bodyPlusChecksum = text.Substring(starPos + 1, checksumPos - starPos - 1);
-                Telegram telgram = new Telegram(body, talker, bodyPlusChecksum);
-                return telgram;
+                return new Telegram(body, talker, bodyPlusChecksum);
             }
             catch (Exception)
             {
@@ -347,8 +346,7 @@ namespace IXMETRA.IO.NMEA
                 // The body excludes the comma and the checksum. If the '*' comes before the first
                 // comma the length is negative, Substring throws, and the catch returns null.
                 string body = text.Substring(starPos + 1, checksumPos - starPos - 1);
-                Telegram telgram = new Telegram(type, talker, body);
-                return telgram;
+                return new Telegram(type, talker, body);
             }
             catch (Exception)
             {

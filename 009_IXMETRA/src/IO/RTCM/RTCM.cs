@@ -93,9 +93,7 @@ namespace IXMETRA.IO.RTCM
             // Check if negative (if sign bit is high)
             // The sign bit is width - 1, which corresponds to the mask for 'width' minus the mask for 'width' - 1
             uint s = Word.Mask[width] - Word.Mask[width - 1];
-            bool isNeg = (us & s) == s;
-
-            if (!isNeg)
+            if ((us & s) != s)
                 return (int)us;
 
             // Negative - by putting in 1s where appropriate for the known unused bits above 'width'
