@@ -132,7 +132,7 @@ namespace IXMETRA.GNSS
 
 			// Pushes the leap second parameters into the static GPSTime state; Dn is in days, so
 			// day 3 gives 3 * 86400 = 259200 s into week WnLSF.
-			GPSTime.SetUTCParam(new GPSTime(utc.WnLSF,utc.Dn * 86400.0),utc.DtLS,utc.DtLSF);
+			GPSTime.SetUTCParam(new GPSTime(utc.WnLSF,utc.Dn * GPSTime.SecsInDay),utc.DtLS,utc.DtLSF);
 			return true;
 		}
 
@@ -162,7 +162,7 @@ namespace IXMETRA.GNSS
 			this.utc = toUpdate;
 			// Leap second parameters are reapplied to GPSTime so conversions follow the new UTC
 			// set.
-			GPSTime.SetUTCParam(new GPSTime(this.utc.WnLSF,this.utc.Dn * 86400.0),this.utc.DtLS,this.utc.DtLSF);
+			GPSTime.SetUTCParam(new GPSTime(this.utc.WnLSF,this.utc.Dn * GPSTime.SecsInDay),this.utc.DtLS,this.utc.DtLSF);
 			return true;
 		}
 

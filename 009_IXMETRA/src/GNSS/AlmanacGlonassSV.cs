@@ -139,7 +139,7 @@ namespace IXMETRA.GNSS
             double twobypi_n = n / twobypi;
             double twobypi_n_sqrd = twobypi_n * twobypi_n;
             // Starting value is (mu*(T/2pi)^2)^(1/3). For T = 43200 s this gives about 25,500 km.
-            double g_term4 = Math.Pow(398600.44 * twobypi_n_sqrd, (1.0 / 3.0));
+            double g_term4 = Math.Pow(Gravity * twobypi_n_sqrd, (1.0 / 3.0));
             double aofnew;
             bool converged = false;
             do
@@ -148,10 +148,10 @@ namespace IXMETRA.GNSS
                 // The constant -0.001623945 is 1.5*C20, and it divides the period by the J2
                 // correction factor. The loop has no iteration cap, so a NaN input (for example
                 // eccent >= 1) never converges.
-                double unvarA = n / (1 + (-0.001623945 * Math.Pow(6378.136 / aoforigterm, 2.0) * term));
+                double unvarA = n / (1 + (-0.001623945 * Math.Pow(Radius / aoforigterm, 2.0) * term));
                 double twobypi_unvarA = unvarA / twobypi;
                 double twobypi_unvarA_sqrd = twobypi_unvarA * twobypi_unvarA;
-                aofnew = Math.Pow(398600.44 * twobypi_unvarA_sqrd, (1.0 / 3.0));
+                aofnew = Math.Pow(Gravity * twobypi_unvarA_sqrd, (1.0 / 3.0));
                 converged = Math.Abs(g_term4 - aofnew) < 0.001;
                 g_term4 = aofnew;
             }
@@ -225,7 +225,7 @@ namespace IXMETRA.GNSS
             SAngle Ikref = SAngle.FromDegrees(63) + deltaI;
             double T0 = 43200d + deltaDrac;
             double n0 = 2.0 * Math.PI / T0;
-            double a0 = Math.Pow(398600.44 / (n0 * n0), 1.0 / 3.0);
+            double a0 = Math.Pow(Gravity / (n0 * n0), 1.0 / 3.0);
             double bigterm = Math.Pow(Radius / a0, 3.5);
             // Rate constant applied with bigterm to both secular terms. Node and perigee rates are
             // scaled by pi and then by tk seconds.
@@ -1059,7 +1059,7 @@ namespace IXMETRA.GNSS
                 double C4_sin = (L * 4).Sin;
                 double C5_cos = (lambda * 2).Cos;
 
-                double R = Math.Pow(6378.136 / a, 2.0);
+                double R = Math.Pow(Radius / a, 2.0);
                 double J20R = J20 * R;
                 double hidotterm = 1 - 1.5 * i_sqrd_sin;
                 double n0t = n.AsRadian.Value * tau;

@@ -284,7 +284,7 @@ namespace IXMETRA.GNSS
 			// This is the dual-frequency ionosphere-free combination. The coefficient 1.6469... is
 			// the squared ratio of the two frequencies, and -1.5457... is 1/(1 - that ratio).
 			// Subtracting the result from p1 leaves the ionospheric delay on the first frequency.
-			QValue	dual	= -1.54572778016316 * (p2 - ( 1.6469444444444445 * p1 ) );
+			QValue	dual	= GPSFreqy.GammaDivisor * (p2 - ( GPSFreqy.Gamma * p1 ) );
 
 			// delay is passed by value. Whether the caller sees this result depends on whether
 			// QValue is a reference type.

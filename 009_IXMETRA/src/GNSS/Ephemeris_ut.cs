@@ -69,7 +69,7 @@ namespace IXMETRA.GNSS
 
             // Clock is in seconds, and multiplying by light speed gives metres; 19775.67 m is
             // about 65.96 microseconds.
-            AssertDouble(stuff.Clock * 299792458.0, 19775.671756724640000, 0.001);
+            AssertDouble(stuff.Clock * GPSTime.LightSpeed, 19775.671756724640000, 0.001);
         }
 
         static private bool AssertInt(int value, int truth)

@@ -214,10 +214,10 @@ namespace IXMETRA.GNSS
          // Local time at the pierce point, wrapped into 0..86400 s.
          double t        = 43200.0 * lambdai.AsSemiCircle + tsec;
 
-         if (t >= 86400)
-            t -= 86400.0;
+         if (t >= GPSTime.SecsInDay)
+            t -= GPSTime.SecsInDay;
          else if (t < 0.0)
-            t += 86400.0;
+            t += GPSTime.SecsInDay;
 
          double psi_e    = 0.53 - elevation.AsSemiCircle;
          double F        = 1.0 + 16.0 * psi_e * psi_e * psi_e;

@@ -435,7 +435,7 @@ public class GalileoMeasSV : IGalileoMeasSV
     // 1/((77/60)^2 - 1), the usual dual-frequency factor. With range1 = 100 and range2 = 101, d2 =
     // -1.54572778 * (101 - 164.69444) = 98.4546 and delay = 100 - 98.4546 = 1.5454, the same as
     // 1.54572778 * (range2 - range1).
-    QValue d2 = -1.54572778016316 * (range2 - 1.6469444444444445 * range1);
+    QValue d2 = GPSFreqy.GammaDivisor * (range2 - GPSFreqy.Gamma * range1);
     delay = range1 - d2;
     return true;
   }

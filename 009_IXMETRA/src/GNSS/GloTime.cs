@@ -177,7 +177,7 @@ namespace IXMETRA.GNSS
 		{
 			/// Simple case: neither needs leap year resolution
 			if (this.leapYear == -1 && time.leapYear == -1)
-				return (this.day - time.day)*86400.0 + (this.seconds - time.seconds);
+				return (this.day - time.day)*GPSTime.SecsInDay + (this.seconds - time.seconds);
 			/// Otherwise, we need to handle leap year resolution
 			if (leapYear == -1)
 			{
@@ -196,7 +196,7 @@ namespace IXMETRA.GNSS
 			int thly = (time.LeapYear - 2004)/4;
 			int myDay = ly*1461 + day;
 			int thDay = thly*1461 + time.day;
-			return (myDay - thDay)*86400.0 + (this.seconds - time.seconds);
+			return (myDay - thDay)*GPSTime.SecsInDay + (this.seconds - time.seconds);
 		}
 
 		/// <summary>

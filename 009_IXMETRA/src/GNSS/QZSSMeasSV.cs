@@ -289,7 +289,7 @@ namespace IXMETRA.GNSS
         range2 = f2.Range;
     };
 
-      QValue iono2 = -1.54572778016316 * (range2 - 1.6469444444444445 * range1 );;
+      QValue iono2 = GPSFreqy.GammaDivisor * (range2 - GPSFreqy.Gamma * range1 );;
 
       delay = range1-iono2;
       return true;

@@ -235,7 +235,7 @@ namespace IXMETRA.GNSS
         {
             // The leap-second instant is built from wnLSF and dn, and the whole time span from
             // this instant to 'when', weeks included, is compared below.
-            GPSTime dot = new GPSTime(wnLSF, dn * 86400.0);
+            GPSTime dot = new GPSTime(wnLSF, dn * GPSTime.SecsInDay);
             TimeSpan sinceLSF = when - dot;
 
             // Case A
@@ -263,7 +263,7 @@ namespace IXMETRA.GNSS
         /// </summary>
         public DateTime CalcUTCShort(GPSTime when)
         {
-            GPSTime dot = new GPSTime(wnLSF, dn * 86400.0);
+            GPSTime dot = new GPSTime(wnLSF, dn * GPSTime.SecsInDay);
             TimeSpan sinceLSF = when - dot;
 
             // Case A
@@ -315,11 +315,11 @@ namespace IXMETRA.GNSS
             // Adds 43200 s of offset, folds into [0, 86400) by a modulo that never goes negative,
             // then shifts back up by 43200 s. With when.Seconds 3600 and delta 14 the inner value
             // is -39614, folded to 46786, giving 89986.
-            double deltaPlusOffset = Number.Modulo(when.Seconds - delta - 12 * 3600, 86400.0) + 12 * 3600;
+            double deltaPlusOffset = Number.Modulo(when.Seconds - delta - 12 * 3600, GPSTime.SecsInDay) + 12 * 3600;
 
             // The modulus is the length of the leap-second day. With dtLSF 15 and dtLS 14 it is
             // 86401, so a value of 86400 stays as the extra second instead of wrapping to 0.
-            double utc = Number.Modulo(deltaPlusOffset, 86400.0 + dtLSF - dtLS);
+            double utc = Number.Modulo(deltaPlusOffset, GPSTime.SecsInDay + dtLSF - dtLS);
 
             // The date is built from day 7*wnLSF+dn counted from the GPS zero date, so dn is taken
             // as a day offset inside week wnLSF.
@@ -368,9 +368,9 @@ namespace IXMETRA.GNSS
             // http://stackoverflow.com/questions/535820/what-does-a-b-mean-in-c?rq=1
 
             double delta = dtLS;
-            double deltaPlusOffset = Number.Modulo(when.Seconds - delta - 12 * 3600, 86400.0) + 12 * 3600;
+            double deltaPlusOffset = Number.Modulo(when.Seconds - delta - 12 * 3600, GPSTime.SecsInDay) + 12 * 3600;
 
-            double utc = Number.Modulo(deltaPlusOffset, 86400.0 + dtLSF - dtLS);
+            double utc = Number.Modulo(deltaPlusOffset, GPSTime.SecsInDay + dtLSF - dtLS);
 
             // Here the day is stepped back when the result is above half a day, as in CaseB.
             Date d1 = Date.GPSZero + 7 * wnLSF + dn;
