@@ -26,7 +26,7 @@ namespace IXMETRA.IO.NMEA
          this.Talker = message.Talker;
          this.isValid = message.IsValid;
          this.isRequest = message.IsRequest;
-         this.quizValue = message.Value;
+         this.value = message.Value;
       }
 
       /// <summary>
@@ -101,7 +101,7 @@ namespace IXMETRA.IO.NMEA
       /// </summary>
       public override int GetHashCode()
       {
-         return talker.GetHashCode() ^ quizValue.GetHashCode();
+         return talker.GetHashCode() ^ value.GetHashCode();
       }
 
       public ADQMessage Clone()
@@ -115,7 +115,7 @@ namespace IXMETRA.IO.NMEA
       public void Reset()
       {
          this.Talker = String.Empty;
-         this.quizValue = 0;
+         this.value = 0;
          this.isValid = false;
          this.isRequest = false;
       }
@@ -128,20 +128,20 @@ namespace IXMETRA.IO.NMEA
 
       public int Value
       {
-         get { return this.quizValue; }
-         set { this.quizValue = value; }
+         get { return this.value; }
+         set { this.value = value; }
       }
 
       public void SetRequest(int value)
       {
-         this.quizValue = value;
+         this.value = value;
          this.isRequest = true;
          this.isValid = true;
       }
 
       public void SetResponse(int value)
       {
-         this.quizValue = value;
+         this.value = value;
          this.isRequest = false;
          this.isValid = true;
       }
@@ -169,7 +169,7 @@ namespace IXMETRA.IO.NMEA
          // indexes.
          string text = this.isRequest ? "Q" : "S";
          telegram.AddItem(text);
-         telegram.AddItem(this.quizValue.ToString());
+         telegram.AddItem(this.value.ToString());
 
          return telegram;
       }
@@ -177,7 +177,7 @@ namespace IXMETRA.IO.NMEA
       private string talker;
       private bool isValid;
       private bool isRequest;
-      private int quizValue;
+      private int value;
 
       public class Builder : IMessageBuilder
       {
