@@ -554,8 +554,8 @@ namespace IXMETRA.GNSS
             #region Self-comparison
             public bool IsTheSame(Orbit orbit)
             {
-                double          abilty  = 1.0e-9;
-                return IsTheSame(orbit, abilty);
+                double          tol     = 1.0e-9;
+                return IsTheSame(orbit, tol);
             }
             public bool IsTheSame(Orbit orbit, double tol)
             {
