@@ -55,21 +55,21 @@ namespace IXMETRA.GNSS
             GPSTime query = new GPSTime(1185 /*GPS week*/, 250412.000 /*GPS time of eceipt*/);	// just a couple of seconds after TOE
 
             // get the values over in GL requirement
-            GPSEphemeride.Result stuff = new GPSEphemeride.Result();
-            orb.CalculatePosn(query, stuff);
+            GPSEphemeride.Result result = new GPSEphemeride.Result();
+            orb.CalculatePosn(query, result);
 
 
 
             // checks the values here,
-            AssertInt(stuff.IODE, orb.IODE);
+            AssertInt(result.IODE, orb.IODE);
 
-            AssertDouble(stuff.Posn.X, 11939599.375738107000000, 0.001);
-            AssertDouble(stuff.Posn.Y, -22634592.521141157000000, 0.001);
-            AssertDouble(stuff.Posn.Z, 6757405.432973552500000, 0.001);
+            AssertDouble(result.Posn.X, 11939599.375738107000000, 0.001);
+            AssertDouble(result.Posn.Y, -22634592.521141157000000, 0.001);
+            AssertDouble(result.Posn.Z, 6757405.432973552500000, 0.001);
 
             // Clock is in seconds, and multiplying by light speed gives metres; 19775.67 m is
             // about 65.96 microseconds.
-            AssertDouble(stuff.Clock * GPSTime.LightSpeed, 19775.671756724640000, 0.001);
+            AssertDouble(result.Clock * GPSTime.LightSpeed, 19775.671756724640000, 0.001);
         }
 
         static private bool AssertInt(int value, int truth)
