@@ -461,7 +461,7 @@ namespace Lorlerix.Device.VeltaVel
             case 14: //ICD Data String Part I (When FrameNumber is not equal to 5)
               if (iFrame != 5)
               {
-                lastStringID = (int)dbgStrNum;
+                lastStringID = dbgStrNum;
                 accumulator.CopyTo(dataStringPartI, 0);
               }
               break;
@@ -469,7 +469,7 @@ namespace Lorlerix.Device.VeltaVel
             case 8:
             case 10:
             case 12:
-              lastStringID = (int)dbgStrNum;
+              lastStringID = dbgStrNum;
               accumulator.CopyTo(dataStringPartI, 0);
               break;
             case 15: //ICD Data String Part II (When FrameNumber is not equal to 5)

@@ -99,9 +99,9 @@ namespace Lorlerix.Device.VeltaVel
         uint allTot   = reader.ReadULong();
         uint allWnT   = reader.ReadULong();
 
-        // Leap-second counts are signed 32-bit values narrowed to int.
-        int asDtLS  = (int)reader.ReadLong();
-        int asDtLSf = (int)reader.ReadLong(); 
+        // Leap-second counts are signed 32-bit values.
+        int asDtLS  = reader.ReadLong();
+        int asDtLSf = reader.ReadLong(); 
 
         // Save values;
         alpha0 = asA0;

@@ -88,37 +88,37 @@ namespace Lorlerix.Device.VeltaVel
 				success = false;
 			mode = b.ReadByte ();
 			error = b.ReadByte ();
-			cov_xx =  (float)(b.ReadSingle ());
+			cov_xx =  b.ReadSingle ();
 			// -2e+10 fits exactly in a float, so the widened float compares equal to this double
 			// literal.
 			if (cov_xx == -2e+10)
 				success = false;
-			cov_yy =  (float)(b.ReadSingle ());
+			cov_yy =  b.ReadSingle ();
 			if (cov_yy == -2e+10)
 				success = false;
-			cov_zz =  (float)(b.ReadSingle ());
+			cov_zz =  b.ReadSingle ();
 			if (cov_zz == -2e+10)
 				success = false;
 
-			cov_bb =  (float)(b.ReadSingle ());
+			cov_bb =  b.ReadSingle ();
 			if (cov_bb == -2e+10)
 				success = false;
-			cov_xy =  (float)(b.ReadSingle ());
+			cov_xy =  b.ReadSingle ();
 			if (cov_xy == -2e+10)
 				success = false;
-			cov_xz =  (float)(b.ReadSingle ());
+			cov_xz =  b.ReadSingle ();
 			if (cov_xz == -2e+10)
 				success = false;
-			cov_xb =  (float)(b.ReadSingle ());
+			cov_xb =  b.ReadSingle ();
 			if (cov_xb == -2e+10)
 				success = false;
-			cov_yz =  (float)(b.ReadSingle ());
+			cov_yz =  b.ReadSingle ();
 			if (cov_yz == -2e+10)
 				success = false;
-			cov_yb =  (float)(b.ReadSingle ());
+			cov_yb =  b.ReadSingle ();
 			if (cov_yb == -2e+10)
 				success = false;
-			cov_zb =  (float)(b.ReadSingle ());
+			cov_zb =  b.ReadSingle ();
 			if (cov_zb == -2e+10)
 				success = false;
 		}

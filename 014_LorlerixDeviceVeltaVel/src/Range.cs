@@ -42,10 +42,10 @@ namespace Lorlerix.Device.VeltaVel
         prnSlot = (Int16)0;
         gloFreq = (Int16)0;
         
-        psr = (Double)0.0;
+        psr = 0.0;
         psrStd = (Single)0.0;
 
-        adr = (Double)0.0;
+        adr = 0.0;
         adrStd = (Single)0.0;
         
         dopp = (Single)0.0;

@@ -54,13 +54,13 @@ namespace Lorlerix.Device.VeltaVel
 					ushort azi = reader.ReadUInt16();
 					bytesRead += 2;
 					// Azimuth comes in hundredths of a degree; example: 12345 gives 123.45.
-					azimuth = (double)(azi * 0.01);
+					azimuth = azi * 0.01;
 
 					// Signed because elevation can be below the horizon; example: -250 gives -2.5
 					// degrees.
 					short elev = reader.ReadInt16();
 					bytesRead += 2;
-					elevation = (double)(elev * 0.01);
+					elevation = elev * 0.01;
 
 					byte dir = reader.ReadByte();
 					bytesRead++;
