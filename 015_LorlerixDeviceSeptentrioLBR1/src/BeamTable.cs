@@ -105,7 +105,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
                     info.Name = info.ChannelId.ToLower().StartsWith("user") ? info.ChannelId : message[j+3].Trim();
                     
                     // region id
-                    info.RegionId = (byte)(!String.IsNullOrEmpty(message[j + 4]) ? (byte)message[j + 4][0] : (byte)'?');
+                    info.RegionId = !String.IsNullOrEmpty(message[j + 4]) ? (byte)message[j + 4][0] : (byte)'?';
 
                     // beam frequency
                     info.Frequency = message.GetIntParam(j + 1);

@@ -211,7 +211,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 
 		internal void SendMessage(string message)
 		{
-			Bytes bytes = new Bytes((string)message);
+			Bytes bytes = new Bytes(message);
 			BytesIO.Send(bytes);
 		}
 

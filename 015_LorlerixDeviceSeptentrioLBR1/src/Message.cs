@@ -303,7 +303,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 			for (int i = 0; i < count; i++)
 			{
 				sb.Append(",");
-				sb.Append((string)param[i]);
+				sb.Append(param[i]);
 			}
 			sb.Append("\r\n");
 			fullContent.Reset();
