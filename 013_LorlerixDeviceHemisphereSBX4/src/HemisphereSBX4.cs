@@ -125,9 +125,8 @@ namespace Lorlerix.Device.HemisphereSBX4
             // Periodic receiver status request, resent no more often than every 15 seconds and
             // never marked complete.
             var loopCmd = new NeverCompletesCommand("$GPCRQ,MSS\r\n");
-            var nGPGGAcmd = new MinimumIntervalCommand(TimeSpan.FromSeconds(15), loopCmd);
 
-            DispatchDeviceCommand(nGPGGAcmd);
+            DispatchDeviceCommand(new MinimumIntervalCommand(TimeSpan.FromSeconds(15), loopCmd));
         }
 
         StdStation FindStation(IChannel channel)
@@ -219,8 +218,7 @@ namespace Lorlerix.Device.HemisphereSBX4
         protected override void PrepareChannelMonitor(int channelIndex, CommandQueue queue)
         {
             // The protocol numbers channels from 1, so index 0 sends "$PCSI,1".
-            var queueItem = new NeverCompletesCommand("$PCSI," + (channelIndex+1) + "\r\n");
-            queue.AddCommand(queueItem);
+            queue.AddCommand(new NeverCompletesCommand("$PCSI," + (channelIndex+1) + "\r\n"));
         }
 
         protected override IDeviceCommand PrepareOperatingModeUpdate(string newMode)
@@ -275,8 +273,8 @@ namespace Lorlerix.Device.HemisphereSBX4
             }
             else if (stationsDB.MFCollection.Find(newSettings.ReferenceStation.StationID).Count == 0)
             {
-                var oldStation = userStations[newSettings.ReferenceStation.UID] = new StdStation(newSettings.ReferenceStation);
-                stationsDB.MFCollection.Add(oldStation);
+                var userStation = userStations[newSettings.ReferenceStation.UID] = new StdStation(newSettings.ReferenceStation);
+                stationsDB.MFCollection.Add(userStation);
             }
 
             string command = null;
