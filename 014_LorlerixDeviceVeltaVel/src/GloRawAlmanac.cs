@@ -121,8 +121,7 @@ namespace Lorlerix.Device.VeltaVel
       public uint GetUnsigned(byte[] dataString, uint start, uint length)
       {
         uint value = 0;
-        int length_i = (int)length;
-        for (int i = length_i - 1; i >= 0; i--)
+        for (int i = (int)length - 1; i >= 0; i--)
         {
           value <<= 1;
           value |= GetBit((int)(start + i), dataString);

@@ -280,8 +280,7 @@ namespace Lorlerix.Device.VeltaVel
         public uint GetUnsigned(byte[] dataString, uint start, uint length)
         {
             uint result = 0;
-            int temp = (int)length;
-            for (int i = temp - 1; i >= 0; i--)
+            for (int i = (int)length - 1; i >= 0; i--)
             {
                 result <<= 1;
                 result |= GetBit((int)(start + i), dataString);

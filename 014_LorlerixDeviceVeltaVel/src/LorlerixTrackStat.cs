@@ -104,8 +104,7 @@ namespace Lorlerix.Device.VeltaVel
             get
             {
                 // tow is in milliseconds, and GPSTime takes seconds.
-                GPSTime gps = new GPSTime(this.wnc, this.tow * 0.001);
-                return gps;
+                return new GPSTime(this.wnc, this.tow * 0.001);
             }
         }
 

@@ -63,8 +63,7 @@ namespace Lorlerix.Device.VeltaVel
             {
                 get
                 {
-                    Int16 id = System.Convert.ToInt16(this.satId & 0xFF);
-                    return id;
+                    return System.Convert.ToInt16(this.satId & 0xFF);
                 }
             }
 
@@ -76,8 +75,7 @@ namespace Lorlerix.Device.VeltaVel
             {
                 get
                 {
-                    Int16 id = System.Convert.ToInt16((this.satId & 0xFF00) >> 8);
-                    return id;
+                    return System.Convert.ToInt16((this.satId & 0xFF00) >> 8);
                 }
             }
 

@@ -198,8 +198,7 @@ namespace Lorlerix.Device.VeltaVel
             // Throws for strings shorter than two characters, because Substring(l - 2) then gets a
             // negative start index.
             if (ascii.Substring(l - 2) != "\r\n") ascii += "\r\n";
-            Bytes bytes = new Bytes(ascii);
-            SendBytes(bytes, desc, ident, ackID);
+            SendBytes(new Bytes(ascii), desc, ident, ackID);
         }
 
         /// <summary>

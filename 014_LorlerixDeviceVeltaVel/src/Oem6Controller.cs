@@ -883,8 +883,7 @@ namespace Lorlerix.Device.VeltaVel
 
             if (rxTime != null)
             {
-                GPSTime t = rxTime.GPS;
-                observation.TimeSynchUpdate(new TimeSynchInfo(t));
+                observation.TimeSynchUpdate(new TimeSynchInfo(rxTime.GPS));
             }
 
             SERIALCFG serialCfg = info as SERIALCFG;
@@ -1376,8 +1375,7 @@ namespace Lorlerix.Device.VeltaVel
             try
             {
                 Sender.Connect(RemoteEP);
-                byte[] MessageSent = Encoding.ASCII.GetBytes( command + "\r\n");
-                Sender.Send(MessageSent);
+                Sender.Send(Encoding.ASCII.GetBytes( command + "\r\n"));
                 Sender.Shutdown(SocketShutdown.Both);
                 Sender.Close();
 

@@ -817,8 +817,7 @@ namespace Lorlerix.Device.VeltaVel
         /// <param name="args"></param>
         public void SetPvtElevMask(object sender, EventArgs args)
         {
-            Degree value = mPvtElevMask.Value;
-            mReceiver.SetPvtElevMask(value);
+            mReceiver.SetPvtElevMask(mPvtElevMask.Value);
         }
 
         /// <summary>
@@ -828,8 +827,7 @@ namespace Lorlerix.Device.VeltaVel
         /// <param name="args"></param>
         public void SetTrackingElevationMask(object sender, EventArgs args)
         {
-            Degree value = mTrackingElevMask.Value;
-            mReceiver.SetTrackingElevMask(value);
+            mReceiver.SetTrackingElevMask(mTrackingElevMask.Value);
         }
 
         /// <summary>
@@ -839,8 +837,7 @@ namespace Lorlerix.Device.VeltaVel
         /// <param name="args"></param>
         public void SetPSRElevationMask(object sender, EventArgs args)
         {
-            Degree value = mPSRElevMask.Value;
-            mReceiver.SetPSRElevMask(value);
+            mReceiver.SetPSRElevMask(mPSRElevMask.Value);
         }
 
         /// <summary>
@@ -850,8 +847,7 @@ namespace Lorlerix.Device.VeltaVel
         /// <param name="args"></param>
         public void SetPPPElevationMask(object sender, EventArgs args)
         {
-            Degree value = mPPPElevMask.Value;
-            mReceiver.SetPPPElevMask(value);
+            mReceiver.SetPPPElevMask(mPPPElevMask.Value);
         }
 
         /// <summary>
@@ -861,8 +857,7 @@ namespace Lorlerix.Device.VeltaVel
         /// <param name="args"></param>
         public void SetSNRMask(object sender, EventArgs args)
         {
-            int value = mSNRMask.Value;
-            mReceiver.SetSNRMask(value);
+            mReceiver.SetSNRMask(mSNRMask.Value);
         }
 
         /// <summary>

@@ -63,9 +63,7 @@ namespace Lorlerix.Device.VeltaVel
         /// </summary>
         public Position GetPosition()
         {
-            Position position = new Position();
-
-            return position;
+            return new Position();
         }
     }
 }

@@ -180,9 +180,7 @@ namespace Lorlerix.Device.VeltaVel
         /// </summary>
         public Position GetPosition()
         {
-            Position position = new Position();
-
-            return position;
+            return new Position();
         }
 
         public PVTSolutionType SolutionType
