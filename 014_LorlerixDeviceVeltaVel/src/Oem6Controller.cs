@@ -1234,12 +1234,12 @@ namespace Lorlerix.Device.VeltaVel
         {
         }
 
-        private void rtmfvcEphemeris(object sender, EventArgs args)
+        private void PollEphemerides(object sender, EventArgs args)
         {
             oem6.RequestEphemerides();
         }
 
-        private void rtmfvcIono(object sender, EventArgs args)
+        private void PollIono(object sender, EventArgs args)
         {
             oem6.SendMessage(IonUtc.Query, "Request Iono", 0);
         }
