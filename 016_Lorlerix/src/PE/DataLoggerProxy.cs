@@ -49,8 +49,7 @@ namespace Lorlerix.PE {
 
 		protected override void handleTelegram(Telegram telegram) {
 			var body = telegram.Body;
-			var type = telegram.Three;
-			if(type != DataLogger_Telegrams.LogRollover)
+			if(telegram.Three != DataLogger_Telegrams.LogRollover)
 				return;
 
 			// The payload overwrites the cached settings in place, and the event is raised

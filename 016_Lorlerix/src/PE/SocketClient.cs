@@ -74,8 +74,7 @@ namespace Lorlerix.PE {
 			if(socket == null) {
 				socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				// The connection always goes to the loopback address, whatever the host.
-				IPEndPoint endpoint = new IPEndPoint(IPAddress.Loopback, port);
-				socket.Connect(endpoint);				
+				socket.Connect(new IPEndPoint(IPAddress.Loopback, port));				
 			}
 			
 			var bytes = new byte[1024];

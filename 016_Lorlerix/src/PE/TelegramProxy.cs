@@ -36,14 +36,11 @@ namespace Lorlerix.PE {
 
 		protected void sendTelegram(int one, int two, int three) {
 			// The int arguments are truncated to sbyte, so values above 127 change.
-			var telegram = new Telegram((sbyte)one, (sbyte)two, (sbyte)three);
-			socketClient.sendMessage(telegram);
+			socketClient.sendMessage(new Telegram((sbyte)one, (sbyte)two, (sbyte)three));
 		}
 
 		protected void sendTelegram(int one, int two, int three, byte[] body) {
-			var b = new Bytes(body);
-			var telegram = new Telegram((sbyte)one, (sbyte)two, (sbyte)three, b);
-			socketClient.sendMessage(telegram);
+			socketClient.sendMessage(new Telegram((sbyte)one, (sbyte)two, (sbyte)three, new Bytes(body)));
 		}
 	}
 }
