@@ -68,15 +68,15 @@ namespace Lorlerix.LD5.Common
         {
             registryEntry = string.Empty;
             // The key is opened read-only, since it is only read.
-            RegistryKey watchfolder_key = Registry.LocalMachine.OpenSubKey(LORLERIX_REGISTRY_KEY,
+            RegistryKey lorlerixKey = Registry.LocalMachine.OpenSubKey(LORLERIX_REGISTRY_KEY,
                     false);
 
-            if (watchfolder_key != null)
+            if (lorlerixKey != null)
             {
                 // GetValue returns the default when the value is absent; the string cast throws if
                 // the value is not a string.
-                registryEntry = (string)watchfolder_key.GetValue("hardware_configuration", string.Empty);
-                watchfolder_key.Close();
+                registryEntry = (string)lorlerixKey.GetValue("hardware_configuration", string.Empty);
+                lorlerixKey.Close();
             }
 
             // Matching is case- and whitespace-insensitive; for example " MFBeacon " becomes
@@ -153,15 +153,15 @@ namespace Lorlerix.LD5.Common
                     { 
                         if (cardCfg.Name == "HostName")
                         {
-                            var abc = cardCfg.ReadInnerXml();
+                            var hostName = cardCfg.ReadInnerXml();
                             //check if it is a localhost address
-                            if (abc == "localhost")
+                            if (hostName == "localhost")
                             {
                                 // "localhost" is mapped by hand because IPAddress.Parse accepts
                                 // only numeric addresses and throws on host names.
                                 ip = IPAddress.Parse("127.0.0.1");
                             }
-                            else { ip = IPAddress.Parse(abc); }
+                            else { ip = IPAddress.Parse(hostName); }
                         }
                     }
                 }
@@ -221,13 +221,13 @@ namespace Lorlerix.LD5.Common
                         if (cardCfg.Name == "HostName")
                         {
                             
-                            var abc = cardCfg.ReadInnerXml();
+                            var hostName = cardCfg.ReadInnerXml();
                             //check if it is a localhost address
-                            if (abc == "localhost")
+                            if (hostName == "localhost")
                             {
                                 ip = IPAddress.Parse("127.0.0.1");
                             }
-                            else { ip = IPAddress.Parse(abc); }
+                            else { ip = IPAddress.Parse(hostName); }
                         }
                 }
                 cardCfg.Close();
