@@ -92,7 +92,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 			bool sent = false;
 			switch (message.Ident)
 			{
-				case 106:	// LORLERIXSUBSCRIPTION
+				case LorlerixAccess.SubscriptionID:
 					TheAccess.Zero();
 					if (TheAccess.SetFrom(message))
 					{
@@ -101,7 +101,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 					}
 					break;
 			
-				case 102:	// LBANDSELECTMODE
+				case CurrentBeam.ID:
 					// A save is made only when this reply answers a set command sent earlier by
 					// SendMessage, so the new beam choice survives a restart.
 					if (saveOnBeamChangeReceipt)
@@ -118,7 +118,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 					}
 					break;
 
-				case 101:	// LBANDBEAMS
+				case BeamTable.ID:
 					if (saveOnUserBeamUpdateReceipt)
 					{
 						SaveToNonVolatileMemory();
@@ -133,7 +133,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 					}
 					break;
 			
-				case 103:	// LORLERIXREFERENCESTATION
+				case StationList.ID:
 					StationList sl = new StationList();
 					if (sl.SetFrom(message))
 					{
@@ -144,7 +144,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 					}
 					break;
 			
-				case 104:	// LORLERIXREFERENCESTATIONS
+				case StationAccess.ID:
 					if (saveOnStationChangeReceipt)
 					{
 						SaveToNonVolatileMemory();
@@ -164,7 +164,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
 					requestAllStations = null;	// will have received all responses
 					break;
 
-				case 109:	// COPYCONFIGFILE
+				case CopyConfig.ID:
 					// The copy command was answered, so the pending save retry is cancelled.
 					Timer.Current.Remove(SaveToNonVolatileMemory);
 					sent = false;
@@ -199,9 +199,9 @@ namespace Lorlerix.Device.SeptentrioLBR1
 		{
 			// The flags are only ever set here, by outgoing set commands, and are cleared when the
 			// matching reply arrives.
-			saveOnBeamChangeReceipt |= message.Ident == 102 && !message.IsQuery;
-			saveOnUserBeamUpdateReceipt |= message.Ident == 101 && !message.IsQuery;
-			saveOnStationChangeReceipt |= message.Ident == 104 && !message.IsQuery;
+			saveOnBeamChangeReceipt |= message.Ident == CurrentBeam.ID && !message.IsQuery;
+			saveOnUserBeamUpdateReceipt |= message.Ident == BeamTable.ID && !message.IsQuery;
+			saveOnStationChangeReceipt |= message.Ident == StationAccess.ID && !message.IsQuery;
 
 			string encoded = message.Encode();
 			Bytes bytes = new Bytes();

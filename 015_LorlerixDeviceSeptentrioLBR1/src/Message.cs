@@ -34,12 +34,12 @@ namespace Lorlerix.Device.SeptentrioLBR1
 			XMLHeader = "<?xml";
 			SBFSynch  = "$@";
 
-			Register(101, "LBANDBEAMS");
-			Register(102, "LBANDSELECTMODE");
-			Register(103, "LORLERIXREFERENCESTATION");
-			Register(104, "LORLERIXREFERENCESTATIONS");
-			Register(106, "LORLERIXSUBSCRIPTION");
-			Register(109, "COPYCONFIGFILE");
+			Register(BeamTable.ID, "LBANDBEAMS");
+			Register(CurrentBeam.ID, "LBANDSELECTMODE");
+			Register(StationList.ID, "LORLERIXREFERENCESTATION");
+			Register(StationAccess.ID, "LORLERIXREFERENCESTATIONS");
+			Register(LorlerixAccess.SubscriptionID, "LORLERIXSUBSCRIPTION");
+			Register(CopyConfig.ID, "COPYCONFIGFILE");
 		}
 
 		public class MessageIdent
