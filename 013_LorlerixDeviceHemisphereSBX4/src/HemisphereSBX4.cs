@@ -239,7 +239,6 @@ namespace Lorlerix.Device.HemisphereSBX4
 
                 case SBX4Mode.Distance:
                 {
-                    var collection = stationsDB.GetCollection(MFType);
                     var nearestFirst = GetIDsOfNearestStations();
                     if (nearestFirst.Count > 0)
                         command = MakeStationTuneCommand(nearestFirst[0]);
@@ -281,7 +280,6 @@ namespace Lorlerix.Device.HemisphereSBX4
             // In AUTODIST the nearest station is always chosen, whatever settings were asked for.
             if (operatingMode == SBX4Mode.Distance)
             {
-                var collection = stationsDB.GetCollection(MFType);
                 var nearestFirst = GetIDsOfNearestStations();
                 if (nearestFirst.Count > 0)
                     command = MakeStationTuneCommand(nearestFirst[0]);
