@@ -22,8 +22,8 @@ namespace Lorlerix.Device.VeltaVel
         static string ack = "";
 		public delegate void AckCommandHandler(string cmd);
 		string parserName;
-		GPSInfoHandler g;
-		AckCommandHandler h;
+		GPSInfoHandler gpsInfoHandler;
+		AckCommandHandler ackCommandHandler;
 		MessageHandler onMessage;
 		Decoder decoder;
 		IXMETRA.IO.Bytes messageBytes;
@@ -148,7 +148,7 @@ namespace Lorlerix.Device.VeltaVel
 								// Handler fields are copied to a local before the null check so a
 								// concurrent unsubscribe cannot null them between the check and
 								// the call.
-								AckCommandHandler h1 = h;
+								AckCommandHandler h1 = ackCommandHandler;
 								if (h1 != null)
 								{
 									h1(ackCommand);
@@ -156,7 +156,7 @@ namespace Lorlerix.Device.VeltaVel
                             }
                             else if (ackCommand.Contains("COM"))
                             {
-								AckCommandHandler h1 = h;
+								AckCommandHandler h1 = ackCommandHandler;
 								if (h1 != null)
 								{
 									h1(ackCommand);
@@ -173,7 +173,7 @@ namespace Lorlerix.Device.VeltaVel
 						} 
 						if (g1 != null)
 						{
-							GPSInfoHandler h1 = g;
+							GPSInfoHandler h1 = gpsInfoHandler;
 							if (h1 != null)
 							{
 								h1(g1);
@@ -235,14 +235,14 @@ namespace Lorlerix.Device.VeltaVel
 		public event GPSInfoHandler OnGPSInfo 
 		{ 
 			// Only the GPS info and ack events lock on add and remove; OnMessage does not.
-			[MethodImpl(MethodImplOptions.Synchronized)] add { g += value; }
-			[MethodImpl(MethodImplOptions.Synchronized)] remove { g -= value; }
+			[MethodImpl(MethodImplOptions.Synchronized)] add { gpsInfoHandler += value; }
+			[MethodImpl(MethodImplOptions.Synchronized)] remove { gpsInfoHandler -= value; }
 		}
 
 		public event AckCommandHandler onAckCmd 
 		{ 
-			[MethodImpl(MethodImplOptions.Synchronized)] add { h += value; }
-			[MethodImpl(MethodImplOptions.Synchronized)] remove { h -= value; }
+			[MethodImpl(MethodImplOptions.Synchronized)] add { ackCommandHandler += value; }
+			[MethodImpl(MethodImplOptions.Synchronized)] remove { ackCommandHandler -= value; }
 		}
 	}
 }
