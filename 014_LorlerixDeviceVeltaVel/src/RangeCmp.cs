@@ -278,8 +278,8 @@ namespace Lorlerix.Device.VeltaVel {
 			measSet.SetTime(GPS);
 			measSet.ResetSVs();
 
-			int info = sv.Count;
-			for (int i = 0; i < info; i++) {
+			int n = sv.Count;
+			for (int i = 0; i < n; i++) {
 				SV s = sv[i];
 				PRN prn = new PRN(s.local.prnSlot);
 				// Records whose PRN/slot byte is not a valid GPS PRN are skipped.
@@ -309,8 +309,8 @@ namespace Lorlerix.Device.VeltaVel {
 			measSet.SetTime(GPS);
 			measSet.ResetSVs();
 
-			int info = sv.Count;
-			for (int i = 0; i < info; i++) {
+			int n = sv.Count;
+			for (int i = 0; i < n; i++) {
 				SV s = sv[i];
 				// Each record goes to the GLONASS setter; invalid slots are rejected there.
 				Set(measSet, s);

@@ -368,8 +368,8 @@ namespace Lorlerix.Device.VeltaVel {
 			measSet.SetTime(GPS);
 			measSet.ResetSVs();
 
-			int info = sv.Count;
-			for (int i = 0; i < info; i++) {
+			int n = sv.Count;
+			for (int i = 0; i < n; i++) {
 				SV s = sv[i];
 				PRN prn = new PRN(s.local.SVID);
 				if (prn.IsValid)
@@ -398,8 +398,8 @@ namespace Lorlerix.Device.VeltaVel {
 			measSet.SetTime(GPS);
 			measSet.ResetSVs();
 
-			int info = sv.Count;
-			for (int i = 0; i < info; i++) {
+			int n = sv.Count;
+			for (int i = 0; i < n; i++) {
 				SV s = sv[i];
 				Set(measSet, s);
 			}
