@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Stand-in for the unit's data-logging service, which is not in the tree. It is what 016's
+# Stand-in for the unit's data-logging service, which is not in the tree. It is what the data-logging client
 # Lorlerix.PE.DataLoggerProxy talks to: telegrams on 127.0.0.1, each a CSV header
 # "64,-87,<one>,<two>,<three>,<body length>,<CRC-32 of the body as signed int>," then the raw body.
 # Category 10 (DataLoggerTelegram), 0, 0 (LogRollover): a body "<checkFrequency>,<maxAge>," sets the

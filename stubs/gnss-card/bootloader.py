@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Stand-in for the GNSS card's soft load (firmware upgrade): the dialogue that
-004_LorlerixFirmwareMgr (UpgradeFileTransmitter) holds with the card. The card's own commands
+Lorlerix.FirmwareMgr (UpgradeFileTransmitter) holds with the card. The card's own commands
 are in gnss_card.py beside it; this one knows only what an upgrade needs.
 
 Commands come on the control port (default 9013) and are answered as the card does: the echoed

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the unit's GNSS receiver card (the device 014_LorlerixDeviceVeltaVel drives).
+"""Stand-in for the unit's GNSS receiver card (the device Lorlerix.Device.VeltaVel drives).
 
 It answers the card's ASCII commands the way the card does (the echoed command, then
 "\\r\\n<OK\\r\\n[COM3]"), keeps the settings it is sent (SBASCONTROL, PPSCONTROL, NMEAFORMAT,

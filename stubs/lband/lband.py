@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the unit's L-band demodulator (the LBR1 that 015_LorlerixDeviceSeptentrioLBR1
+"""Stand-in for the unit's L-band demodulator (the LBR1 that Lorlerix.Device.SeptentrioLBR1
 drives).
 
 It takes the demodulator's commands ("lbr:<command>[,<arguments>]" or the bare command),

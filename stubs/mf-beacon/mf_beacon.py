@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Stand-in for the unit's medium-frequency (IALA DGPS beacon) receiver, the device that
-013_LorlerixDeviceHemisphereSBX4 drives.
+Lorlerix.Device.HemisphereSBX4 drives.
 
 It answers the receiver's NMEA-style commands: "$PCSI,1" with the "$PCSI,CS0,..." status of
 its channel, "$GPMSK,<freq>,<A|M>,<rate>,<A|M>,0,0" by tuning to that frequency/bit rate

@@ -1,4 +1,4 @@
-// Stand-in for the Apache Thrift 0.9.1 C# runtime pieces that 016_Lorlerix calls (TBase, TProtocol,
+// Stand-in for the Apache Thrift 0.9.1 C# runtime pieces that Lorlerix calls (TBase, TProtocol,
 // TTransport, TStreamTransport). NuGet serves only ApacheThrift 0.25.0, whose API is async and does not
 // fit the generated code. Only the members the tree calls are here; the wire format is the protocol's.
 using System;

@@ -198,7 +198,7 @@ namespace Lorlerix.Tests.FirmwareMgr
 
         static string Example(string file = null)
         {
-            string folder = Path.Combine(Path.GetDirectoryName(Stubs()), "004_LorlerixFirmwareMgr/example/Firmware");
+            string folder = Path.Combine(Path.GetDirectoryName(Stubs()), "Lorlerix.FirmwareMgr/example/Firmware");
             return file == null ? folder : File.ReadAllText(Path.Combine(folder, file), System.Text.Encoding.GetEncoding(28591));
         }
 

@@ -42,7 +42,7 @@ namespace Lorlerix.Tests.Mmi
 
         /// <summary>
         /// The settings the program reads under \Application\Lorlerix\config, from the tree's
-        /// 005_LorlerixMmi/config, as the README puts them in place (files already there stay).
+        /// Lorlerix.Mmi/config, as the README puts them in place (files already there stay).
         /// </summary>
         static void InstallConfig()
         {
@@ -63,7 +63,7 @@ namespace Lorlerix.Tests.Mmi
         {
             for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
             {
-                string config = Path.Combine(dir.FullName, "005_LorlerixMmi", "config");
+                string config = Path.Combine(dir.FullName, "Lorlerix.Mmi", "config");
                 if (Directory.Exists(config))
                     return config;
             }

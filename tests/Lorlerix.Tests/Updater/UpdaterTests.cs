@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Lorlerix.Tests
 {
-    // Runs the built Updater.exe under mono as 003's launcher does. Needs the wceload.exe
+    // Runs the built Updater.exe under mono as the launcher does. Needs the wceload.exe
     // stand-in on PATH (stubs/bin after `bash stubs/build.sh`).
     public class UpdaterTests : IDisposable
     {
