@@ -239,14 +239,6 @@ namespace Lorlerix.Mmi.Settings.Routing
 				this.baudRateCommand.Completed += new System.EventHandler( this.HandleCommandCompleted );
 			}
 
-			if ( this.comTcpCommand != null
-			&&   this.comTcpCommand.State == Lorlerix.Mmi.BaseClasses.Command.CommandState.Waiting )
-			{
-				waiting = true;
-				this.commands.Add( this.comTcpCommand );
-				this.comTcpCommand.Completed += new System.EventHandler( this.HandleCommandCompleted );
-			}
-
 			if ( this.internalCom11SettingCommand != null
 			&&   this.internalCom11SettingCommand.State == Lorlerix.Mmi.BaseClasses.Command.CommandState.Waiting )
 			{
@@ -261,6 +253,14 @@ namespace Lorlerix.Mmi.Settings.Routing
 				waiting = true;
 				this.commands.Add( this.internalCom12SettingCommand );
 				this.internalCom12SettingCommand.Completed += new System.EventHandler( this.HandleCommandCompleted );
+			}
+
+			if ( this.comTcpCommand != null
+			&&   this.comTcpCommand.State == Lorlerix.Mmi.BaseClasses.Command.CommandState.Waiting )
+			{
+				waiting = true;
+				this.commands.Add( this.comTcpCommand );
+				this.comTcpCommand.Completed += new System.EventHandler( this.HandleCommandCompleted );
 			}
 
 			if ( this.externalComSettingCommand != null
