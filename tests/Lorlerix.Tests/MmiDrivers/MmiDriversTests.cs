@@ -231,7 +231,14 @@ namespace Lorlerix.Tests.MmiDrivers
                     Assert.True(unit.WaitFor(() => unit.Value(1) == "9600"), "baud " + unit.Value(1));
                     unit.Press(KEY.DOWN, KEY.OK, KEY.DOWN, KEY.OK);
                     Assert.Equal("19200", unit.Value(1));
+                    // With the Router gone, Apply gives up on clearing the bridge and queues nothing.
+                    router.Stop();
                     unit.Press(KEY.UP, KEY.UP, KEY.OK);
+                    unit.Shows<Lorlerix.Mmi.Settings.Routing.ComMenu>();
+                    Assert.Null(Lorlerix.Mmi.BaseClasses.CommandManager.Instance.Find(
+                        Lorlerix.Mmi.Settings.Routing.ComSettingCommand.ExternalIdent));
+                    router.Start();
+                    unit.Press(KEY.OK);
 
                     var ttp = new RouterHarness.TtpClient(router.ControlPort);
                     string reply = null;

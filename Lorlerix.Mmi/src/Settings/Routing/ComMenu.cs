@@ -21,6 +21,7 @@ namespace Lorlerix.Mmi.Settings.Routing
 	{
 		#region members
 
+		private const int ClearTcpBridgeAttempts = 3;
 		private BaudRateSettingCommand baudRateCommand;
 		private TcpBridgeCommand comTcpCommand;
 		private ComSettingCommand externalComSettingCommand;
@@ -467,12 +468,17 @@ namespace Lorlerix.Mmi.Settings.Routing
 			// port moves off its stream.
 			string oldModuleSocket = this.comPorts[this.currentComPort].ModuleSocket;
 			Boolean success = false;
-			// The loop repeats until ClearTcpBridge returns true, and blocks the UI thread
-			// meanwhile.
+			// The clear is tried up to ClearTcpBridgeAttempts times, on the UI thread. If the Router
+			// still fails, nothing is applied and the screen stays as it was.
+			int attempts = 0;
 			do
 			{
 				success = RouterProxy.Instance.ClearTcpBridge( this.comPorts[ this.currentComPort ] );
-			} while ( success == false );
+			} while ( success == false && ++attempts < ClearTcpBridgeAttempts );
+			if ( success == false )
+			{
+				return;
+			}
 			this.comPorts[ this.currentComPort ].ModuleSocket = this.selectedSocket;
 			// The options are null only if the line-settings page was never opened. In that case
 			// only the stream changes.
