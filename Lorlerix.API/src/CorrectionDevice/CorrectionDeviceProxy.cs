@@ -386,11 +386,11 @@ namespace Lorlerix.API.CorrectionDevice
 				{
 					channelAdd = ( channel.ChannelExtras["channeladd"] == "true");
 				}
+			}
 
-				if ( channel.ChannelExtras.Keys.Contains ("channeldelete") )
-				{
-					channelDelete = ( channel.ChannelExtras["channeldelete"] == "true");
-				}
+			if ( channel.ChannelExtras.Keys.Contains ("channeldelete") )
+			{
+				channelDelete = ( channel.ChannelExtras["channeldelete"] == "true");
 			}
 			
 			if ( channelFound || channelAdd || channelDelete )

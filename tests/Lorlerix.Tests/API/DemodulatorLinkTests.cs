@@ -140,5 +140,34 @@ namespace Lorlerix.Tests.ApiTests
                 IXMETRA.Timer.Remove(Thread.CurrentThread);
             }
         }
+
+        [Fact]
+        public void ChannelMarkedForDeletionLeavesTheCorrectionDeviceProxy()
+        {
+            var timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            var ends = Link.Pair(timer);
+            try
+            {
+                var stub = new CorrectionDeviceStub { TelegramDevice = new TelegramDevice { Device = ends[0] }, CorrectionDevice = new BeamDemod() };
+                timer.AddCycle((s, e) => stub.Cycle());
+                var proxy = new CorrectionDeviceProxy { TelegramDevice = new TelegramDevice { Device = ends[1] } };
+                timer.AddCycle(proxy.Cycle);
+                Assert.True(Link.Pump(timer, () => proxy.ChannelCount == 3 && proxy.ActiveChannel != null));
+
+                // Channel B, as the remote driver's DeleteBeam marks it.
+                var delete = new StdChannel(proxy.GetChannel(1));
+                delete.ChannelExtrasConfig["channeldelete"] = "true";
+                proxy.UpdateChannel(delete);
+                Assert.Equal(2, proxy.ChannelCount);
+                Assert.Equal("A", proxy.GetChannel(0).ChannelID);
+                Assert.Equal("C", proxy.GetChannel(1).ChannelID);
+            }
+            finally
+            {
+                foreach (var end in ends) end.Close();
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
+        }
     }
 }
