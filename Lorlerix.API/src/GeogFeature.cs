@@ -64,12 +64,12 @@ namespace Lorlerix.API
         }
 
         /// <summary>
-        /// The new feature receives this.Geog, the same object the original holds, and SetGeog on
-        /// either one writes into that shared object.
+        /// The new feature receives a copy of this.Geog, so SetGeog on either one leaves the other
+        /// unchanged.
         /// </summary>
         public override IPositionFeature Clone()
         {
-            return new GeogFeature(this.TypeID, this.Description, this.Geog);
+            return new GeogFeature(this.TypeID, this.Description, this.Geog.Clone());
         }
 
         public override void Copy(IPositionFeature toCopy)

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using IXMETRA;
+using IXMETRA.Coord;
 using IXMETRA.IO;
 using Lorlerix.API;
 using Lorlerix.API.Device;
@@ -67,6 +69,19 @@ namespace Lorlerix.Tests.ApiTests
             {
                 foreach (var end in ends) end.Close();
             }
+        }
+
+        [Fact]
+        public void ClonedGeogFeatureKeepsItsOwnCoordinate()
+        {
+            var original = new WGS84GeogFeature();
+            original.SetGeog(new Geog(new Latitude(new Angle(new Degree(52))), new Longitude(new Angle(new Degree(4))), 10));
+            var clone = (GeogFeature)original.Clone();
+
+            clone.SetGeog(new Geog(new Latitude(new Angle(new Degree(-33))), new Longitude(new Angle(new Degree(151))), 50));
+            Assert.Equal(52, original.Geog.Latitude.AsDegree.Value, 6);
+            Assert.Equal(10, original.Geog.Height, 6);
+            Assert.Equal(-33, clone.Geog.Latitude.AsDegree.Value, 6);
         }
     }
 }
