@@ -95,8 +95,7 @@ namespace IXMETRA.Coord
             // The longitude is not normalised, so the result can fall outside ±180°.
             result.Lambda = geog.Longitude.AsAngle + _k;                // Longitude of Point B
             result.Height = geog.Height + delta.DHeight;
-            // This only reassigns the local parameter, so the caller's Angle is not updated.
-            reverse = _tx + Angle.D180;                                 // Back-azimith of Point B
+            reverse.Set(_tx + Angle.D180);                              // Back-azimith of Point B
         }
 
 		

@@ -43,9 +43,11 @@ namespace Lorlerix.Tests
             Assert.Equal(306 + 52 / 60.0 + 5.37 / 3600.0, delta.Heading.AsHeading.Value, 4);
 
             Geog reached = new Geog();
-            Vincenty.Direct(grs80, flinders, new Geog.Delta(delta.Heading, delta.Distance), reached, new Angle());
+            Angle reverse = new Angle();
+            Vincenty.Direct(grs80, flinders, new Geog.Delta(delta.Heading, delta.Distance), reached, reverse);
             Assert.Equal(buninyong.Phi.AsDegree.Value, reached.Phi.AsDegree.Value, 7);
             Assert.Equal(buninyong.Lambda.AsDegree.Value, reached.Lambda.AsDegree.Value, 7);
+            Assert.Equal(127 + 10 / 60.0 + 25.07 / 3600.0, reverse.AsHeading.Value, 4);
         }
 
         // A datum shift that moves nothing in ECEF: what changes is only the spheroid the result
