@@ -199,18 +199,16 @@ namespace IXMETRA.GNSS
 			return gloSV.GetGlonassIonoSF(slot, out sf);
 		}
 
-		public bool CalcUTC(GPSTime when, DateTime utcTime)
+		public bool CalcUTC(GPSTime when, ref DateTime utcTime)
 		{
 			if (utc.IsValid() == false)
 				return false;
 			
-			// utcTime is a value parameter, so the computed time never reaches the caller; only
-			// the bool is observable.
 			utcTime = utc.CalcUTC(when);
 			return true;
 		}
 
-		public bool CalcUTCShort(GPSTime when, DateTime utcTime)
+		public bool CalcUTCShort(GPSTime when, ref DateTime utcTime)
 		{
 			if (utc.IsValid() == false)
 				return false;

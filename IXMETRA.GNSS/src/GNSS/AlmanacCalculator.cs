@@ -59,18 +59,18 @@ namespace IXMETRA.GNSS
 			return this.almanac.CalculateIonoDelay(when, phi, lambda, elevation, azimuth, out delay);
 		}
 
-		public bool CalcUTC(GPSTime when, DateTime utc)
+		public bool CalcUTC(GPSTime when, ref DateTime utc)
 		{
 			if (this.IsValid == false)
 				return false;
-			return this.almanac.CalcUTC(when, utc);
+			return this.almanac.CalcUTC(when, ref utc);
 		}
 
-		public bool CalcUTCShort(GPSTime when, DateTime utc)
+		public bool CalcUTCShort(GPSTime when, ref DateTime utc)
 		{
 			if (this.IsValid == false)
 				return false;
-			return this.almanac.CalcUTCShort(when, utc);
+			return this.almanac.CalcUTCShort(when, ref utc);
 		}
 
 		public virtual bool SVPosn(PRN prn, GPSTime when, ECEF _where, out double clock)

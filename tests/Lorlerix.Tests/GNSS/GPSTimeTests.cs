@@ -51,6 +51,17 @@ namespace Lorlerix.Tests
 
             GPSTime later = new GPSTime(1939, 100000.0);
             Assert.Equal(new GPSTime(1939, 100000.0 - 18.0).DateTime, utc.CalcUTC(later));
+
+            // The almanac hands the same times back through its parameter.
+            Almanac almanac = new Almanac();
+            almanac.UTC.Copy(utc);
+            almanac.UTC.ToI = new GPSTime(1930, 0.0);
+            DateTime utcTime = DateTime.MinValue;
+            Assert.True(almanac.CalcUTC(later, ref utcTime));
+            Assert.Equal(utc.CalcUTC(later), utcTime);
+            utcTime = DateTime.MinValue;
+            Assert.True(almanac.CalcUTCShort(later, ref utcTime));
+            Assert.Equal(utc.CalcUTCShort(later), utcTime);
         }
 
         // An ephemeris whose clock epoch is 25 minutes before a week rollover is still valid
