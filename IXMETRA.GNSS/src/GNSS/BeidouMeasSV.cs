@@ -249,12 +249,12 @@ namespace IXMETRA.GNSS
 			info.Set( elev, azi );
 		}
 
-		public bool CalcIonoDelay( QValue delay )
+		public bool CalcIonoDelay( ref QValue delay )
 		{
-			return CalcIonoDelay(delay, true, false );
+			return CalcIonoDelay(ref delay, true, false );
 		}
 
-		public bool CalcIonoDelay( QValue delay, bool useSmooth, bool useCA )
+		public bool CalcIonoDelay( ref QValue delay, bool useSmooth, bool useCA )
 		{
 			// Needs a code measurement on both CA-or-L1 and L2. If either is missing, or lacks the
 			// range type requested, the method returns false.
@@ -286,8 +286,6 @@ namespace IXMETRA.GNSS
 			// Subtracting the result from p1 leaves the ionospheric delay on the first frequency.
 			QValue	dual	= GPSFreqy.GammaDivisor * (p2 - ( GPSFreqy.Gamma * p1 ) );
 
-			// delay is passed by value. Whether the caller sees this result depends on whether
-			// QValue is a reference type.
 			delay	= p1 - dual;
 
 			return true;

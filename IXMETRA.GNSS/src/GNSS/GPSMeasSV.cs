@@ -248,16 +248,16 @@ namespace IXMETRA.GNSS
 			info.Set(elev, azi);
 		}
 
-		public bool CalcIonoDelay(QValue delay)
+		public bool CalcIonoDelay(ref QValue delay)
 		{
-			return CalcIonoDelay(delay, true, false);
+			return CalcIonoDelay(ref delay, true, false);
 		}
 
 		/// <summary>
 		/// Returns false, leaving delay untouched, unless both frequencies are present and have the
 		/// requested kind of range: smoothed or raw.
 		/// </summary>
-		public bool CalcIonoDelay(QValue delay, bool useSmooth, bool useCA)
+		public bool CalcIonoDelay(ref QValue delay, bool useSmooth, bool useCA)
 		{
 			const double kfac = -1.54572778016316;
 			const double gamma = 1.6469444444444445;

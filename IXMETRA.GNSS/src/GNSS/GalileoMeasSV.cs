@@ -382,10 +382,10 @@ public class GalileoMeasSV : IGalileoMeasSV
   /// <param name="delay">The computed ionosphere delay.</param>
   /// <returns>true if the ionosphere delay calculated successfully;
   /// false if CA and L2 measurements are not present in the set.</returns>
-  public bool CalcIonoDelay(QValue delay)
+  public bool CalcIonoDelay(ref QValue delay)
   {
     // Defaults: smoothed ranges and the L1 measurement, not CA, despite the summary above.
-    return CalcIonoDelay(delay, true, false);
+    return CalcIonoDelay(ref delay, true, false);
   }
   /// <summary>
   /// Calculates the ionosphere delay using the CA and L2 or L1 and L2 measurements.
@@ -396,15 +396,14 @@ public class GalileoMeasSV : IGalileoMeasSV
   /// otherwise use the L1 frequency.</param>
   /// <returns>true if the ionosphere delay calculated successfully;
   /// false if CA and L2 (or L1 and L2) measurements are not present in the set.</returns>
-  public bool CalcIonoDelay(QValue delay, bool useSmooth, bool useCA)
+  public bool CalcIonoDelay(ref QValue delay, bool useSmooth, bool useCA)
   {
     // Matching is by frequency value only, through FindFreqy, so the first measurement on each
     // frequency is the one used.
     IGalileoMeas galMeas1 = FindFreqy(useCA ? GPSFreqy.CA : GPSFreqy.L1);
     IGalileoMeas galMeas2 = FindFreqy(GPSFreqy.L2);
 
-    // delay is a parameter passed by value, so on every path, success included, the caller's
-    // variable is not assigned by this method.
+    // On every false path the caller's delay is left unchanged.
     if (galMeas1 == null || galMeas2 == null)
     {
       return false;

@@ -248,12 +248,12 @@ public class GlonassMeasSV : IGlonassMeasSV
     /// <summary>
     /// Defaults to smoothed ranges and the L1 measurement rather than CA.
     /// </summary>
-    public bool CalcIonoDelay(QValue delay)
+    public bool CalcIonoDelay(ref QValue delay)
     {
-        return CalcIonoDelay(delay,true,false);
+        return CalcIonoDelay(ref delay,true,false);
     }
     
-    public bool CalcIonoDelay(QValue delay, bool useSmooth, bool useCA)
+    public bool CalcIonoDelay(ref QValue delay, bool useSmooth, bool useCA)
     {
         // Both frequencies must be present, else false is returned and delay is left untouched.
         IGlonassMeas measF1=FindFreqy(useCA ? GlonassFrequency.CA : GlonassFrequency.L1);
@@ -280,8 +280,6 @@ public class GlonassMeasSV : IGlonassMeasSV
         // The range is a linear combination of the F2 and F1 ranges with fixed coefficients: for
         // example, with both ranges equal to R, iono is GammaDivisor*(1-Gamma)*R, that is R.
         QValue iono=GlonassFrequency.GammaDivisor*(rangeF2-GlonassFrequency.Gamma*rangeF1);
-        // Assigns to the parameter only; the caller's QValue reference does not receive this
-        // result.
         delay=rangeF1-iono;
         return true;
     }

@@ -250,16 +250,16 @@ namespace IXMETRA.GNSS
       info.Set( elev, azi );
     }
 
-    public bool CalcIonoDelay(QValue delay)
+    public bool CalcIonoDelay(ref QValue delay)
     {
-      return CalcIonoDelay(delay, true, false);
+      return CalcIonoDelay(ref delay, true, false);
     }
 
     /// <summary>
     /// Both bands and the chosen kind of range (smoothed or raw) must be present, otherwise the
     /// result is false. useCA picks the C/A measurement instead of L1 as the first band.
     /// </summary>
-    public bool CalcIonoDelay(QValue delay, bool useSmooth, bool useCA)
+    public bool CalcIonoDelay(ref QValue delay, bool useSmooth, bool useCA)
     {
       IQZSSMeas f1 = FindFreqy(useCA ? GPSFreqy.CA : GPSFreqy.L1);
       IQZSSMeas f2 = FindFreqy(GPSFreqy.L2);

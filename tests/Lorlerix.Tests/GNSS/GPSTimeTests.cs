@@ -1,4 +1,5 @@
 using System;
+using IXMETRA;
 using IXMETRA.GNSS;
 using Xunit;
 
@@ -87,6 +88,65 @@ namespace Lorlerix.Tests
             Assert.True(clone.Update(MakeGlonassEphemeride(2700.0, 3000.0)));
             Assert.Equal(2, clone.GetSV(0).NmrEphem);
             Assert.Equal(1, original.GetSV(0).NmrEphem);
+        }
+
+        // Smoothed ranges of 100 m on the first band and 101 m on L2 put a delay of the band
+        // factor times that 1 m on the first band, and the caller gets it back.
+        [Theory]
+        [InlineData("GPS", 1.54572778)]
+        [InlineData("Galileo", 1.54572778)]
+        [InlineData("Beidou", 1.54572778)]
+        [InlineData("QZSS", 1.54572778)]
+        [InlineData("Glonass", 49.0 / 32.0)]
+        public void CalcIonoDelayHandsBackTheDelay(string system, double expected)
+        {
+            QValue delay = QValue.Default;
+            bool done = false;
+            switch (system)
+            {
+                case "GPS":
+                {
+                    GPSMeasSV sv = new GPSMeasSV(new PRN(5));
+                    GPSMeas l1 = new GPSMeas(GPSFreqy.L1); l1.SetSmoothRange(100.0); sv.AddMeas(l1);
+                    GPSMeas l2 = new GPSMeas(GPSFreqy.L2); l2.SetSmoothRange(101.0); sv.AddMeas(l2);
+                    done = sv.CalcIonoDelay(ref delay);
+                    break;
+                }
+                case "Galileo":
+                {
+                    GalileoMeasSV sv = new GalileoMeasSV(new PRN(5));
+                    GalileoMeas l1 = new GalileoMeas(GPSFreqy.L1); l1.SetSmoothRange(100.0); sv.AddMeas(l1);
+                    GalileoMeas l2 = new GalileoMeas(GPSFreqy.L2); l2.SetSmoothRange(101.0); sv.AddMeas(l2);
+                    done = sv.CalcIonoDelay(ref delay);
+                    break;
+                }
+                case "Beidou":
+                {
+                    BeidouMeasSV sv = new BeidouMeasSV(new PRN(5));
+                    BeidouMeas l1 = new BeidouMeas(GPSFreqy.L1); l1.SetSmoothRange(100.0); sv.AddMeas(l1);
+                    BeidouMeas l2 = new BeidouMeas(GPSFreqy.L2); l2.SetSmoothRange(101.0); sv.AddMeas(l2);
+                    done = sv.CalcIonoDelay(ref delay);
+                    break;
+                }
+                case "QZSS":
+                {
+                    QZSSMeasSV sv = new QZSSMeasSV(new PRN(5));
+                    QZSSMeas l1 = new QZSSMeas(GPSFreqy.L1); l1.SetSmoothRange(100.0); sv.AddMeas(l1);
+                    QZSSMeas l2 = new QZSSMeas(GPSFreqy.L2); l2.SetSmoothRange(101.0); sv.AddMeas(l2);
+                    done = sv.CalcIonoDelay(ref delay);
+                    break;
+                }
+                case "Glonass":
+                {
+                    GlonassMeasSV sv = new GlonassMeasSV(new Slot(5));
+                    GlonassMeas l1 = new GlonassMeas(GlonassFrequency.L1); l1.SetSmoothRange(100.0); sv.AddMeas(l1);
+                    GlonassMeas l2 = new GlonassMeas(GlonassFrequency.L2); l2.SetSmoothRange(101.0); sv.AddMeas(l2);
+                    done = sv.CalcIonoDelay(ref delay);
+                    break;
+                }
+            }
+            Assert.True(done);
+            Assert.Equal(expected, delay.Value, 6);
         }
 
         private static GlonassEphemeride MakeGlonassEphemeride(double tb, double toiSeconds)
