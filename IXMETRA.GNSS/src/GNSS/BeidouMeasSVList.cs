@@ -131,7 +131,8 @@ namespace IXMETRA.GNSS
                 // Reads into a temporary list first, so a stream that fails part way leaves this
                 // list unchanged and the method returns false instead of throwing.
                 BeidouMeasSVList newSvList = new BeidouMeasSVList();
-                newSvList.sv.ReadFrom(reader);
+                if (!newSvList.sv.ReadFrom(reader))
+                    return false;
                 Copy(newSvList);
                 return true;
             }

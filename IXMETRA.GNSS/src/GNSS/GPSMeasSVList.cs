@@ -118,7 +118,7 @@ namespace IXMETRA.GNSS
 			try
 			{
 				GPSMeasSVList newSet = new GPSMeasSVList();
-				newSet.sv.ReadFrom(reader);
+				if (!newSet.sv.ReadFrom(reader)) return false;
 				Copy(newSet);
 				return true;
 			}

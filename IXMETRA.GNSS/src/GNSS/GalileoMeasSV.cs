@@ -887,7 +887,10 @@ public class GalileoMeasSVList : IGalileoMeasSVList
       GalileoMeasSVList temp = new GalileoMeasSVList();
 
       // Decoding goes into a temporary list so that this list keeps its SVs if the read fails.
-      temp.sv.ReadFrom(reader);
+      if (!temp.sv.ReadFrom(reader))
+      {
+        return false;
+      }
 
       Copy(temp);
       return true;

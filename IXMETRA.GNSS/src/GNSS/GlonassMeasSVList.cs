@@ -67,8 +67,7 @@ public class GlonassMeasSVList : IGlonassMeasSVList
     }
 
     /// <summary>
-    /// Decodes into a scratch list so a failed read leaves this list unchanged. The result of the
-    /// inner ReadFrom is ignored, so only an exception makes this return false.
+    /// Decodes into a scratch list so a failed read leaves this list unchanged.
     /// </summary>
     public bool ReadFrom(BinaryReader reader)
     {
@@ -76,7 +75,7 @@ public class GlonassMeasSVList : IGlonassMeasSVList
         {
             GlonassMeasSVList ms=new GlonassMeasSVList();
 
-            ms.sv.ReadFrom(reader);
+            if(!ms.sv.ReadFrom(reader)) return false;
 
             Copy(ms);
             return true;

@@ -129,7 +129,10 @@ namespace IXMETRA.GNSS
       try
       {
         QZSSMeasSVList newValue = new QZSSMeasSVList();
-        newValue.sv.ReadFrom(reader);
+        if (!newValue.sv.ReadFrom(reader))
+        {
+          return false;
+        }
         this.Copy(newValue);
         return true;
       }

@@ -149,6 +149,62 @@ namespace Lorlerix.Tests
             Assert.Equal(expected, delay.Value, 6);
         }
 
+        // A measurement list whose buffer lost its last byte does not decode, while the whole
+        // buffer does.
+        [Theory]
+        [InlineData("GPS")]
+        [InlineData("Galileo")]
+        [InlineData("Beidou")]
+        [InlineData("QZSS")]
+        [InlineData("Glonass")]
+        public void TruncatedMeasSVListFailsToDecode(string system)
+        {
+            IFlattenable list = null;
+            System.Func<IFlattenable> fresh = null;
+            switch (system)
+            {
+                case "GPS":
+                {
+                    GPSMeasSVList gps = new GPSMeasSVList();
+                    gps.AddFreq(new PRN(5), GPSFreqy.L1).SetRange(100.0);
+                    list = gps; fresh = () => new GPSMeasSVList();
+                    break;
+                }
+                case "Galileo":
+                {
+                    GalileoMeasSVList gal = new GalileoMeasSVList();
+                    gal.AddFreq(new PRN(5), GPSFreqy.L1).SetRange(100.0);
+                    list = gal; fresh = () => new GalileoMeasSVList();
+                    break;
+                }
+                case "Beidou":
+                {
+                    BeidouMeasSVList bds = new BeidouMeasSVList();
+                    bds.AddFreq(new PRN(5), GPSFreqy.L1).SetRange(100.0);
+                    list = bds; fresh = () => new BeidouMeasSVList();
+                    break;
+                }
+                case "QZSS":
+                {
+                    QZSSMeasSVList qzss = new QZSSMeasSVList();
+                    qzss.AddFreq(new PRN(5), GPSFreqy.L1).SetRange(100.0);
+                    list = qzss; fresh = () => new QZSSMeasSVList();
+                    break;
+                }
+                case "Glonass":
+                {
+                    GlonassMeasSVList glo = new GlonassMeasSVList();
+                    glo.AddFreq(new Slot(5), GlonassFrequency.L1, 1).SetRange(100.0);
+                    list = glo; fresh = () => new GlonassMeasSVList();
+                    break;
+                }
+            }
+            IXMETRA.IO.Bytes bytes = list.Encode();
+            Assert.True(fresh().Decode(bytes));
+            bytes.ShortenBy(1);
+            Assert.False(fresh().Decode(bytes));
+        }
+
         private static GlonassEphemeride MakeGlonassEphemeride(double tb, double toiSeconds)
         {
             GlonassEphemeride ephem = new GlonassEphemeride();
