@@ -59,8 +59,8 @@ namespace IXMETRA.IO
 
 		public Bytes Encode()
 		{
-			// Writes into this block's own buffer and returns that same object rather than a fresh
-			// one.
+			Bytes bytes = new Bytes();
+			bytes.Capacity = BytesRequired;
 			Stream stream = new BytesWriter(bytes);
 			OrderedBinaryWriter writer = new OrderedBinaryWriter(stream, ByteOrder.PC);
 			WriteTo(writer);

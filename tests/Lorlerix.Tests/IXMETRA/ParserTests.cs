@@ -39,5 +39,26 @@ namespace Lorlerix.Tests
             Assert.Equal(Parser.Mode.Text, last.TheMode);
             Assert.Equal("CSV Text", last.TheBytes.DirectString());
         }
+
+        // A block encoded (as the parser stub sends it) decodes to the same mode and bytes, and
+        // encoding leaves the block itself unchanged; the length prefix is 16 bits.
+        [Theory]
+        [InlineData(3)]
+        [InlineData(40000)]
+        public void EncodedBlockDecodesAsItWas(int length)
+        {
+            Bytes bytes = new Bytes();
+            for (int i = 0; i < length; i++) bytes.Add((byte)(i * 7));
+            ParserBlock block = new ParserBlock(Parser.Mode.Good, bytes.Clone());
+
+            Bytes encoded = block.Encode();
+            Assert.Equal(1 + 2 + length, encoded.Length);
+            Assert.True(block.TheBytes.IsTheSameAs(bytes));
+
+            ParserBlock got = new ParserBlock("");
+            Assert.True(got.Decode(encoded));
+            Assert.Equal(Parser.Mode.Good, got.TheMode);
+            Assert.True(got.TheBytes.IsTheSameAs(bytes));
+        }
     }
 }
