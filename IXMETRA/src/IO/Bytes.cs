@@ -547,8 +547,8 @@ public class Bytes :
     public bool ReadFrom(BinaryReader reader)
     {
         try {
-            // The length is a signed 16-bit value; zero or negative leaves the contents untouched.
-            int length = reader.ReadInt16();
+            // The length is an unsigned 16-bit value; zero leaves the contents untouched.
+            int length = reader.ReadUInt16();
             if (length > 0) {
                 Capacity = length;
                 Empty();
@@ -563,8 +563,9 @@ public class Bytes :
 
     public void WriteTo(BinaryWriter writer)
     {
-        // The length is cast to 16 bits, so the two-byte header can only hold lengths up to 32767.
-        writer.Write((short)dataLength);
+        // The two-byte header holds lengths up to 65535; a longer one is refused, not wrapped.
+        if (dataLength > ushort.MaxValue) throw new InvalidOperationException("Bytes too long for a 16-bit length");
+        writer.Write((ushort)dataLength);
         WriteBytes(writer);
     }
 
