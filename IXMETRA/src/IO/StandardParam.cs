@@ -508,7 +508,7 @@ namespace IXMETRA.IO
 					case IOType.SerialPort:
 						// Four single bytes: port number, data bits, parity, stop bits.
 						bytes += 1*4;         // port, databits, parity, stopbits
-						bytes += 1*2;            // baud
+						bytes += 1*4;            // baud
 						break;
 					case IOType.ClientSocket:
 						// Four bytes are counted for the string length prefix before the
@@ -569,9 +569,8 @@ namespace IXMETRA.IO
 						// The port number is one byte, so only numbers up to 255 survive a round
 						// trip.
 						int port = reader.ReadByte();
-						// Baud is two bytes here, so 115200 and 230400 are cut down when written
-						// and come back as values outside the enum.
-						BaudRates baud = (BaudRates)reader.ReadUInt16();
+						// Baud is four bytes, so 115200 and 230400 come back whole.
+						BaudRates baud = (BaudRates)reader.ReadInt32();
 						DataBits databits = (DataBits)reader.ReadByte();
 						Parity parity = (Parity)reader.ReadByte();
 						StopBits stopbits = (StopBits)reader.ReadByte();
@@ -623,7 +622,7 @@ namespace IXMETRA.IO
 				default: break;
 				case IOType.SerialPort:
 					writer.Write((byte)ComPortNumber);
-					writer.Write((ushort)Baud);
+					writer.Write((int)Baud);
 					writer.Write((byte)(int)TheDataBits);
 					writer.Write((byte)Parity);
 					writer.Write((byte)StopBits);

@@ -1,3 +1,4 @@
+using System.IO.Ports;
 using IXMETRA.IO;
 using Xunit;
 
@@ -62,6 +63,26 @@ namespace Lorlerix.Tests
             decoder.AddBytes(stream);
 
             Assert.Equal(2, received);
+        }
+
+        // Connection settings flattened into a telegram body come back as they were written,
+        // whatever the settings of the object they are read into.
+        [Theory]
+        [InlineData(StandardParam.IOType.SerialPort, StandardParam.BaudRates.b115200)]
+        [InlineData(StandardParam.IOType.SerialPort, StandardParam.BaudRates.b230400)]
+        public void SettingsInABodyReadBackAsWritten(StandardParam.IOType type, StandardParam.BaudRates baud)
+        {
+            StandardParam sent = new StandardParam();
+            if (type == StandardParam.IOType.SerialPort)
+                sent.SetSerialPort(2, baud, StandardParam.DataBits.d8, Parity.None, StopBits.One);
+            if (type == StandardParam.IOType.External) sent.SetExternal();
+            Telegram telegram = new Telegram(3, 7, 9);
+            telegram.SetBody(sent);
+
+            StandardParam got = StandardParam.ClientSocket("localhost", 9001);
+            Assert.True(got.ReadFrom(telegram.GetReader()));
+            Assert.Equal(type, got.IoType);
+            Assert.Equal(sent.ShortDesc, got.ShortDesc);
         }
     }
 }
