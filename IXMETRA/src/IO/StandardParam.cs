@@ -603,8 +603,14 @@ namespace IXMETRA.IO
 						int handle = reader.ReadInt32();
 						SetALFReader(path3, handle);
 						break;
-					// None, External and unknown codes read nothing more and leave the current
-					// settings unchanged, yet still report success.
+					case IOType.None:
+						SetNone();
+						break;
+					case IOType.External:
+						SetExternal();
+						break;
+					// Unknown codes read nothing more and leave the current settings unchanged,
+					// yet still report success.
 					default:
 						break;
 				}

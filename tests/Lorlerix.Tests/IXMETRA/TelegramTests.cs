@@ -70,6 +70,8 @@ namespace Lorlerix.Tests
         [Theory]
         [InlineData(StandardParam.IOType.SerialPort, StandardParam.BaudRates.b115200)]
         [InlineData(StandardParam.IOType.SerialPort, StandardParam.BaudRates.b230400)]
+        [InlineData(StandardParam.IOType.None, StandardParam.BaudRates.b9600)]
+        [InlineData(StandardParam.IOType.External, StandardParam.BaudRates.b9600)]
         public void SettingsInABodyReadBackAsWritten(StandardParam.IOType type, StandardParam.BaudRates baud)
         {
             StandardParam sent = new StandardParam();
