@@ -402,6 +402,14 @@ namespace IXMETRA.IO
                 {
                     // Remember that we failed
                     this.listener = null;
+                    // Stop does nothing without a parent, so the accept thread started above
+                    // is stopped here.
+                    if (this.acceptThread != null)
+                    {
+                        this.acceptThread.Stop();
+                        this.acceptThread.Join();
+                        this.acceptThread = null;
+                    }
                 }
             }
             /// <summary>

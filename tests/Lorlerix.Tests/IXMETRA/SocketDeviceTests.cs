@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using IXMETRA.IO;
 using Lorlerix.Tests.ApiTests;
@@ -32,6 +34,38 @@ namespace Lorlerix.Tests
                 client.Close();
                 server.Stop();
             }
+        }
+
+        // A server whose port is taken does not open, and leaves no accept thread running after
+        // it is closed.
+        [Fact]
+        public void ServerOnATakenPortLeavesNoAcceptThread()
+        {
+            var taken = new TcpListener(IPAddress.Any, 0);
+            taken.Start();
+            try
+            {
+                int before = AcceptThreads();
+                var server = new ServerSocketDevice(((IPEndPoint)taken.LocalEndpoint).Port, true);
+                Assert.False(server.IsOpen);
+                server.Close();
+                Assert.Equal(before, AcceptThreads());
+            }
+            finally
+            {
+                taken.Stop();
+            }
+        }
+
+        // Server accept threads still running, as registered with IXMETRA.Timer.
+        private static int AcceptThreads()
+        {
+            var all = (Dictionary<Thread, IXMETRA.Timer>)typeof(IXMETRA.Timer)
+                .GetField("all", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            int n = 0;
+            foreach (Thread thread in new List<Thread>(all.Keys))
+                if (thread.IsAlive && thread.Name != null && thread.Name.StartsWith("Server accept thread")) n++;
+            return n;
         }
     }
 }
