@@ -539,7 +539,7 @@ namespace Lorlerix.FirmwareMgr
         /// <summary>
         /// The INIT branch runs on the first message of any kind. Exceptions in the handler are
         /// swallowed, so a failure there leaves the state unchanged and silently stalls the
-        /// sequence.
+        /// sequence, except in the upload, where the upgrade then ends as failed.
         /// </summary>
         private void welteRexDeviceDirect_MessageReceived(IMessage msg)
         {
@@ -704,6 +704,13 @@ namespace Lorlerix.FirmwareMgr
             }
             catch (Exception)
             {
+                // The image could not be opened for the upload: the handler is already
+                // unsubscribed, so the upgrade ends here as failed.
+                if (nextState == eFWState.UPGRADING)
+                {
+                    nextState = eFWState.INIT;
+                    UpgradeCompleted(this, new UpgradeCompleteEventArgs(false));
+                }
             }
         }
 

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -61,14 +63,26 @@ namespace Lorlerix.Tests.FirmwareMgr
             // the image goes to port 9012, fixed in UpgradeFileTransmitter
             int port = Card("gnss-card/bootloader.py", "--data-port 9012");
             Put(Firmware + "gnss_fw.bin", Example("gnss_fw.bin"));
-            Put(Firmware + "Manifest.xml", Manifest(
-                "  <OEM-CARD CardType=\"GNSS\" CardName=\"GNSSCARD\" FirmwareVersion=\"7.02\" PortNumber=\"" + port + "\">\n" +
-                "    <SourceFile>gnss_fw.bin</SourceFile>\n  </OEM-CARD>\n"));
+            Put(Firmware + "Manifest.xml", Manifest(Gnss(port)));
 
             string log = Run();
             Assert.Contains("Firmware update of GNSS card was successful", log);
             Assert.DoesNotContain("LBAND", log);
             Assert.False(File.Exists(CommissionDate));
+        }
+
+        [Fact]
+        public void FailsTheGnssUpgradeWhenItsImageIsGoneByTheUpload()
+        {
+            int port = Card("gnss-card/bootloader.py", "--data-port 9012");
+            Put(Firmware + "gnss_fw.bin", Example("gnss_fw.bin"));
+            Put(Firmware + "Manifest.xml", Manifest(Gnss(port)));
+            // the image is removed while the card is being prepared, before the upload opens it
+            Listen(port, new StringBuilder(), heard => { if (heard.Contains("NOT_STARTED")) File.Delete(Firmware + "gnss_fw.bin"); });
+
+            string log = Run();
+            Assert.Equal(2, Count(log, "Firmware update of GNSS card failed"));
+            Assert.Contains("Source file does not exist", log);
         }
 
         [Fact]
@@ -131,6 +145,12 @@ namespace Lorlerix.Tests.FirmwareMgr
                 "    <PostInstallCommand>exeCopyConfigFile,Current,Boot</PostInstallCommand>\n  </OEM-CARD>\n";
         }
 
+        static string Gnss(int port)
+        {
+            return "  <OEM-CARD CardType=\"GNSS\" CardName=\"GNSSCARD\" FirmwareVersion=\"7.02\" PortNumber=\"" + port + "\">\n" +
+                "    <SourceFile>gnss_fw.bin</SourceFile>\n  </OEM-CARD>\n";
+        }
+
         static string Manifest(string cards) { return "<OEM-CARDS>\n" + cards + "</OEM-CARDS>\n"; }
 
         static int Count(string text, string part) { return text.Split(new[] { part }, StringSplitOptions.None).Length - 1; }
@@ -179,6 +199,30 @@ namespace Lorlerix.Tests.FirmwareMgr
             var card = new Devices.StandIn(script, args);
             cards.Add(card);
             return card.Port;
+        }
+
+        // Connects to the card's control port as a second client: what the card says to its clients is added to said,
+        // and each time all of it is handed to seen.
+        TcpClient Listen(int port, StringBuilder said, Action<string> seen = null)
+        {
+            var client = new TcpClient("127.0.0.1", port);
+            undo.Add(client.Close);
+            new Thread(() =>
+            {
+                byte[] buffer = new byte[4096];
+                int n;
+                try
+                {
+                    while ((n = client.GetStream().Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        string all;
+                        lock (said) all = said.Append(Encoding.ASCII.GetString(buffer, 0, n)).ToString();
+                        if (seen != null) seen(all);
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return client;
         }
 
         Process Start(ProcessStartInfo info)
