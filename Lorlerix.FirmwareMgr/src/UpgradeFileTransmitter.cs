@@ -568,7 +568,7 @@ namespace Lorlerix.FirmwareMgr
                         }
                         break;
                     case eFWState.SL_RESET:
-                        if (msgString.Contains("NOT_STARTED") || msgString.Contains("READY_FOR_SETUP"))
+                        if (msgString.Contains("NOT_STARTED") || msgString.Contains("READY_FOR_SETUP") || msgString.Contains("READY_FOR_DATA"))
                         {
                             softLoadReset();
                             nextState = eFWState.SL_SREC_1;

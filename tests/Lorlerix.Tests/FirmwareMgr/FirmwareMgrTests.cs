@@ -86,6 +86,25 @@ namespace Lorlerix.Tests.FirmwareMgr
         }
 
         [Fact]
+        public void UpgradesAGnssCardThatAnEarlierUpgradeLeftWaitingForItsImage()
+        {
+            int port = Card("gnss-card/bootloader.py", "--data-port 9012");
+            Put(Firmware + "gnss_fw.bin", Example("gnss_fw.bin"));
+            Put(Firmware + "Manifest.xml", Manifest(Gnss(port)));
+            // an earlier upgrade set the card up for its image and broke off before sending it
+            var said = new StringBuilder();
+            TcpClient card = Listen(port, said);
+            Tell(card, "LOG COM3 SOFTLOADSTATUSA ONCHANGED\r\nSOFTLOADRESET\r\nSOFTLOADSREC \"S0~T~APP\"\r\n");
+            var watch = Stopwatch.StartNew();
+            while (!Text(said).Contains("READY_FOR_DATA") && watch.ElapsedMilliseconds < 5000) Thread.Sleep(50);
+            Assert.Contains("READY_FOR_DATA", Text(said));
+
+            string log = Run();
+            Assert.Contains("Firmware update of GNSS card was successful", log);
+            Assert.DoesNotContain("failed", log);
+        }
+
+        [Fact]
         public void RetriesACardThatRejectsTheFileOnceThenReportsItFailed()
         {
             int port = Card("lband/lband.py");
@@ -224,6 +243,14 @@ namespace Lorlerix.Tests.FirmwareMgr
             }) { IsBackground = true }.Start();
             return client;
         }
+
+        static void Tell(TcpClient card, string commands)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(commands);
+            card.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        static string Text(StringBuilder said) { lock (said) return said.ToString(); }
 
         Process Start(ProcessStartInfo info)
         {
