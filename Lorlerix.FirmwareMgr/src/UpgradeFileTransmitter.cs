@@ -635,8 +635,9 @@ namespace Lorlerix.FirmwareMgr
                             }
                             catch (Exception)
                             {
-                                welteRexDeviceDirect.MessageReceived += welteRexDeviceDirect_MessageReceived;
+                                nextState = eFWState.INIT;
                                 UpgradeCompleted(this, new UpgradeCompleteEventArgs(false));
+                                return;
                             }
                             welteRexDeviceDirect.MessageReceived += welteRexDeviceDirect_MessageReceived;
                             // The card is reset only if no bare [COM3] prompt arrives within 15 s.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -102,6 +103,30 @@ namespace Lorlerix.Tests.FirmwareMgr
             string log = Run();
             Assert.Contains("Firmware update of GNSS card was successful", log);
             Assert.DoesNotContain("failed", log);
+        }
+
+        [Fact]
+        public void LeavesTheGnssCardAloneAfterItsDataPortDropsTheUpload()
+        {
+            int port = Card("gnss-card/bootloader.py", "--data-port " + ApiTests.Link.FreePort());
+            // port 9012 takes the image connection and drops it, so the upload's writes fail
+            var data = new TcpListener(IPAddress.Loopback, 9012);
+            data.Start();
+            undo.Add(data.Stop);
+            new Thread(() => { try { while (true) data.AcceptTcpClient().Close(); } catch (Exception) { } }) { IsBackground = true }.Start();
+            Put(Firmware + "gnss_fw.bin", new string('x', 20000));
+            Put(Firmware + "Manifest.xml", Manifest(Gnss(port)));
+            var said = new StringBuilder();
+            TcpClient card = Listen(port, said);
+
+            string log = Run();
+            Assert.Equal(2, Count(log, "Firmware update of GNSS card failed"));
+            // the failed upgrades are over: a reboot of the card draws no more commands from them
+            lock (said) said.Length = 0;
+            Tell(card, "RESET\r\n");
+            Thread.Sleep(3000);
+            Assert.True(Count(Text(said), "[COM3]") >= 2, "the card did not reboot");
+            Assert.DoesNotContain("GPSCARD", Text(said));
         }
 
         [Fact]
