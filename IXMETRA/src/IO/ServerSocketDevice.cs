@@ -368,17 +368,6 @@ namespace IXMETRA.IO
                 // Start open worker thread.
                 try
                 {
-                    // The async mode uses a thread to handle the accepting. That thread is 1 threads per
-                    // device, so it is much more efficient than having each client that connects hav its on 
-                    // async thread
-                    if (this.isAsync)
-                    {
-                        // In async mode one timer thread per listener does the blocking accepts,
-                        // not one thread per client.
-                        this.acceptThread = new TimerThread("Server accept thread", nextID++, 20.0);
-                        this.acceptThread.Start();
-                    }
-
                     this.listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     // Async mode uses a blocking socket on its own thread; sync mode is
                     // non-blocking so Cycle never stalls.
@@ -392,6 +381,17 @@ namespace IXMETRA.IO
                     // Listen. There are still no actuall connections.
                     this.listener.Listen(int.MaxValue);
 
+                    // The async mode uses a thread to handle the accepting. That thread is 1 threads per
+                    // device, so it is much more efficient than having each client that connects hav its on 
+                    // async thread
+                    if (this.isAsync)
+                    {
+                        // In async mode one timer thread per listener does the blocking accepts,
+                        // not one thread per client.
+                        this.acceptThread = new TimerThread("Server accept thread", nextID++, 20.0);
+                        this.acceptThread.Start();
+                    }
+
                     // Reset flags
                     this.accepting = false;
 
@@ -402,14 +402,6 @@ namespace IXMETRA.IO
                 {
                     // Remember that we failed
                     this.listener = null;
-                    // Stop does nothing without a parent, so the accept thread started above
-                    // is stopped here.
-                    if (this.acceptThread != null)
-                    {
-                        this.acceptThread.Stop();
-                        this.acceptThread.Join();
-                        this.acceptThread = null;
-                    }
                 }
             }
             /// <summary>
