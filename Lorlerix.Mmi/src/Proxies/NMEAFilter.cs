@@ -568,7 +568,9 @@ namespace Lorlerix.Mmi.Proxies
 
             foreach (NMEAMessage nmeaMsg in nmeaMsgs)
             {
-                msgTypes.Add(nmeaMsg.Type);
+                // Sentences of no known type (None) are no subscriber's, and do not count.
+                if (nmeaMsg.Type != NMEAType.None)
+                    msgTypes.Add(nmeaMsg.Type);
             }
 
             foreach (NMEAType type in subscribers[0].types)

@@ -61,6 +61,71 @@ namespace Lorlerix.Tests.Mmi
             }
         }
 
+        /// <summary>
+        /// Sentence Filter A set to GGA, as its Apply does, while the card's DATA1 (9011) also
+        /// carries a sentence of no known type: the check 5 s later finds the wanted sentences and
+        /// sends the card SAVECONFIG on its control port (9013).
+        /// </summary>
+        [Fact]
+        public void FilterAppliedWhileUnknownSentencesArriveIsSaved()
+        {
+            byte[] input = Encoding.ASCII.GetBytes(Gga + "\r\n$GPZDA,123519.00,04,07,2024,00,00*6C\r\n" +
+                                                   "$GPTXT,01,01,02,hello*2F\r\n");
+            var card = new TcpListener(IPAddress.Loopback, 9011);
+            var control = new TcpListener(IPAddress.Loopback, 9013);
+            card.Start();
+            control.Start();
+            var sockets = new List<Socket>();
+            string commands = "";
+            try
+            {
+                MmiDomain session = MmiDomain.Start(true);
+                session.OnUi(DefaultSubscriptions);
+                var buffer = new byte[4096];
+                DateTime applied = DateTime.UtcNow.AddSeconds(3), end = applied.AddSeconds(20);
+                while (DateTime.UtcNow < end && !commands.Contains("SAVECONFIG"))
+                {
+                    while (card.Pending())
+                        sockets.Add(card.AcceptSocket());
+                    while (control.Pending())
+                        sockets.Add(control.AcceptSocket());
+                    foreach (Socket socket in sockets)
+                    {
+                        try
+                        {
+                            if (((IPEndPoint)socket.LocalEndPoint).Port == 9011)
+                                socket.Send(input);
+                            else if (socket.Available > 0)
+                                commands += Encoding.ASCII.GetString(buffer, 0, socket.Receive(buffer));
+                        }
+                        catch (SocketException) { }
+                    }
+                    if (applied != DateTime.MinValue && DateTime.UtcNow > applied)
+                    {
+                        session.OnUi(ApplyGgaToOutputA);
+                        applied = DateTime.MinValue;
+                    }
+                    Thread.Sleep(200);
+                }
+                Assert.Contains("SAVECONFIG", commands);
+            }
+            finally
+            {
+                foreach (Socket socket in sockets)
+                    socket.Close();
+                card.Stop();
+                control.Stop();
+            }
+        }
+
+        static object ApplyGgaToOutputA()
+        {
+            var wanted = new Lorlerix.Mmi.Proxies.Subscriber();
+            wanted.types.Add(Lorlerix.Mmi.Proxies.NMEAType.GGA);
+            Lorlerix.Mmi.Proxies.NMEAFilterProxy.Instance.GetSubscriber(0).UpdateSubscription(wanted);
+            return null;
+        }
+
         static object DefaultSubscriptions()
         {
             Lorlerix.Mmi.Proxies.NMEAFilterProxy.Instance.setDefualtSubscriptions();
