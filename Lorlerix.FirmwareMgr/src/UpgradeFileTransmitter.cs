@@ -659,8 +659,9 @@ namespace Lorlerix.FirmwareMgr
 
                     case eFWState.CHECK_VERS:
 
-                        // Keeps requesting the version until the GPSCARD version log appears.
-                        // Success requires that log to contain the requested firmware string.
+                        // Keeps requesting the version until the GPSCARD version log appears;
+                        // a bad image CRC ends the upgrade as failed. Success requires that log
+                        // to contain the requested firmware string.
                         if (msgString.Contains("COMPLETE"))
                         {
                             SendExtendedProgressReport("Firmware upload verified Ok - Requesting confirmation");
@@ -668,6 +669,8 @@ namespace Lorlerix.FirmwareMgr
                         }
                         else if (msgString.Contains("BAD_IMAGE_CRC"))
                         {
+                            welteRexDeviceDirect.MessageReceived -= welteRexDeviceDirect_MessageReceived;
+                            nextState = eFWState.INIT;
                             UpgradeCompleted(this, new UpgradeCompleteEventArgs(false));
                         }
                         else if (msgString.Contains("GPSCARD"))
