@@ -59,6 +59,7 @@ namespace Lorlerix.FirmwareMgr
         private State lastState;
         private TextReader tr;
         private int lineNumber;
+        private IMessage unsentLine;
         private List<string> postInstallCommands;
         private int commandNumber;
         private DirectCommissionDevice septentrioDeviceDirect;
@@ -267,11 +268,21 @@ namespace Lorlerix.FirmwareMgr
         }
 
         /// <summary>
-        /// Timer callback. Once the state has left FILE_TRANSFERRING, for example after an abort or
-        /// at end of file, it closes the reader instead of sending.
+        /// Timer callback. A line that found the connection not open is sent again first. Once the
+        /// state has left FILE_TRANSFERRING, for example after an abort or at end of file, it
+        /// closes the reader instead of sending.
         /// </summary>
         private void SendNextLine(object sender)
         {
+            if (unsentLine != null)
+            {
+                if (SendMessage(septentrioDeviceDirect, unsentLine))
+                {
+                    unsentLine = null;
+                }
+                sendTimer.Change(10, Timeout.Infinite);
+                return;
+            }
             if (lastState != State.FILE_TRANSFERRING)
             {
                 EndFileTransfer();
@@ -319,7 +330,11 @@ namespace Lorlerix.FirmwareMgr
             }
 
             msg = new StdMessage("Code", bytes);
-            SendMessage(septentrioDeviceDirect, msg);
+            if (!SendMessage(septentrioDeviceDirect, msg))
+            {
+                unsentLine = msg;
+                sendTimer.Change(10, Timeout.Infinite);
+            }
 
             if (lastState != State.FILE_TRANSFER_COMPLETE)
             {
