@@ -60,6 +60,7 @@ namespace Lorlerix.FirmwareMgr
         private TextReader tr;
         private int lineNumber;
         private IMessage unsentLine;
+        private readonly object transferLock = new object();
         private List<string> postInstallCommands;
         private int commandNumber;
         private DirectCommissionDevice septentrioDeviceDirect;
@@ -300,7 +301,16 @@ namespace Lorlerix.FirmwareMgr
         {
             IMessage msg;
             Bytes bytes;
-            string line = tr.ReadLine();
+            string line;
+            // The abort closes the reader under the same lock, so no line is read once it has.
+            lock (transferLock)
+            {
+                if (lastState != State.FILE_TRANSFERRING)
+                {
+                    return;
+                }
+                line = tr.ReadLine();
+            }
             lineNumber++;
             if (lineNumber % 50 == 0)
             {
@@ -384,15 +394,18 @@ namespace Lorlerix.FirmwareMgr
                 case State.FILE_TRANSFERRING:
                     if (MessageContains(message, "S-Record download aborted"))
                     {
-                        sendTimer.Change(Timeout.Infinite, Timeout.Infinite);
-                        EndFileTransfer();
+                        lock (transferLock)
+                        {
+                            sendTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                            EndFileTransfer();
 
-                        Bytes bytes = new Bytes("reset\r\n");
-                        IMessage Msg = new StdMessage("Reboot", bytes);
-                        SendMessage(septentrioDeviceDirect, Msg);
+                            Bytes bytes = new Bytes("reset\r\n");
+                            IMessage Msg = new StdMessage("Reboot", bytes);
+                            SendMessage(septentrioDeviceDirect, Msg);
 
-                        SendExtendedProgressReport("Firmware file transfer aborted");
-                        lastState = State.INSTALL_FAILED;
+                            SendExtendedProgressReport("Firmware file transfer aborted");
+                            lastState = State.INSTALL_FAILED;
+                        }
                     }
                     break;
                 case State.FILE_TRANSFER_COMPLETE:
