@@ -422,7 +422,7 @@ namespace Lorlerix.FirmwareMgr
                     }
                     break;
                 case State.COMMIT_UPGRADE:
-                    if (MessageContains(message, "Bad magic number"))
+                    if (MessageMatches(message, @"Bad (magic number|header|data)"))
                     {
                         Bytes bytes = new Bytes("reset\r\n");
                         IMessage Msg = new StdMessage("Reboot", bytes);

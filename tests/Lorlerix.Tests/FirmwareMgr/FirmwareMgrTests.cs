@@ -129,13 +129,18 @@ namespace Lorlerix.Tests.FirmwareMgr
             Assert.DoesNotContain("GPSCARD", Text(said));
         }
 
-        [Fact]
-        public void RetriesACardThatRejectsTheFileOnceThenReportsItFailed()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RetriesACardThatRejectsTheFileOnceThenReportsItFailed(bool imageCrc)
         {
             int port = Card("lband/lband.py");
-            // one S-record with a wrong checksum: the boot loader aborts the download
+            // one S-record with a wrong checksum: the boot loader aborts the download; or the image's first data byte
+            // changed (4C to 4D) with its record's checksum still right: the download is taken and the image's data
+            // CRC fails when it is committed
             string[] lines = File.ReadAllLines(Path.Combine(Example(), "lband_fw.srec"));
-            lines[2] = lines[2].Substring(0, lines[2].Length - 2) + "00";
+            if (imageCrc) lines[5] = "S315200000404D425231206669726D7761726520312E7C";
+            else lines[2] = lines[2].Substring(0, lines[2].Length - 2) + "00";
             Put(Firmware + "lband_fw.srec", string.Join("\n", lines) + "\n");
             Put(Firmware + "Manifest.xml", Manifest(LBand(port, "1.1.0")));
 
