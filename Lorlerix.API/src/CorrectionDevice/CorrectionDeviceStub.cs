@@ -542,6 +542,13 @@ namespace Lorlerix.API.CorrectionDevice
         correctionDevice.StationChanged -= new KeyedDataUpdateHandler<string>(HandleStationChanged);
         correctionDevice.OperatingModeChanged -= new DataUpdateHandler(HandleOperatingModeChanged);
         correctionDevice.ChannelDeleted -= new ChannelDeletedHandler(HandleChannelDeleted);
+        IDemodulator oldDemodulator = correctionDevice as IDemodulator;
+        if (oldDemodulator != null)
+        {
+          oldDemodulator.AccessEnabledChanged -= new DataUpdateHandler(HandleAccessEnabledChanged);
+          oldDemodulator.FrameSyncChanged -= new DataUpdateHandler(HandleFrameSyncChanged);
+          oldDemodulator.SignalLockChanged -= new DataUpdateHandler(HandleSignalLockChanged);
+        }
       }
       correctionDevice = _demodulator;
       if (correctionDevice == null)
@@ -552,6 +559,13 @@ namespace Lorlerix.API.CorrectionDevice
       correctionDevice.StationChanged += new KeyedDataUpdateHandler<string>(HandleStationChanged);
       correctionDevice.OperatingModeChanged += new DataUpdateHandler(HandleOperatingModeChanged);
       correctionDevice.ChannelDeleted += new ChannelDeletedHandler(HandleChannelDeleted);
+      IDemodulator demodulator = correctionDevice as IDemodulator;
+      if (demodulator != null)
+      {
+        demodulator.AccessEnabledChanged += new DataUpdateHandler(HandleAccessEnabledChanged);
+        demodulator.FrameSyncChanged += new DataUpdateHandler(HandleFrameSyncChanged);
+        demodulator.SignalLockChanged += new DataUpdateHandler(HandleSignalLockChanged);
+      }
       module.Module = correctionDevice;
       deviceDirect.Device = correctionDevice;
       watchDog.WatchDog = correctionDevice.WatchDog;

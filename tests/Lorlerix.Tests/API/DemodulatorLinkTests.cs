@@ -33,6 +33,7 @@ namespace Lorlerix.Tests.ApiTests
             public string OperatingMode { get; set; } = "Normal";
             public IWatchDog WatchDog { get; } = new WatchDogBase(true);
             public void RequestStatusInfo() { StatusRequests++; }
+            public void ReportSignalLock(bool on) { SignalLock = on; SignalLockChanged?.Invoke(); }
             public void RequestDemodInfo() { }
             public void RequestAccessInfo() { }
             public void StartStatusMonitor() { }
@@ -162,6 +163,33 @@ namespace Lorlerix.Tests.ApiTests
                 Assert.Equal(2, proxy.ChannelCount);
                 Assert.Equal("A", proxy.GetChannel(0).ChannelID);
                 Assert.Equal("C", proxy.GetChannel(1).ChannelID);
+            }
+            finally
+            {
+                foreach (var end in ends) end.Close();
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
+        }
+
+        [Fact]
+        public void SignalLockChangeSendsTheStatusToTheCorrectionDeviceProxy()
+        {
+            var timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            var ends = Link.Pair(timer);
+            try
+            {
+                var demod = new BeamDemod();
+                var stub = new CorrectionDeviceStub { TelegramDevice = new TelegramDevice { Device = ends[0] }, CorrectionDevice = demod };
+                timer.AddCycle((s, e) => stub.Cycle());
+                var proxy = new CorrectionDeviceProxy { TelegramDevice = new TelegramDevice { Device = ends[1] } };
+                timer.AddCycle(proxy.Cycle);
+                Assert.True(Link.Pump(timer, () => proxy.ChannelCount == 3 && proxy.ActiveChannel != null));
+
+                // The active beam's SNR, sent with the status when the demodulator gains lock.
+                ((StdChannel)demod.ActiveChannel).SNRatio = 12.5;
+                demod.ReportSignalLock(true);
+                Assert.True(Link.Pump(timer, () => proxy.ActiveChannel.SNRatio == 12.5));
             }
             finally
             {
