@@ -59,5 +59,27 @@ namespace Lorlerix.Tests.ApiTests
             monitor.MonitoredValue = 4;
             Assert.Equal(ErrorLevelMode.Warning, monitor.ErrorLevel);
         }
+
+        // A good value at Start turns the level from Error to Good, and the change is reported.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void StartWithAGoodValueRaisesStatusChange(bool ranged)
+        {
+            var levels = new List<ErrorLevelMode>();
+            if (ranged)
+            {
+                var monitor = new RangedValueMonitor();
+                monitor.StatusChange += m => levels.Add(m.ErrorLevel);
+                monitor.Start(10.0);
+            }
+            else
+            {
+                var monitor = new BooleanStatusMonitor { ErrorValue = true };
+                monitor.StatusChange += m => levels.Add(m.ErrorLevel);
+                monitor.Start(true);
+            }
+            Assert.Equal(ErrorLevelMode.Good, Assert.Single(levels));
+        }
     }
 }

@@ -27,10 +27,9 @@ namespace Lorlerix.API.Tools.StatusMonitor
 
         public void Start(bool initialValue)
         {
-            // The value is set before started becomes true, so a level change caused by Start
-            // raises no StatusChange.
-            MonitoredValue = initialValue;
+            // started is set first, so a level change caused by Start raises StatusChange.
             started = true;
+            MonitoredValue = initialValue;
         }
 
         public void Stop()

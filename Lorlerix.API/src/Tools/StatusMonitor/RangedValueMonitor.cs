@@ -83,8 +83,8 @@ namespace Lorlerix.API.Tools.StatusMonitor
         #region Methods
         public void Start(double initialValue)
         {
-            MonitoredValue = initialValue;
             started = true;
+            MonitoredValue = initialValue;
         }
 
         public void Stop()
