@@ -42,7 +42,7 @@ namespace IXMETRA.GNSS
 		/// Set this GlonassEphemerisCalc object to default state, discarding the GlonassEphemeris calculator it was using,
 		/// and using a new default GlonassEphemeris thereafter.
 		/// </summary>
-		private void Reset() {
+		public void Reset() {
 			implementation = new GlonassEphemeris();
 		}
 
@@ -50,7 +50,7 @@ namespace IXMETRA.GNSS
 		/// Choose a GlonassEphemeris calculator or derivative thereof to be used to obtain an orbit position on request.
 		/// </summary>
 		/// <param name="implement">The GlonassEphemeris calculator or derivative thereof to be used to obtain an orbit position on request.</param>
-		private void SetImplementation(IGlonassCalculator implement) 
+		public void SetImplementation(IGlonassCalculator implement) 
 		{
 			implementation = implement;
 		}
@@ -60,7 +60,7 @@ namespace IXMETRA.GNSS
 		/// Simply forwards the request on to the GlonassEphemeris.
 		/// </summary>
 		/// <returns>True if a call to CalculatePosn() could return true.</returns>
-		private bool CalculationAvailable() {
+		public bool CalculationAvailable() {
 			return implementation.CalculationAvailable();
 		}
 
@@ -72,7 +72,7 @@ namespace IXMETRA.GNSS
 		/// <param name="when">The time for which the orbit position is requested.</param>
 		/// <param name="result">The end of a call to ParticularEphemeris.CalculatePosn() where the time of transmission was not known separately.</param>
 		/// <returns>True if calculations were performed successfully, False otherwise.</returns>
-		private bool CalculatePosn(Slot slot, GPSTime when, GlonassEphemeride.Result result) {
+		public bool CalculatePosn(Slot slot, GPSTime when, GlonassEphemeride.Result result) {
 			return implementation.CalculatePosn(slot, when, result);
 		}
 
@@ -84,7 +84,7 @@ namespace IXMETRA.GNSS
 		/// <param name="when">The time for which the orbit position is requested.</param>
 		/// <param name="result">The end of a call to ParticularEphemeris.CalculatePosn() where the time of transmission was not known separately.</param>
 		/// <returns>True if calculations were performed successfully, False otherwise.</returns>
-		private bool CalculateSecondPosn(Slot slot, GPSTime when, GlonassEphemeride.Result result) {
+		public bool CalculateSecondPosn(Slot slot, GPSTime when, GlonassEphemeride.Result result) {
 			return implementation.CalculateSecondPosn(slot, when, result);
 		}
 
@@ -95,7 +95,7 @@ namespace IXMETRA.GNSS
 		/// <param name="tb">Time of broadcast</param>
 		/// <param name="isChange">True if the hour-on-the-hour update has recently occurred</param>
 		/// <returns>True if the GlonassEphemeris.CanCalcWith() method returns True for that slot number.</returns>
-		private bool CanCalcWith(Slot slot, int tb, bool isChange) {
+		public bool CanCalcWith(Slot slot, int tb, bool isChange) {
 			return implementation.CanCalcWith(slot, tb, isChange);
 		}
 
@@ -107,7 +107,7 @@ namespace IXMETRA.GNSS
 		/// <param name="when">The time for which the orbit position is requested</param>
 		/// <param name="result">The calculated orbit position</param>
 		/// <returns>True if calculations were performed successfully, and the orbit is healthy, False otherwise</returns>
-		private bool CalculateHealthyPosn(Slot slot, GPSTime when, GlonassEphemeride.Result result) {
+		public bool CalculateHealthyPosn(Slot slot, GPSTime when, ref GlonassEphemeride.Result result) {
 			// Health is only known after a successful calculation, so a position that computes but
 			// is unhealthy still returns false.
 			GlonassEphemeride.Result localResult = new GlonassEphemeride.Result();

@@ -90,6 +90,18 @@ namespace Lorlerix.Tests
             Assert.Equal(1, original.GetSV(0).NmrEphem);
         }
 
+        // The calculator over an ephemeris of slot 1 hands the healthy position back to the caller.
+        [Fact]
+        public void GlonassEphemerisCalcHandsBackTheHealthyPosition()
+        {
+            GlonassEphemeris ephemeris = new GlonassEphemeris();
+            ephemeris.Update(MakeGlonassEphemeride(900.0, 1000.0));
+            GlonassEphemerisCalc calc = new GlonassEphemerisCalc(ephemeris);
+            GlonassEphemeride.Result result = null;
+            Assert.True(calc.CalculateHealthyPosn(new Slot(1), new GPSTime(2000, 1000.0), ref result));
+            Assert.True(result.IsValid);
+        }
+
         // Smoothed ranges of 100 m on the first band and 101 m on L2 put a delay of the band
         // factor times that 1 m on the first band, and the caller gets it back.
         [Theory]
