@@ -118,14 +118,9 @@ namespace Lorlerix.API.CorrectionDevice
     /// </summary>
     public void WriteTo(BinaryWriter writer)
     {
-      // Exceptions are swallowed, so a failed write leaves partial output and the caller is not
-      // told.
-      try
-      {
-        message.WriteTo(writer);
-        SubclassWriteTo(writer);
-      }
-      catch (Exception) { } // ignore, drop through
+      // A failed write throws, so the caller sends no partial message.
+      message.WriteTo(writer);
+      SubclassWriteTo(writer);
     }
     #endregion
 
@@ -265,7 +260,7 @@ namespace Lorlerix.API.CorrectionDevice
     #region members
     /// <summary>
     /// index and name start as null; writing them with a BinaryWriter before they are set throws,
-    /// and WriteTo swallows that exception.
+    /// and WriteTo passes that exception to its caller.
     /// </summary>
     String index;
     String name;

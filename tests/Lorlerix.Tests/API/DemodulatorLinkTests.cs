@@ -142,6 +142,45 @@ namespace Lorlerix.Tests.ApiTests
             }
         }
 
+        class BeamInfo : StdMessage, ILBandBeamInfo
+        {
+            public BeamInfo(System.DateTime stamp) : base("Beam", new Bytes(), stamp) { }
+            public string Index { get; set; }
+            public string Name { get; set; }
+            public byte RegionID { get; set; }
+            public int Frequency { get; set; }
+            public int DataRate { get; set; }
+            public bool Enabled { get; set; }
+        }
+
+        [Fact]
+        public void BeamInfoThatCannotBeWrittenIsNotSentCutShort()
+        {
+            var timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            var ends = Link.Pair(timer);
+            try
+            {
+                var demod = new BeamDemod();
+                var stub = new DemodulatorStub { TelegramDevice = new TelegramDevice { Device = ends[0] }, Demodulator = demod };
+                timer.AddCycle((s, e) => stub.Cycle());
+                var proxy = new DemodulatorProxy { TelegramDevice = new TelegramDevice { Device = ends[1] } };
+                timer.AddCycle(proxy.Cycle);
+                Assert.True(Link.Pump(timer, () => proxy.IsInitialised && proxy.ChannelCount == 3));
+
+                // Beam X with its time stamp unset (it cannot be written), then beam D: only D
+                // becomes a fourth channel.
+                demod.Report(new BeamInfo(default(System.DateTime)) { Index = "X", Name = "X", Enabled = true });
+                demod.Report(new BeamInfo(System.DateTime.Now) { Index = "D", Name = "D", Enabled = true });
+                Assert.True(Link.Pump(timer, () => proxy.ChannelCount == 4 && proxy.GetChannel(3).ChannelID == "D"));
+            }
+            finally
+            {
+                foreach (var end in ends) end.Close();
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
+        }
+
         [Fact]
         public void ChannelMarkedForDeletionLeavesTheCorrectionDeviceProxy()
         {
