@@ -9,7 +9,7 @@ namespace Lorlerix.Device.VeltaVel
         /// </summary>
         gpsL1 = 0x0,
         gpsL2 = 0x2,
-        gpsL5 = 0x3,
+        gpsL5 = 0x4,
         gloL1 = 0x10,
         gloL2 = 0x20,
     };
