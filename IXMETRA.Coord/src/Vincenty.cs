@@ -130,6 +130,7 @@ namespace IXMETRA.Coord
 			// Iterate to convergence of lambda
 			Angle convTol = new Angle(new Radian(1.0e-12));
 			Angle convTry = Angle.Zero;
+			int iterations = 0;
 
 			double sinlam, coslam, sinsig, cossig, _sinb, _tanb, _sinalpha, cost2, _oldSig;
 			Angle _a, _sigta;
@@ -153,13 +154,13 @@ namespace IXMETRA.Coord
 				
 				Angle _d = new Angle(new Radian(_c*sinsig*(_oldSig+_c*cossig*(-1.0+2.0*_oldSigSq))));
 				// Iterates the longitude on the auxiliary sphere until it changes by no more than
-				// 1e-12 rad. There is no iteration limit, so near-antipodal points can keep the
-				// loop running.
+				// 1e-12 rad, at most 100 times; near-antipodal points may not converge and then
+				// take the last estimate.
 				_sigta = dl1 + (1.0-_c)*f*_sinalpha*(_a+_d);
 				convTry = _sigta - dl;
 				dl = _sigta;
 				if (convTry < Angle.Zero) { convTry = -convTry; }
-			} while (convTry > convTol);
+			} while (convTry > convTol && ++iterations < 100);
 
 			// Eqn 7
 			double uu = cost2 * (_aa-_bb)/_bb;

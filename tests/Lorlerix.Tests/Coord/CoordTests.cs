@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using IXMETRA;
 using IXMETRA.Coord;
 using Xunit;
@@ -48,6 +49,16 @@ namespace Lorlerix.Tests
             Assert.Equal(buninyong.Phi.AsDegree.Value, reached.Phi.AsDegree.Value, 7);
             Assert.Equal(buninyong.Lambda.AsDegree.Value, reached.Lambda.AsDegree.Value, 7);
             Assert.Equal(127 + 10 / 60.0 + 25.07 / 3600.0, reverse.AsHeading.Value, 4);
+        }
+
+        // Nearly antipodal points, where the longitude iteration does not settle, still give a
+        // result.
+        [Fact]
+        public void VincentyInverseReturnsForNearlyAntipodalPoints()
+        {
+            Geog.Delta delta = new Geog.Delta();
+            Task inverse = Task.Run(() => Vincenty.Inverse(Spheroid.WGS84, DegGeog(0.0, 0.0, 0.0), DegGeog(0.5, 179.7, 0.0), delta));
+            Assert.True(inverse.Wait(10000));
         }
 
         // A datum shift that moves nothing in ECEF: what changes is only the spheroid the result
