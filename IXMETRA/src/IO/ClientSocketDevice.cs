@@ -557,9 +557,9 @@ namespace IXMETRA.IO
         do
         {
             List<Socket> TheSocket = new List<Socket>(new Socket[] { socket });
-            // The timeout argument is in microseconds, so each wait is very short; the overall
+            // The timeout argument is in microseconds: each wait lasts up to 100 ms; the overall
             // limit comes from the TickCount check.
-            Socket.Select(TheSocket, null, null, receiveTimeout + 1);     // (false = error) 
+            Socket.Select(TheSocket, null, null, 100000);     // (false = error) 
             if (Environment.TickCount > (tickCount + receiveTimeout * 1000))
             {
                 // For few apps to exceed the max Int32 value, it will wrap to a negative value if it will reach
@@ -567,6 +567,9 @@ namespace IXMETRA.IO
                 System.Diagnostics.Debug.WriteLine("ClientSocketDevice.Read: receive TIMED OUT: size was " + size.ToString());
                 throw new SocketException((int)SocketError.TimedOut);
             }
+            // Nothing to read yet: wait again instead of blocking in Receive.
+            if (TheSocket.Count == 0)
+                continue;
             try
             {
                 dataRead += socket.Receive(buffer, offset + dataRead, size - dataRead, 0);

@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using IXMETRA.IO;
 using Lorlerix.Tests.ApiTests;
 using Xunit;
@@ -54,6 +57,31 @@ namespace Lorlerix.Tests
             finally
             {
                 taken.Stop();
+            }
+        }
+
+        // Read on a link whose peer sends nothing gives up with TimedOut after the device's 10 s.
+        [Fact]
+        public void ReadTimesOutWhenThePeerSendsNothing()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var peer = new TcpClient();
+            peer.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+            var device = new ClientSocketDevice(listener.AcceptSocket());
+            try
+            {
+                var watch = Stopwatch.StartNew();
+                Task<int> read = Task.Run(() => device.Read(new byte[4], 0, 4));
+                var e = Assert.Throws<AggregateException>(() => read.Wait(20000));
+                Assert.Equal(10060, ((SocketException)e.InnerException).ErrorCode);
+                Assert.InRange(watch.ElapsedMilliseconds, 9000, 12000);
+            }
+            finally
+            {
+                device.Close();
+                peer.Close();
+                listener.Stop();
             }
         }
 
