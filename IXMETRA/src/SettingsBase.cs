@@ -144,8 +144,8 @@ namespace IXMETRA
 
         public void Save()
         {
-            // Any exception, including one from a null property value, silently ends the save at
-            // that point.
+            // A null property value is written as an empty string. A failure to write the file is
+            // dropped, since the constructors save and must not throw.
             try
             {
                 Type type = base.GetType();
@@ -153,7 +153,7 @@ namespace IXMETRA
                 foreach (PropertyInfo info in properties)
                 {
                     string name = Utility.RemoveCamelCase(info.Name, '_');
-                    string text = info.GetValue(this, null).ToString();
+                    string text = Convert.ToString(info.GetValue(this, null));
                     if (SysConfig.AppSettings.Settings[name] == null)
                     {
                         SysConfig.AppSettings.Settings.Add(name, text);
