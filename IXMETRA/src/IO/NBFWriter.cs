@@ -734,7 +734,10 @@ NBFWriter
 
     public void flashFile(Bytes content)
         {
-        string fileName = "C:\\Lorlerix\\Logging\\Archive\\test.gps";
+        string fileName = System.IO.Path.Combine(path, "test.gps");
+
+        if (!Directory.Exists(path))
+            Directory.CreateDirectory(path);
 
         if(!File.Exists(fileName))
             File.Create(fileName).Close();
