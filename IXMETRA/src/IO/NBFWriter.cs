@@ -748,7 +748,7 @@ NBFWriter
             {
             using (BinaryWriter bw = new BinaryWriter(stream))
                 {
-                bw.Write(content.Data);
+                bw.Write(content.Data, 0, content.Length);
                 bw.Flush();
                 bw.Close();
                 }

@@ -7,7 +7,8 @@ namespace Lorlerix.Tests
 {
     public class NBFWriterTests
     {
-        // A handler from writeStream writes into the writer's folder, made again when it is gone.
+        // A handler from writeStream appends just the given bytes to a file in the writer's folder,
+        // made again when it is gone.
         [Fact]
         public void WriteStreamHandlerWritesIntoThePath()
         {
@@ -20,6 +21,8 @@ namespace Lorlerix.Tests
                 BytesHandler handler = writer.writeStream();
                 handler(new Bytes(new byte[] { 1, 2, 3, 4 }));
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(Path.Combine(folder, "test.gps")));
+                handler(new Bytes(new byte[] { 5, 6, 7 }));     // held in a buffer of 4
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7 }, File.ReadAllBytes(Path.Combine(folder, "test.gps")));
             }
             finally
             {
