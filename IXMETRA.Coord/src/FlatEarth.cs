@@ -290,9 +290,8 @@ namespace IXMETRA.Coord
         /// </summary>
         public Grid GridOrigin
         {
-            // These are raw grid coordinates without the false offsets; the origin's actual grid
-            // position is (FalseEasting, FalseNorthing, 0).
-            get { return new Grid(0.0, 0.0, 0.0); }
+            // The false offsets are the origin's grid position.
+            get { return new Grid(FalseEasting, FalseNorthing, 0.0); }
         }
 
         /// <summary>

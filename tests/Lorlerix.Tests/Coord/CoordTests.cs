@@ -114,6 +114,18 @@ namespace Lorlerix.Tests
             Assert.Equal(north.Height, back.Height, 4);
         }
 
+        // The grid origin, false offsets included, maps back to the geographic origin.
+        [Fact]
+        public void FlatEarthGridOriginMapsToTheOrigin()
+        {
+            FlatEarth proj = new FlatEarth();
+            proj.SetParameters(new Latitude(Angle.FromDegrees(51.5)), new Longitude(Angle.FromDegrees(-0.12)), 500.0, 1000.0);
+            Geog back = new Geog();
+            Assert.True(proj.GridToGeog(proj.GridOrigin, back));
+            Assert.Equal(51.5, back.Phi.AsDegree.Value, 9);
+            Assert.Equal(-0.12, back.Lambda.AsDegree.Value, 9);
+        }
+
         // Offsets are right, forward, up; at heading 90 forward is east and right is south.
         [Fact]
         public void OffsetAtHeadingAppliesAndComesBack()
