@@ -1063,13 +1063,13 @@ namespace IXMETRA
 		public static double RandomNormal(Random random, double sd,
 			double mean, int nCount)
 		{
-			// Each term has variance 1/12, so the sum has standard deviation sqrt(nCount/12)
-			// before scaling by sd; 12 terms give exactly sd. The result always stays within mean
-			// ± sd*nCount/2, so there are no unbounded tails.
+			// Each term has variance 1/12, so the sum is scaled by sqrt(12/nCount) to standard
+			// deviation 1 before scaling by sd. The result always stays within mean
+			// ± sd*sqrt(3*nCount), so there are no unbounded tails.
 			double sum = 0.0;
 			for (int n = 0; n < nCount; ++n)
 				sum += RandomLinear(random, -0.5, 0.5);
-			return mean + sd * sum;
+			return mean + sd * sum * Root(12.0 / nCount);
 		}
 
 		/// <summary>
