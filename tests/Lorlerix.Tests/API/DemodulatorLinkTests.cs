@@ -113,10 +113,7 @@ namespace Lorlerix.Tests.ApiTests
         [Fact]
         public void ActiveBeamStaysWhenBeamTableDropsAnEarlierBeam()
         {
-            var timer = new IXMETRA.Timer();
-            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
-            var ends = Link.Pair(timer);
-            try
+            Link.Run((timer, ends) =>
             {
                 var demod = new BeamDemod();
                 var stub = new DemodulatorStub { TelegramDevice = new TelegramDevice { Device = ends[0] }, Demodulator = demod };
@@ -134,12 +131,7 @@ namespace Lorlerix.Tests.ApiTests
                 Assert.True(Link.Pump(timer, () => proxy.ChannelCount == 2));
                 Assert.NotNull(proxy.ActiveChannel);
                 Assert.Equal("C", proxy.ActiveChannel.ChannelID);
-            }
-            finally
-            {
-                foreach (var end in ends) end.Close();
-                IXMETRA.Timer.Remove(Thread.CurrentThread);
-            }
+            });
         }
 
         class BeamInfo : StdMessage, ILBandBeamInfo
@@ -156,10 +148,7 @@ namespace Lorlerix.Tests.ApiTests
         [Fact]
         public void BeamInfoThatCannotBeWrittenIsNotSentCutShort()
         {
-            var timer = new IXMETRA.Timer();
-            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
-            var ends = Link.Pair(timer);
-            try
+            Link.Run((timer, ends) =>
             {
                 var demod = new BeamDemod();
                 var stub = new DemodulatorStub { TelegramDevice = new TelegramDevice { Device = ends[0] }, Demodulator = demod };
@@ -173,21 +162,13 @@ namespace Lorlerix.Tests.ApiTests
                 demod.Report(new BeamInfo(default(System.DateTime)) { Index = "X", Name = "X", Enabled = true });
                 demod.Report(new BeamInfo(System.DateTime.Now) { Index = "D", Name = "D", Enabled = true });
                 Assert.True(Link.Pump(timer, () => proxy.ChannelCount == 4 && proxy.GetChannel(3).ChannelID == "D"));
-            }
-            finally
-            {
-                foreach (var end in ends) end.Close();
-                IXMETRA.Timer.Remove(Thread.CurrentThread);
-            }
+            });
         }
 
         [Fact]
         public void ChannelMarkedForDeletionLeavesTheCorrectionDeviceProxy()
         {
-            var timer = new IXMETRA.Timer();
-            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
-            var ends = Link.Pair(timer);
-            try
+            Link.Run((timer, ends) =>
             {
                 var stub = new CorrectionDeviceStub { TelegramDevice = new TelegramDevice { Device = ends[0] }, CorrectionDevice = new BeamDemod() };
                 timer.AddCycle((s, e) => stub.Cycle());
@@ -202,21 +183,13 @@ namespace Lorlerix.Tests.ApiTests
                 Assert.Equal(2, proxy.ChannelCount);
                 Assert.Equal("A", proxy.GetChannel(0).ChannelID);
                 Assert.Equal("C", proxy.GetChannel(1).ChannelID);
-            }
-            finally
-            {
-                foreach (var end in ends) end.Close();
-                IXMETRA.Timer.Remove(Thread.CurrentThread);
-            }
+            });
         }
 
         [Fact]
         public void SignalLockChangeSendsTheStatusToTheCorrectionDeviceProxy()
         {
-            var timer = new IXMETRA.Timer();
-            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
-            var ends = Link.Pair(timer);
-            try
+            Link.Run((timer, ends) =>
             {
                 var demod = new BeamDemod();
                 var stub = new CorrectionDeviceStub { TelegramDevice = new TelegramDevice { Device = ends[0] }, CorrectionDevice = demod };
@@ -229,12 +202,7 @@ namespace Lorlerix.Tests.ApiTests
                 ((StdChannel)demod.ActiveChannel).SNRatio = 12.5;
                 demod.ReportSignalLock(true);
                 Assert.True(Link.Pump(timer, () => proxy.ActiveChannel.SNRatio == 12.5));
-            }
-            finally
-            {
-                foreach (var end in ends) end.Close();
-                IXMETRA.Timer.Remove(Thread.CurrentThread);
-            }
+            });
         }
     }
 }

@@ -45,5 +45,23 @@ namespace Lorlerix.Tests.ApiTests
             Pump(timer, () => server.IsOpen && client.IsOpen);
             return new IXMETRA.IO.Device[] { server, client };
         }
+
+        // Runs the body with a timer registered for this thread and a link cycled by it, then
+        // closes the link and unregisters the timer.
+        public static void Run(Action<IXMETRA.Timer, IXMETRA.IO.Device[]> body)
+        {
+            var timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            var ends = Pair(timer);
+            try
+            {
+                body(timer, ends);
+            }
+            finally
+            {
+                foreach (var end in ends) end.Close();
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
+        }
     }
 }
